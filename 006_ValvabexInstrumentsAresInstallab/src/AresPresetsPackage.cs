@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using Valvabex.Communication;
+using Valvabex.Generics;
+using Valvabex.Generics.Attributes;
+using Valvabex.Generics.Business;
+using Valvabex.Generics.Business.Inventory;
+using Valvabex.Generics.Extensions;
+using Valvabex.Protocols;
+using Valvabex.Protocols.BackingObject;
+using Valvabex.Results;
+using Valvabex.StorageManager.Contracts;
+using CLO = Valvabex.Products.ProductAttributes;
+
+namespace Valvabex.Instruments.Ares.Installables
+{
+	[ExportedContainer(Label = "Default", Type = typeof(Package))]
+	public class AresPresetsPackage : ProductPackage
+	{
+		/// <summary>
+		/// The base package starts from the RSC product on the USB port; Create(IParameters) can
+		/// replace it before items are built.
+		/// </summary>
+		public AresPresetsPackage() : base(AresProducts.GetAres("AresRSC", "USB"), null)
+		{
+			base.Name = "MaxwellRSC";
+		}
+
+
+		public override void Create()
+		{
+			lock (this)
+			{
+				// Each call rebuilds the item list from scratch, so repeated calls do not
+				// accumulate duplicates.
+				base.Items = new StoredItemList();
+				base.Items.Add
+				(
+					new StoredItem(Product, StoredItemAttributes.System) { ParentID = ParentID.Value }
+				);
+				base.Items.Populate(AresPartNumbers.Registry.Values, ParentID.Value, StoredItemAttributes.System, null);
+				// The simulated copy gets its ID from its name, so the same name always yields the
+				// same ID across installs.
+				var product = Product.Clone<Valvabex.Products.Product>();
+				product.Attributes = CLO.Simulated;
+				product.Name += "Sim";
+				product.ID = GuidFactory.FromString(typeof(Valvabex.Products.IProduct), product.Name);
+				product.RuntimeProperties.Merge(new PortSimParameters(), null, true, false, false);
+				// Only the first RSC part number is recorded on the simulated product.
+				product.RuntimeProperties.AddAsParameter("PartNumber", AresPartNumbers.Registry.First().Value.Name);
+				base.Items.Add
+				(
+					new StoredItem(product, StoredItemAttributes.System) { ParentID = ParentID.Value }
+				);
+				// Audit globally
+				base.Items.Add
+				(
+					new StoredItem
+					(
+						new AuditScope
+						{
+							ID = Valvabex.Generics.GuidFactory.Rehash(typeof(AuditScope), this.Product.ClassID),
+							Name = "Audit.Global"
+						}
+					)
+				);
+				// Audit locally
+				base.Items.Add
+				(
+					new StoredItem
+					(
+						new AuditScope
+						{
+							ID = Valvabex.Generics.GuidFactory.Rehash(typeof(AuditScope), Product.ID),
+							Name = "Audit.Instance." + Product.ID
+						}
+					)
+				);
+				// The cached system protocol list is shared with the FSC package, and IsFSC at
+				// first read decides its contents.
+				base.Items.Populate(AresProtocols.DefaultSystemProtocols, ParentID.Value, StoredItemAttributes.Shared, null);
+				base.Items.Populate(AresExporters.DefaultExporters, ParentID.Value, StoredItemAttributes.Shared, null);
+			}
+		}
+
+		public void Create(IParameters AresParameters)
+		{
+			if (AresParameters != null)
+			{
+				AresParameters.Validate();
+				// Replaces Product only when parameters are given; with null the constructor's
+				// default product is kept.
+				Product = AresProducts.GetAres(AresParameters["Name"].AsString, AresParameters["PortName"].AsString);
+			}
+			Create();
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Valvabex.Sessions
+{
+    /// <summary>
+    /// Flags can be combined; Default is the zero value and means no flag set.
+    /// </summary>
+    [Flags]
+    [DataContract(Namespace = "")]
+    public enum SessionAttributes
+    {
+        [EnumMember] Default = 0,
+        [EnumMember] NonAuditable = 1 << 0,
+        [EnumMember] FastRecycle = 1 << 1,
+        [EnumMember] AppDomainCaching = 1 << 2,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Valvabex.Scripting.IronPython
+{
+    public static class Defaults
+    {
+        /// <summary>
+        /// Returns an empty parameter set, so no channel is included by default.
+        /// </summary>
+        public static ScriptParameters GetScriptParameters()
+        {
+            ScriptParameters ReturnParams = new ScriptParameters();
+            return ReturnParams;
+        }
+    }
+}

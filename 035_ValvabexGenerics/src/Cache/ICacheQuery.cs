@@ -1,0 +1,7 @@
+namespace Valvabex.Generics.Cache
+{
+    public interface ICacheQuery
+    {
+        bool Matches(ICached Other);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Valvabex.Generics.Cache
+{
+    public interface ICached: IValue
+    {
+        DateTime ExpirationTime { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Valvabex.Generics.Exports.Excel.Cells
+{
+    public enum ContentType
+    {
+        None = 0,
+        String,
+        Number,
+        DateTime,
+        Boolean,
+        Formula,
+        UnresolvedValue
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valvabex.Generics.Exports.Excel.Document
+{
+    public enum PageOrientation
+    {
+        None = 0,
+        Landscape,
+        Portrait
+    }
+}

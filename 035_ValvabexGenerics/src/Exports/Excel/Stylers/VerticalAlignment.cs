@@ -1,0 +1,12 @@
+namespace Valvabex.Generics.Exports.Excel.Stylers
+{
+    public enum VerticalAlignment
+    {
+        None = 0,
+        Top,
+        Center,
+        Bottom,
+        Justify,
+        Distributed
+    }
+}

@@ -1,0 +1,7 @@
+namespace Valvabex.Generics
+{
+    public interface IValidate
+    {
+        void Validate();
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace Valvabex.Generics.Math
+{
+    /// <summary>
+    /// Double precision value comparer.
+    /// </summary>
+    public class DoubleComparer : System.Collections.Generic.EqualityComparer<double>
+    {
+        public DoubleComparer(double precision) 
+        {
+            Precision = precision;
+        }
+
+        public double Precision { get; set; }
+
+        public override bool Equals(double a, double b)
+        {
+            // Values within Precision of each other count as equal, but GetHashCode hashes the
+            // exact value. Close but unequal doubles can therefore land in different buckets of a
+            // hash-based collection.
+            return System.Math.Abs(a - b) <= Precision;
+        }
+
+        public override int GetHashCode(double a)
+        {
+            return a.GetHashCode();
+        }
+    }
+}

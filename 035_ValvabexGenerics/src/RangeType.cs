@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Valvabex.Generics
+{
+    [Flags]
+    [DataContract(Namespace = "")]
+    public enum RangeType : int
+    {
+        [EnumMember]
+        EdgeExclusive = 0,
+        [EnumMember]
+        MinInclusive = 1,
+        [EnumMember]
+        MaxInclusive = 2,
+        [EnumMember]
+        EdgeInclusive = 3,
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Valvabex.UI.Common
+{
+    /// <summary>
+    /// Defines the selection type applied to a plate layout for batch editing
+    /// </summary>
+    public enum PlateSelectionMode
+    {
+        /// <summary>
+        /// The selection mode depend on simple or batch adding process
+        /// </summary>
+        Auto = 0,
+
+        /// <summary>
+        /// Wells that has been selected are single selected. the rest of the wells would be unselected.
+        /// </summary>
+        Single = 1,
+
+        /// <summary>
+        /// Wells that has been selected are added. Wells that has been unselected still unselecteded to the plate.
+        /// </summary>
+        Append = 2,
+
+        /// <summary>
+        /// Wells that has been selected are added.Wells that has been unselected are removed from the plate.
+        /// </summary>
+        Multi = 3
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Valvabex.Communication.Structures
+{
+    /// <summary>
+    /// Enum used for accessing initialization scripts settings.
+    /// </summary>
+    public enum InitializationScripts
+    {
+        /// <summary>
+        /// Implicit values 0 and 1.
+        /// </summary>
+        NextScriptIndex,
+        InitScriptStorage
+    }
+}

@@ -1,0 +1,10 @@
+namespace Valvabex.Communication.Structures
+{
+    public enum SoftwareStorageParams
+    {
+        /// <summary>
+        /// The only member, with value 0.
+        /// </summary>
+        SoftwareStorage
+    }
+}

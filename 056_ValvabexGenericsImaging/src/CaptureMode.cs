@@ -1,0 +1,26 @@
+using System.Runtime.Serialization;
+
+namespace Valvabex.Generics.Imaging
+{
+    /// <summary>
+    /// Values are fixed explicitly so that serialized numbers stay stable if members are reordered.
+    /// </summary>
+    [DataContract(Namespace="")]
+    public enum CaptureMode
+    {
+        [EnumMember]
+        Uninitialized = 0,
+
+        [EnumMember]
+        Idle = 1,
+
+        [EnumMember]
+        Busy = 2,
+
+        [EnumMember]
+        Streaming = 3,
+
+        [EnumMember]
+        Aborting = 4
+    }
+}

@@ -1,0 +1,8 @@
+namespace StorageBrowser
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}
