@@ -14,5 +14,9 @@ namespace Valvabex.Sessions
         [EnumMember] NonAuditable = 1 << 0,
         [EnumMember] FastRecycle = 1 << 1,
         [EnumMember] AppDomainCaching = 1 << 2,
+        /// <summary>Not audited</summary>
+        [EnumMember] VOLATILE = NonAuditable,
+        /// <summary>Terminates without waiting the termination interval</summary>
+        [EnumMember] Persistent = 1 << 3,
     }
 }

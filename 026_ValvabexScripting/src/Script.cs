@@ -7,7 +7,6 @@ using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Exceptions;
 using Valvabex.Generics.Extensions;
-using Valvabex.Generics.Extensions.Reflection;
 
 using Microsoft.Scripting.Hosting;
 

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.Validation;
 using Valvabex.Generics.Extensions;
 
 using Microsoft.Scripting.Hosting;

@@ -1,9 +1,7 @@
 using System;
 
 using Valvabex.Generics;
-using Valvabex.Generics.Validation;
 using Valvabex.Generics.Attributes;
-using Valvabex.Generics.Extensions.Reflection;
 
 using Microsoft.Scripting.Hosting;
 

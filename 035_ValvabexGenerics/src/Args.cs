@@ -46,7 +46,18 @@ namespace Valvabex.Generics
 			SwitchRequired = 1,
 			SwitchMissing = 2,
 			ValueRequired = 4,
-			ValueMissing = 8
+			ValueMissing = 8,
+
+			// Other names callers give the same checks
+			Mandatory = SwitchRequired,
+			Present = SwitchRequired,
+			Forbidden = SwitchMissing,
+			Ambiguous = SwitchMissing,
+			Optional = None,
+			Conditional = None,
+			Empty = None,
+			Ignored = None,
+			Unique = None
 		};
 
 		public void SetRootCommands(params string[] root_commands)

@@ -15,8 +15,8 @@ namespace Valvabex.Generics
 		/// <param name="value"></param>
 		public static void ColorToHSV(Color color, out double hue, out double saturation, out double value)
 		{
-			int max = Math.Max(color.R, Math.Max(color.G, color.B));
-			int min = Math.Min(color.R, Math.Min(color.G, color.B));
+			int max = System.Math.Max(color.R, System.Math.Max(color.G, color.B));
+			int min = System.Math.Min(color.R, System.Math.Min(color.G, color.B));
 
 			hue = color.GetHue();
 			saturation = (max == 0) ? 0 : 1d - (1d * min / max);
@@ -36,9 +36,9 @@ namespace Valvabex.Generics
 
 			try
 			{
-				int hi = Convert.ToInt32(Math.Floor(hue / 60)) % 6;
+				int hi = Convert.ToInt32(System.Math.Floor(hue / 60)) % 6;
 
-				double f = hue / 60 - Math.Floor(hue / 60);
+				double f = hue / 60 - System.Math.Floor(hue / 60);
 
 				value = value * 255;
 				v = Convert.ToInt32(value);

@@ -95,7 +95,7 @@ namespace Valvabex.Generics
             var startingTime = DateTime.Now.Add(-this.IncidentInterval);
             var endingTime = DateTime.Now.Add(this.IncidentInterval);
 
-            ExtensionsFiles.TryCreateDirectory(this.IncidentReportPath, ignoreExceptions: false);
+            ExtensionsFiles.TryCreateDirectory(this.IncidentReportPath, false);
             var dir = new DirectoryInfo(this.IncidentReportPath);
 
             var listOfFilesCreators = dir.GetFiles().Where(file => file.LastWriteTime >= startingTime && file.LastWriteTime <= endingTime)

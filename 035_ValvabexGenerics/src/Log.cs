@@ -51,7 +51,7 @@ namespace Valvabex.Generics
             var Hier = (Hierarchy)LogManager.GetRepository();
             var NullPattern = new PatternLayout { ConversionPattern = "%date [th%-2thread] %-5level %logger - %message%newline" };
             NullPattern.ActivateOptions();
-            var CodeAssembly = Assembly.GetEntryAssembly().GetName().Name; // name of the assembly/module executing
+            var CodeAssembly = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name; // name of the assembly/module executing (no entry assembly under a test host)
             string Path2Exe = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Valvabex\Logs\" + CodeAssembly + ".log");
 
             var Default = new RollingFileAppender

@@ -125,7 +125,7 @@ namespace Valvabex.Generics
                         var Lines = Reader.ReadToEnd().Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Take(m_MaxCount);
                         MasterReport.AppendLine(Environment.NewLine + "== " + LogFile + " ==");
                         foreach (var Line in Lines)
-                            MasterReport.AppendLine(Line.Substring(0, Math.Min(Line.Length, 256)));
+                            MasterReport.AppendLine(Line.Substring(0, System.Math.Min(Line.Length, 256)));
                     }
                 }
             }
@@ -150,7 +150,7 @@ namespace Valvabex.Generics
                 // The first line of the message, cut to 40 characters, becomes part of the report
                 // file name after the timestamp and log name.
                 String Line0 = Event.RenderedMessage.Split('\r', '\n').First();
-                String FullFilename = Path.Combine(IncidentReportPath, (PartialFilename + " - " + LogName + " - " + Line0.Substring(0, Math.Min(Line0.Length, 40)).Trim() + ".txt").ToSafeFilename());
+                String FullFilename = Path.Combine(IncidentReportPath, (PartialFilename + " - " + LogName + " - " + Line0.Substring(0, System.Math.Min(Line0.Length, 40)).Trim() + ".txt").ToSafeFilename());
                 StringBuilder MasterReport = new StringBuilder();
                 MasterReport.Append(this.ToString());
                 // A level with no mapping converts to Disabled (0). HasFlag(0) is true for any

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 
 namespace Valvabex.Generics

@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 
 namespace Valvabex.Generics

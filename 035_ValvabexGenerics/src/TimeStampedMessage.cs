@@ -1,7 +1,7 @@
 using Valvabex.Generics.Extensions;
 using System;
 using System.Runtime.Serialization;
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 
 namespace Valvabex.Generics

@@ -2,7 +2,7 @@ using Valvabex.Generics.Extensions;
 using System;
 using System.Runtime.Serialization;
 
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 using Valvabex.Generics.Attributes;
 

@@ -2,7 +2,7 @@ using Valvabex.Generics.Extensions;
 using System;
 using System.Runtime.Serialization;
 
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 
 namespace Valvabex.Generics
@@ -41,7 +41,7 @@ namespace Valvabex.Generics
 		{
 			get { return m_PercentageComplete; }
 			// Clamped to the range 0 to 100; for example 130 becomes 100 and -5 becomes 0.
-			set { m_PercentageComplete = Math.Max(0, Math.Min(100, value)); }
+			set { m_PercentageComplete = System.Math.Max(0, System.Math.Min(100, value)); }
 		}
 		
 		/// <summary>

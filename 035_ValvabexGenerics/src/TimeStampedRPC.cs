@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Utils = Valvabex.Generics.Utils;
+using Utils = Valvabex.Generics.Utilities;
 using Ext = Valvabex.Generics.Extensions;
 
 namespace Valvabex.Generics

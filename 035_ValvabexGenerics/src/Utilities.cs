@@ -26,7 +26,7 @@ namespace Valvabex.Generics
             Mutex Ownership = new Mutex(true, ContextName, out InitializedNew);
 
             if (!InitializedNew) // failed to claim ownership, wait
-                Validations.IsTrue(Ownership.WaitOne(TimeSpan.FromSeconds(WaitTimeoutSec)), "Mutex failed to release", ThrowOnError: true);
+                Validations.IsTrue(Ownership.WaitOne(TimeSpan.FromSeconds(WaitTimeoutSec)), "Mutex failed to release", true);
 
             // If the same context is obtained twice, only the first mutex is kept; the later one
             // stays owned but is never tracked for release.
@@ -67,7 +67,7 @@ namespace Valvabex.Generics
                 try
                 {
                     if (!NoPreExistingMutex)
-                        Validations.IsTrue(Ownership.WaitOne(TimeoutTimespan), $"Mutex '{Identifier}' timed out", ThrowOnError: true);
+                        Validations.IsTrue(Ownership.WaitOne(TimeoutTimespan), $"Mutex '{Identifier}' timed out", true);
 
                     // Reached only once ownership is held, so the finally block releases exactly
                     // when this instance owns the mutex.

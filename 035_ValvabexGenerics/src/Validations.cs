@@ -39,16 +39,16 @@ namespace Valvabex.Generics
 			}
 		}
 
-        public static void IsTrue(bool condition, string validationFailureMessage)
+        public static void IsTrue(this bool condition, string validationFailureMessage)
         { IsTrue(condition, validationFailureMessage, false); }
 
-        public static void IsTrue(bool condition, Exception validationFailureException)
+        public static void IsTrue(this bool condition, Exception validationFailureException)
         {
             if (!condition)
                 throw validationFailureException;
         }
 
-        public static void IsTrue(bool condition, string validationFailureMessage, bool invalidOperation)
+        public static void IsTrue(this bool condition, string validationFailureMessage, bool invalidOperation)
         {
             var _What = condition;
 			var _ToThrow = invalidOperation ?
@@ -64,10 +64,10 @@ namespace Valvabex.Generics
                 throw new ArgumentException(validationFailureMessage);
         }
 
-        public static T NotNull<T>(T ToValidate, string ValidationFailureMessage)
+        public static T NotNull<T>(this T ToValidate, string ValidationFailureMessage)
         { return NotNull<T>(ToValidate, ValidationFailureMessage, false); }
 
-        public static T NotNull<T>(T ToValidate, string ValidationFailureMessage, bool invalidOperation)
+        public static T NotNull<T>(this T ToValidate, string ValidationFailureMessage, bool invalidOperation)
         {
             if (ToValidate == null)
 				if (invalidOperation)
@@ -78,7 +78,7 @@ namespace Valvabex.Generics
             return ToValidate;
         }
 
-        public static string NotNullNorEmpty(string ToValidate, string ValidationFailureMessage)
+        public static string NotNullNorEmpty(this string ToValidate, string ValidationFailureMessage)
         {
             if (string.IsNullOrEmpty(ToValidate))
                 throw new ArgumentNullException(ValidationFailureMessage);
@@ -86,7 +86,7 @@ namespace Valvabex.Generics
             return ToValidate;
         }
 
-        public static string NotNullNorWhiteSpace(string ToValidate, string ValidationFailureMessage)
+        public static string NotNullNorWhiteSpace(this string ToValidate, string ValidationFailureMessage)
         {
             if (string.IsNullOrWhiteSpace(ToValidate))
                 throw new ArgumentException(ValidationFailureMessage);
@@ -94,7 +94,7 @@ namespace Valvabex.Generics
             return ToValidate;
         }
 
-        public static IEnumerable<T> NotNullNorEmptyCollection<T>(IEnumerable<T> ToValidate, string ValidationFailureMessage)
+        public static IEnumerable<T> NotNullNorEmptyCollection<T>(this IEnumerable<T> ToValidate, string ValidationFailureMessage)
         {
             if (null == ToValidate || !ToValidate.Any())
                 throw new ArgumentException(ValidationFailureMessage);
@@ -102,7 +102,7 @@ namespace Valvabex.Generics
             return ToValidate;
         }
 
-        public static Guid NotEmptyGuid(Guid ToValidate, string ValidationFailureMessage)
+        public static Guid NotEmptyGuid(this Guid ToValidate, string ValidationFailureMessage)
         {
             if (ToValidate == Guid.Empty)
                 throw new ArgumentNullException(ValidationFailureMessage);
@@ -124,14 +124,14 @@ namespace Valvabex.Generics
         /// <summary>
         /// Verifies whether a given resource is already claimed by a previously instanced mutex
         /// </summary>
-        public static Mutex NotAlreadyClaimed<T>(IIdentifiable Resource)
+        public static Mutex NotAlreadyClaimed(this IIdentifiable Resource)
         {
             bool _OutcomingHandle;
             var _Request = new Mutex (true, Resource.ID.ToString (), out _OutcomingHandle);
 
             if (!_OutcomingHandle)
                 throw new ArgumentException(string.Format("Resource {0} is already claimed by another thread", Resource.ID),
-                    typeof(T).Name);
+                    Resource.GetType().Name);
 
             return _Request;
         }
@@ -139,14 +139,14 @@ namespace Valvabex.Generics
         /// <summary>
         /// Same as its IIdentifiable couterpart but with INameable resources
         /// </summary>
-        public static Mutex NotAlreadyClaimed<T>(INameable Resource)
+        public static Mutex NotAlreadyClaimed(this INameable Resource)
         {
             bool _OutcomingHandle;
             var _Request = new Mutex (true, Resource.Name, out _OutcomingHandle);
 
             if (!_OutcomingHandle)
                 throw new ArgumentException(string.Format("Resource {0} is already claimed by another thread", Resource.Name),
-                    typeof(T).Name);
+                    Resource.GetType().Name);
 
             return _Request;
         }

@@ -9,6 +9,8 @@ namespace Valvabex.Instruments.Platform
 {
     public class InstrumentProxyGeneric : InstrumentProxy
     {
+        private InstrumentParameters m_Properties;
+
         #region Constructors
 
         /// <summary>

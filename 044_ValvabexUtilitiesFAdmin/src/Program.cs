@@ -229,7 +229,7 @@ namespace Valvabex.Utilities.FAdmin
             string result = null;
             string folder = Path.GetDirectoryName (package_path);
 
-            package.Serialize (ref result, folder, Path.GetExtension (package_path), !String.IsNullOrWhiteSpace(version), password);
+            package.Serialize (out result, folder, Path.GetExtension (package_path), !String.IsNullOrWhiteSpace(version), password);
 
             if (package.Items != null)
                 Console.WriteLine (String.Format ("'{0}' created with {1} items.", result, package.Items.Count));

@@ -12,6 +12,10 @@ namespace Valvabex.Communication.Structures
         /// Implicit values 0 and 1.
         /// </summary>
         NextScriptIndex,
-        InitScriptStorage
+        InitScriptStorage,
+        /// <summary>
+        /// The index of the script to run next.
+        /// </summary>
+        InitScriptIndex = NextScriptIndex
     }
 }

@@ -25,6 +25,8 @@ namespace Valvabex.Communication.Structures
         /// <summary>
         /// Write RFID tag data
         /// </summary>
-        WriteTagMem = 3
+        WriteTagMem = 3,
+
+        Write = WriteTagMem
     }
 }

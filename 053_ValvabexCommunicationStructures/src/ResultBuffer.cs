@@ -30,7 +30,8 @@ namespace Valvabex.Communication.Structures
         {
             this.m_Parsed.Clear();
             foreach (ResultBufferParserType rbpt in Enum.GetValues(typeof(ResultBufferParserType)))
-                this.m_Parsed.Add(rbpt, new ResultBufferParsedParameters(this.m_RegisteredParsers, rbpt));
+                if (!this.m_Parsed.ContainsKey(rbpt))
+                    this.m_Parsed.Add(rbpt, new ResultBufferParsedParameters(this.m_RegisteredParsers, rbpt));
         }
 
         public override string RegularExpressionPattern

@@ -18,6 +18,17 @@ namespace Valvabex.Communication.Structures
         /// <summary>
         /// Indicates the SIDCount of the chip should be accessed
         /// </summary>
-        SIDCount
+        SIDCount,
+
+        /// <summary>
+        /// The family code stored in the ROM section (operation 0).
+        /// </summary>
+        CountSids = ROM,
+        SIDFamily = ROM,
+
+        /// <summary>
+        /// The descriptor stored in the payload (operation 2).
+        /// </summary>
+        SIDDescriptor = Payload
     }
 }

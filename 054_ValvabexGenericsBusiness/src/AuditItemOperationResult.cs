@@ -8,5 +8,8 @@ namespace Valvabex.Generics.Business {
 	public enum AuditItemOperationResult {
 		[EnumMember] Success,
 		[EnumMember] Failure,
+		SUCCESS = Success,
+		Pass = Success,
+		FAILURE = Failure,
 	}
 }

@@ -1,8 +1,6 @@
 using Valvabex.Generics;
 using Valvabex.Generics.Attributes;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.Business.Config;
-using Valvabex.Generics.IO;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

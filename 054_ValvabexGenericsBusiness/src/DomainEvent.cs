@@ -43,6 +43,10 @@ namespace Valvabex.Generics.Business
         }
     }
 
+    public interface IDomainEvent
+    {
+    }
+
     public class KeyValueDomainEvent : Dictionary<string, object>, IDomainEvent
     {
     }

@@ -2,7 +2,6 @@ using log4net;
 using Valvabex.Generics;
 using Valvabex.Generics.Attributes;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.Business.Config;
 using Valvabex.Generics.Collections;
 using Valvabex.Metadata;
 using System;

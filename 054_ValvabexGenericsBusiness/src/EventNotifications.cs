@@ -19,8 +19,8 @@ namespace Valvabex.Generics.Business
             Clear();
             foreach (var k in Enum.GetValues(typeof(TEnum)))
             {
-                // Enum members that share a value throw here, since Add rejects duplicate keys.
-                Add((TEnum)k, new System.Threading.AutoResetEvent(InitValue));
+                // Enum members that share a value share one event.
+                if (!ContainsKey((TEnum)k)) Add((TEnum)k, new System.Threading.AutoResetEvent(InitValue));
             }
         }
 

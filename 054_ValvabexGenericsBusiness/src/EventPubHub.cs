@@ -1,5 +1,4 @@
 using log4net;
-using Valvabex.Generics.Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -66,7 +65,7 @@ namespace Valvabex.Generics.Business
                 if (!(m_Subscriptions.Keys.Count > 0)) { return; }
 
                 List<Task> concurrentSubscribers = new List<Task>();
-                foreach (var eType in Enum.GetValues(typeof(EventType)))
+                foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
                     EventType sst = (EventType)eType;
                     // Matches every enum value contained in Type. A zero-valued member matches
@@ -120,7 +119,7 @@ namespace Valvabex.Generics.Business
         {
             lock (m_Subscriptions)
             {
-                foreach (var eType in Enum.GetValues(typeof(EventType)))
+                foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
                     EventType subscribeFlagTarget = (EventType)eType;
                     if ((subscribeFlagTarget & SubscribeTo) == subscribeFlagTarget)
@@ -148,7 +147,7 @@ namespace Valvabex.Generics.Business
         {
             lock (m_Subscriptions)
             {
-                foreach (var eType in Enum.GetValues(typeof(EventType)))
+                foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
                     EventType unsubscribeFlagTarget = (EventType)eType;
                     if ((unsubscribeFlagTarget & UnsubscribeFrom) == unsubscribeFlagTarget &&
@@ -177,7 +176,7 @@ namespace Valvabex.Generics.Business
                 lock (m_Subscriptions)
                 {
                     int count = 0;
-                    foreach (var subscriptionType in Enum.GetValues(typeof(ExecutionType)))
+                    foreach (var subscriptionType in m_Subscriptions.Keys)
                     {
                         foreach(var et in m_Subscriptions[(ExecutionType)subscriptionType].Keys)
                         {

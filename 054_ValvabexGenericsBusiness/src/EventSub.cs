@@ -1,4 +1,5 @@
 using System;
+using Valvabex.Metadata;
 
 namespace Valvabex.Generics.Business
 {

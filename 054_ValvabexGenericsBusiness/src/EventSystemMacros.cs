@@ -31,6 +31,42 @@ namespace Valvabex.Generics.Business
 		/// All is Default plus Debug.
 		/// </summary>
 		[EnumMember]All						= 0x00000331F,
+		/// <summary>
+		/// Profile events (instrument proxy updates) are kept from clients; the idle task delta,
+		/// a disconnection and an application halt or release are relayed under their own bits.
+		/// </summary>
+		[EnumMember]Profile					= 0x000004000,
+		[EnumMember]ProfileTaskDelta		= 0x000008000,
+		[EnumMember]Disconnected			= 0x000010000,
+		[EnumMember]APPLICATION				= 0x000020000,
+
+		/// <summary>
+		/// Other names callers give the same events; they share the value of the name they stand
+		/// for and carry no EnumMember, so they serialize under that name.
+		/// </summary>
+		StatusChange				= Status,
+		ProtocolEngineNotification	= Status,
+		ProtocolFinalized			= Status,
+		Script						= Status,
+		Task						= Status,
+		ProtocolState				= Status,
+		Start						= Status,
+		Complete					= Status,
+		Read						= Progress,
+		MessageString				= Message,
+		DataAcquisitionInfo			= Data,
+		Audit						= Data,
+		Calculation					= Data,
+		ExceptionThrown				= Exception,
+		Alert						= Exception,
+		RemoteProcedure				= RPC,
+		RemoteProcedureReply		= RPCReply,
+		CommandResult				= RPCReply,
+		ActiveUpdate				= Profile,
+		/// <summary>
+		/// The events a protocol run reports to its runner: status, progress, message and data.
+		/// </summary>
+		RunScriptStatus				= Status | Progress | Message | Data,
 	}
 
 	/// <summary>

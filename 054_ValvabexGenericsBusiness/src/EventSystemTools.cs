@@ -26,6 +26,10 @@ namespace Valvabex.Generics.Business
 		void Publish(object Sender, Event Payload);
 	}
 
+	public interface IEventPubHub : IEventPub, IEventHub
+	{
+	}
+
 	public interface IEventHub
 	{
 		void Subscribe(EventType SubscribeTo, IEventSub Subscriber);
@@ -38,7 +42,11 @@ namespace Valvabex.Generics.Business
 	/// </summary>
 	public enum EventMultiplexerFlow
 	{
-		HalfDuplex, FullDuplex
+		HalfDuplex, FullDuplex,
+		/// <summary>
+		/// Ascending links a source hub into this one both ways, as FullDuplex does.
+		/// </summary>
+		Ascending = FullDuplex
 	}
 
 	public interface IEventMultiplexer : IEventSub, IEventPubHub, IEventPub, IIdentifiable, IEventHub

@@ -1,7 +1,6 @@
 using Valvabex.Generics;
 using Valvabex.Generics.Attributes;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.IO;
 using Valvabex.Metadata;
 using System;
 using System.Collections.Generic;

@@ -38,5 +38,25 @@ namespace Valvabex.Generics.Business
 		[EnumMember]Abort,
 		[EnumMember]Finish,
 		[EnumMember]Finalized,
+
+		/// <summary>
+		/// Other names callers give these statuses; they share the value of the status they stand
+		/// for and carry no EnumMember, so they serialize under that name.
+		/// </summary>
+		Ready					= Setup,
+		NotStarted				= Setup,
+		Success					= Setup,
+		Started					= Start,
+		Executing				= Start,
+		SessionExecutionStarted	= Start,
+		Running					= InProgress,
+		Failure					= Faulted,
+		HALTED					= Faulted,
+		Canceled				= Abort,
+		Complete				= Finish,
+		SessionExecutionDone	= Finish,
+		Completed				= Finalized,
+		Finished				= Finalized,
+		RELEASED				= Finalized,
 	}
 }

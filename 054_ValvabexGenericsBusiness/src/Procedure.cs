@@ -1,5 +1,3 @@
-using Valvabex.Generics.Logging;
-using Valvabex.Generics.Publishing;
 using System;
 using System.Reflection;
 

@@ -12,13 +12,24 @@ namespace Valvabex.Generics.Business
 		System = 0,
 		Write = 1,
 		Read = 2,
-		User = 3
+		User = 3,
+		Motion = 4,
+		Exclusive = 5,
+		Execute = 6,
+		Component = 7,
+		Wait = 8,
+		Query = 9
 	}
 
 	public enum ProfilerMode
 	{
 		Exclusive = 0,
-		Runtime = 1
+		Runtime = 1,
+		/// <summary>
+		/// Shared is the runtime mode under the name callers give it.
+		/// </summary>
+		Shared = Runtime,
+		PerOperation = 2
 	}
 
 	public interface IProfiler : IInitializable

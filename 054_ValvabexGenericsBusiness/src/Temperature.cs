@@ -37,7 +37,7 @@ namespace Valvabex.Generics.Business
         {
             // Inverse of FromVoltage, rounded to the nearest integer, so a round trip can be off
             // by up to half a count.
-            return (int)Math.Round(InF * scalingInF * divider);    
+            return (int)System.Math.Round(InF * scalingInF * divider);    
         }
     }
 }

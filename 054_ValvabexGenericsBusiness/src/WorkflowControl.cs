@@ -212,15 +212,15 @@ namespace Valvabex.Generics.Business
                 // Resume is reported and then becomes InProgress.
                 switch (m_Status)
                 {
-                    case Generics.WorkflowStatus.Faulted:
-                    case Generics.WorkflowStatus.Abort:
-                        Broadcast(Generics.WorkflowStatus.InProgress, "Aborted");
+                    case WorkflowStatus.Faulted:
+                    case WorkflowStatus.Abort:
+                        Broadcast(WorkflowStatus.InProgress, "Aborted");
                         this.AssertAbort();
                         break;
 
-                    case Generics.WorkflowStatus.Resume:
-                        Broadcast(Generics.WorkflowStatus.InProgress, "Resumed");
-                        m_Status = Generics.WorkflowStatus.InProgress;
+                    case WorkflowStatus.Resume:
+                        Broadcast(WorkflowStatus.InProgress, "Resumed");
+                        m_Status = WorkflowStatus.InProgress;
                         break;
                 }
             }

@@ -34,7 +34,7 @@ namespace Valvabex.Generics.Business
                 {
                     // The fallback uses integer division before rounding, for example 7 of 9 steps
                     // gives 77.
-                    return (int)Math.Round((double)((InProgress.StepCount * 100) / Baseline.StepCount));
+                    return (int)System.Math.Round((double)((InProgress.StepCount * 100) / Baseline.StepCount));
                 }
             }
         }

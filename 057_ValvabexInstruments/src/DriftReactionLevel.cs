@@ -17,6 +17,21 @@ namespace Valvabex.Instruments {
         /// <summary>
         /// Will trigger an exception
         /// </summary>
-        Exception = 2
+        Exception = 2,
+
+        /// <summary>
+        /// Drift is fatal: an exception
+        /// </summary>
+        Fatal = Exception,
+
+        /// <summary>
+        /// Move the axis back to its home position
+        /// </summary>
+        MoveToHome = 3,
+
+        /// <summary>
+        /// The encoder's reading is taken as definitive
+        /// </summary>
+        DREncoderDefinitive = 4
     }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using Valvabex.Generics;
-using Valvabex.Generics.IO;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments;
 using Valvabex.Communication.Structures;

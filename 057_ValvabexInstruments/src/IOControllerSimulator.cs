@@ -4,7 +4,6 @@ using log4net;
 using Valvabex.Communication.Structures;
 using Valvabex.Generics;
 using Valvabex.Generics.Exceptions;
-using Valvabex.Generics.Actions;
 using Valvabex.Scripting;
 using Valvabex.Instruments;
 

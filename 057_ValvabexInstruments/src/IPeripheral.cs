@@ -1,5 +1,4 @@
 using Valvabex.Generics;
-using Valvabex.Generics.IO;
 using Valvabex.Communication.Structures;
 
 namespace Valvabex.Instruments

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valvabex.Generics;
-using Valvabex.Generics.Actions;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments.Parameters;
 using Valvabex.Instruments;

@@ -1,7 +1,6 @@
 using Valvabex.Communication.Structures;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.Common;
 using Valvabex.Scripting;
 using System;
 using System.Collections.Generic;

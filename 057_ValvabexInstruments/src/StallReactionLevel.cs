@@ -19,5 +19,17 @@ namespace Valvabex.Instruments
         /// In addition to responding to Motor-Stall events, raise a command failure exception that should propagate to higher level layers
         /// </summary>
         Exception,
+        /// <summary>
+        /// The lower reaction: an event only
+        /// </summary>
+        Low = Event,
+        /// <summary>
+        /// Move the axis back to its home position
+        /// </summary>
+        MoveToHome = 3,
+        /// <summary>
+        /// The encoder's reading is taken as definitive
+        /// </summary>
+        SREncoderDefinitive = 4,
     }
 }

@@ -28,5 +28,38 @@ namespace Valvabex.StorageManager.Contracts
         [EnumMember]
         LocalContentOptimization = 1 << 1,
 
+        /// <summary>
+        /// No flags set; same value as Default
+        /// </summary>
+        [EnumMember]
+        None = 0,
+
+        /// <summary>
+        /// Marks a manifest handed back for an item that was not found
+        /// </summary>
+        [EnumMember]
+        Uninitialized = 1 << 2,
+
+        /// <summary>
+        /// The item can be read back from its local file (LocalRef tag)
+        /// </summary>
+        [EnumMember]
+        Reproducible = 1 << 3,
+
+        [EnumMember]
+        Hidden = 1 << 4,
+
+        [EnumMember]
+        Private = 1 << 5,
+
+        [EnumMember]
+        ReadOnly = 1 << 6,
+
+        [EnumMember]
+        Shared = 1 << 7,
+
+        [EnumMember]
+        System = 1 << 8,
+
     }
 }

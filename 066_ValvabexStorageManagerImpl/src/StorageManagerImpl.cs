@@ -20,7 +20,7 @@ namespace Valvabex.StorageManager.Impl
     /// </summary>
     [ServiceBehavior (ConcurrencyMode=ConcurrencyMode.Multiple, InstanceContextMode=InstanceContextMode.PerSession)]
     [Audited]
-    public class StorageManagerImpl : IStorageManager, IStorageManagerPublic, IStorageManagerAtomic, IIdentifiable
+    public class StorageManagerImpl : IStorageManager, IStorageManagerPublic, IStorageManagerAtomic, IStorageVolumeManager, IIdentifiable
     {
         static StorageManagerImpl ()
         {
@@ -395,6 +395,66 @@ namespace Valvabex.StorageManager.Impl
             }
             catch (Exception e) { FaultExceptions.LogAndThrowAsFault (Logger, e); }
         }
+
+        /// <summary>
+        /// Compacts the database file of the current volume; only the LiteDB provider keeps one
+        /// </summary>
+        public void ShrinkDatabase ()
+        {
+            try
+            {
+                Identity ClientIdentity = new ServiceIdentity();
+
+                Logger.InfoFormat ("Shrinking {0} volume by {1}", Storage.VolumeName, ClientIdentity.Name);
+
+                lock (Storage)
+                {
+                    if (Storage.Class == StorageProviderName.LiteDB)
+                    {
+                        var connection = new StorageProviderLiteDB (Storage.VolumeName).BuildConnectionString();
+                        using (var dbase = new LiteDB.LiteDatabase (connection))
+                            Logger.InfoFormat ("{0} bytes freed", dbase.Rebuild (new LiteDB.Engine.RebuildOptions() { Password = connection.Password }));
+                    }
+                }
+            }
+            catch (Exception e) { FaultExceptions.LogAndThrowAsFault (Logger, e); }
+        }
+
+        #region IStorageVolumeManager
+
+        public string[] Volumes
+        {
+            get
+            {
+                try { return StorageVolumeFactory.GetVolumes (Storage.Name); }
+                catch (Exception e) { FaultExceptions.LogAndThrowAsFault (Logger, e); }
+                return new string[0];
+            }
+        }
+
+        public void RegisterVolume (StorageVolumeParameters VolumeParameters)
+        {
+            try
+            {
+                Validations.NotNull (VolumeParameters, "VolumeParameters");
+                Logger.InfoFormat ("Registering volume '{0}' by {1}", VolumeParameters.Name, new ServiceIdentity().Name);
+                StorageVolumeFactory.RegisterVolume (Storage.Name, VolumeParameters.Name);
+            }
+            catch (Exception e) { FaultExceptions.LogAndThrowAsFault (Logger, e); }
+        }
+
+        public void UnregisterVolume (StorageVolumeParameters VolumeParameters)
+        {
+            try
+            {
+                Validations.NotNull (VolumeParameters, "VolumeParameters");
+                Logger.InfoFormat ("Unregistering volume '{0}' by {1}", VolumeParameters.Name, new ServiceIdentity().Name);
+                StorageVolumeFactory.UnregisterVolume (Storage.Name, VolumeParameters.Name);
+            }
+            catch (Exception e) { FaultExceptions.LogAndThrowAsFault (Logger, e); }
+        }
+
+        #endregion
 
         #region Privates
 

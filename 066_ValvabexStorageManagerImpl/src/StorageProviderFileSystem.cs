@@ -6,7 +6,6 @@ using System.Linq;
 using Valvabex.Generics;
 using Valvabex.Generics.Collections;
 using Valvabex.Generics.Extensions;
-using Valvabex.Scripting;
 using Valvabex.StorageManager.Contracts;
 using log4net;
 

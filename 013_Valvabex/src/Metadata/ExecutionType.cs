@@ -4,6 +4,7 @@ namespace Valvabex.Metadata
 {
     /// <summary>
     /// Member values are fixed by number, so renumbering changes what serialized data means.
+    /// Event hubs keep handlers under the two values only, so every other name is one of them.
     /// </summary>
     [DataContractAttribute(Namespace = "Metadata")]
     public enum ExecutionType
@@ -11,6 +12,22 @@ namespace Valvabex.Metadata
         [EnumMember]
         Synchronious = 0,
         [EnumMember]
-        Asynchronious = 1
+        Asynchronious = 1,
+        [EnumMember]
+        SyncHandler = Synchronious,
+        [EnumMember]
+        AsyncHandler = Asynchronious,
+        [EnumMember]
+        Default = Synchronious,
+        [EnumMember]
+        Synchronous = Synchronious,
+        [EnumMember]
+        Blocking = Synchronious,
+        /// <summary>Runs inline, before the instruction goes on</summary>
+        [EnumMember]
+        BeforeInstructionExecution = Synchronious,
+        /// <summary>Runs beside the instruction</summary>
+        [EnumMember]
+        AfterInstructionExecution = Asynchronious
     }
 }

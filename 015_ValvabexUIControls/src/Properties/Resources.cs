@@ -39,5 +39,14 @@ namespace Valvabex.UI.Controls.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        /// Text of the dialogs' action button ("OK").
+        /// </summary>
+        internal static string okButtonText {
+            get {
+                return ResourceManager.GetString("okButtonText", resourceCulture);
+            }
+        }
     }
 }

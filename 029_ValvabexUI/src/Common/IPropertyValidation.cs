@@ -40,7 +40,14 @@ namespace Valvabex.UI.Common
         /// <summary>
         /// Response value does not match specified format
         /// </summary>
-        InvalidFormat
+        InvalidFormat,
+
+        /// <summary>
+        /// Errors reported by the validation editors
+        /// </summary>
+        IncorrectFormat,
+        ValueOutOfRange,
+        ValueShouldBeDouble
     }
 
     /// <summary>

@@ -33,7 +33,25 @@ namespace Valvabex.UI.ViewModels
         /// <summary>
         /// Exit
         /// </summary>
-        Exit
+        Exit,
+
+        /// <summary>
+        /// Navigations the applications define for their own controllers
+        /// </summary>
+        Automatic,
+        Child,
+        Close,
+        Dialog,
+        Forward,
+        Modal,
+        Open,
+        Page,
+        Redirect,
+        ResetNavigation,
+        SelectProtocols,
+        Series,
+        Virtual,
+        normalView
     }
 
     /// <summary>

@@ -16,16 +16,20 @@ namespace Valvabex.Generics.Exceptions
         IO_PortOutputID = 10,
         Motion_AxisID = 11,
 
-        Authentication = 12
+        Authentication = 12,
+
+        ObjectID = 13
     }
 
     /// <summary>
-    /// Default and SelfInitiated take the implicit values 0 and 1.
+    /// Default and SelfInitiated take the implicit values 0 and 1; App marks an exception raised
+    /// on the application's request (such as a user abort).
     /// </summary>
     public enum ExceptionMetaDataOrigin
     {
         Default,
-        SelfInitiated
+        SelfInitiated,
+        App
     }
 
 }

@@ -160,8 +160,8 @@ namespace Valvabex.Generics.Extensions
 
             for (int a = 0; a < ToExtend.Length; a++)
             {
-                ToExtend[a] = Math.Max(Range.Min, ToExtend[a]);
-                ToExtend[a] = Math.Min(Range.Max, ToExtend[a]);
+                ToExtend[a] = System.Math.Max(Range.Min, ToExtend[a]);
+                ToExtend[a] = System.Math.Min(Range.Max, ToExtend[a]);
             }
         }
         /// <summary>
@@ -178,8 +178,8 @@ namespace Valvabex.Generics.Extensions
             {
                 for (int b = 0; b < ToExtend.GetLength(1); b++)
                 {
-                    ToExtend[a, b] = Math.Max(Range.Min, ToExtend[a, b]);
-                    ToExtend[a, b] = Math.Min(Range.Max, ToExtend[a, b]);
+                    ToExtend[a, b] = System.Math.Max(Range.Min, ToExtend[a, b]);
+                    ToExtend[a, b] = System.Math.Min(Range.Max, ToExtend[a, b]);
                 }
             }
         }
@@ -239,13 +239,13 @@ namespace Valvabex.Generics.Extensions
             {
                 //From idx-0 to +ve Offset blank out by:
                 //fromindex=0, fromlenth=max(0, length - offset), toindex=min(length, offset)
-                Array.Copy(ToExtend, 0, blank, Math.Min(Offset, ToExtend.Length - 1), Math.Max(ToExtend.Length - Offset, 0));
+                Array.Copy(ToExtend, 0, blank, System.Math.Min(Offset, ToExtend.Length - 1), System.Math.Max(ToExtend.Length - Offset, 0));
             }
             else
             {
                 //From idx-offset to end to blank out by:
                 //fromindex=min(-offset, length), fromlenth=max(0 ,length+offset), toindex=0
-                Array.Copy(ToExtend, Math.Min(-Offset, ToExtend.Length - 1), blank, 0, Math.Max(ToExtend.Length + Offset, 0));
+                Array.Copy(ToExtend, System.Math.Min(-Offset, ToExtend.Length - 1), blank, 0, System.Math.Max(ToExtend.Length + Offset, 0));
             }
             Array.Copy(blank, ToExtend, blank.Length);
         }
@@ -350,7 +350,7 @@ namespace Valvabex.Generics.Extensions
                     // becomes 1.
                     double tsMax = 0;
                     for (int b = 0; b < ta1Dim; b++)
-                        tsMax = Math.Max(tsMax, ToExtend[a, b]);
+                        tsMax = System.Math.Max(tsMax, ToExtend[a, b]);
                     // Skips the division when the maximum is zero, which avoids dividing by zero.
                     if (tsMax != 0)
                         for (int b = 0; b < ta1Dim; b++)
@@ -363,7 +363,7 @@ namespace Valvabex.Generics.Extensions
                 {
                     double tsMax = 0;
                     for (int a = 0; a < ta0Dim; a++)
-                        tsMax = Math.Max(tsMax, ToExtend[a, b]);
+                        tsMax = System.Math.Max(tsMax, ToExtend[a, b]);
                     if (tsMax != 0)
                         for (int a = 0; a < ta0Dim; a++)
                             ToExtend[a, b] /= tsMax;
@@ -536,7 +536,7 @@ namespace Valvabex.Generics.Extensions
                 // Values below NoiseFilter are compressed with the 1/Degree root and values at or
                 // above it are stretched with the Degree power. The +1 keeps the base at least 1
                 // after the shift by Range.Min, so roots and powers stay monotone.
-                tsPowered.Add(Math.Pow(Math.Max(item, Range.Min) - Range.Min + 1, item < NoiseFilter ? 1 / Degree : Degree));
+                tsPowered.Add(System.Math.Pow(System.Math.Max(item, Range.Min) - Range.Min + 1, item < NoiseFilter ? 1 / Degree : Degree));
             }
 
             double tsMinimum = tsPowered.Min();
@@ -664,7 +664,7 @@ namespace Valvabex.Generics.Extensions
                 vsRA.Add(sum / tdx);
             }
             for (int idx = 0; idx < ah1; idx++)
-                ToExtend[idx][ColumnIndex] = Convert.ToUInt16(Math.Round(vsRA[idx], 0));
+                ToExtend[idx][ColumnIndex] = Convert.ToUInt16(System.Math.Round(vsRA[idx], 0));
         }
         /// <summary>
         /// Same trailing rolling mean over a whole ushort array, rounded back to ushort in place.
@@ -686,7 +686,7 @@ namespace Valvabex.Generics.Extensions
                 vsRA.Add(sum / tdx);
             }
             for (int idx = 0; idx < ah1; idx++)
-                ToExtend[idx] = Convert.ToUInt16(Math.Round(vsRA[idx], 0));
+                ToExtend[idx] = Convert.ToUInt16(System.Math.Round(vsRA[idx], 0));
         }
 
         public static double[] Average(this IEnumerable<double[]> ToExtend)
@@ -717,7 +717,7 @@ namespace Valvabex.Generics.Extensions
             double tsAvg = ToExtend.Average();
             // Divides by n - 1, the sample standard deviation. A single value gives 0 / 0, which
             // is NaN.
-            return Math.Sqrt(ToExtend.Sum(v => Math.Pow((v - tsAvg), 2)) / (tsCount - 1));
+            return System.Math.Sqrt(ToExtend.Sum(v => System.Math.Pow((v - tsAvg), 2)) / (tsCount - 1));
         }
         /// <summary>
         /// Gets the standard deviation ignoring above a theshold percentile
@@ -854,7 +854,7 @@ namespace Valvabex.Generics.Extensions
             Validations.IsTrue(tsN == ToCompareWith.Length, "Dimension mismatch");
             double[] ts = new double[tsN];
             for (int a = 0; a < tsN; a++)
-                ts[a] = Math.Max(ToExtend[a], ToCompareWith[a]);
+                ts[a] = System.Math.Max(ToExtend[a], ToCompareWith[a]);
             return (ts);
         }
         /// <summary>
@@ -872,7 +872,7 @@ namespace Valvabex.Generics.Extensions
             Validations.IsTrue(tsN == ToCompareWith.Length, "Dimension mismatch");
             double[] ts = new double[tsN];
             for (int a = 0; a < tsN; a++)
-                ts[a] = Math.Min(ToExtend[a], ToCompareWith[a]);
+                ts[a] = System.Math.Min(ToExtend[a], ToCompareWith[a]);
             return (ts);
         }
 

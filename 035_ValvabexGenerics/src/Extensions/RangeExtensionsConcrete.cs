@@ -20,7 +20,7 @@ namespace Valvabex.Generics.Extensions
             for (int i = 0; i < lSuperSet.Count() - 1; i++)
             {
                 var C = lSuperSet[i];
-                var lGapSize = Math.Abs(lSuperSet[i + 1].Min - C.Max);
+                var lGapSize = System.Math.Abs(lSuperSet[i + 1].Min - C.Max);
                 int lDivisions = 1;
                 // Adds divisions until each piece is at most MaxItemRange; a gap of 25 with
                 // maximum 10 gives 3 pieces. MaxItemRange must be positive or the loop never ends.

@@ -48,7 +48,7 @@ namespace Valvabex.Generics.Extensions
             }
         }
 
-        public static SecureString PopulateFrom(char[] PasswordChars)
+        public static SecureString PopulateFrom(this char[] PasswordChars)
         {
             var lResult = new SecureString();
             for (int i = 0; i < PasswordChars.Count(); i++)

@@ -109,7 +109,7 @@ namespace Valvabex.Generics.Extensions
             var lTargetBytes = new byte[Marshal.SizeOf(typeof(TTarget))];
             // Extra source bytes are dropped, and a short source leaves the rest of the target as
             // zero.
-            Array.Copy(lSourceBytes, lTargetBytes, Math.Min(lSourceBytes.Length, lTargetBytes.Length));
+            Array.Copy(lSourceBytes, lTargetBytes, System.Math.Min(lSourceBytes.Length, lTargetBytes.Length));
             return lTargetBytes.GetStructure<TTarget>();
         }
 
@@ -126,7 +126,7 @@ namespace Valvabex.Generics.Extensions
 
             // Rounds up so a partial last item still fits, for example 6 bytes into 4-byte items
             // gives 2 items.
-            TTarget[] lTargetItems = new TTarget[(int)Math.Ceiling((double)lSourceBytesSize / lTargetItemSize)];
+            TTarget[] lTargetItems = new TTarget[(int)System.Math.Ceiling((double)lSourceBytesSize / lTargetItemSize)];
             if (!isCharSource)
                 Buffer.BlockCopy(Source, 0, lTargetItems, 0, lSourceBytesSize);
             else

@@ -30,6 +30,68 @@ namespace Valvabex.Products
         [EnumMember]
         IsPlatform = 0x4000,
         [EnumMember]
-        IsSimulator = 0x8000 // Simulator
+        IsSimulator = 0x8000, // Simulator
+
+        // Names callers use: the same bits under another name, then further capabilities (low
+        // byte), runtime states (0x0400, 0x0800) and kinds (above 0xFFFF).
+        [EnumMember]
+        None = Default,
+        [EnumMember]
+        InUse = IsInUse,
+        [EnumMember]
+        Template = IsTemplate,
+        [EnumMember]
+        Platform = IsPlatform,
+        [EnumMember]
+        Simulator = IsSimulator,
+        [EnumMember]
+        NoInstrumentProxy = 0x0002,
+        [EnumMember]
+        ViewInherit = 0x0004,
+        [EnumMember]
+        IsShared = 0x0008,
+        [EnumMember]
+        IsManaged = 0x0010,
+        [EnumMember]
+        EnableSessionFastRecycle = 0x0020,
+        [EnumMember]
+        EnableSessionAppDomainCaching = 0x0040,
+        [EnumMember]
+        EnableSessionInMemoryCaching = 0x0080,
+        /// <summary>
+        /// Claimed by a user client's session: the product is in use.
+        /// </summary>
+        [EnumMember]
+        BUSYUSERCLIENT = IsInUse,
+        /// <summary>
+        /// Claimed by the instrument driver's session.
+        /// </summary>
+        [EnumMember]
+        BUSYDRIVER = 0x0400,
+        [EnumMember]
+        WasPersisted = 0x0800,
+        [EnumMember]
+        System = 0x10000,
+        [EnumMember]
+        Disabled = 0x20000,
+        /// <summary>
+        /// Never written to storage.
+        /// </summary>
+        [EnumMember]
+        Volatile = 0x40000,
+        [EnumMember]
+        VOLATILE = Volatile,
+        [EnumMember]
+        DRIVER = 0x80000,
+        [EnumMember]
+        Collector = 0x100000,
+        [EnumMember]
+        Subscriber = 0x200000,
+        [EnumMember]
+        Analytical = 0x400000,
+        [EnumMember]
+        Consumable = 0x800000,
+        [EnumMember]
+        Thermocycler = 0x1000000
     };
 }

@@ -13,6 +13,8 @@ namespace Valvabex.Products
         [EnumMember]
         Identical = 0x0,
         [EnumMember]
+        Nothing = Identical,
+        [EnumMember]
         Info = 0x0001,
         [EnumMember]
         Firmware = 0x0002,

@@ -83,6 +83,19 @@ namespace Valvabex.Products
         }
 
         #region Discovery/Error Handling
+        /// <summary>
+        /// Appends to the string array held under Key, creating it when missing.
+        /// </summary>
+        private void AddToStringArray(string Key, IEnumerable<string> Messages)
+        {
+            AddAsParameter(Key, this.TryGetTypeByName(Key, new string[] { }).Concat(Messages).ToArray());
+        }
+
+        private void AddToStringArray(string Key, string Message)
+        {
+            AddToStringArray(Key, new[] { Message });
+        }
+
         public void AddDiscoveryMessage(string Message)
         {
             AddToStringArray("Discovery", Message);  // key=Discovery

@@ -7,7 +7,7 @@ using Valvabex.Security;
 
 namespace Valvabex.Protocols
 {
-    public interface IProtocol : IIdentifiableName, ICodeContainer
+    public interface IProtocol : IIdentifiableName, INameableForDisplay, ICodeContainer
     {
         ProtocolAttributes Attributes { get; }
         ProtocolType CodeType { get; }
@@ -206,6 +206,92 @@ namespace Valvabex.Protocols
         /// Covers service, system and idle protocols: with the flags 0x2|0x4|0x80 it equals 0x86.
         /// </summary>
         IsAutoSessionTermDisabled = IsServiceProtocol | IsSystemProtocol | IsIdleProtocol,
+
+        [EnumMember()]
+        DisableAuditTrail = 0x2000,
+
+        [EnumMember()]
+        DisableModificationTest = 0x4000,
+
+        [EnumMember()]
+        ValidateProduct = 0x8000,
+
+        [EnumMember()]
+        NoAutomaticParameterUpdate = 0x10000,
+
+        [EnumMember()]
+        DebugStep = 0x20000,
+
+        [EnumMember()]
+        Customized = 0x40000,
+
+        [EnumMember()]
+        BuiltInForService = 0x80000,
+
+        [EnumMember()]
+        TestCode = 0x100000,
+
+        [EnumMember()]
+        Maintenance = 0x200000,
+
+        [EnumMember()]
+        CustomScriptProtocol = 0x400000,
+
+        [EnumMember()]
+        ReportProgress = 0x800000,
+
+        [EnumMember()]
+        Export = 0x1000000,
+
+        [EnumMember()]
+        InWorkflow = 0x2000000,
+
+        [EnumMember()]
+        Role = 0x4000000,
+
+        [EnumMember()]
+        QuickRead = 0x8000000,
+
+        [EnumMember()]
+        SDS = 0x10000000,
+
+        [EnumMember()]
+        VOLATILE = 0x20000000,
+
+        [EnumMember()]
+        BypassMotionInterlocks = 0x40000000,
+
+        /// <summary>
+        /// Other names callers give the flags above; they share the value of the flag they stand
+        /// for and carry no EnumMember, so they serialize under that name.
+        /// </summary>
+        None = Default,
+        Service = IsServiceProtocol,
+        ServiceProtocol = IsServiceProtocol,
+        UserService = IsServiceProtocol,
+        System = IsSystemProtocol,
+        SystemProtocol = IsSystemProtocol,
+        ProductOffline = IsProfilingDisabled,
+        InstrumentInternal = IsInternalProtocol,
+        Private = IsInternalProtocol,
+        SYNCHRONOUS = IsSyncTask,
+        IsSynchronous = IsSyncTask,
+        Instruments = IsDiscoveryRefresh,
+        IDLE = IsIdleProtocol,
+        ProductIdle = IsIdleProtocol,
+        Favorite = IsFavorite,
+        Favourite = IsFavorite,
+        Smart = IsSmartProtocol,
+        ProductFirmware = IsFirmwareProtocol,
+        SYSTEMLEVEL = IsFirmwareProtocol,
+        RelayValuationUpdate = IsFirmwareProtocol,
+        StepTrace = IsTracing,
+        PROFILING = IsTracing,
+        StyledProtocol = IsCodeElement,
+        TestConfiguration = TestCode,
+        Protected = BuiltInForService,
+        ExpectProductModification = ValidateProduct,
+        VERIFICATION = VOLATILE,
     }
 
     [DataContract(Namespace = "")]
@@ -213,6 +299,14 @@ namespace Valvabex.Protocols
     {
         [EnumMember()]
         IronPython,
+
+        /// <summary>
+        /// Names callers give IronPython code (sample-prep and process scripts are IronPython
+        /// too); they share its value, so the engine runs them as IronPython.
+        /// </summary>
+        Python = IronPython,
+        Process = IronPython,
+        SamplePrep = IronPython,
     }
 
     [CollectionDataContract(Namespace = "")]

@@ -62,7 +62,7 @@ namespace Valvabex.Generics.Business.DataAcquisition
     public DataEventType DataEventType
     {
       // Set only by the typed constructors; the parameterless constructor adds no entries.
-      get { return this.ParameterValueAsValueTypeOf<DataEventType>("DataEventType"); }
+      get { return ContainsKey("DataEventType") ? this["DataEventType"].AsValueTypeOf<DataEventType>() : default(DataEventType); }
     }
 
     /// <summary>

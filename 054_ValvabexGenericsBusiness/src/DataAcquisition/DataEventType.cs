@@ -11,5 +11,7 @@ namespace Valvabex.Generics.Business.DataAcquisition
 		[EnumMember]Undefined			= 0,
 		[EnumMember]DataReadingResult	= 1,
 		[EnumMember]DataParameter		= 2,
+		ReadingAvailable				= DataReadingResult,
+		ParameterAvailable				= DataParameter,
 	}
 }

@@ -7,7 +7,13 @@ namespace Valvabex.Generics.Business.DataAcquisition
 		Unknown = 0,
 		DC = 1,
 		ADC = 2,
-		ADCorCounter = 3
+		ADCorCounter = 3,
+		/// <summary>
+		/// The simulator's names for the same channel types.
+		/// </summary>
+		ADCSingleEnded = DC,
+		ADCDifferential = ADC,
+		PhotoncountOrCurrent = ADCorCounter
 	}
 
 	/// <summary>

@@ -70,8 +70,8 @@ namespace Valvabex.Generics.Business.Peripherals
     /// </summary>
     public String GetPositionID(Int32 index)
     {
-      var col = Math.Max(index / m_rows, 0);
-      return new PlatePosition(Math.Max(index % m_rows, 0), col).PositionID;
+      var col = System.Math.Max(index / m_rows, 0);
+      return new PlatePosition(System.Math.Max(index % m_rows, 0), col).PositionID;
     }
 
     public Int32 GetIndex(String positionID)
@@ -93,8 +93,8 @@ namespace Valvabex.Generics.Business.Peripherals
     /// </summary>
     public PlatePosition(Int32 row, Int32 col)
     {
-      this.Row = Math.Max(row, 0);
-      this.Column = Math.Max(col, 0);
+      this.Row = System.Math.Max(row, 0);
+      this.Column = System.Math.Max(col, 0);
     }
 
     /// <summary>
@@ -111,10 +111,10 @@ namespace Valvabex.Generics.Business.Peripherals
       // Letters are read in base 26 with A = 1. Example: "AB" gives 1 * 26 + 2 = 28, which becomes
       // row 27 after the minus one below.
       this.Row = this.RowName.Select(c => c - 64).Aggregate((sum, next) => (sum * 26) + next);
-      this.Row = Math.Max(this.Row - 1, 0);
+      this.Row = System.Math.Max(this.Row - 1, 0);
 
       this.ColumnName = match.Groups[2].Value;
-      this.Column = Math.Max((Int32.Parse(this.ColumnName) - 1), 0);
+      this.Column = System.Math.Max((Int32.Parse(this.ColumnName) - 1), 0);
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 
 using Valvabex.Generics;
-using Valvabex.Generics.IO;
 using Valvabex.Generics.Attributes;
 using Valvabex.Generics.Business;
 using Valvabex.Products;

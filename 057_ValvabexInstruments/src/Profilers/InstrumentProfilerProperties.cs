@@ -1,5 +1,4 @@
 using Valvabex.Generics;
-using Valvabex.Generics.Validation;
 using Valvabex.Communication.Structures;
 using Valvabex.Instruments.Parameters;
 

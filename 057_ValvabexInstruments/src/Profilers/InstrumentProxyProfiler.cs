@@ -6,7 +6,6 @@ using Valvabex.Products;
 using Valvabex.Protocols;
 using Valvabex.Scripting;
 using Valvabex.Communication;
-using Valvabex.Generics.Validation.Specialized;
 using Valvabex.Communication.Structures;
 using Valvabex.Communication.Structures.Exceptions;
 using Valvabex.Generics.Business;

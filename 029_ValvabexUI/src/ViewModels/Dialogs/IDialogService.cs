@@ -41,7 +41,27 @@ namespace Valvabex.UI.ViewModels.Dialogs
         /// <summary>
         /// Check list box with a list of tasks to be opened.
         /// </summary>
-        CheckList
+        CheckList,
+
+        /// <summary>
+        /// Further statuses the applications show; DialogsProvider treats them as a normal dialog
+        /// </summary>
+        BusyIndicator,
+        Idle,
+        InUse,
+        Info,
+        Information,
+        New,
+        NoButton,
+        None,
+        OKAndCancel,
+        OKCancel,
+        OpenDoor,
+        Pending,
+        Question,
+        SaveDataToFile,
+        Settings,
+        Success
     }
 
     /// <summary>
@@ -69,7 +89,7 @@ namespace Valvabex.UI.ViewModels.Dialogs
         /// <param name="dataContext">The context of the dialog (sets a dialog's data context)</param>
         /// <param name="hideDefaultActions">Hide action and cancel buttons</param>
         /// <param name="owner">The owner of the dialog.</param>
-        bool DisplayDialogBox(DialogStatus status, string title, object dataContext, bool hideDefaultActions, ItemViewModel owner);
+        bool DisplayDialogBox(DialogStatus status, string title, object dataContext, bool hideDefaultActions = false, ItemViewModel owner = null);
 
         /// <summary>
         /// Closes the current dialog.
@@ -108,7 +128,7 @@ namespace Valvabex.UI.ViewModels.Dialogs
         /// <param name="caption">The caption.</param>
         /// <param name="buttons">The buttons.</param>
         /// <param name="icon">The icon.</param>
-        MessageBoxResult ShowMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage icon, ItemViewModel owner);
+        MessageBoxResult ShowMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage icon, ItemViewModel owner = null);
 
         /// <summary>
         /// Shows the yes no message box.
@@ -118,7 +138,7 @@ namespace Valvabex.UI.ViewModels.Dialogs
         /// <param name="icon">The icon.</param>
         /// <param name="yesText">The yes text.</param>
         /// <param name="noText">The no text.</param>
-        bool ShowYesNoMessageBox(string message, string caption, MessageBoxImage icon, string yesText, string noText, ItemViewModel owner);
+        bool ShowYesNoMessageBox(string message, string caption, MessageBoxImage icon, string yesText, string noText, ItemViewModel owner = null);
 
         /// <summary>
         /// Occurs when dialog box opens.

@@ -1,0 +1,6 @@
+namespace Valvabex.Generics.Cache
+{
+    public interface ICachedKey : IIdentifiable
+    {
+    }
+}

@@ -1,0 +1,44 @@
+// Stands in for CenterSpace NMath Stats (CenterSpace.NMath.Stats): only the members Valvabex.Generics.Math calls,
+// the work handed on to MathNet.Numerics.
+using System.Linq;
+using CenterSpace.NMath.Core;
+
+namespace CenterSpace.NMath.Stats
+{
+	/// <summary>Ordinary least squares; with an intercept, Parameters[0] is the intercept.</summary>
+	public class LinearRegression
+	{
+		public LinearRegression(DoubleMatrix a, DoubleVector obs, bool addIntercept)
+		{
+			Observations = obs;
+			double[][] rows = Enumerable.Range(0, a.Rows)
+				.Select(r => (addIntercept ? new[] { 1.0 } : new double[0]).Concat(a.columns.Select(c => c[r])).ToArray()).ToArray();
+			Parameters = new DoubleVector(MathNet.Numerics.Fit.MultiDim(rows.Select(r => addIntercept ? r.Skip(1).ToArray() : r).ToArray(), obs.ToArray(), addIntercept));
+			Predicted = new DoubleVector(rows.Select(r => r.Zip(Parameters, (x, p) => x * p).Sum()));
+		}
+
+		public DoubleVector Parameters { get; private set; }
+
+		internal DoubleVector Observations { get; private set; }
+
+		internal DoubleVector Predicted { get; private set; }
+	}
+
+	public class LinearRegressionAnova
+	{
+		public LinearRegressionAnova(LinearRegression regression)
+		{
+			RSquared = MathNet.Numerics.GoodnessOfFit.CoefficientOfDetermination(regression.Predicted, regression.Observations);
+		}
+
+		public double RSquared { get; private set; }
+	}
+
+	public static class StatsFunctions
+	{
+		public static double Mean(double[] data) { return MathNet.Numerics.Statistics.Statistics.Mean(data); }
+
+		/// <summary>Sample standard deviation ignoring NaN values.</summary>
+		public static double NaNStandardDeviation(double[] data) { return MathNet.Numerics.Statistics.Statistics.StandardDeviation(data.Where(d => !double.IsNaN(d))); }
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using Valvabex.Generics;
+using Valvabex.Generics.Business;
+using Valvabex.Generics.Business.Events;
+using Valvabex.Metadata;
+using Xunit;
+
+namespace Business.Tests
+{
+	class Recorder : EventSub
+	{
+		public readonly List<Event> Received = new List<Event>();
+		public Recorder() { HandlerExecution = ExecutionType.SyncHandler; }
+		protected override void EventHandler(object Sender, EventType Type, Event Payload) { Received.Add(Payload); }
+	}
+
+	public class EventPublishingTests
+	{
+		// Log's default setup needs an entry assembly, which a test runner does not have.
+		public EventPublishingTests() { Log.ConfigFilename = "Tests"; }
+
+		[Fact]
+		public void DataPublishedByScriptReachesAuditSubscriberOnce()
+		{
+			// ScriptEvents publishes DataAcquisitionInfo, the engine's data handler subscribes to Audit.
+			var hub = new EventPubHub();
+			var sub = new Recorder();
+			hub.Subscribe(EventType.Audit, sub);
+
+			hub.Publish(this, new Event(EventType.DataAcquisitionInfo, WorkflowStatus.Running, new TimeStampedMessage("reading")));
+			hub.Publish(this, new Event(EventType.MessageString, WorkflowStatus.Running, new TimeStampedMessage("text")));
+
+			Assert.Single(sub.Received);
+			Assert.Equal(EventType.Data, sub.Received[0].Type);
+		}
+
+		[Fact]
+		public void LinkedMultiplexersDeliverBothWaysWithoutLooping()
+		{
+			var engine = new EventMultiplexer();
+			var script = new EventMultiplexer();
+			engine.Multiplex(script, EventMultiplexerFlow.Ascending);
+			var onEngine = new Recorder();
+			var onScript = new Recorder();
+			engine.Subscribe(EventType.All, onEngine);
+			script.Subscribe(EventType.All, onScript);
+
+			script.Publish(this, new Event(EventType.Message, WorkflowStatus.Running, new TimeStampedMessage("up")));
+			engine.Publish(this, new Event(EventType.Status, WorkflowStatus.Completed, new TimeStampedMessage("down")));
+
+			Assert.Equal(2, onEngine.Received.Count);
+			Assert.Equal(2, onScript.Received.Count);
+			// The engine waits for Completed after a synchronous run.
+			Assert.True(engine.WorkflowNotifications.WaitOne(WorkflowStatus.Completed, TimeSpan.Zero));
+		}
+
+		class FinalizedParser : EventSubParser
+		{
+			public Guid Finalized;
+			public FinalizedParser() { HandlerExecution = ExecutionType.SyncHandler; }
+			protected override void ProtocolFinalized(Guid taskID) { Finalized = taskID; }
+		}
+
+		[Fact]
+		public void ParserReportsFinalizedTaskFromStatusEvent()
+		{
+			var hub = new EventPubHub();
+			var parser = new FinalizedParser();
+			hub.Subscribe(EventType.ProtocolFinalized, parser);
+			var task = Guid.NewGuid();
+			var content = new TimeStampedParameters(new ParameterList());
+			content.Parameters.AddAsParameter("TaskID", task);
+
+			hub.Publish(this, new Event(EventType.Script, WorkflowStatus.Completed, content));
+
+			Assert.Equal(task, parser.Finalized);
+		}
+
+		[Fact]
+		public void PublishingTheSameEventTwiceDeliversOnce()
+		{
+			var hub = new EventPubHub();
+			var sub = new Recorder();
+			hub.Subscribe(EventType.Default, sub);
+			var e = new Event(EventType.Exception, WorkflowStatus.Failure, new TimeStampedMessage("x"));
+
+			hub.Publish(this, e);
+			hub.Publish(this, e);
+
+			Assert.Single(sub.Received);
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using Valvabex.Generics.Threading;
+using Valvabex.Metadata;
+using Valvabex.Products;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class ProductAndThreadingTests
+    {
+        [Fact]
+        public void SignatureDeviations()
+        {
+            var expected = new ProductSignatures { Firmware = 2, Calibration = 5 };
+            var found = new ProductSignatures { Info = 9, Firmware = 3, Calibration = 5 };
+            found.AddAsParameter("Board", "B");
+
+            // A zero Info expects nothing; the extra parameter makes it non-platform.
+            Assert.Equal(ProductDeviation.Firmware | ProductDeviation.NonPlatform, expected.CompareTo(found));
+        }
+
+        [Fact]
+        public void FlagNamesAreNeverZero()
+        {
+            // Callers test these with HasFlag, which is always true for a zero member.
+            Assert.DoesNotContain(Enum.GetNames(typeof(ProductAttributes)).Except(new[] { "Default", "None" }),
+                n => (int)Enum.Parse(typeof(ProductAttributes), n) == 0);
+        }
+
+        [Fact]
+        public void ExecutionTypesAreHubKeys()
+        {
+            // Event hubs keep handlers under SyncHandler and AsyncHandler only.
+            Assert.All(Enum.GetValues(typeof(ExecutionType)).Cast<ExecutionType>(),
+                t => Assert.Contains(t, new[] { ExecutionType.SyncHandler, ExecutionType.AsyncHandler }));
+        }
+
+        class Step : Task
+        {
+            public bool Finishes = true;
+            public override void Procedure(object Context) { IsComplete = Finishes; }
+            public override Guid ID { get { return Guid.Empty; } }
+            public override string Name { get { return "step"; } }
+            public override void Pause(int MSec) { }
+            public override void Pause() { }
+        }
+
+        [Fact]
+        public void ParallelTasksCompleteOnlyWhenAllChildrenDo()
+        {
+            var done = new ParallelTasks(TimeSpan.FromSeconds(5));
+            done.Add(new Step());
+            done.Add(new Step());
+            done.Run(null);
+            Assert.True(done.IsComplete);
+
+            var stuck = new ParallelTasks(TimeSpan.FromMilliseconds(200));
+            stuck.Add(new Step());
+            stuck.Add(new Step { Finishes = false });
+            stuck.Run(null);
+            Assert.False(stuck.IsComplete);
+        }
+    }
+}

@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.Linq;
+using Valvabex.Generics;
+using Valvabex.StorageManager;
+using Valvabex.StorageManager.Contracts;
+using Valvabex.StorageManager.Impl;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Storage.Tests
+{
+	/// <summary>
+	/// The Storage Manager host started in process on the test configuration's ports (18731/18732)
+	/// </summary>
+	public sealed class HostFixture : IDisposable
+	{
+		private readonly StorageManagerService m_Host = new StorageManagerService(false);
+		public HostFixture() { m_Host.Start(); }
+		public void Dispose() { m_Host.Stop(); }
+	}
+
+	public class ClientJobs : IClassFixture<HostFixture>
+	{
+		private static StoredItem NewItem(string Name, StoredItemAttributes Attributes = StoredItemAttributes.Default)
+		{
+			return new StoredItem((object)new Patch() { Name = Name, Description = Name + " description" }, Attributes) { ID = Guid.NewGuid(), Name = Name };
+		}
+
+		[Fact]
+		public void ClientStoresEnumeratesRetrievesAndRemoves()
+		{
+			var client = new Client();
+			var item = NewItem("client job");
+			client.Store(item);
+
+			StoredIDList ids;
+			client.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			Assert.True(ids.ContainsKey(item.ID));
+
+			StoredItem back;
+			client.Retrieve(item.ID, out back);
+			Assert.Equal("client job description", back.As<Patch>().Description);
+
+			client.Remove(item.ID);
+			client.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			Assert.False(ids.ContainsKey(item.ID));
+			client.Disconnect();
+		}
+
+		[Fact]
+		public void ImmutableItemCannotBeOverwritten()
+		{
+			var client = new Client();
+			var item = NewItem("immutable", StoredItemAttributes.Immutable);
+			client.Store(item);
+			Assert.ThrowsAny<Exception>(() => client.Store(item));
+			client.Disconnect();
+		}
+
+		[Fact]
+		public void VolumeIsRegisteredStoredIntoAndUnregistered()
+		{
+			var volumes = new ClientVolume();
+			volumes.RegisterVolume(new StorageVolumeParameters("TestVolume"));
+			Assert.Contains("TestVolume", volumes.Volumes);
+
+			var item = NewItem("in volume");
+			var inVolume = new Client("TestVolume");
+			inVolume.Store(item);
+			StoredIDList ids;
+			new Client().Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			Assert.False(ids.ContainsKey(item.ID));
+			inVolume.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			Assert.True(ids.ContainsKey(item.ID));
+
+			volumes.UnregisterVolume(new StorageVolumeParameters("TestVolume"));
+			Assert.DoesNotContain("TestVolume", volumes.Volumes);
+			volumes.Disconnect();
+		}
+	}
+
+	public class ProviderRules
+	{
+		[Theory]
+		[InlineData("LiteDB")]
+		[InlineData("FileIO")]
+		public void ProviderStoresRetrievesAndEnumerates(string ProviderName)
+		{
+			IStorageProvider provider = StorageProviderFactory.GetStorageProvider(ProviderName);
+			var item = new StoredItem((object)new Patch() { Name = ProviderName }) { ID = Guid.NewGuid(), Name = ProviderName + " item" };
+			provider.Store(item);
+
+			StoredItem back;
+			provider.Retrieve(item.ID, out back);
+			Assert.Equal(ProviderName, back.As<Patch>().Name);
+
+			StoredIDList ids;
+			provider.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			Assert.True(ids.ContainsKey(item.ID));
+		}
+
+		[Fact]
+		public void ProviderForUnregisteredVolumeIsRefused()
+		{
+			Assert.Throws<ArgumentException>(() => StorageProviderFactory.GetStorageProvider("LiteDB", "Unregistered" + Guid.NewGuid().ToString("N")));
+		}
+
+		[Fact]
+		public void CriteriaMatchOnTypeParentPrefixAndModifiedWindow()
+		{
+			var parent = Guid.NewGuid();
+			var item = new StoredItem((object)new Patch() { Name = "p" }, parent) { Name = "Alpha run" };
+			var criteria = new EnumerationCriteria(parent, typeof(Patch).FullName) { NamePrefix = "Al", ModifiedAfter = DateTime.Now.AddHours(-2) };
+
+			Assert.True(criteria.Matches(item));
+			Assert.True(criteria.Matches(new StoredItemManifest(item)));
+			Assert.False(new EnumerationCriteria(Guid.NewGuid(), typeof(Patch).FullName).Matches(item));
+			Assert.False(new EnumerationCriteria(parent, typeof(Package).FullName).Matches(item));
+			Assert.False(new EnumerationCriteria(parent, typeof(Patch).FullName) { NamePrefix = "Be" }.Matches(item));
+			Assert.False(new EnumerationCriteria(parent, typeof(Patch).FullName) { ModifiedBefore = DateTime.Now.AddHours(-2) }.Matches(item));
+		}
+
+		private static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "StorageTests" + Guid.NewGuid().ToString("N"))).FullName;
+		}
+
+		[Fact]
+		public void PackageSerializesAndReadsBack()
+		{
+			var package = new Package() { Name = "Roundtrip" };
+			var item = new StoredItem((object)new Patch() { Name = "packed" }) { ID = Guid.NewGuid(), Name = "packed" };
+			package.Add(item);
+
+			string filename;
+			package.Serialize(out filename, NewFolder(), "", true, "phrase");
+			var back = Package.FromFile(filename, "phrase");
+
+			Assert.Equal("Roundtrip", back.Name);
+			Assert.Equal("packed", back.Items[item.ID].As<Patch>().Name);
+		}
+
+		[Fact]
+		public void ManifestCacheIsRebuiltFromStoredFilesPerVolume()
+		{
+			var root = NewFolder();
+			var item = new StoredItem((object)new Patch() { Name = "cached" }) { ID = Guid.NewGuid(), Name = "cached" };
+			var file = item.ID.GetLocalReference(Path.Combine(root, "Storage.Lab"));
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			Serialization.ToFile(file, item, null);
+
+			ManifestCacheByName rebuilt, recovered;
+			Assert.True(root.TryIndexStorageFiles(out rebuilt));
+			Assert.Equal("cached", rebuilt["Lab"][item.ID].Name);
+			Assert.True(rebuilt.TryPersist(root));
+			Assert.True(root.TryRecover(out recovered));
+			Assert.NotNull(recovered["Lab"][item.ID]);
+		}
+	}
+}
