@@ -27,18 +27,18 @@ namespace SAudit
 
         static TimeSpan grace = TimeSpan.FromMinutes(5);
 
-        // Syntax names pointed at 035's Args.Syntax: Mandatory = Requires = SwitchRequired,
-        // NotAllowed = SwitchMissing, Optional = None.
+        // Syntax names 035's Args.Syntax lacks, pointed at its own: Requires = SwitchRequired,
+        // NotAllowed = SwitchMissing.
         static void AddSyntaxChecks(Args args)
         {
-            args.AddSyntaxCheck(switchVOL, Args.Syntax.SwitchRequired);
+            args.AddSyntaxCheck(switchVOL, Args.Syntax.Mandatory);
 
             args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchRequired, switchFROM, Args.Syntax.SwitchMissing);
             args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchRequired, switchTO, Args.Syntax.SwitchMissing);
-            args.AddSyntaxCheck(switchEXPORT, Args.Syntax.None);
-            args.AddSyntaxCheck(switchFROM, Args.Syntax.None);
-            args.AddSyntaxCheck(switchGRACE, Args.Syntax.None);
-            args.AddSyntaxCheck(switchTHIS, Args.Syntax.None);
+            args.AddSyntaxCheck(switchEXPORT, Args.Syntax.Optional);
+            args.AddSyntaxCheck(switchFROM, Args.Syntax.Optional);
+            args.AddSyntaxCheck(switchGRACE, Args.Syntax.Optional);
+            args.AddSyntaxCheck(switchTHIS, Args.Syntax.Optional);
             args.AddSyntaxCheck(switchTO, Args.Syntax.SwitchRequired, switchFROM, Args.Syntax.SwitchRequired);
             args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchMissing, switchFROM, Args.Syntax.SwitchRequired);
         } 

@@ -10,11 +10,7 @@ using Valvabex.Generics.Extensions;
 
 using Microsoft.Scripting.Hosting;
 
-using Valvabex.CommunicationChannel;
-using Valvabex.Generics.Threading.Helper;
 using Valvabex.Products;
-using Valvabex.Specifications.Metadata.Execution;
-using Valvabex.Specifications.Communication;
 
 namespace Valvabex.Scripting
 {

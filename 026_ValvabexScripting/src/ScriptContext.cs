@@ -8,8 +8,6 @@ using Valvabex.Generics.Extensions;
 using Microsoft.Scripting.Hosting;
 
 using Valvabex.Communication;
-using Valvabex.Specifications.Metadata.Execution;
-using Valvabex.Specifications.Communication;
 
 namespace Valvabex.Scripting
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Valvabex.Specifications.Metadata.Execution;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Extensions;

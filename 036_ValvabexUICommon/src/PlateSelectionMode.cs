@@ -25,6 +25,16 @@ namespace Valvabex.UI.Common
         /// <summary>
         /// Wells that has been selected are added.Wells that has been unselected are removed from the plate.
         /// </summary>
-        Multi = 3
+        Multi = 3,
+
+        /// <summary>
+        /// The selected wells only show their data; editing the selected data does not change them.
+        /// </summary>
+        FixedSelection = 4,
+
+        /// <summary>
+        /// Editing the selected data applies it to the selected wells.
+        /// </summary>
+        FlexibleSelection = 5
     }
 }

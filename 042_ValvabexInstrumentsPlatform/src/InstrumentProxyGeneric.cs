@@ -7,6 +7,7 @@ using Valvabex.Instruments.Parameters;
 
 namespace Valvabex.Instruments.Platform
 {
+    [Valvabex.Generics.Attributes.ExportedContainer]
     public class InstrumentProxyGeneric : InstrumentProxy
     {
         private InstrumentParameters m_Properties;

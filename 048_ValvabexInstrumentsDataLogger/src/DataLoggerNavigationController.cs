@@ -78,7 +78,7 @@ namespace Valvabex.Instruments.DataLogger {
             else {
                 // A plain modal request always opens the About dialog.
                 if (parameter.NavigationType == NavigationType.Modal) {
-                    var help = new HelpViewModel(this, DialogService);
+                    var help = new ViewModels.HelpViewModel(this, DialogService);
                     var success = DialogService.DisplayDialogBox(DialogStatus.Help, "About", help, true);
                      
                 }

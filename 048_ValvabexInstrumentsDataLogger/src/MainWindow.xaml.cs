@@ -4,6 +4,8 @@ using Valvabex.UI.ViewModels.Dialogs;
 using Valvabex.UI.ViewModels;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using Valvabex.UI.Common;
+using Valvabex.Instruments.DataLogger.ViewModels;
 
 namespace Valvabex.Instruments.DataLogger
 {
@@ -18,6 +20,27 @@ namespace Valvabex.Instruments.DataLogger
             InitializeComponent();
             // Initialization waits for Loaded, when the window's content has been loaded.
             this.Loaded += (s, e) => Initialize();
+        }
+
+        /// <summary>
+        /// Joins the window to its view models once: the dialog service, the main view model with its
+        /// navigation controller (which updates the navigation bar's status image), and the log view
+        /// as the home screen, which opens the Quantus parser when it is shown.
+        /// </summary>
+        private void Initialize()
+        {
+            if (_isInitialized)
+                return;
+            _isInitialized = true;
+
+            _dialogService = new DialogsProvider();
+            var mainViewModel = new MainWindowViewModel(_dialogService);
+            _navigator = (DataLoggerNavigationController)mainViewModel.NavigationController;
+            _navigator.NavigationBar = navigationBar;
+            _navigator.HomeViewModel = new LogViewModel(_navigator, _dialogService);
+            DataContext = mainViewModel;
+            _navigator.NavigateTo(new NavigationCommandParameter(NavigationType.Home));
+            mainViewModel.IsInstrumentInitialized = true;
         }
 
         /// <summary>

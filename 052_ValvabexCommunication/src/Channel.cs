@@ -514,7 +514,7 @@ namespace Valvabex.Communication
 
         private void EnablerProtocolTermination()
         {
-             var command = new ControlNotificationCommand { Notification = ControlNotification.nacknowledgedNegative };
+             var command = new ControlNotificationCommand { Notification = ControlNotification.EnableProtocolTermination };
              // Sent through SendCommand, so it travels as an Operation and waits for completion.
              SendCommand(command);
         }

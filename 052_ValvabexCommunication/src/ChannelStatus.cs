@@ -21,5 +21,12 @@ namespace Valvabex.Communication
         Finalizing,
 
         Finalized,
+
+        /// <summary>
+        /// Up is a connected channel; from NearlyDisconnected on, the channel is going away and
+        /// reads no more results.
+        /// </summary>
+        Up = Connected,
+        NearlyDisconnected = Disconnecting,
     }
 }

@@ -23,6 +23,14 @@ namespace Valvabex.Communication
         EnableSessionAutoTermination = 0x0100,
 
         /// <summary>
+        /// Markers of how a caller uses the channel: direct internal use, bypassing the protocol
+        /// manager, reading every result synchronously.
+        /// </summary>
+        InternalUseDirect = 0x0200,
+        BypassProtocolManager = 0x0400,
+        SyncAllResults = 0x0800,
+
+        /// <summary>
         /// Combines only the disable flags; session auto-termination is not included.
         /// </summary>
         DisableAll = DisableSessionIdleMonitoring | DisableSessionTimeout | DisableChannelIOValidation,

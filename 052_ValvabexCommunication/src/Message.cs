@@ -55,7 +55,7 @@ namespace Valvabex.Communication
   /// Message, representing a sequence of commands, for a specific instance of command structure.
   /// </summary>
   /// <typeparam name="TCommandStructure">Instance type this command message represents</typeparam>
-  public class MessageCommand<TCommandStructure>
+  public partial class MessageCommand<TCommandStructure>
     : Message<TCommandStructure>
     where TCommandStructure : ICommandStructure
   {
@@ -69,7 +69,7 @@ namespace Valvabex.Communication
   /// Message, representing a sequence of queries, for a specific instance of command structure.
   /// </summary>
   /// <typeparam name="TCommandStructure">Instance type this query message represents</typeparam>
-  public class MessageQuery<TCommandStructure>
+  public partial class MessageQuery<TCommandStructure>
     : Message<TCommandStructure>
     where TCommandStructure : ICommandStructure
   {

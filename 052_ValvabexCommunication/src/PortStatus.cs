@@ -42,6 +42,11 @@ namespace Valvabex.Communication
         /// Port has been disposed off, ignore all invocations
         /// </summary>
         Disposed = 0x0020,
+
+        /// <summary>
+        /// A port at or past this value (faulted or disposed) has been closed.
+        /// </summary>
+        Closed = Faulted,
     }
 
     /// <summary>

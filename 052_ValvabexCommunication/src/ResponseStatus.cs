@@ -13,5 +13,11 @@ namespace Valvabex.Communication
         /// Used for status text that matches none of the known codes.
         /// </summary>
         Unknown = 255,
+        /// <summary>
+        /// Complete is a finished reply ("0"); Error the aborted one ("-1") that carries a firmware
+        /// exception.
+        /// </summary>
+        Complete = Completed,
+        Error = Aborted,
     }
 }

@@ -1,4 +1,5 @@
 using Valvabex.Generics;
+using Valvabex.Communication.Structures;
 
 namespace Valvabex.Communication
 {

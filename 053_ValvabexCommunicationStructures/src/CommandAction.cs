@@ -20,7 +20,15 @@ namespace Valvabex.Communication.Structures
 
         public bool Abort { get; set; }
 
-        public bool IsBusy { get; set; }
+        /// <summary>
+        /// Also true while results wait in the buffer, so completion is reported only with the last
+        /// of them.
+        /// </summary>
+        public bool IsBusy
+        {
+            get { lock (m_Results) return m_Busy || m_Results.Length > 0; }
+            set { m_Busy = value; }
+        }
 
         #endregion
 
@@ -105,7 +113,7 @@ namespace Valvabex.Communication.Structures
                 lock (m_Results)
                 {
                     if (Run == m_Run)
-                        IsBusy = false;
+                        m_Busy = false;
                 }
             }
         }
@@ -162,6 +170,7 @@ namespace Valvabex.Communication.Structures
         private static readonly string m_Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         private int m_Run;
+        private volatile bool m_Busy;
         private readonly StringBuilder m_Results = new StringBuilder();
         private readonly CommandMotionAction m_Motion = new CommandMotionAction();
         private readonly CommandAcquisitionAction m_Acquisition = new CommandAcquisitionAction();

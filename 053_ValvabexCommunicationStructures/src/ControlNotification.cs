@@ -13,6 +13,10 @@ namespace Valvabex.Communication.Structures
         /// </summary>
         EnableProtocolTermination,
         DisableProtocolTermination,
-        Timestamp
+        Timestamp,
+        /// <summary>
+        /// The completion notice a finished protocol reports, "|D0".
+        /// </summary>
+        Success = EnableProtocolTermination
     }
 }

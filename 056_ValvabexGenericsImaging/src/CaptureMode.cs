@@ -21,6 +21,13 @@ namespace Valvabex.Generics.Imaging
         Streaming = 3,
 
         [EnumMember]
-        Aborting = 4
+        Aborting = 4,
+
+        // Names the camera classes (011/049) use for the states above.
+        Offline = Uninitialized,
+        Available = Idle,
+        Ready = Idle,
+        Capturing = Busy,
+        Abort = Aborting
     }
 }

@@ -63,34 +63,34 @@ namespace Valvabex.Generics.Imaging
             Validations.NotNull(CenterTolerance, "CenterTolerance");
 
             // Center rounds down, so the tolerance is compared against truncated center offsets.
-            if (Math.Abs(Center(ToExtend).X - Center(ToMerge).X) > CenterTolerance.Width
-                || Math.Abs(Center(ToExtend).Y - Center(ToMerge).Y) > CenterTolerance.Height)
+            if (System.Math.Abs(Center(ToExtend).X - Center(ToMerge).X) > CenterTolerance.Width
+                || System.Math.Abs(Center(ToExtend).Y - Center(ToMerge).Y) > CenterTolerance.Height)
             {
                 return Rectangle.Empty;
             }
 
             var lMerged = new Rectangle(ToExtend.Location, ToExtend.Size);
 
-            lMerged.X = Math.Min(ToExtend.X, ToMerge.X);
-            lMerged.Y = Math.Min(ToExtend.Y, ToMerge.Y);
+            lMerged.X = System.Math.Min(ToExtend.X, ToMerge.X);
+            lMerged.Y = System.Math.Min(ToExtend.Y, ToMerge.Y);
 
             // Width is measured from whichever left edge is smaller, matching the X chosen above.
             if (ToExtend.Left < ToMerge.Left)
             {
-                lMerged.Width = Math.Max(ToExtend.Right, ToMerge.Right) - ToExtend.Left;
+                lMerged.Width = System.Math.Max(ToExtend.Right, ToMerge.Right) - ToExtend.Left;
             }
             else
             {
-                lMerged.Width = Math.Max(ToExtend.Right, ToMerge.Right) - ToMerge.Left;
+                lMerged.Width = System.Math.Max(ToExtend.Right, ToMerge.Right) - ToMerge.Left;
             }
 
             if (ToExtend.Top < ToMerge.Top)
             {
-                lMerged.Height = Math.Max(ToExtend.Bottom, ToMerge.Bottom) - ToExtend.Top;
+                lMerged.Height = System.Math.Max(ToExtend.Bottom, ToMerge.Bottom) - ToExtend.Top;
             }
             else
             {
-                lMerged.Height = Math.Max(ToExtend.Bottom, ToMerge.Bottom) - ToMerge.Top;
+                lMerged.Height = System.Math.Max(ToExtend.Bottom, ToMerge.Bottom) - ToMerge.Top;
             }
 
             return lMerged;

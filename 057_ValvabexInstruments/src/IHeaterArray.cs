@@ -1,3 +1,4 @@
+using Valvabex.Generics;
 namespace Valvabex.Instruments
 {
 	/// <summary>

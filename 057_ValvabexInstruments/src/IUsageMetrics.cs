@@ -1,4 +1,5 @@
 using System;
+using Valvabex.Generics;
 namespace Valvabex.Instruments
 {
     /// <summary>

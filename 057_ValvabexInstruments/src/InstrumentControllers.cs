@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
+using Valvabex.Protocols;
 
 namespace Valvabex.Instruments
 {

@@ -10,7 +10,7 @@ namespace Valvabex.Instruments
         {
             // None means the default behaviour, which is to log and raise an event. Exception is
             // the only flag that rethrows.
-            ComponentErrorHandling finalApproach = Component.ErrorHandling == ComponentErrorHandling.None
+            ComponentErrorHandling finalApproach = Component.ErrorHandling == ComponentErrorHandling.Default
                       ? ComponentErrorHandling.Log | ComponentErrorHandling.ExceptionEvent
                       : Component.ErrorHandling;
 

@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
 using Valvabex.Communication;
-using Valvabex.Communication.Syntax.Syntax.Structures;
-using Valvabex.Communication.Syntax.Constraints;
-using Valvabex.Communication.Syntax.Transcoding;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Protocols;
 using Valvabex.Scripting;
 using Valvabex.Products;
 using log4net;
-using Valvabex.Communication.Syntax.Parser;
-using Valvabex.Communication.Syntax;
 
 namespace Valvabex.Instruments
 {

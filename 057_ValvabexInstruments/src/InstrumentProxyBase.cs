@@ -2,21 +2,13 @@ using System;
 using System.Linq;
 using log4net;
 using Valvabex.Communication;
-using Valvabex.Communication.Syntax.Constraints;
-using Valvabex.Communication.Syntax.Parser;
-using Valvabex.Communication.Syntax.Syntax.Structures;
-using Valvabex.Communication.Syntax.Transcoding;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments.Parameters;
-using Valvabex.Instruments.Parameters.Processing;
-using Valvabex.Instruments.Parameters.Processing.Formatting;
 using Valvabex.Products;
 using Valvabex.Protocols;
 using Valvabex.Scripting;
-using Valvabex.Packages;
 using Valvabex.Communication.Structures;
-using Valvabex.Attributes;
 
 
 namespace Valvabex.Instruments

@@ -5,7 +5,6 @@ using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Business.DataAcquisition;
 using Valvabex.Instruments.Parameters;
-using Valvabex.Instruments.Types;
 using Valvabex.Scripting.Trace;
 using static Valvabex.Generics.Validations;
 
@@ -269,7 +268,7 @@ namespace Valvabex.Instruments
                 Validate();
                 // Motion is checked for null and validated before it is read, because the finally
                 // block reads Motion as well.
-                NotNull(Motion, "Motion").Validate();
+                Validations.NotNull(Motion, "Motion").Validate();
 
                 Proxy.Logger.DebugFormat("MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt);
                 Proxy.Context.Events.Debug(TraceContext.Status.Busy, String.Format("MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt));

@@ -5,7 +5,6 @@ using System.Threading;
 using Valvabex.Communication.Structures;
 using Valvabex.Generics;
 using Valvabex.Generics.Extensions;
-using Valvabex.Scripting.CorePrimitives;
 
 namespace Valvabex.Instruments
 {

@@ -1,7 +1,6 @@
 using System;
 using Valvabex.Generics;
 using Valvabex.Communication.Structures;
-using Valvabex.Scripting.CorePrimitives;
 
 namespace Valvabex.Instruments
 {

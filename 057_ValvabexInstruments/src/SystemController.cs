@@ -3,7 +3,6 @@ using Valvabex.Communication.Structures;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Threading;
-using Valvabex.Instruments.Types;
 using Valvabex.Metadata;
 using Valvabex.Generics.FW;
 using Valvabex.Generics.FW.Devices;
@@ -23,7 +22,7 @@ namespace Valvabex.Instruments
         {
             // Rejects a null host, so every command below can assume Proxy is set. The internal
             // parameterless constructor leaves it null.
-            Proxy = NotNull(HostProxy, "Proxy");
+            Proxy = Validations.NotNull(HostProxy, "Proxy");
         }
 
 
@@ -72,7 +71,7 @@ namespace Valvabex.Instruments
         {
             // Only values of 3 or more pass, so 2 is rejected. The default of 8 satisfies the
             // check.
-            IsTrue(Seconds > 2, "Seconds");
+            Validations.IsTrue(Seconds > 2, "Seconds");
             Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(new SetSessionTimeout(Seconds));
         }
 

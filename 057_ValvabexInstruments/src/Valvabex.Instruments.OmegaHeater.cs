@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valvabex.Communication.Structures;
-using Valvabex.Scripting.CorePrimitives;
 using Valvabex.Generics;
 using Valvabex.Generics.Exceptions;
 using Valvabex.Generics.Extensions;

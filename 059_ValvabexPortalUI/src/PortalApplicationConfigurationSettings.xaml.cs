@@ -1,5 +1,4 @@
 using System.Windows;
-using Valvabex.UI.MVVMCommon;
 using System.Windows.Controls;
 using Valvabex.Portal.UI.ViewModels;
 using Valvabex.UI.ViewModels;

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Valvabex.Portal.Reports;
 
 namespace Valvabex.Portal.UI
 {

@@ -9,7 +9,6 @@ using Valvabex.Results;
 using Valvabex.Scripting;
 using Valvabex.Sessions;
 using Valvabex.Generics.Threading;
-using Valvabex.Protocols.Helpers;
 using Valvabex.Generics.Extensions;
 using System;
 using System.Linq;

@@ -6,7 +6,6 @@ using Valvabex.Communication;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments;
 using Valvabex.Products;
-using Valvabex.Protocols.Helpers;
 using Valvabex.Scripting;
 using Valvabex.Sessions;
 

@@ -32,7 +32,7 @@ namespace Valvabex.Protocols.Sequencer
                 {
                     return Guid.Empty;
                 }
-                return (this["ProtocolDocsID"] as IParameterReadonly).AsValueTypeOf<Guid>();
+                return (this["ProtocolDocsID"] as IParameter).AsValueTypeOf<Guid>();
             }
             set
             {
@@ -48,7 +48,7 @@ namespace Valvabex.Protocols.Sequencer
                 {
                     return null;
                 }
-                return (this["ProtocolExporterName"] as IParameterReadonly).AsString;
+                return (this["ProtocolExporterName"] as IParameter).AsString;
             }
             set
             {
@@ -64,7 +64,7 @@ namespace Valvabex.Protocols.Sequencer
                 {
                     return null;
                 }
-                return (this["ProtocolExporterTemplateName"] as IParameterReadonly).AsString;
+                return (this["ProtocolExporterTemplateName"] as IParameter).AsString;
             }
             set
             {
@@ -80,7 +80,7 @@ namespace Valvabex.Protocols.Sequencer
                 {
                     return null;
                 }
-                return (this["ProtocolExporterTemplateLayoutName"] as IParameterReadonly).AsString;
+                return (this["ProtocolExporterTemplateLayoutName"] as IParameter).AsString;
             }
             set
             {

@@ -151,7 +151,7 @@ namespace Valvabex.StorageManager.Contracts
 			/// </summary>
 			public void Validate()
 			{
-				if ((null == this.TypeIDs || this.TypeIDs.Count == 0) && (null == this.ParentIDs || this.ParentIDs.Count == 0) && null == this.Owner && this.NamePrefix.Length >= 3)
+				if ((null == this.TypeIDs || this.TypeIDs.Count == 0) && (null == this.ParentIDs || this.ParentIDs.Count == 0) && null == this.Owner && (null == this.NamePrefix || this.NamePrefix.Length < 3))
 					throw new ArgumentException("Invalid Enumeration Criteria: some filters must be set");
 			}
 

@@ -63,7 +63,7 @@ namespace Valvabex.StorageManager.Contracts
             if (this.TypeName != Other.TypeName) return false;
             // Tags are compared by their XML form only when both sides have tags; if either side
             // is null the tags count as equal.
-            if (this.Tags != null && Other.Tags != null && Tags.ToXML() != Other.Tags.ToXML()) return false;
+            if (this.Tags != null && Other.Tags != null && Serialization.ToXML(Tags) != Serialization.ToXML(Other.Tags)) return false;
             if (this.Attributes != Other.Attributes) return false;
             return true;
         }

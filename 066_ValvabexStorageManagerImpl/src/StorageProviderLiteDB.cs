@@ -203,7 +203,8 @@ namespace Valvabex.StorageManager.Impl
                 var item = GetDocumentFromItem(ToStore);
                 // Items are grouped into one collection per type, named after the TypeID with '-'
                 // replaced by '_', because hyphens are not used in the collection names.
-                var dbInstanceTypeCollectionName = ToStore.TypeID.ToString().Replace('-','_');
+                // LiteDB 5 collection names must not start with a digit, hence the leading '_'.
+                var dbInstanceTypeCollectionName = "_" + ToStore.TypeID.ToString().Replace('-','_');
                 var stored = dbase.GetCollection<BsonDocument>(dbInstanceTypeCollectionName);
 
                 // Upsert keyed on the item ID overwrites an existing item with the same ID in that
@@ -323,7 +324,7 @@ namespace Valvabex.StorageManager.Impl
                 {
                     // Only the first TypeID in the criteria is searched; other types are ignored,
                     // and an empty list yields the name of Guid.Empty.
-                    var name = Criteria.TypeIDs.FirstOrDefault().ToString().Replace('-', '_');
+                    var name = "_" + Criteria.TypeIDs.FirstOrDefault().ToString().Replace('-', '_');
                     if (names.Contains(name))
                     {
                         //if collection type exists

@@ -149,7 +149,7 @@ namespace Valvabex.StorageManager.Impl {
 				List<string> newVols = curVols.ToList();
 				newVols.Add(VolumeName);
 
-				LocalRegistry.OpenOrCreateSubKey(LocalRegistry.Service, "Storage", LocalRegistry.Access.Write).SetValue(ProviderName, newVols.ToArray());
+				LocalRegistry.OpenOrCreateSubKey(LocalRegistry.Service, "Storage", LocalRegistry.Access.ReadWriteMandatory).SetValue(ProviderName, newVols.ToArray());
 			}
 		}
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Valvabex.StorageManager.Impl {
 				// Only the "Storage" value is rewritten; a name that also comes from the import
 				// folder or an instrument key will still be returned afterwards.
 				newVols.Remove(VolumeName);
-				LocalRegistry.OpenOrCreateSubKey(LocalRegistry.Service, "Storage", LocalRegistry.Access.Write).SetValue(ProviderName, newVols.ToArray());
+				LocalRegistry.OpenOrCreateSubKey(LocalRegistry.Service, "Storage", LocalRegistry.Access.ReadWriteMandatory).SetValue(ProviderName, newVols.ToArray());
 			}
 		}
 		/// <summary>

@@ -20,6 +20,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Valvabex.Generics.Extensions;
+using Product = Valvabex.Products.Product;
+using Protocol = Valvabex.Protocols.Protocol;
+using Result = Valvabex.Results.Result;
 
 namespace SAdmin
 {
@@ -378,7 +381,8 @@ namespace SAdmin
                 {
                     // Each type ID becomes a collection name, with hyphens replaced because LiteDB
                     // collection names may not contain them.
-                    string logicalDB = ToStore.TypeID.ToString().Replace("-", "_");
+                    // LiteDB 5 collection names must not start with a digit: "_" + type ID, as the service (066) names them.
+                    string logicalDB = "_" + ToStore.TypeID.ToString().Replace("-", "_");
                     if (!tns.Contains(logicalDB))
                         tns.Add(logicalDB);
                 }
@@ -390,7 +394,7 @@ namespace SAdmin
                     List<BsonDocument> bsonItem = new List<BsonDocument>();
                     foreach (StoredItem ToStore in list)
                     {
-                        string logicalDB = ToStore.TypeID.ToString().Replace("-", "_");
+                        string logicalDB = "_" + ToStore.TypeID.ToString().Replace("-", "_");
                         if (tns.Contains(logicalDB) && logicalDB.Equals(tn))
                         {
                             bsonItem.Add(ConvertToBsonDocument(ToStore));
@@ -418,7 +422,7 @@ namespace SAdmin
 
             using (var db = new LiteDatabase(BuildConnectionString(VolumeName)))
             {
-                string logicalDB = ToStore.TypeID.ToString().Replace("-", "_");
+                string logicalDB = "_" + ToStore.TypeID.ToString().Replace("-", "_");
                 var col = db.GetCollection<BsonDocument>(logicalDB);
 
                 BsonDocument docItem = ConvertToBsonDocument(ToStore);

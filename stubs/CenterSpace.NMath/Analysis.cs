@@ -90,7 +90,13 @@ namespace CenterSpace.NMath.Analysis
 
 		public DoubleVector Minimize(Func<DoubleVector, double, double> f, DoubleVector x, DoubleVector y, DoubleVector start)
 		{
-			var model = ObjectiveFunction.NonlinearModel((Vector<double> p, double xi) => f(new DoubleVector(p.ToArray()), xi),
+			// Parameters the model cannot be evaluated at (NaN) count as a very poor fit, so the minimizer steps back.
+			Func<Vector<double>, double, double> modelFunction = (p, xi) =>
+			{
+				double v = f(new DoubleVector(p.ToArray()), xi);
+				return double.IsNaN(v) || double.IsInfinity(v) ? 1e150 : v;
+			};
+			var model = ObjectiveFunction.NonlinearModel(modelFunction,
 				Vector<double>.Build.DenseOfArray(x.ToArray()), Vector<double>.Build.DenseOfArray(y.ToArray()), null, 2);
 			var result = new MathNet.Numerics.Optimization.LevenbergMarquardtMinimizer(maximumIterations: 1000)
 				.FindMinimum(model, start.ToArray(), null, null, null, null);

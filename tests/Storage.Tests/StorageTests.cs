@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Valvabex.Generics;
+using Valvabex.Products;
 using Valvabex.StorageManager;
 using Valvabex.StorageManager.Contracts;
 using Valvabex.StorageManager.Impl;
@@ -50,6 +51,20 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void ShrunkDatabaseStillServesItsItems()
+		{
+			var client = new Client();
+			var item = NewItem("kept through shrink");
+			client.Store(item);
+			client.ShrinkDatabase();
+
+			StoredItem back;
+			client.Retrieve(item.ID, out back);
+			Assert.Equal("kept through shrink description", back.As<Patch>().Description);
+			client.Disconnect();
+		}
+
+		[Fact]
 		public void ImmutableItemCannotBeOverwritten()
 		{
 			var client = new Client();
@@ -89,15 +104,16 @@ namespace Storage.Tests
 		public void ProviderStoresRetrievesAndEnumerates(string ProviderName)
 		{
 			IStorageProvider provider = StorageProviderFactory.GetStorageProvider(ProviderName);
-			var item = new StoredItem((object)new Patch() { Name = ProviderName }) { ID = Guid.NewGuid(), Name = ProviderName + " item" };
+			// a product's type ID starts with a digit, which LiteDB 5 refuses as a collection name's start
+			var item = new StoredItem(new Product() { ID = Guid.NewGuid(), Name = ProviderName + " product" });
 			provider.Store(item);
 
 			StoredItem back;
 			provider.Retrieve(item.ID, out back);
-			Assert.Equal(ProviderName, back.As<Patch>().Name);
+			Assert.Equal(ProviderName + " product", back.As<Product>().Name);
 
 			StoredIDList ids;
-			provider.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			provider.Enumerate(new EnumerationCriteria(typeof(Product).FullName), out ids);
 			Assert.True(ids.ContainsKey(item.ID));
 		}
 
@@ -120,6 +136,13 @@ namespace Storage.Tests
 			Assert.False(new EnumerationCriteria(parent, typeof(Package).FullName).Matches(item));
 			Assert.False(new EnumerationCriteria(parent, typeof(Patch).FullName) { NamePrefix = "Be" }.Matches(item));
 			Assert.False(new EnumerationCriteria(parent, typeof(Patch).FullName) { ModifiedBefore = DateTime.Now.AddHours(-2) }.Matches(item));
+		}
+
+		[Fact]
+		public void CriteriaWithoutAnyFilterAreRefused()
+		{
+			Assert.Throws<ArgumentException>(() => new EnumerationCriteria().Validate());
+			new EnumerationCriteria() { NamePrefix = "Pac" }.Validate();
 		}
 
 		private static string NewFolder()

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 
 using Valvabex.Scripting.IronPython.Rendering;
-using Valvabex.Specifications.Execution;
 using Valvabex.Generics.Business;
 
 using IronPython.Hosting;

@@ -33,6 +33,6 @@ namespace Valvabex.UI.Common
             object value, 
             object minValue, 
             object maxValue,
-            object parameter);
+            object parameter = null);
     }
 }

@@ -53,6 +53,15 @@ namespace Valvabex.UI.ViewModels
         /// <summary>
         /// Displayed in seconds format
         /// </summary>
-        SS
+        SS,
+
+        /// <summary>
+        /// Display formats of the time validation editor: TimeSpan's own text (days folded into
+        /// hours), mm:ss, mm:ss.fff and ss.fff
+        /// </summary>
+        DefaultTimeSpan,
+        MMColonSS,
+        MMColonSSdotFFF,
+        SSdotFFF
     }
 }

@@ -12,6 +12,7 @@ namespace Valvabex.Generics.Exceptions
     /// </summary>
     [Serializable]
     [CollectionDataContract(Namespace = "")]
+    [KnownType(typeof(ExceptionMetaDataOrigin))]
     public class ExceptionMetaData : ParameterList
     {
         public ExceptionMetaData() { }

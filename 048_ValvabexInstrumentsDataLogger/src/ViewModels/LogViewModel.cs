@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows.Input;
-using Valvabex.Instruments.DataLogger.Models;
 using Valvabex.UI.ViewModels.Dialogs;
 using Valvabex.UI.ViewModels;
 using Valvabex.Instruments.DataLogger.Controls;

@@ -91,7 +91,7 @@ namespace Valvabex.Generics.Imaging.Analysis
                 // This is the population standard deviation, dividing by N rather than N - 1.
                 sum /= (asArray.Length);
                 
-                StandardDev = Math.Sqrt(sum);
+                StandardDev = System.Math.Sqrt(sum);
                 Mean = avg;
 
                 // For an empty image Max and Min would stay at 0 and 65535, but that point is

@@ -62,7 +62,7 @@ namespace Valvabex.Generics.Imaging.Extensions
                 // rounding.
                 double maxv = double.MinValue;
                 foreach (var row in ToExtend)
-                    maxv = Math.Max(maxv, row.Max());
+                    maxv = System.Math.Max(maxv, row.Max());
 
                 var xtend = new List<ushort[]>();
                 foreach (var row in ToExtend)
@@ -114,7 +114,7 @@ namespace Valvabex.Generics.Imaging.Extensions
                         // wrap-around cannot occur. For example, 40000 + 30000 is stored as 65535.
                         var x = ssum[r, c] + img[r][c];
 
-                        ssum[r, c] = unchecked((ushort)Math.Min(x, 65535));
+                        ssum[r, c] = unchecked((ushort)System.Math.Min(x, 65535));
                     }
             }
 
@@ -163,7 +163,7 @@ namespace Valvabex.Generics.Imaging.Extensions
         {
             float max = float.MinValue;
             foreach (var arry in Aggregate)
-                max = Math.Max(max, arry.Max());
+                max = System.Math.Max(max, arry.Max());
 
             return max;
         }
@@ -177,7 +177,7 @@ namespace Valvabex.Generics.Imaging.Extensions
         {
             float min = float.MaxValue;
             foreach (var arry in Aggregate)
-                min = Math.Min(min, arry.Min());
+                min = System.Math.Min(min, arry.Min());
 
             return min;
         }

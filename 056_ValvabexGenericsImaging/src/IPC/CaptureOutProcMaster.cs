@@ -1,7 +1,6 @@
 using System;
 using Valvabex.Generics.Exceptions;
 using Valvabex.Generics.Extensions;
-using Valvabex.Generics.Extensions.Objects;
 using Valvabex.Generics.Imaging.Interfaces;
 
 namespace Valvabex.Generics.Imaging.IPC

@@ -5,9 +5,7 @@ using System.Linq;
 
 using Valvabex.Generics;
 using Valvabex.Instruments.Parameters;
-using Valvabex.Instruments.Communication;
 using Valvabex.Communication.Structures;
-using Valvabex.Instruments.Parameters.Jaldelor;
 
 namespace Valvabex.Instruments.Parameters
 {

@@ -157,7 +157,7 @@ namespace Valvabex.Instruments.Parameters
             MotionParameters p = new MotionParameters( this );
             Motion m = new Motion( p, this[ "ID" ].AsInt, false );
 
-            return m.OP;
+            return m.sq0;
         }
 
         #endregion

@@ -72,8 +72,8 @@ namespace Valvabex.Instruments.Parameters
                         var endMv = new Motion( new MotionParameters(
                             sa[ "EndPosition" ].AsInt ), sa[ "ID" ].AsInt, false );
 
-                        Start += startMv.OP;
-                        End += endMv.OP;
+                        Start += startMv.sq0;
+                        End += endMv.sq0;
                     }
                     
                     // Layout is "{" start moves "mC"mask end moves "mC"mask "}" "A"cycles; for
@@ -110,8 +110,8 @@ namespace Valvabex.Instruments.Parameters
                         var endMv = new Motion( new MotionParameters(
                             sa[ "EndPosition" ].AsInt ), sa[ "ID" ].AsInt, false );
 
-                        Start += startMv.OP;
-                        End += endMv.OP;
+                        Start += startMv.sq0;
+                        End += endMv.sq0;
                     }
 
                     // The same layout as the cycles branch, with the computed cycle count after

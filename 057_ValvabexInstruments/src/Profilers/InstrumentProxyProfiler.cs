@@ -7,7 +7,6 @@ using Valvabex.Protocols;
 using Valvabex.Scripting;
 using Valvabex.Communication;
 using Valvabex.Communication.Structures;
-using Valvabex.Communication.Structures.Exceptions;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments.Parameters;
 

@@ -62,12 +62,20 @@ namespace Valvabex.Portal.Model
 
         public ConcentrationDataSet CreateConcentrationDataSet()
         {
-            return new ConcentrationDataSet()
+            var dataSet = new ConcentrationDataSet()
             {
                 CreatedDate = System.DateTime.Now,
                 AssayID = this.ID
             };
+            // Kept so AssayRepository.Save stores the set with the assay.
+            DataSets.Add(dataSet);
+            return dataSet;
         }
+
+        /// <summary>
+        /// Data sets created on this assay and not yet stored by AssayRepository.Save.
+        /// </summary>
+        internal List<ConcentrationDataSet> DataSets { get; } = new List<ConcentrationDataSet>();
 
         public ConcentrationData CreateConcentrationData(string target, double concentration)
         {
@@ -113,6 +121,15 @@ namespace Valvabex.Portal.Model
         public System.Guid AssayID { get; set; }
 
         public System.DateTime CreatedDate { get; set; }
+
+        internal List<SampleConcentration> Samples { get; } = new List<SampleConcentration>();
+
+        public void Add(SampleConcentration sample)
+        {
+            Validations.NotNull(sample, "Sample cannot be null");
+            sample.ConcentrationDataSetID = this.ID;
+            Samples.Add(sample);
+        }
 
         public SampleConcentration CreateSample(string sampleID, IEnumerable<ConcentrationData> list, string notes = "", bool isDeactivated = false)
         {

@@ -4,6 +4,7 @@ namespace Valvabex.Portal.Model
     {
         EXCEL = 0,
         PDF = 1,
+        Excel = EXCEL,
     }
 
     public enum RunState
@@ -20,6 +21,13 @@ namespace Valvabex.Portal.Model
         Extraction = 1,
         PostProcessing = 2,
         Miscellaneous = 3,
+        // Names the callers use: the stations before and after the extraction instrument (Maxwell);
+        // the robotic pre-processing station's runs feed the Maxwell's trays (Sample runs).
+        PreExtractionStation = PreProcessing,
+        PostExtractionStation = PostProcessing,
+        Maxwell = Extraction,
+        Sample = PreProcessing,
+        Robotic = PreProcessing,
     }
 
     public enum SampleRecordPositionType
@@ -35,5 +43,16 @@ namespace Valvabex.Portal.Model
         Fixed = 2,
         SampleTracking = 3,
         ReagentTracking = 4,
+        // Names the report screens use: template settings (None..ReagentTrackingInfo) and the
+        // column groups they bring in (General: user, Run: fixed, Sample/Kit: sample/reagent tracking).
+        None = Undefined,
+        UserParameter = User,
+        FixedParameter = Fixed,
+        SampleTrackingInfo = SampleTracking,
+        ReagentTrackingInfo = ReagentTracking,
+        General = User,
+        Run = Fixed,
+        Sample = SampleTracking,
+        Kit = ReagentTracking,
     }
 }

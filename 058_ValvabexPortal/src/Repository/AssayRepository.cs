@@ -30,6 +30,36 @@ namespace Valvabex.Portal.Repository
             });
         }
 
+        /// <summary>
+        /// Stores a new assay with its targets, or the Name, Analyte and Units of a stored one, and
+        /// then the data sets created on it since it was read, with their samples.
+        /// </summary>
+        public void Save(Assay assay)
+        {
+            Validations.NotNull(assay, "Assay cannot be null");
+            ExecuteTransaction(context =>
+            {
+                var stored = context.Connection.ExecuteScalar<int>("SELECT COUNT(*) FROM dbo.Assay WHERE AssayID = @AssayID", new { AssayID = assay.ID }, context.Transaction);
+                if (stored == 0)
+                {
+                    SqlInsertAssay(assay, context);
+                }
+                else
+                {
+                    context.Connection.Execute("UPDATE dbo.Assay SET Name = @Name, Analyte = @Analyte, Units = @Units WHERE AssayID = @AssayID", new { Name = assay.Name, Analyte = assay.Analyte, Units = assay.Units, AssayID = assay.ID }, context.Transaction);
+                }
+                foreach (var dataSet in assay.DataSets)
+                {
+                    ConcentrationDataSetRepository.SqlInsertConcentrationDataSet(dataSet, context);
+                    foreach (var sample in dataSet.Samples)
+                    {
+                        SampleConcentrationRepository.SqlInsert(sample, context);
+                    }
+                }
+            });
+            assay.DataSets.Clear();
+        }
+
         public void Remove(Guid assayID)
         {
             // Removes only the assay and its targets. Datasets for the assay are handled by

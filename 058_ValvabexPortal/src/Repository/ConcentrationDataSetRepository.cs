@@ -322,7 +322,7 @@ namespace Valvabex.Portal.Repository
         /// Runs on the caller's transaction, so a failure rolls back together with the other
         /// statements in it.
         /// </summary>
-        private static void SqlInsertConcentrationDataSet(ConcentrationDataSet dataSet, TransactionContext context)
+        internal static void SqlInsertConcentrationDataSet(ConcentrationDataSet dataSet, TransactionContext context)
         {
             string sql = "INSERT INTO dbo.ConcentrationDataSet (ConcentrationDataSetID, AssayID, CreatedDate) VALUES (@ConcentrationDataSetID, @AssayID, @CreatedDate)";
             context.Connection.Execute(sql, new { ConcentrationDataSetID = dataSet.ID, AssayID = dataSet.AssayID, CreatedDate = dataSet.CreatedDate }, context.Transaction);

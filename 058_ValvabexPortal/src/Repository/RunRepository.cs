@@ -458,6 +458,107 @@ namespace Valvabex.Portal.Repository
             return table;
         }
 
+        /// <summary>
+        /// Lists sample records of the given run types with one column per variant variable of the
+        /// given variable types, for a report template. StartDateTime and EndDateTime join each
+        /// run's date and time columns. Sample IDs and dates filter as in the other GetRuns.
+        /// </summary>
+        public DataTable GetRuns(IEnumerable<VariantVariableType> variableTypes, IEnumerable<RunType> runTypes, IEnumerable<string> sampleIDList, DateTime startDate, DateTime endDate)
+        {
+            var types = (variableTypes ?? new VariantVariableType[0]).Select(t => (int)t).Distinct().ToList();
+            IEnumerable<string> variableNames = new string[0];
+            if (types.Any())
+            {
+                ExecuteQuery(connection =>
+                {
+                    variableNames = connection.Query<string>("SELECT DISTINCT VariableName FROM dbo.VariantVariable WHERE VariableType IN @VariableTypes", new { VariableTypes = types });
+                });
+            }
+
+            var query = @"SELECT
+                    sr.SampleID,
+                    run.RunType,
+                    CAST(run.StartDate AS DATETIME) + CAST(run.StartTime AS DATETIME) as StartDateTime,
+                    run.UserName,
+                    run.InstrumentSerialNumber,
+                    CAST(run.EndDate AS DATETIME) + CAST(run.EndTime AS DATETIME) as EndDateTime,
+                    run.ProcessingMethodName,
+                    run.VariantName,
+                    inPos.LabwareBarcode    as InputLabwareBarcode,
+                    inPos.DeckIndex         as InputDeckIndex,
+                    inPos.SampleBarcode     as InputSampleBarcode,
+                    inPos.SampleIndex       as InputSampleIndex,
+                    inPos.Notes             as InputNotes,
+                    outPos.LabwareBarcode   as OutputLabwareBarcode,
+                    outPos.DeckIndex        as OutputDeckIndex,
+                    outPos.SampleBarcode    as OutputSampleBarcode,
+                    outPos.SampleIndex      as OutputSampleIndex,
+                    outPos.Notes            as OutputNotes,
+                    sr.KitCatalogNumber,
+                    sr.KitLotNumber,
+                    sr.KitExpirationDate
+                    /**select**/
+                    FROM Run run
+                    JOIN SampleRecord sr on run.RunID = sr.RunID
+                    JOIN SampleRecordPosition inPos ON sr.SampleRecordID = inPos.SampleRecordID AND inPos.PositionType = 0
+                    JOIN SampleRecordPosition outPos ON sr.SampleRecordID = outPos.SampleRecordID AND outPos.PositionType = 1
+                    /**leftjoin**/
+                    /**where**/
+                    /**orderby**/";
+
+            var builder = new Dapper.SqlBuilder();
+            var template = builder.AddTemplate(query);
+
+            var names = variableNames.Where(n => n != null).ToList();
+            if (names.Any())
+            {
+                var columns = string.Join(",", names.Select(n => "[" + n.Replace("]", "]]") + "]"));
+                builder.Select($",{columns}");
+                builder.LeftJoin($@"( SELECT * FROM
+                                        (
+                                            SELECT RunID, VariableName, VariableValue FROM dbo.VariantVariable WHERE VariableType IN @VariableTypes
+                                        ) d
+                                        PIVOT
+                                        (
+                                            MAX(VariableValue)
+                                            FOR VariableName IN ({columns})
+                                        ) piv
+                            ) varVars ON sr.RunID = varVars.RunID", new { VariableTypes = types });
+            }
+
+            if (runTypes != null && runTypes.Any())
+            {
+                builder.Where("(run.RunType IN @RunTypes)", new { RunTypes = runTypes.Select(t => (int)t).Distinct().ToList() });
+            }
+
+            if (startDate != DateTime.MinValue && endDate != DateTime.MaxValue)
+            {
+                builder.Where("((run.StartDate BETWEEN @StartDate AND @EndDate) OR (run.EndDate BETWEEN @StartDate AND @EndDate))", new { StartDate = startDate, EndDate = endDate });
+            }
+
+            if (sampleIDList != null && sampleIDList.Any())
+            {
+                builder.Where("((sr.SampleID) IN @SampleIDs" +
+                                " OR (inPos.LabwareBarcode) IN @SampleIDs" +
+                                " OR (outPos.LabwareBarcode) IN @SampleIDs" +
+                                " OR (inPos.SampleBarcode) IN @SampleIDs" +
+                                " OR (outPos.SampleBarcode) IN @SampleIDs" +
+                              ")", new { SampleIDs = sampleIDList.ToList() });
+            }
+
+            builder.OrderBy("run.StartDate DESC,run.StartTime DESC");
+
+            var table = new DataTable();
+
+            ExecuteQuery(connnection =>
+            {
+                using (var reader = connnection.ExecuteReader(template.RawSql, template.Parameters))
+                    table.Load(reader);
+            });
+
+            return table;
+        }
+
         public DataTable GetMaxwellCartridgeConsumption(DateTime startDate, DateTime endDate)
         {
             var query = @"SELECT sr.KitCatalogNumber as Catalog,

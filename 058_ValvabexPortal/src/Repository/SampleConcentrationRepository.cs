@@ -218,7 +218,7 @@ namespace Valvabex.Portal.Repository
                 new { SampleConcentrationID = sample.ID }, context.Transaction);
         }
 
-        private static void SqlInsert(SampleConcentration sample, TransactionContext context)
+        internal static void SqlInsert(SampleConcentration sample, TransactionContext context)
         {       
             const string queryTemplate =
                 "INSERT INTO dbo.SampleConcentration (SampleConcentrationID, ConcentrationDataSetID, SampleID, IsDeactivated, Notes) VALUES (@SampleConcentrationID, @ConcentrationDataSetID, @SampleID, @IsDeactivated, @Notes)";

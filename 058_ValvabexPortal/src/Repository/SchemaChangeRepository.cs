@@ -13,7 +13,7 @@ namespace Valvabex.Portal.Repository
         {
         }
 
-        public IEnumerable<SchemaChange> GetAll()
+        public virtual IEnumerable<SchemaChange> GetAll()
         {
             IEnumerable<SchemaChange> items = null;
             ExecuteQuery(connection => items = SqlSelectSchemaChange(connection));

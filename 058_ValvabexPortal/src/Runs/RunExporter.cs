@@ -142,7 +142,7 @@ namespace Valvabex.Portal.Runs
 
             foreach (var headerRow in Template.HeaderRows)
             {
-                var objectArray = headerRow.HeaderColumns.Cast<object>().ToArray();
+                var objectArray = headerRow.HeaderColumns.Select(c => c.Value).Cast<object>().ToArray();
 
                 headerTable.Rows.Add(objectArray);
             }

@@ -1,7 +1,5 @@
-using Valvabex.Drivers;
 using Valvabex.Generics.Extensions;
 using Valvabex.Portal.Repository;
-using Valvabex.Portal.UI.Dialogs.Admin;
 using Valvabex.Portal.UI.Repository;
 using Valvabex.UI.ViewModels;
 using System;

@@ -288,7 +288,7 @@ namespace Valvabex.Portal.UI.ViewModels
         {
             RunQuery(() =>
             {
-                return m_assayRepository.GetAssays();
+                return m_assayRepository.GetAssaysAsTable();
             }, (table) =>
             {
                 Assays = table;
@@ -299,7 +299,7 @@ namespace Valvabex.Portal.UI.ViewModels
         {
             RunQuery(() =>
             {
-                return m_dataSetRepository.GetConcentrationDataSets(assayId);
+                return m_dataSetRepository.GetConcentrationDataSetsTable(assayId);
             }, (table) =>
             {
                 ConcentrationDataSets = table;

@@ -237,7 +237,7 @@ namespace Valvabex.Portal.UI.ViewModels
             var sectionRow = table.NewRow();
             sectionRow["CartridgeConsumption"] = "Cartridge Consumption";
             table.Rows.Add(sectionRow);
-            var dt = runRepository.GetCartridgeConsumption(StartDateFilter, EndDateFilter);
+            var dt = runRepository.GetMaxwellCartridgeConsumption(StartDateFilter, EndDateFilter);
             dataset.Tables.Add(table);
             dataset.Tables.Add(dt);
         }

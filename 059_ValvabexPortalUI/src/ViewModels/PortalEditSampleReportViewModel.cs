@@ -102,7 +102,7 @@ namespace Valvabex.Portal.UI.ViewModels
                 // ReportTemplate.
                 SelectedSampleReportTemplate.SetReportColumnsVisibility();
                 new SampleReportTemplateRepository(CreateContext()).Save(SelectedSampleReportTemplate.ReportTemplate);
-                this.ShowMessage(string.Format("Report Template '{0}' is saved", SelectedSampleReportTemplate.Name), this.TitleName);
+                this.ShowMessage(string.Format("Report Template '{0}' is saved", SelectedSampleReportTemplate.Name), TitleName);
                 // Cleared before the redirect because CanDeactivate asks for confirmation only
                 // while ChangesCount is above zero.
                 SelectedSampleReportTemplate.ChangesCount = 0;

@@ -1,7 +1,3 @@
-using Valvabex.Portal.Common;
-using Valvabex.Portal.UI.Reports;
-using Valvabex.Portal.UI.Reports.AuditGrid;
-using Valvabex.Portal.UI.Utility;
 using Valvabex.Security.Accounts;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;

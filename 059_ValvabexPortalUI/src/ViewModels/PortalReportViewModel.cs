@@ -1,7 +1,6 @@
 using Valvabex.Generics;
 using Valvabex.Portal.Model;
 using Valvabex.Portal.Repository;
-using Valvabex.UI.Utilities;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;
 using System;

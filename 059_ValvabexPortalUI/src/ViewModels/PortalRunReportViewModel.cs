@@ -1,7 +1,4 @@
 using Valvabex.Portal.Repository;
-using Valvabex.Portal.UI.Reports;
-using Valvabex.Portal.UI.Reports.AuditGrid;
-using Valvabex.UI.FileDialogService.ViewModel;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;
 using System;
@@ -184,7 +181,7 @@ namespace Valvabex.Portal.UI.ViewModels
        
         private void ReadRuns()
         {
-            RunQuery(() => m_runRepository.GetRuns(), (t) => Runs = t);
+            RunQuery(() => m_runRepository.GetRuns(DateTime.MinValue, DateTime.MaxValue), (t) => Runs = t);
         }
 
         private void ReadSampleRecords(Guid runId)
@@ -247,12 +244,12 @@ namespace Valvabex.Portal.UI.ViewModels
     /// </summary>
     public class ReportData
     {
-        object _reportTable;
+        DataSet _reportTable;
         string _reportTitle;
         string _initialSort;
         ReportType _reportType;
 
-        public ReportData(object reportTable, string reportTitle, ReportType reportType, string initialSort)
+        public ReportData(DataSet reportTable, string reportTitle, ReportType reportType, string initialSort)
         {
             ReportTable = reportTable;
             ReportTitle = reportTitle;
@@ -260,7 +257,7 @@ namespace Valvabex.Portal.UI.ViewModels
             InitialSort = initialSort;
         }
 
-        public object ReportTable
+        public DataSet ReportTable
         {
             get
             {

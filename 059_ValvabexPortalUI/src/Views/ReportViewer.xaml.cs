@@ -5,7 +5,6 @@ namespace Valvabex.Portal.UI.Views
     using Microsoft.Win32;
     using Valvabex.Portal.Model;
     using Valvabex.Portal.UI.ViewModels;
-    using Valvabex.Portal.UI.ViewModels.Reports;
     using Valvabex.UI.ViewModels;
     using Valvabex.UI.ViewModels.Dialogs;
     using System;
