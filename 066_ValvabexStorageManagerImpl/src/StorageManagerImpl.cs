@@ -411,9 +411,17 @@ namespace Valvabex.StorageManager.Impl
                 {
                     if (Storage.Class == StorageProviderName.LiteDB)
                     {
+                        // Copied collection by collection into a new file (LiteDB's Rebuild fails under Mono)
                         var connection = new StorageProviderLiteDB (Storage.VolumeName).BuildConnectionString();
-                        using (var dbase = new LiteDB.LiteDatabase (connection))
-                            Logger.InfoFormat ("{0} bytes freed", dbase.Rebuild (new LiteDB.Engine.RebuildOptions() { Password = connection.Password }));
+                        var compacted = new LiteDB.ConnectionString (connection.Filename + ".shrink") { Password = connection.Password };
+                        using (var source = new LiteDB.LiteDatabase (connection))
+                        using (var target = new LiteDB.LiteDatabase (compacted))
+                            foreach (var name in source.GetCollectionNames())
+                                target.GetCollection (name).InsertBulk (source.GetCollection (name).FindAll());
+                        var before = new System.IO.FileInfo (connection.Filename).Length;
+                        System.IO.File.Delete (connection.Filename);
+                        System.IO.File.Move (compacted.Filename, connection.Filename);
+                        Logger.InfoFormat ("{0} bytes freed", before - new System.IO.FileInfo (connection.Filename).Length);
                     }
                 }
             }

@@ -17,9 +17,6 @@ namespace Business.Tests
 
 	public class EventPublishingTests
 	{
-		// Log's default setup needs an entry assembly, which a test runner does not have.
-		public EventPublishingTests() { Log.ConfigFilename = "Tests"; }
-
 		[Fact]
 		public void DataPublishedByScriptReachesAuditSubscriberOnce()
 		{
