@@ -76,18 +76,22 @@ namespace Valvabex.Generics.FW
         /// </summary>
         public static bool Program(IChannelFW FWChannel, string Path)
         {
-            byte[] image = File.ReadAllBytes(Path);
+            bool done = Program(FWChannel, File.ReadAllBytes(Path));
+            m_Log.InfoFormat("Firmware '{0}' {1}", Path, done ? "programmed" : "failed");
+            return done;
+        }
+
+        public static bool Program(IChannelFW FWChannel, byte[] Image)
+        {
             FWChannel.OnProgress += Progress;
             try
             {
                 bool done = FWChannel.ToggleLock(false);
                 if (done && FWChannel.Attributes.HasFlag(ChannelFWAttributes.EraseAllOnWrite))
                     done = FWChannel.EraseAll();
-                done = done && FWChannel.Program(image) && FWChannel.ToggleLock(true);
+                done = done && FWChannel.Program(Image) && FWChannel.ToggleLock(true);
                 if (done && FWChannel.Attributes.HasFlag(ChannelFWAttributes.BootFromFlash))
                     done = FWChannel.QueueBootFromFlash();
-
-                m_Log.InfoFormat("Firmware '{0}' {1}", Path, done ? "programmed" : "failed");
                 return done;
             }
             finally

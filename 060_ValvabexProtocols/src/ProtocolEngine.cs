@@ -6,6 +6,7 @@ using Valvabex.Instruments;
 using Valvabex.Metadata;
 using Valvabex.Products;
 using Valvabex.Results;
+using Result = Valvabex.Results.Result;
 using Valvabex.Scripting;
 using Valvabex.Sessions;
 using Valvabex.Generics.Threading;

@@ -1,6 +1,7 @@
 using System;
 
 using Valvabex.Generics;
+using Valvabex.Generics.Business;
 using Valvabex.Generics.Extensions;
 using Valvabex.Generics.Threading;
 using Valvabex.Scripting;

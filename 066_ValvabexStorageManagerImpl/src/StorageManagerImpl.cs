@@ -411,16 +411,23 @@ namespace Valvabex.StorageManager.Impl
                 {
                     if (Storage.Class == StorageProviderName.LiteDB)
                     {
-                        // Copied collection by collection into a new file (LiteDB's Rebuild fails under Mono)
+                        // Copied collection by collection into a new file (LiteDB's Rebuild fails under Mono);
+                        // each file moves with its write-ahead log "<name>-log<ext>"
+                        Func<string, string> logOf = f => System.IO.Path.Combine (System.IO.Path.GetDirectoryName (f), System.IO.Path.GetFileNameWithoutExtension (f) + "-log" + System.IO.Path.GetExtension (f));
                         var connection = new StorageProviderLiteDB (Storage.VolumeName).BuildConnectionString();
                         var compacted = new LiteDB.ConnectionString (connection.Filename + ".shrink") { Password = connection.Password };
+                        System.IO.File.Delete (compacted.Filename);
+                        System.IO.File.Delete (logOf (compacted.Filename));
+                        var before = new System.IO.FileInfo (connection.Filename).Length;
                         using (var source = new LiteDB.LiteDatabase (connection))
                         using (var target = new LiteDB.LiteDatabase (compacted))
                             foreach (var name in source.GetCollectionNames())
                                 target.GetCollection (name).InsertBulk (source.GetCollection (name).FindAll());
-                        var before = new System.IO.FileInfo (connection.Filename).Length;
                         System.IO.File.Delete (connection.Filename);
+                        System.IO.File.Delete (logOf (connection.Filename));
                         System.IO.File.Move (compacted.Filename, connection.Filename);
+                        if (System.IO.File.Exists (logOf (compacted.Filename)))
+                            System.IO.File.Move (logOf (compacted.Filename), logOf (connection.Filename));
                         Logger.InfoFormat ("{0} bytes freed", before - new System.IO.FileInfo (connection.Filename).Length);
                     }
                 }

@@ -182,15 +182,10 @@ namespace Valvabex.StorageManager.Impl
             Validations.NotNull(ToStoreList, nameof(ToStoreList));
             // Each item's Store opens its own connection, so the batch is not one transaction and
             // a failure keeps the items already written.
-            ConnectionString = BuildConnectionString();
-            using (var dbase = new LiteDatabase(ConnectionString))
+            // No database is held open around the loop: Store opens the same file itself.
+            foreach (StoredItem item in ToStoreList.Values)
             {
-                var stored = dbase.GetCollection<BsonDocument>(CollectionName);
-
-                foreach (StoredItem item in ToStoreList.Values)
-                {
-                    Store(item);
-                }
+                Store(item);
             }
         }
         public override void Store(StoredItem ToStore)

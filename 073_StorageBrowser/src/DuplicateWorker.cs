@@ -4,7 +4,6 @@ namespace StorageBrowser
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using Valvabex.Generics.Business.Iam;
     using Valvabex.StorageManager.Contracts;
     using Valvabex.StorageManager;
     using Valvabex.Generics;

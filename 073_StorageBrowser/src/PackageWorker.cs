@@ -5,7 +5,6 @@ namespace StorageBrowser
     using System.ComponentModel;
     using System.IO;
     using System.Linq;
-    using Valvabex.Generics.Business.Iam;
     using Valvabex.StorageManager.Contracts;
     using Valvabex.StorageManager;
     using Valvabex.Generics;

@@ -39,6 +39,13 @@ namespace Communication.Tests
                 Assert.True(watch.ElapsedMilliseconds >= 300);
                 Assert.Contains(results, r => r.StartsWith("aC4A7/4/"));
                 Assert.Contains(results, r => r == "|D0");
+                var reads = channel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.DataAcquisitionResult);
+                var ids = new List<int>();
+                ResultBufferDataAcquisitionResultParser read;
+                while ((read = reads.Dequeue() as ResultBufferDataAcquisitionResultParser) != null)
+                    ids.Add(read.Parsed.ID);
+                reads.Unlock();
+                Assert.Equal(new[] { 7, 8 }, ids);
 
                 // Abort a 5 s delay: the wait ends long before the delay would.
                 watch.Restart();

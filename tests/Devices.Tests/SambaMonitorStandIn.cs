@@ -31,7 +31,7 @@ namespace Devices.Tests
 			this.chipId = chipId;
 			locks = lockedRegions;
 			for (int i = 0; i < Flash.Length; i++) Flash[i] = 0xFF;
-			thread = new Thread(Run) { IsBackground = true };
+			thread = new Thread(Run) { IsBackground = true, Priority = ThreadPriority.Highest };
 			thread.Start();
 		}
 

@@ -4,6 +4,10 @@ using System.Linq;
 using Teltarex.AT91.SambaDeviceLibrary;
 using Xunit;
 
+// One test at a time: the SAM-BA stand-in must answer within the code's 50 ms read window, and
+// capture threads of a parallel test can starve it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Devices.Tests
 {
 	public class SambaTests

@@ -77,7 +77,14 @@ namespace Portal.Tests
             var template = ConcentrationParser.LoadTemplateFile(Data("concentration-template.xml"));
             var parser = ConcentrationParser.Create(template);
 
-            var data = parser.Parse(Sheet("concentration.csv"), template);
+            // The sheet goes through an .xlsx file, written and read back by the Portal's FileReader.
+            var sheet = Sheet("concentration.csv");
+            sheet.ExtendedProperties.Add("ExcludeHeadersOnExport", true);
+            var xlsx = Path.Combine(Path.GetTempPath(), "concentration.xlsx");
+            File.WriteAllBytes(xlsx, FileReader.CreateWorkbook(new[] { sheet }).SaveToMemory(SpreadsheetGear.FileFormat.OpenXMLWorkbook));
+
+            var data = parser.Parse(FileReader.LoadExcelFile(xlsx), template);
+            File.Delete(xlsx);
 
             Assert.Equal(new[] { "S1/Autosomal/2.5", "S1/Y/1.25", "S2/Autosomal/0", "S2/Y/0.5" },
                 data.Select(d => $"{d.SampleID}/{d.Target}/{d.Concentration.ToString(CultureInfo.InvariantCulture)}"));

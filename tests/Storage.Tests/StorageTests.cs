@@ -101,12 +101,14 @@ namespace Storage.Tests
 		[Theory]
 		[InlineData("LiteDB")]
 		[InlineData("FileIO")]
-		public void ProviderStoresRetrievesAndEnumerates(string ProviderName)
+		public void ProviderStoresBatchRetrievesAndEnumerates(string ProviderName)
 		{
 			IStorageProvider provider = StorageProviderFactory.GetStorageProvider(ProviderName);
 			// a product's type ID starts with a digit, which LiteDB 5 refuses as a collection name's start
 			var item = new StoredItem(new Product() { ID = Guid.NewGuid(), Name = ProviderName + " product" });
-			provider.Store(item);
+			var batch = new StoredItemList();
+			batch.Add(item);
+			provider.StoreBatch(batch);
 
 			StoredItem back;
 			provider.Retrieve(item.ID, out back);

@@ -3,6 +3,7 @@ using Valvabex.Generics.Business;
 using Valvabex.Generics.Business.DataAcquisition;
 using Valvabex.Metadata;
 using Valvabex.Results;
+using Result = Valvabex.Results.Result;
 using LogMgr = Valvabex.Generics.Log;
 
 namespace Valvabex.Protocols.EventHandlers

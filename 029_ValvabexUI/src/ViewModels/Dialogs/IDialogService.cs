@@ -46,7 +46,6 @@ namespace Valvabex.UI.ViewModels.Dialogs
         /// <summary>
         /// Further statuses the applications show; DialogsProvider treats them as a normal dialog
         /// </summary>
-        BusyIndicator,
         Idle,
         InUse,
         Info,
@@ -57,11 +56,16 @@ namespace Valvabex.UI.ViewModels.Dialogs
         OKAndCancel,
         OKCancel,
         OpenDoor,
-        Pending,
         Question,
         SaveDataToFile,
         Settings,
-        Success
+        Success,
+
+        /// <summary>
+        /// Other names of Busy: a busy indicator that CloseBusyIndicator closes
+        /// </summary>
+        BusyIndicator = Busy,
+        Pending = Busy
     }
 
     /// <summary>

@@ -1,0 +1,82 @@
+using System;
+using Valvabex.Communication.Structures;
+using Valvabex.Generics;
+using Valvabex.Generics.Business;
+using Valvabex.Instruments;
+using Valvabex.Instruments.Platform;
+using Valvabex.Instruments.Profilers;
+using Valvabex.Products;
+using Valvabex.Protocols;
+using Xunit;
+
+namespace Instruments.Tests
+{
+    [Collection("Instruments")]
+    public class InstrumentTests
+    {
+        /// <summary>The platform product's proxy, created by the factory from the product's assemblies.</summary>
+        static InstrumentProxy PlatformProxy(Valvabex.Scripting.IScript Script, IProfiler Profiler)
+        {
+            IProduct product = ProductFactory.GetPlatformProduct("PortSim");
+            return (InstrumentProxy)InstrumentProxyFactory.Create(Script.Context, Script.Context.Runtime, Profiler, product);
+        }
+
+        [Fact]
+        public void FactoryCreatesTheExportedProxyOfAProduct()
+        {
+            var profiler = Run.Profiler();
+            var script = Run.Script("pass", profiler);
+            try
+            {
+                InstrumentProxy proxy = PlatformProxy(script, profiler);
+                Assert.IsType<InstrumentProxyGeneric>(proxy);
+                Assert.Same(script.Context.CommunicationChannel, proxy.Context.CommunicationChannel);
+                Assert.NotNull(proxy.Motion);
+            }
+            finally { Run.Close(script); }
+        }
+
+        [Fact]
+        public void ControllersAreAnsweredByTheSimulator()
+        {
+            var profiler = Run.Profiler();
+            var script = Run.Script("pass", profiler);
+            try
+            {
+                InstrumentProxy proxy = PlatformProxy(script, profiler);
+
+                proxy.Motion.MoveTo(2, 1500);
+                Assert.Equal(2, proxy.Motion.GetAxisInfo(2)["ID"].AsInt);
+
+                proxy.IO.SetPortData(3, 5);
+                Assert.Equal(5, proxy.IO.GetPortData(3));
+
+                var id = new NonVolatileStorageID(Section.InstrumentVariables, (int)InstrumentVariable.Serial);
+                proxy.NVS.SetData(new SetNonVolatileStorageData(id, 42));
+                Assert.Equal("42", proxy.NVS.GetData(id));
+
+                proxy.SID.Enumerate();
+
+                var pump = (TecanPump)proxy.Peripheral[new PeripheralID(typeof(TecanPump))];
+                Assert.True(pump.GetCurrentLocation(1) >= 0);
+            }
+            finally { Run.Close(script); }
+        }
+
+        [Fact]
+        public void ProfilerDryRunCountsOperationsWithoutAnInstrument()
+        {
+            // The null product names no proxy assembly, so the engine installs the profiler proxy.
+            var profiler = Run.Profiler(Exclusive: true);
+            var engine = new ProtocolEngine(Run.Protocol("DryRun",
+                "NullProduct.Motion.MoveTo(1, 100)\nNullProduct.Motion.MoveHome(1)\nNullProduct.Pause(10)"),
+                ProductFactory.GetNullProduct(), profiler);
+
+            Assert.IsType<InstrumentProxyProfiler>(engine.Instrument);
+            engine.Execute();
+
+            Assert.Equal(2, profiler[ProfilerOperationType.Motion]);
+            Assert.Equal(1, profiler[ProfilerOperationType.Wait]);
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Valvabex.Generics;
+using Valvabex.Generics.Business;
+using Valvabex.Generics.Business.DataAcquisition;
+using Valvabex.Metadata;
+using Valvabex.Products;
+using Valvabex.Protocols;
+using Xunit;
+
+namespace Instruments.Tests
+{
+    [Collection("Instruments")]
+    public class ProtocolEngineTests
+    {
+        const string Acquire =
+            "import clr\n" +
+            "clr.AddReference('Valvabex.Generics.Business')\n" +
+            "from Valvabex.Generics.Business.DataAcquisition import DataReadingResult\n" +
+            "acq = PlatformProduct.Acquisition\n" +
+            "acq.ReportDataParameter('ChannelType', acq.GetChannelType(1))\n" +
+            "reading = DataReadingResult()\n" +
+            "reading.Tag = 'A1'\n" +
+            "acq.ReportDataReading(reading)\n" +
+            "Runtime.Events.Message('acquired')\n";
+
+        [Fact]
+        public void ExecuteOnThePortSimProductFillsTheResult()
+        {
+            var engine = new ProtocolEngine(Run.Protocol("Acquire", Acquire), ProductFactory.GetPlatformProduct("PortSim"), Run.Profiler());
+            engine.Execute();
+
+            var result = engine.Result;
+            Assert.Empty(engine.Exceptions);
+            Assert.Equal("A1", result.DataReadingResults.Single().Tag);
+            Assert.Equal((int)DataChannelMapping.GetChannelType(1), result.DataParameters["ChannelType"].AsInt);
+            TimeSpan took = result.Metadata.Execution.ActualTime;
+            Assert.True(took > TimeSpan.Zero && took < TimeSpan.MaxValue, took.ToString());
+            Assert.Contains(result.Metadata.EventLog, e => e.Content is TimeStampedMessage && ((TimeStampedMessage)e.Content).Message == "acquired");
+        }
+
+        static bool Within(Func<bool> Condition)
+        {
+            for (int i = 0; i < 200 && !Condition(); i++) Thread.Sleep(50);
+            return Condition();
+        }
+
+        [Fact]
+        public void RunningProtocolPausesContinuesAndAborts()
+        {
+            // Runtime.Control.Execute() is the script's pause point: it blocks while paused and
+            // throws once the run is aborted.
+            var protocol = Run.Protocol("Loop", "import time\nwhile True:\n    Runtime.Control.Execute()\n    time.sleep(0.01)\n");
+            protocol.MetaData.Execution.Type = ExecutionType.Asynchronious;
+            var engine = new ProtocolEngine(protocol, ProductFactory.GetPlatformProduct("PortSim"), Run.Profiler());
+            var control = engine.Script.Context.Control;
+
+            engine.Execute();
+            engine.Pause();
+            Assert.True(Within(() => control.Status == WorkflowStatus.Pause));
+            engine.Continue();
+            Assert.True(Within(() => control.Status == WorkflowStatus.InProgress));
+            engine.Abort();
+
+            Assert.True(engine.Events.WorkflowNotifications.WaitOne(WorkflowStatus.Completed, TimeSpan.FromSeconds(10)));
+            Assert.IsType<OperationCanceledException>(Assert.Single(engine.Exceptions));
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using StorageBrowser;
+using Valvabex.StorageManager;
+using Valvabex.StorageManager.Contracts;
+using Valvabex.StorageManager.Impl;
+using Xunit;
+
+namespace Portal.Tests
+{
+    public class StorageBrowserJobTests
+    {
+        static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(60);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void StorageBrowser_ExportsDuplicatesAndImportsThroughTheStorageManager()
+        {
+            var host = new StorageManagerService(false);
+            host.Start();
+            try
+            {
+                var client = new Client();
+                client.Connect();
+                var name = "browser job " + Guid.NewGuid();
+                var item = new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name };
+                client.Store(item);
+
+                // The browser's start after a volume is chosen: types are read, a type chosen, its items listed.
+                var browser = new MainViewModel(client);
+                Exception workerError = null;
+                browser.WorkerException += (s, e) => workerError = e.Item;
+                browser.Initialize();
+                browser.SelectedType = browser.Types.Single(t => t.ID == item.TypeID);
+                WaitFor(() => !browser.IsBusy && browser.Items.Any(i => i.ID == item.ID));
+                browser.SelectedItems = browser.Items.Where(i => i.ID == item.ID).ToList();
+                Assert.Equal(name, browser.SelectedObject.StoredItem.Name);
+
+                var folder = Path.Combine(Path.GetTempPath(), "browser-export-" + Guid.NewGuid());
+                Directory.CreateDirectory(folder);
+                browser.Export(folder);
+                WaitFor(() => !browser.IsBusy && Directory.GetFiles(folder, "*.xml").Any());
+
+                browser.Duplicate(2);
+                WaitFor(() => !browser.IsBusy && browser.Items.Count(i => i.Name.StartsWith(name)) == 3);
+                Assert.Contains(browser.Items, i => i.Name == name + " - copy 2");
+
+                client.Remove(item.ID);
+                browser.Import(Directory.GetFiles(folder), "");
+                WaitFor(() => !browser.IsBusy);
+                Directory.Delete(folder, true);
+
+                Assert.Null(workerError);
+                client.Retrieve(item.ID, out var imported);
+                Assert.Equal(name, imported.Name);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+    }
+}
