@@ -11,6 +11,8 @@ namespace Valvabex.Generics
         EdgeExclusive = 0,
         [EnumMember]
         MinInclusive = 1,
+        /// <summary>A band closed on its left (minimum) edge.</summary>
+        FromLeft = MinInclusive,
         [EnumMember]
         MaxInclusive = 2,
         [EnumMember]

@@ -1,19 +1,14 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace Valvabex.UI.Common
 {
     /// <summary>
-    /// A set of well positions, looked up by position id. While IsPaused is set no change is
-    /// notified; clearing it notifies one Reset.
+    /// A set of well positions, looked up by position id; IsPaused holds back notifications during
+    /// batch changes.
     /// </summary>
-    public class WellCoordinateCollection : ObservableCollection<IPosition>, ICoordinateCollection
+    public class WellCoordinateCollection : CustomObservableCollection<IPosition>, ICoordinateCollection
     {
-        private bool _isPaused;
-
         public WellCoordinateCollection()
         {
         }
@@ -21,23 +16,6 @@ namespace Valvabex.UI.Common
         public WellCoordinateCollection(IEnumerable<IPosition> positions)
             : base(positions)
         {
-        }
-
-        public bool IsPaused
-        {
-            get { return _isPaused; }
-            set
-            {
-                if (_isPaused == value)
-                    return;
-                _isPaused = value;
-                if (!value)
-                {
-                    OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-                    OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-                }
-            }
         }
 
         /// <summary>
@@ -70,18 +48,6 @@ namespace Valvabex.UI.Common
                     continue;
                 Add(clone ? (IPosition)position.Clone() : position);
             }
-        }
-
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
-        {
-            if (!_isPaused)
-                base.OnCollectionChanged(e);
-        }
-
-        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            if (!_isPaused)
-                base.OnPropertyChanged(e);
         }
     }
 }

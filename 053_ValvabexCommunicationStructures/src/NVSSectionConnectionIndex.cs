@@ -19,11 +19,12 @@ namespace Valvabex.Communication.Structures
     }
 
     /// <summary>
-    /// Serial ports whose peripherals take a timeout and an X-quoted command.
+    /// Serial ports whose peripherals take a timeout and an X-quoted command; the deck peripherals
+    /// sit on ports 1 to 5.
     /// </summary>
     public enum SerialPortNumber
     {
-        OnTheDeck = 1,
-        RFID = 2
+        OnTheDeck = 6,
+        RFID = 7
     }
 }

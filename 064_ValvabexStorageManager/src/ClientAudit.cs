@@ -112,7 +112,9 @@ namespace Valvabex.StorageManager
             Validations.NotNull(CallStack.FindCallerWithAttributeType<Audited>(out callerAuditedClassType, out callerMethod), "Missing audited entity");
             AuditRecord record = new AuditRecord()
             {
-                ID = m_ScopeID,
+                // Each record its own ID: the scope ID is the audited item's, and storing under it is refused
+                // (type mismatch) or overwrites the previous record of the scope.
+                ID = Guid.NewGuid(),
                 Identity = AuditIdentity,
                 Message = AuditMessage,
                 Operation = callerAuditedClassType.Name + "." + callerMethod,

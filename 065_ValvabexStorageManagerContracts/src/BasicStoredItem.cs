@@ -81,7 +81,8 @@ namespace Valvabex.StorageManager.Contracts
 				{
 					if (!value.HasValue)
 						m_ModifiedBefore = value;
-					else m_ModifiedBefore = new DateTime(value.Value.Year, value.Value.Month, value.Value.Day, value.Value.Hour, 0, 0);
+					// Rounded up to the hour, so the bound still covers the moment given
+					else m_ModifiedBefore = new DateTime(value.Value.Year, value.Value.Month, value.Value.Day, value.Value.Hour, 0, 0).AddHours(value.Value.TimeOfDay.Ticks % TimeSpan.TicksPerHour == 0 ? 0 : 1);
 				}
 			}
 

@@ -11,10 +11,10 @@ namespace CenterSpace.NMath.Stats
 		public LinearRegression(DoubleMatrix a, DoubleVector obs, bool addIntercept)
 		{
 			Observations = obs;
-			double[][] rows = Enumerable.Range(0, a.Rows)
-				.Select(r => (addIntercept ? new[] { 1.0 } : new double[0]).Concat(a.columns.Select(c => c[r])).ToArray()).ToArray();
-			Parameters = new DoubleVector(MathNet.Numerics.Fit.MultiDim(rows.Select(r => addIntercept ? r.Skip(1).ToArray() : r).ToArray(), obs.ToArray(), addIntercept));
-			Predicted = new DoubleVector(rows.Select(r => r.Zip(Parameters, (x, p) => x * p).Sum()));
+			double[][] rows = Enumerable.Range(0, a.Rows).Select(r => a.columns.Select(c => c[r]).ToArray()).ToArray();
+			Parameters = new DoubleVector(MathNet.Numerics.Fit.MultiDim(rows, obs.ToArray(), addIntercept));
+			int first = addIntercept ? 1 : 0;
+			Predicted = new DoubleVector(rows.Select(r => (addIntercept ? Parameters[0] : 0) + r.Select((x, i) => x * Parameters[first + i]).Sum()));
 		}
 
 		public DoubleVector Parameters { get; private set; }

@@ -133,6 +133,16 @@ namespace Portal.Tests
             Assert.Throws<TemplateException>(() => new RunExportTemplateProcessor().ProcessSourceData(Table("runs.csv"), template));
         }
 
+        [Fact]
+        public void LabwareImport_TransformThatDoesNotCompileFails()
+        {
+            var template = SampleImportParser.LoadTemplateFile(Data("labware-template.xml"));
+            template.Transforms[0].Code = "s => s.NoSuchMethod()";
+
+            var e = Assert.Throws<TemplateException>(() => new RowSampleParser(template).Parse(Sheet("labware.csv")));
+            Assert.StartsWith("Cannot compile transform: upper", e.Message);
+        }
+
         /// <summary>The schema table as stored, without SQL Server.</summary>
         class StoredSchemaChanges : SchemaChangeRepository
         {

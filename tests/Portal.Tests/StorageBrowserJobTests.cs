@@ -12,14 +12,27 @@ namespace Portal.Tests
 {
     public class StorageBrowserJobTests
     {
-        static void WaitFor(Func<bool> condition)
+        readonly InOrder m_inOrder = new InOrder();
+
+        /// <summary>Polls the view model between two of its handlers.</summary>
+        void WaitFor(Func<bool> condition)
         {
             var until = DateTime.Now.AddSeconds(60);
-            while (!condition())
+            while (!m_inOrder.Read(condition))
             {
                 Assert.True(DateTime.Now < until, "timed out");
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>
+        /// Runs the workers' progress and completion handlers one at a time, in order, as the WPF
+        /// dispatcher would.
+        /// </summary>
+        class InOrder : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { lock (this) d(state); }
+            public bool Read(Func<bool> condition) { lock (this) return condition(); }
         }
 
         [Fact]
@@ -27,6 +40,8 @@ namespace Portal.Tests
         {
             var host = new StorageManagerService(false);
             host.Start();
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(m_inOrder);
             try
             {
                 var client = new Client();
@@ -62,9 +77,13 @@ namespace Portal.Tests
                 Assert.Null(workerError);
                 client.Retrieve(item.ID, out var imported);
                 Assert.Equal(name, imported.Name);
+                client.Enumerate(new EnumerationCriteria(Guid.Empty, item.TypeID), out var stored);
+                foreach (var id in stored.Values.Where(i => i.Name.StartsWith(name)).Select(i => i.ID).ToList())
+                    client.Remove(id);
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(context);
                 host.Stop();
             }
         }

@@ -134,6 +134,7 @@ namespace Storage.Tests
 
 			Assert.True(criteria.Matches(item));
 			Assert.True(criteria.Matches(new StoredItemManifest(item)));
+			Assert.True(new EnumerationCriteria(parent, typeof(Patch).FullName) { ModifiedBefore = DateTime.Now }.Matches(item));
 			Assert.False(new EnumerationCriteria(Guid.NewGuid(), typeof(Patch).FullName).Matches(item));
 			Assert.False(new EnumerationCriteria(parent, typeof(Package).FullName).Matches(item));
 			Assert.False(new EnumerationCriteria(parent, typeof(Patch).FullName) { NamePrefix = "Be" }.Matches(item));

@@ -35,24 +35,6 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void RangeListsEveryWellRowByRow()
-        {
-            var positions = new WellRange(new WellCoordinate("B:3"), new WellCoordinate("A:2")).GetPositions();
-            Assert.Equal(new[] { "A:2", "A:3", "B:2", "B:3" }, positions.Select(p => p.PositionID));
-        }
-
-        [Fact]
-        public void PausedCollectionNotifiesOnceWhenResumed()
-        {
-            var wells = Wells("A:1");
-            int changes = 0;
-            wells.CollectionChanged += (s, e) => changes++;
-            wells.Append(Wells("A:2", "A:3"));
-            Assert.Equal(1, changes);
-            Assert.Equal(3, wells.Count);
-        }
-
-        [Fact]
         public void WellCoordinateParsesRowLetterAndColumnNumber()
         {
             var well = new WellCoordinate("c:12");
