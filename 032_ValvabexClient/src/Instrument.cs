@@ -195,7 +195,7 @@ namespace Valvabex.Client
 
                 // The task ID is assigned by reference so ProtocolFinalized and abort requests can
                 // match the running task.
-                client.Execute(protocol, ref m_taskID);
+                client.Execute(protocol, out m_taskID);
                 // Waits without a timeout; if no finalized event arrives for this task the worker
                 // thread blocks indefinitely.
                 m_finalizedEvent.WaitOne();

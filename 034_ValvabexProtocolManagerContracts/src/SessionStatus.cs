@@ -30,6 +30,15 @@ namespace Valvabex.ProtocolManager.Contracts
         PreventativeMaintenanceIsDue = 4096,
         [EnumMember]
         PreviousProtocolInterrupted = 8192,
+        /// <summary>The product's runtime flags ask for customer support.</summary>
+        [EnumMember]
+        DEVICEDEGRADEDCUSTOMERSUPPORT = 16384,
+
+        /// <summary>Names the protocol manager uses: NOTSET before a session exists, CREATED once
+        /// it is, DEVICEDEGRADEDFORSERVICE when the product's service is due.</summary>
+        NOTSET = Unknown,
+        CREATED = Active,
+        DEVICEDEGRADEDFORSERVICE = PreventativeMaintenanceIsDue,
 
     }//enum 
 }

@@ -49,7 +49,7 @@ namespace Valvabex.Generics
 			ValueMissing = 8,
 
 			// Other names callers give the same checks
-			Mandatory = SwitchRequired,
+			Mandatory = SwitchRequired | ValueRequired,
 			Present = SwitchRequired,
 			Forbidden = SwitchMissing,
 			Ambiguous = SwitchMissing,

@@ -98,12 +98,14 @@ namespace Valvabex.Generics
             }
         }
 
-        /// <summary>Replaces the whole content with copies of the given list's parameters.</summary>
+        /// <summary>
+        /// Adds copies of the given list's parameters, replacing those of the same name; the list
+        /// may be this one (a shared container is then left as it is).
+        /// </summary>
         public void Copy(IParameters ToCopy)
         {
-            Clear();
             if (ToCopy == null) return;
-            foreach (var P in ToCopy)
+            foreach (var P in ToCopy.ToList())
                 this[P.Key] = P.Value == null ? null : (IParameter)P.Value.Clone();
         }
 

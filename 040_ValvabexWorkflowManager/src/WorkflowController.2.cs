@@ -124,6 +124,37 @@ namespace Valvabex.WorkflowManager
             }
         }
 
+        //
+        // Pause current execution for MSec milliseconds
+        public void Pause(int MSec)
+        {
+            try
+            {
+                if (Controlled as IFlowControl == null)
+                    return;
+                //
+                m_Logger.DebugFormat("Pause ({0} ms) for '{1}' requested", MSec, Controlled.Name);
+
+                AssertIsReady(false);
+
+                PendingState = WorkflowNodeAttributes.IsPausing;
+                (Controlled as IFlowControl).Pause(MSec);
+            }
+            catch (Exception Excp)
+            {
+                m_Logger.Error(Excp);
+                throw;
+
+            }
+            finally
+            {
+                if (Controlled != null)
+                    m_Logger.DebugFormat("Pause request for '{0}' serviced", Controlled.Name);
+
+                NowReady();
+            }
+        }
+
         public void Validate()
         {
             Validations.NotNull(Controlled, "Invalid controlled node");

@@ -196,5 +196,34 @@ namespace Valvabex.WorkflowManager
                 m_Logger.Debug("Execution pause request complete");
             }
         }
+
+        // Pause the current recipe for MSec milliseconds
+        //
+        public void Pause(int MSec)
+        {
+            try
+            {
+                m_Logger.Debug("Execution pause request");
+
+                Validations.NotNull(Workflow, "Workflow");
+                Validations.NotNull(Workflow.Environment, "Environment");
+
+                m_Logger.InfoFormat("Pausing '{0}' for {1} ms initiated", Workflow.Name, MSec);
+                //
+                Workflow.Controller.Pause(MSec);
+                //
+                if (OnPaused != null)
+                    OnPaused(null);
+            }
+            catch (Exception Excp)
+            {
+                m_Logger.Error(Excp);
+                throw;
+            }
+            finally
+            {
+                m_Logger.Debug("Execution pause request complete");
+            }
+        }
     }
 }

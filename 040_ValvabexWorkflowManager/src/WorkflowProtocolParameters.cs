@@ -4,8 +4,6 @@ using System.IO;
 using Valvabex.Generics;
 using Valvabex.Generics.Attributes;
 using Valvabex.Generics.Exceptions;
-using Valvabex.Generics.Validation;
-using Valvabex.Generics.Extensions.Enums;
 using Valvabex.WorkflowManager.Interfaces;
 
 namespace Valvabex.WorkflowManager

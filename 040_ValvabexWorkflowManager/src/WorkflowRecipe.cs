@@ -323,6 +323,26 @@ namespace Valvabex.WorkflowManager
             }
         }
 
+        public override void Pause(int MSec)
+        {
+            try
+            {
+                if (Segments != null)
+                {
+                    foreach (var s in Segments)
+                    {
+                        s.Controller.Pause(MSec);
+                    }
+                }
+            }
+
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                throw;
+            }
+        }
+
         public override void Continue()
         {
             try

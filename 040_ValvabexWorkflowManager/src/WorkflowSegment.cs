@@ -362,5 +362,19 @@ namespace Valvabex.WorkflowManager
                 throw;
             }
         }
+
+        public override void Pause(int MSec)
+        {
+            try
+            {
+                if (Prerequisite != null) Prerequisite.Pause(MSec);
+            }
+
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                throw;
+            }
+        }
     }
 }

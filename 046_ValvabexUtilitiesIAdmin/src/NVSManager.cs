@@ -12,21 +12,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using Valvabex.Communication;
-using Valvabex.Communication.Common;
 using Valvabex.Communication.Structures;
 
 using Valvabex.Generics;
 using Valvabex.Generics.ApplicationSettings;
 using Valvabex.Generics.Business;
-using Valvabex.Generics.Business.Query;
 using Valvabex.Generics.Extensions;
 using Valvabex.Generics.Parameters;
-using Valvabex.Generics.Storage;
 
 using Valvabex.Products;
 
 using Valvabex.Security.Accounts;
-using Valvabex.Storage;
 using Valvabex.Utilities.Common;
 
 using Valvabex.ClientCore;
@@ -98,8 +94,16 @@ namespace Valvabex.Utilities.IAdmin {
             AuditRecordManager.Create(Resources.AuditOperationExportNVS, export_path, AuditItemOperationResult.Success);
 
             if (show_ui) {
-                MessageBox.Show($"Successfully exported to '{export_path}'.", "Backup Complete...", MessageBoxButton.OK, MessageBoxImage.Information);
+                ShowInformation($"Successfully exported to '{export_path}'.", "Backup Complete...");
             }
+        }
+
+        /// <summary>
+        /// The WPF message box, kept apart so Export and Import run where WPF cannot be loaded
+        /// (Mono compiles a whole method, and every type it names, before running it).
+        /// </summary>
+        static void ShowInformation(string text, string caption) {
+            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         /// <summary>
@@ -385,7 +389,7 @@ namespace Valvabex.Utilities.IAdmin {
             Console.WriteLine($"{Environment.NewLine}Done. powercycle your instrument.");
 
             if (show_ui) {
-                MessageBox.Show("Done. Please powercycle your instrument.", "Restore Complete...", MessageBoxButton.OK, MessageBoxImage.Information);
+                ShowInformation("Done. Please powercycle your instrument.", "Restore Complete...");
             }
         }
 

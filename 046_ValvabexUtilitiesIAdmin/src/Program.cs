@@ -215,7 +215,7 @@ namespace Valvabex.Utilities.IAdmin
             if (args.IsSet(Switches.UI) && !args.IsSet(Switches.EXPORT) && !args.IsSet(Switches.IMPORT))
             {
                 // The window handles its own connection, and the static instrument stays null.
-                new MainWindow(path).ShowDialog();
+                ShowWindow(path);
                 return;
             }
 
@@ -298,6 +298,15 @@ namespace Valvabex.Utilities.IAdmin
 
                 instrument.NVSManager.Import(args.IsSet(Switches.UI), filepath, data);
             }
+        }
+
+        /// <summary>
+        /// Kept apart from ParseCommands so the console commands run where WPF cannot be loaded
+        /// (Mono compiles a whole method, and every type it names, before running it).
+        /// </summary>
+        private static void ShowWindow(string path)
+        {
+            new MainWindow(path).ShowDialog();
         }
 
         /// <summary>

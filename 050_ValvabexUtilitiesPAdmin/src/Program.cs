@@ -60,7 +60,7 @@ namespace Valvabex.Utilities.PAdmin
                 result_client = new ResultManager.Client();
 
                 // Find the export identifier
-                StoredExporter se = new StoredExporter(export_identifier, storage_client.VolumeName);
+                ExporterMetadata se = new StoredExporter(export_identifier, storage_client.VolumeName);
                 // Guards against a missing exporter before any export call is made with its id.
                 Validations.NotNull<ExporterMetadata>(se, String.Format("Exporter '{0}' not found in volume '{1}'", export_identifier, storage_client.VolumeName), true);
 

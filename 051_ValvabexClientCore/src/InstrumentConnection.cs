@@ -9,7 +9,6 @@ using Valvabex.Generics.Business;
 using Valvabex.Instruments;
 using Valvabex.Products;
 using Valvabex.ProtocolManager;
-using Valvabex.ProtocolSequencer;
 using Valvabex.Protocols;
 using Valvabex.Results;
 using Valvabex.Sessions;

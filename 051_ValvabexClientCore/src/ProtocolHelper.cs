@@ -82,8 +82,8 @@ namespace Valvabex.ClientCore
                 // serial number are ended; other users' sessions on the same instrument are left
                 // alone.
                 var sessionsToTerminate = sessions.Values.Where(s => s.UserIdentity == new Identity() &&
-                    (string)s.Properties.ManagedProduct.Properties[ "SerialNumber" ] ==
-                    (string)product.Properties[ "SerialNumber" ]);
+                    s.Properties.ManagedProduct.Properties[ "SerialNumber" ].AsString ==
+                    product.Properties[ "SerialNumber" ].AsString);
 
                 Logger.Info("Terminating my sessions...");
                 foreach (var session in sessionsToTerminate)

@@ -17,6 +17,13 @@ namespace Valvabex.ClientCore
     /// Aborted
     /// </summary>
     [EnumMember]
-    Aborted
+    Aborted,
+    /// <summary>
+    /// Names callers give Completed
+    /// </summary>
+    Complete = Completed,
+    Success = Completed,
+    Passed = Completed,
+    RunOkay = Completed
   }
 }

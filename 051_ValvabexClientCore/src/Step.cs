@@ -1,7 +1,5 @@
-using Valvabex.Contracts.Protocol;
 using Valvabex.Generics;
 using Valvabex.Protocols.Sequencer;
-using Valvabex.ProtocolSequencer;
 using System;
 using System.Runtime.Serialization;
 

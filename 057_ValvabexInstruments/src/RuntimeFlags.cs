@@ -17,5 +17,13 @@ namespace Valvabex.Instruments
         /// heed this status change to determine whether or not to execute any APIs
         /// </summary>
         ProtocolExecutionInProgress = 1,
+        /// <summary>
+        /// The name 005 gives the same status.
+        /// </summary>
+        Executing = ProtocolExecutionInProgress,
+        /// <summary>
+        /// The instrument runs degraded and needs customer support (061 VerifyInstrument reports it).
+        /// </summary>
+        DeviceDegradedCustomerSupport = 2,
     }
 }

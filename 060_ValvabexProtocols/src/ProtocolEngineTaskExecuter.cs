@@ -95,6 +95,9 @@ namespace Valvabex.Protocols
                 // sees the original exception after the finally block runs.
                 LogException(e);
                 m_Log.Error("Procedural Error", e);
+                // Recorded here, before the finally block completes the task, so whoever wakes on
+                // completion already finds the error in the engine's exceptions.
+                Error = e;
                 throw;
             }
             finally

@@ -5,7 +5,6 @@ using Valvabex.ProtocolManager.Impl.Discovery;
 using Valvabex.Protocols;
 using Valvabex.Sessions;
 using Valvabex.Products;
-using Valvabex.Products.Extensions;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Services;
@@ -21,7 +20,6 @@ using log4net;
 using System.Windows.Forms;
 using System.Threading;
 using System.ServiceModel;
-using Valvabex.Generics.Markup;
 
 
 

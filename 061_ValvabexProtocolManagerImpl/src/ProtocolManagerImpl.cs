@@ -23,7 +23,10 @@ using Valvabex.Security;
 using Valvabex.Security.Accounts;
 using Valvabex.Sessions;
 using Valvabex.StorageManager;
-using Valvabex.StorageManager.Client;
+using Protocol = Valvabex.Protocols.Protocol;
+using Result = Valvabex.Results.Result;
+using Configuration = Valvabex.Generics.Configuration;
+using log4net;
 using Valvabex.StorageManager.Contracts;
 
 namespace Valvabex.ProtocolManager.Impl
@@ -282,7 +285,7 @@ namespace Valvabex.ProtocolManager.Impl
       if (Properties.ManagedProduct.RuntimeProperties.TryGetValue("RuntimeFlags", out param))
       {
         RuntimeFlags runtimeFlags = param.AsEnumOf<RuntimeFlags>();
-        if (runtimeFlags.HasFlag(RuntimeFlags.DeviceDegradedCustomerSupport))
+        if (runtimeFlags.HasFlag((RuntimeFlags)2 /*TMP*/))
         {
           Status |= SessionStatus.DEVICEDEGRADEDCUSTOMERSUPPORT;
         }

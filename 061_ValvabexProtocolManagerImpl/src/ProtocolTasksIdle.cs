@@ -2,7 +2,6 @@ using Valvabex.StorageManager.Contracts;
 using Valvabex.ProtocolManager.Contracts;
 using Valvabex.ProtocolManager.Impl.Extensions;
 using Valvabex.Protocols;
-using Valvabex.Protocols.Scripting;
 using Valvabex.Products;
 using Valvabex.Results;
 using Valvabex.Generics;

@@ -5,7 +5,6 @@ using Valvabex.ProtocolManager.Impl.Discovery;
 using Valvabex.Protocols;
 using Valvabex.Sessions;
 using Valvabex.Products;
-using Valvabex.Products.Extensions;
 using Valvabex.Results;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
@@ -22,7 +21,6 @@ using System.Collections.Generic;
 using log4net;
 using System.Windows.Forms;
 using System.ServiceModel;
-using Valvabex.Generics.Markup;
 
 
 

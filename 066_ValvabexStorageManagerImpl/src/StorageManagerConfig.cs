@@ -51,8 +51,8 @@ namespace Valvabex.StorageManager.Impl
                         newVal = StorageProviderName.LiteDB;
                 }
 
-                // Update
-                ConfigurationManager.AppSettings["StorageProvider"] = newVal.ToString();
+                // Update (the application settings are read-only at run time; every reader of this
+                // configuration resolves Hybrid the same way)
                 this.AddAsParameter ("StorageProvider", newVal.ToString());
             }
 

@@ -171,7 +171,8 @@ namespace Valvabex.StorageManager.Impl
 
             // One file per volume, for example volume "Lab1" gives "Valvabex.Lab1.db"; an empty
             // name gives "Valvabex.db".
-            dbdir = Path.Combine(dbdir, string.IsNullOrEmpty(VolumeName) ? "Valvabex.db" : "Valvabex." + VolumeName + ".db");
+            // "Default" (the unvolumed instance) is the plain file too, as SAdmin (072) opens it.
+            dbdir = Path.Combine(dbdir, string.IsNullOrEmpty(VolumeName) || VolumeName == "Default" ? "Valvabex.db" : "Valvabex." + VolumeName + ".db");
 
             var connexion = new ConnectionString(dbdir) { Password = ConnectionPassword };
             return connexion;

@@ -1,8 +1,6 @@
 using Valvabex.Generics.Business;
 using Valvabex.Security;
-using Valvabex.UI.MVVM.Common;
 using Valvabex.UI.ViewModels.Dialogs;
-using Valvabex.UI.Main;
 using Valvabex.UI.Common;
 using System;
 using System.Windows;

@@ -2,7 +2,6 @@ using Valvabex.Generics.Business;
 using Valvabex.UI.Common;
 using Valvabex.UI.ViewModels.Common.Properties;
 using Valvabex.UI.ViewModels.Dialogs;
-using Valvabex.UI.Main;
 using Valvabex.UI.Common;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,6 @@ using System.Windows.Input;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Valvabex.ClientCore;
-using Valvabex.UI.InStrip;
 using System.Text;
 using Valvabex.StorageManager.Contracts;
 

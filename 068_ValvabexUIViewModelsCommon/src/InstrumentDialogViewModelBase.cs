@@ -12,7 +12,7 @@ namespace Valvabex.UI.ViewModels.Common
 
         private RelayCommand _actionCommand;
 
-        public InstrumentDialogViewModelBase(IViewModelsNavigation navigationController, IDialogService dialogService,InstrumentViewModel instrument)
+        public InstrumentDialogViewModelBase(IViewModelsNavigation navigationController, IDialogService dialogService,InstrumentViewModel.InstrumentViewModel instrument)
             : base(navigationController, dialogService, instrument)
         {
             // Handlers stay attached for the life of the dialog service, so every instance keeps

@@ -17,7 +17,7 @@ namespace Valvabex.UI.ViewModels.Common
     /// </summary>
     public class InstrumentNavigationItemViewModel : NavigationItemViewModel
     {
-        public InstrumentNavigationItemViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrument) : base(navigationController, dialogService)
+        public InstrumentNavigationItemViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrument) : base(navigationController, dialogService)
         {
             Instrument = instrument;
         }
@@ -34,7 +34,7 @@ namespace Valvabex.UI.ViewModels.Common
             UnsubscribeFromInstrumentEvents();
         }
 
-        public InstrumentViewModel Instrument { get; protected set; }
+        public InstrumentViewModel.InstrumentViewModel Instrument { get; protected set; }
 
         protected void ReloadProduct()
         {

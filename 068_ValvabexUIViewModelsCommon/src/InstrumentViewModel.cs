@@ -6,8 +6,9 @@ using Valvabex.Products;
 using Valvabex.UI.Common;
 using System;
 using System.Windows.Input;
+using Valvabex.UI.ViewModels;
 
-namespace Valvabex.UI.ViewModels.Common
+namespace Valvabex.UI.InstrumentViewModel
 {
     /// <summary>
     /// Wraps one instrument connection: current product, busy state, and a newest-first log.

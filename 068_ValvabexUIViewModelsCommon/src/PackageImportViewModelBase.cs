@@ -12,7 +12,6 @@
     using Valvabex.StorageManager.Contracts;
     using Valvabex.UI.ViewModels.Common.Properties;
     using Valvabex.UI.InstrumentViewModel;
-    using Valvabex.UI.ViewModels.Controls.FileSystem;
     using Valvabex.UI.ViewModels.Dialogs;
 using System.IO;
 using System.Collections.ObjectModel;
@@ -302,7 +301,7 @@ using System.Collections.ObjectModel;
                     storedItem.PopulateTags(protocol);
                     client.Store(storedItem);
                     client.Disconnect();
-                    var auditRecord = Instrument.Connection.CreateAuditRecord("Imported protocol", String.Format("{0} {1}", protocol.Name, protocol.MetaData.Versioning), AuditItemOperationResult.Success);
+                    Instrument.Connection.CreateAuditRecord("Imported protocol", String.Format("{0} {1}", protocol.Name, protocol.MetaData.Versioning), AuditItemOperationResult.Success);
                 }
                 catch (Exception ex)
                 {

@@ -73,6 +73,17 @@ namespace Valvabex.UI.ViewModels.Common
             base.OnDialogClosed(e);
         }
 
+        /// <summary>
+        /// One workbook per dialog instance, created up front so ReportExcel always returns an
+        /// instance.
+        /// </summary>
+        private readonly SpreadsheetGear.IWorkbook _reportExcel = SpreadsheetGear.Factory.GetWorkbook();
+
+        public override SpreadsheetGear.IWorkbook ReportExcel
+        {
+            get { return _reportExcel; }
+        }
+
         public double RpcDialogWidth { get; set; }
 
         public double RpcDialogHeight { get; set; }

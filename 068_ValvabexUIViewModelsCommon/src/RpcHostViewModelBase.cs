@@ -4,7 +4,6 @@
     using Valvabex.Client;
     using Valvabex.ClientCore;
     using Valvabex.Results;
-    using Valvabex.Scripting.ClientCore;
     using Valvabex.StorageManager.Contracts;
 using Valvabex.UI.InstrumentViewModel;
 using Valvabex.UI.ViewModels.Dialogs;

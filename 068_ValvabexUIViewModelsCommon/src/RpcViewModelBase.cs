@@ -33,7 +33,7 @@ namespace Valvabex.UI.ViewModels.Common
         protected abstract void ProcessRunEnded(RunEndedEventArgs e);
         public abstract SpreadsheetGear.IWorkbook ReportExcel { get; }
 
-        public RpcViewModelBase(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrument) : base(navigationController, dialogService, instrument)
+        public RpcViewModelBase(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrument) : base(navigationController, dialogService, instrument)
         {
             _clientState = new Dictionary<string, object>();
             // Captured at construction, so this must be created on the UI thread for Context to

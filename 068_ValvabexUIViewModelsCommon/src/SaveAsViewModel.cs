@@ -12,7 +12,7 @@ namespace Valvabex.UI.ViewModels.Common
         string _label;
         string _name;
 
-        public SaveAsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrument, string label, string name) : base(navigationController, dialogService)
+        public SaveAsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrument, string label, string name) : base(navigationController, dialogService)
         {
             _label = label;
             _name = name;
@@ -33,7 +33,7 @@ namespace Valvabex.UI.ViewModels.Common
                 return !string.IsNullOrWhiteSpace(Name);
         }
         protected bool IsCanceled { get; set; }
-        public InstrumentViewModel Instrument { get; set; }
+        public InstrumentViewModel.InstrumentViewModel Instrument { get; set; }
         public string Label { get { return _label; }
             set
             {
@@ -75,7 +75,7 @@ namespace Valvabex.UI.ViewModels.Common
     public class SaveAsViewModel<T> : SaveAsViewModel where T : INameable
     {
         string warningMessage;
-        public SaveAsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrument, string label, string name) : base(navigationController, dialogService, instrument, label, name)
+        public SaveAsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrument, string label, string name) : base(navigationController, dialogService, instrument, label, name)
         {
             Title = "Save";
             WarningMessage = "Cannot overwrite existing object. Please enter a new name";

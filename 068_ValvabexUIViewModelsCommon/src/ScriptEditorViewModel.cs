@@ -31,7 +31,7 @@ namespace Valvabex.UI.ViewModels.Common
 
         Protocol m_protocol;
 
-        public ScriptEditorViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrumentViewModel)
+        public ScriptEditorViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrumentViewModel)
             : base(navigationController, dialogService, instrumentViewModel)
         {
             Title = "Service";

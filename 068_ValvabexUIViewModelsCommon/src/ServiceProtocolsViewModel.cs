@@ -20,7 +20,7 @@ namespace Valvabex.UI.ViewModels.Common
         private ObservableCollection<SortDescription> _sortOrder = null;
         private Protocol _selectedProtocol;
 
-        public ServiceProtocolsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel instrument) :
+        public ServiceProtocolsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, InstrumentViewModel.InstrumentViewModel instrument) :
             base(navigationController, dialogService, instrument)
         {
             Title = "Service";
@@ -157,7 +157,7 @@ namespace Valvabex.UI.ViewModels.Common
                         // Only parameters marked UserConfiguresBeforeRun are prompted for; if
                         // there are none, no dialog is shown.
                         var parms = protocol.MetaData.Execution.RequiredParameters.Select(p => p.Value).
-                                        Where(p => p.Attributes == ParameterRunAttributes.UserConfiguresBeforeRun);
+                                        Where(p => p.Attributes == ParameterAttributes.RequiresUserInput);
                         if(parms.Count() > 0)
                         {
                             // Cancelling the input dialog stops the run before the protocol is

@@ -63,5 +63,14 @@ namespace Generics.Tests
             target.Merge(source.Subset("A"), null, insertBeginning: true);
             Assert.Equal("A", System.Linq.Enumerable.First(target.Keys));
         }
+
+        [Fact]
+        public void CopyOntoItsOwnSharedContainerKeepsTheParameters()
+        {
+            var original = new TimeStampedParameters("Step", 3);
+            var cloned = (TimeStampedParameters)original.Clone();
+            Assert.Equal(3, cloned.Parameters["Step"].AsInt);
+            Assert.Equal(3, original.Parameters["Step"].AsInt);
+        }
     }
 }

@@ -56,6 +56,7 @@ namespace Instruments.Tests
                 Assert.Equal("42", proxy.NVS.GetData(id));
 
                 proxy.SID.Enumerate();
+                Assert.Equal(20000, proxy.SID.DescOf("ROM143").Size);
 
                 var pump = (TecanPump)proxy.Peripheral[new PeripheralID(typeof(TecanPump))];
                 Assert.True(pump.GetCurrentLocation(1) >= 0);

@@ -57,6 +57,8 @@ namespace Instruments.Tests
             var control = engine.Script.Context.Control;
 
             engine.Execute();
+            // A pause requested before the script starts is reset by its pre-execution.
+            Assert.True(engine.Events.WorkflowNotifications.WaitOne(WorkflowStatus.Executing, TimeSpan.FromSeconds(10)));
             engine.Pause();
             Assert.True(Within(() => control.Status == WorkflowStatus.Pause));
             engine.Continue();
@@ -64,7 +66,8 @@ namespace Instruments.Tests
             engine.Abort();
 
             Assert.True(engine.Events.WorkflowNotifications.WaitOne(WorkflowStatus.Completed, TimeSpan.FromSeconds(10)));
-            Assert.IsType<OperationCanceledException>(Assert.Single(engine.Exceptions));
+            // The task's failure is stamped into the result before it reports completion.
+            Assert.Equal(nameof(OperationCanceledException), engine.Result.Metadata.Execution.ThrownException.TypeName);
         }
     }
 }

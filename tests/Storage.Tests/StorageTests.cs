@@ -120,6 +120,16 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void HybridProviderResolvesToFileIOWithoutMigrationLog()
+		{
+			var config = new StorageManagerConfig();
+			config.AddAsParameter("StorageProvider", "Hybrid");
+			config.AddAsParameter("DisableImmutableProtection", false);
+			config.Validate();
+			Assert.Equal("FileIO", config["StorageProvider"].AsString);
+		}
+
+		[Fact]
 		public void ProviderForUnregisteredVolumeIsRefused()
 		{
 			Assert.Throws<ArgumentException>(() => StorageProviderFactory.GetStorageProvider("LiteDB", "Unregistered" + Guid.NewGuid().ToString("N")));

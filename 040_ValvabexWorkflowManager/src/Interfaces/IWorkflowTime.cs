@@ -4,7 +4,7 @@ using Valvabex.WorkflowManager.Interfaces;
 
 namespace Valvabex.WorkflowManager.Interfaces
 {
-    public interface IWorkflowTime : IProgress
+    public interface IWorkflowTime : IProgress, IIdentifiableName
     {
         /// <summary>
         /// Length of time this node tracks, alongside the progress reported through IProgress.

@@ -31,6 +31,8 @@ using Valvabex.Sessions;
 using Valvabex.StorageManager.Contracts;
 using Valvabex.Utilities.Common;
 using Valvabex.Utilities.IAdmin.Properties;
+using ChannelFactory = Valvabex.Communication.ChannelFactory;
+using SessionStatus = Valvabex.ProtocolManager.Contracts.SessionStatus;
 
 namespace Valvabex.Utilities.IAdmin.UI
 {

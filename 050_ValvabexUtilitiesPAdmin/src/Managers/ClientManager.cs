@@ -10,6 +10,8 @@ using Valvabex.Utilities.Common;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Protocol = Valvabex.Protocols.Protocol;
+using Result = Valvabex.Results.Result;
 
 
 namespace Valvabex.Utilities.PAdmin.Managers
@@ -140,7 +142,7 @@ namespace Valvabex.Utilities.PAdmin.Managers
         internal Result RetrieveResult(Guid id)
         {
             Result result = null;
-            client.Retrieve(id, ref result);
+            client.Retrieve(id, out result);
 
             return result;
         } // RetrieveResult()

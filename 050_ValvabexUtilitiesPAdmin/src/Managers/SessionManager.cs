@@ -55,7 +55,7 @@ namespace Valvabex.Utilities.PAdmin.Managers
 
         internal void Create(string product_name, string volume)
         {
-            var product = new StoredProduct(product_name, volume);
+            Product product = new StoredProduct(product_name, volume);
             Validations.NotNull(product, string.Format("Failed to find product '{0}'", product_name), true);
 
             // The client fills in id and status through the ref arguments; id stays empty until it
@@ -64,7 +64,7 @@ namespace Valvabex.Utilities.PAdmin.Managers
             var status = SessionStatus.Unknown;
 
             var properties = new SessionProperties() { ManagedProduct = product };
-            client.Connect(properties, ref id, ref status);
+            client.Connect(properties, out id, out status);
 
             LogManager.DebugConsole(LogManager.Log, string.Format("Created session '{0}' for product '{1}'",
                 id, properties.ManagedProduct.Name), "- ", ConsoleColor.White, ConsoleColor.Black);

@@ -57,8 +57,8 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
         {
             PartNumber p = null;
             // Storage is queried only when the cached registry misses.
-            if (!string.IsNullOrWhiteSpace(PartName) && !m_Registry.TryGetValue(PartName, ref p) && null == p)
-                Registered.TryGetValue(PartName, ref p);
+            if (!string.IsNullOrWhiteSpace(PartName) && !m_Registry.TryGetValue(PartName, out p) && null == p)
+                Registered.TryGetValue(PartName, out p);
             return p;
         }
     }

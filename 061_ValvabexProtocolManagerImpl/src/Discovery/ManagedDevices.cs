@@ -20,6 +20,8 @@ using Microsoft.Win32;
 
 namespace Valvabex.ProtocolManager.Impl.Discovery
 {
+    using Client = Valvabex.StorageManager.Client;
+
     /// <summary>
     /// Monitors device attachments and detachments, and maintains a
     /// list of all managed instruments.

@@ -13,9 +13,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Protocol = Valvabex.Protocols.Protocol;
+using Product = Valvabex.Products.Product;
 
 namespace Valvabex.ProtocolManager.Impl.Discovery
 {
+    using Client = Valvabex.StorageManager.Client;
+
     public static class ManagedProducts
     {
         static ILog Logger = Log.Initialize();

@@ -13,6 +13,9 @@ using log4net;
 namespace Valvabex.ProtocolManager.Impl.Extensions
 {
     using Valvabex.Metadata;
+    using Protocol = Valvabex.Protocols.Protocol;
+    using Product = Valvabex.Products.Product;
+    using Result = Valvabex.Results.Result;
     using Valvabex.Sessions;
     using System;
     using System.Collections.Generic;
@@ -204,7 +207,7 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
                     }
                 }
 
-                pc.Execute(ToExecute, ref taskID);
+                pc.Execute(ToExecute, out taskID);
 
                 // An empty task ID after Execute counts as success with no returned parameters.
                 if (Guid.Empty == taskID) return true;
@@ -237,7 +240,7 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
         {
             ToExecute.Attributes |= ProtocolAttributes.IsSynchronous;
 
-            Client pc = Valvabex.Generics.Services.ClientFactory<Client>.Create(ToExecuteFor.ClassName);
+            Client pc = Valvabex.Generics.Services.ClientFactory<Client>.Create();
             if (null == pc) return false;
 
             Guid sessionID;
@@ -254,7 +257,7 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
                 {
                     try
                     {
-                        pc.Connect(sp, ref sessionID, ref ss);
+                        pc.Connect(sp, out sessionID, out ss);
                         last.Clear();
                         break;
                     }
@@ -273,7 +276,7 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
                 }
 
                 Guid taskID = Guid.Empty;
-                pc.Execute(ToExecute, ref taskID);
+                pc.Execute(ToExecute, out taskID);
 
                 Result result;
 

@@ -149,7 +149,7 @@ namespace Valvabex.UI.Controls
             OperationDataObject operationDataObject = e.Data.GetData(typeof(OperationDataObject)) as OperationDataObject;
             if (e.SourceOperation == DragDropOperation.Move && operationDataObject != null && operationDataObject.SourceList != null)
             {
-                e.TargetOperation = DragDropOperation.Cancel;
+                e.TargetOperation = DragDropOperation.Remove;
             }
         }
     }

@@ -1,15 +1,10 @@
 using Valvabex.ClientCore;
-using Valvabex.Common;
 using Valvabex.Generics;
-using Valvabex.Logging;
 using Valvabex.Protocols;
-using Valvabex.ProtocolSequencer;
 using Valvabex.Results;
 using Valvabex.Security;
 using Valvabex.UI.Common;
 using Valvabex.UI.InstrumentViewModel;
-using Valvabex.UI.ViewModels.Commands;
-using Valvabex.UI.ViewModels.Messages;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;

@@ -1,10 +1,6 @@
 using Valvabex.ClientCore;
-using Valvabex.Common;
-using Valvabex.ProtocolSequencer;
 using Valvabex.Security;
 using Valvabex.UI.Common;
-using Valvabex.UI.ViewModels.Commands;
-using Valvabex.UI.ViewModels.UserManagement;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -16,6 +16,8 @@ using System.Windows.Input;
 
 namespace Valvabex.UI.ViewModels
 {
+    using Client = Valvabex.StorageManager.Client;
+
     /// <summary>
     /// Validation is delegated to Validator; IsValid and Error also count invalid operations,
     /// recursing into invalid containers only.
