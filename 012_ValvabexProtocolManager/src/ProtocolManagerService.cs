@@ -71,6 +71,7 @@ namespace Valvabex.ProtocolManager
                 SystemPower.RequireSystemAwake = true;
                 Logger.Debug( "Protocol Manager Service Started" );
         m_ProtocolManager = new ServiceHost( typeof( ProtocolManagerImpl ) );
+        m_ProtocolManager.Description.Behaviors.Add( new FaultReplyBehavior() );
         m_ProtocolManager.Open();
 
                 Logger.Info( "Discovery Engine Started" );

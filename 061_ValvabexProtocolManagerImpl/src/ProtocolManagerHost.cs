@@ -44,8 +44,17 @@ namespace Valvabex.ProtocolManager.Impl
             get
             {
                 //determine system power setting
-                return
-                    SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline;
+                try
+                {
+                    return
+                        SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline;
+                }
+                catch ( Exception e ) when ( e is NotImplementedException || e is TypeInitializationException )
+                {
+                    // Mono's Windows Forms has no power status (nor any without a display):
+                    // unknown, so mains power.
+                    return false;
+                }
             }
         }
         /// <summary>

@@ -285,7 +285,7 @@ namespace Valvabex.ProtocolManager.Impl
       if (Properties.ManagedProduct.RuntimeProperties.TryGetValue("RuntimeFlags", out param))
       {
         RuntimeFlags runtimeFlags = param.AsEnumOf<RuntimeFlags>();
-        if (runtimeFlags.HasFlag((RuntimeFlags)2 /*TMP*/))
+        if (runtimeFlags.HasFlag(RuntimeFlags.DeviceDegradedCustomerSupport))
         {
           Status |= SessionStatus.DEVICEDEGRADEDCUSTOMERSUPPORT;
         }

@@ -1,4 +1,6 @@
 using System;
+using Valvabex.ProtocolManager;
+using Valvabex.ResultManager;
 using Valvabex.StorageManager;
 using Xunit;
 
@@ -7,12 +9,30 @@ using Xunit;
 namespace ClientCore.Tests
 {
 	/// <summary>
-	/// The Storage Manager host started in process on the test configuration's ports (28731/28732, in memory)
+	/// The Storage (in memory), Result and Protocol Manager hosts started in process on the test
+	/// configuration's ports (28731/28732, 28741, 28751); stopped when the tests are done
 	/// </summary>
-	public sealed class StorageHost : IDisposable
+	public sealed class Hosts : IDisposable
 	{
-		private readonly StorageManagerService m_Host = new StorageManagerService(false);
-		public StorageHost() { m_Host.Start(); }
-		public void Dispose() { m_Host.Stop(); }
+		private readonly StorageManagerService m_Storage = new StorageManagerService(false);
+		private readonly ResultManagerService m_Results = new ResultManagerService(false);
+		private readonly ProtocolManagerService m_Protocols = new ProtocolManagerService(false);
+
+		public Hosts()
+		{
+			m_Storage.Start();
+			m_Results.Start();
+			m_Protocols.Start();
+		}
+
+		public void Dispose()
+		{
+			m_Protocols.Stop();
+			m_Results.Stop();
+			m_Storage.Stop();
+		}
 	}
+
+	[CollectionDefinition("Hosts")]
+	public class HostsCollection : ICollectionFixture<Hosts> { }
 }

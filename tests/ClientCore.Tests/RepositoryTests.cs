@@ -9,7 +9,8 @@ using Xunit;
 
 namespace ClientCore.Tests
 {
-	public class RepositoryTests : IClassFixture<StorageHost>
+	[Collection("Hosts")]
+	public class RepositoryTests
 	{
 		internal static Product NewProduct(string Name, string FirmwareID, ProductAttributes Attributes = ProductAttributes.None)
 		{
