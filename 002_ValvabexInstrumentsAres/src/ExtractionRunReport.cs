@@ -80,6 +80,18 @@ namespace Valvabex.Instruments.Ares
         public string TrayBarcode { get; set; }
 
         [DataMember]
+        public string FrontTrayBarcode { get; set; }
+
+        [DataMember]
+        public string BackTrayBarcode { get; set; }
+
+        /// <summary>
+        /// True when the run was made in IVD mode (not research use only).
+        /// </summary>
+        [DataMember]
+        public bool IsIVD { get; set; }
+
+        [DataMember]
         public bool IsPortalEnabled { get; set; }
 
         [DataMember]

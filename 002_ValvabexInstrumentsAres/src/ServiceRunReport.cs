@@ -80,7 +80,7 @@ namespace Valvabex.Instruments.Ares
             {
                 // Runs flagged SystemQA get the system report title, and all others the service
                 // title.
-                return RunInfo.Attributes.HasFlag(ProtocolAttributes.SystemQA) 
+                return RunInfo.Attributes.HasFlag(ProtocolAttributes.SystemProtocol) 
                     ? ResourcesAresCommon.SystemReportTitle
                     : ResourcesAresCommon.ServiceReportTitle;
             }

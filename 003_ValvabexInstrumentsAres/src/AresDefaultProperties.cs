@@ -1,7 +1,7 @@
 namespace Valvabex.Instruments.Ares
 {
     using Communication;
-    using Communication.Structures.SetCurrent;
+    using static Communication.Structures.SetCurrent;
     using Generics;
     /// <summary>
     /// Initial run-time values.

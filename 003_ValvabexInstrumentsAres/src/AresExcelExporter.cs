@@ -1,8 +1,8 @@
 namespace Valvabex.Instruments.Ares
 {
     using ClientCore;
-    using Communication.Structures.Results.Reports;
     using Generics;
+    using Generics.Business;
     using Instruments.Ares.Export;
     using Instruments.Ares.Properties;
     using Protocols;

@@ -2,7 +2,7 @@ namespace Valvabex.Instruments.Ares
 {
     using System;
     using Communication;
-    using Communication.Structures.SetCurrent;
+    using static Communication.Structures.SetCurrent;
     using Generics;
     using Instruments.Ares;
     using Parameters;

@@ -1,5 +1,4 @@
 using Valvabex.Communication;
-using Valvabex.Communication.Structures.DataStructures;
 using Valvabex.Instruments.Parameters;
 using Valvabex.Products;
 

@@ -30,5 +30,10 @@ namespace Valvabex.Instruments.Ares
         IDoor Door { get; }
 
         IAresOptoInterrupters OptoInterrupters { get; }
+
+        /// <summary>
+        /// Context of the instrument: communication channel and events.
+        /// </summary>
+        IInstrumentContext Context { get; }
         }
     }

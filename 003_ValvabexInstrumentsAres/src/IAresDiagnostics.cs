@@ -16,5 +16,10 @@ namespace Valvabex.Instruments.Ares
         bool[] TouchSensor { get; }
 
         IAresInstrumentStatus InstrumentStatus { get; }
+
+        /// <summary>
+        /// Motion interlocks (door, touch sensors) armed when true
+        /// </summary>
+        bool Interlock { get; set; }
         }        
     }

@@ -58,7 +58,7 @@ namespace Valvabex.Utilities.PAdmin
             if (parameter_container != null)
             {
                 // Check for idle task completion, which means a task was completed and no other tasks are running
-                if (payload.Type == EventType.Task && payload.Status == WorkflowStatus.Complete)
+                if (payload.Type == EventType.Task && payload.Status == WorkflowStatus.Finalized)
                 {
                     IParameter work = null;
                     if (parameter_container.Parameters.TryGetValue("TaskID", out work) && work.AsValueTypeOf<Guid>() == TaskID)

@@ -58,6 +58,7 @@ namespace ClientCore.Tests
 			var instrument = repository.GetInstruments().First(i => i.Name == "Client instrument");
 			var protocol = repository.GetProtocols().First(p => p.Name == "Client echo");
 			protocol.AddVariable("name", "client");
+			protocol.AddVariable("echo", "");
 			var file = Path.GetTempFileName();
 
 			instrument.ConnectAsync().Wait();

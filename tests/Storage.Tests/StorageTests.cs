@@ -85,10 +85,13 @@ namespace Storage.Tests
 			var inVolume = new Client("TestVolume");
 			inVolume.Store(item);
 			StoredIDList ids;
-			new Client().Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
+			var inDefault = new Client();
+			inDefault.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
 			Assert.False(ids.ContainsKey(item.ID));
 			inVolume.Enumerate(new EnumerationCriteria(typeof(Patch).FullName), out ids);
 			Assert.True(ids.ContainsKey(item.ID));
+			inDefault.Disconnect();
+			inVolume.Disconnect();
 
 			volumes.UnregisterVolume(new StorageVolumeParameters("TestVolume"));
 			Assert.DoesNotContain("TestVolume", volumes.Volumes);

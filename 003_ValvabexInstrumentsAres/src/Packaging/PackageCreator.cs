@@ -226,7 +226,7 @@ namespace Valvabex.Instruments.Ares.Packaging
                 result.AppendLine("");
 
                 // get protocol data
-                var protocol = protocolItem.As<Protocol>();
+                var protocol = protocolItem.As<Valvabex.Protocols.Protocol>();
                 var base_version = protocol.MetaData.Versioning.SupportedBaselineVersion;
                 var app_version = protocol.MetaData.Versioning.ApplicationVersion;
                 var platform_version = protocol.MetaData.Versioning.PlatformVersion;
