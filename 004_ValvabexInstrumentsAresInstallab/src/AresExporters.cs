@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Valvabex.StorageManager.Contracts;
-using Valvabex.StorageManager.Contracts.Attributes;
 
 using Valvabex.Results;
 

@@ -8,7 +8,6 @@ using Valvabex.Generics.Business.Inventory;
 using Valvabex.Generics.Extensions;
 
 using Valvabex.StorageManager.Contracts;
-using Valvabex.StorageManager.Contracts.Attributes;
 
 using Valvabex.Products;
 using Valvabex.Communication;

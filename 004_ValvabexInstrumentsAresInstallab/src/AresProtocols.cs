@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Valvabex.Protocols;
-using Valvabex.Protocols.Business;
 using Valvabex.Generics;
 
 using Valvabex.Instruments.Ares.Installables.Protocols;

@@ -79,6 +79,7 @@ namespace Valvabex.Instruments.Ares
                 m_AresIndicatorLed = new AresIndicatorLED(this);
                 m_AresPowerLed = new AresPowerLED(this);
                 m_AresMachineVisionCmd = new AresMachineVision(this, this);
+                OptoInterrupters = new Components.AresOptoInterrupters(this);
 
                 // The event watcher is created here but stays inactive until DoInitialize calls
                 // Attach.

@@ -3,7 +3,7 @@ namespace Valvabex.Instruments.Ares
     using System.Collections.Generic;
     
     using Valvabex.Communication.Structures;
-    using Valvabex.Communication.Structures.SetCurrent;
+    using static Valvabex.Communication.Structures.SetCurrent;
     using Valvabex.Instruments.Parameters;
     using Valvabex.Generics;
     using Valvabex.Generics.Extensions;

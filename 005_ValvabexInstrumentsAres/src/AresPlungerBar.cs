@@ -10,6 +10,14 @@ namespace Valvabex.Instruments.Ares
   /// </summary>
   public class AresPlungerBar : AxisMotion, IPlungerBar
   {
+    public override Valvabex.Generics.Business.DataAcquisition.PositionMap PositionMap { get { throw new NotSupportedException(); } }
+
+    public void Shake(double frequency, TimeSpan Time, double Delta = 0) { throw new NotSupportedException(); }
+
+    public TimeSpan UtilizationTime { get { throw new NotSupportedException(); } }
+
+    public uint UtilizationCount { get { throw new NotSupportedException(); } }
+
     #region Constructors
     internal AresPlungerBar(IAres PublicProxy, IAresInternal InternalProxy) : base(PublicProxy)
     {

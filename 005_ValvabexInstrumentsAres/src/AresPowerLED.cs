@@ -10,6 +10,10 @@ namespace Valvabex.Instruments.Ares
   /// </summary>
   public class AresPowerLED : ILamp
   {
+    public System.TimeSpan UtilizationTime { get { throw new System.NotSupportedException(); } }
+
+    public uint UtilizationCount { get { throw new System.NotSupportedException(); } }
+
     private readonly IAresInternal m_InternalProxy;
 
     internal AresPowerLED(IAresInternal InternalProxy)

@@ -11,6 +11,10 @@ namespace Valvabex.Instruments.Ares
     /// </summary>
     public class AresTray : AxisMotion, ITray
     {
+        public override Valvabex.Generics.Business.DataAcquisition.PositionMap PositionMap { get { throw new NotSupportedException(); } }
+
+        public uint UtilizationCount { get { throw new NotSupportedException(); } }
+
         private IAresInternal m_InternalProxy;
         private IAres m_PublicProxy;
 
@@ -29,7 +33,7 @@ namespace Valvabex.Instruments.Ares
         {
             if (m_InternalProxy.Protocol != null)
             {
-                if ((m_InternalProxy.Protocol.Attributes & Valvabex.Products.ProtocolAttributes.BypassMotionInterlocks) == Valvabex.Products.ProtocolAttributes.BypassMotionInterlocks)
+                if ((m_InternalProxy.Protocol.Attributes & Valvabex.Protocols.ProtocolAttributes.BypassMotionInterlocks) == Valvabex.Protocols.ProtocolAttributes.BypassMotionInterlocks)
                     return;
             }
 

@@ -9,6 +9,10 @@ namespace Valvabex.Instruments.Ares
     /// </summary>
     public class AresVisionLight : Valvabex.Instruments.ILamp
     {
+        public TimeSpan UtilizationTime { get { throw new NotSupportedException(); } }
+
+        public uint UtilizationCount { get { throw new NotSupportedException(); } }
+
 
         private readonly IAresInternal m_InternalProxy;
 

@@ -23,15 +23,15 @@ namespace Valvabex.Instruments.Ares
             new Tuple<FirmwareExceptionCode, string, string>[]
             {
             Tuple.Create
-            (FirmwareExceptionCode.MotionOperationFailed,
+            (FirmwareExceptionCode.ReferencePositionLossUnderrun,
                 FirmwareErrorMessages.UnderrunPlungerBar,
                 "1/"),
             Tuple.Create
-            (FirmwareExceptionCode.MotionOperationFailed,
+            (FirmwareExceptionCode.ReferencePositionLossUnderrun,
                 FirmwareErrorMessages.UnderrunMagnetBar,
                 "2/"),
             Tuple.Create
-            (FirmwareExceptionCode.MotionOperationFailed,
+            (FirmwareExceptionCode.ReferencePositionLossUnderrun,
                 FirmwareErrorMessages.UnderrunTray,
                 "3/")
             };

@@ -1,6 +1,5 @@
 using Valvabex.Generics;
 
-using AresCSC48.Common;
 
 namespace Valvabex.Instruments.Ares
 {

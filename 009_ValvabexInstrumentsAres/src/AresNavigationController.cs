@@ -4,7 +4,6 @@ namespace Valvabex.Instruments.Ares
 {
     using System;
     using System.Linq;
-    using Instruments.ViewModels;
     using Valvabex.Generics.Exports;
     using Services;
     using UI.ViewModels.Dialogs;

@@ -1,12 +1,11 @@
 using Valvabex.Instruments.Ares.ViewModels;
-using Valvabex.UI.Controls.ValvabexDialogs;
 
 namespace Valvabex.Instruments.Ares
 {
     /// <summary>
     /// Interaction logic for PreprocessingInfoDialog.xaml
     /// </summary>
-    public partial class PreprocessingInfoDialog : ValvabexDialogWindow
+    public partial class PreprocessingInfoDialog : Valvabex.UI.Controls.DialogWindow
     {
         /// <summary>
         /// Window shell only; the data context is expected to be a PreprocessingInfoViewModel that

@@ -4,7 +4,6 @@ using System.Windows;
 
 namespace Valvabex.Instruments.Ares
 {
-    using Instruments.ViewModels;
 
     public static class Tools
     {

@@ -5,6 +5,7 @@ using Valvabex.Generics;
 using Valvabex.Products;
 using Valvabex.Protocols;
 using Valvabex.Metadata;
+using ParameterAttributes = Valvabex.Generics.ParameterAttributes;
 
 namespace Valvabex.Instruments.Ares.Installables
 {

@@ -1,3 +1,4 @@
+using System.Linq;
 using Valvabex.Generics;
 using Valvabex.Generics.Extensions;
 

@@ -18,13 +18,11 @@ using System.ComponentModel;
 using System.Reflection;
 using log4net;
 using Valvabex.Protocols;
-using Valvabex.Protocols.Steps;
 using Valvabex.Security;
 using Valvabex.Security.Accounts;
 
 namespace Valvabex.Instruments.Ares.Services
 {
-	public delegate void InitializationWarning(string message);
 	/// <summary>
 	/// This class encapsulates logic to initialize service clients (i.e. StorageManager client).
 	/// </summary>

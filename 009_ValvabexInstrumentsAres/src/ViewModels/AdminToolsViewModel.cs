@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Valvabex.Instruments.Ares.Commands;
 using Valvabex.Instruments.Ares.Properties;
 using Valvabex.Instruments.Ares.Services;
 using Valvabex.UI.ViewModels;

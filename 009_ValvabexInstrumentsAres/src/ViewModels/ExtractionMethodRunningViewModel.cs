@@ -16,7 +16,6 @@ namespace Valvabex.Instruments.Ares.ViewModels
     using Valvabex.Generics.Business;
     using Valvabex.Generics.Exports;
     using Valvabex.Instruments.Ares;
-    using Valvabex.Instruments.Ares.Models;
     using Valvabex.Instruments.Ares.Properties;
     using Valvabex.Instruments.Ares.Services;
     using Valvabex.Protocols;
@@ -26,6 +25,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
     using Valvabex.UI.ViewModels.Dialogs;
 
     using Valvabex.Metadata;
+    using Protocol = Valvabex.Protocols.Protocol;
 
     public class ExtractionMethodRunningViewModel : MethodRunningViewModel
     {

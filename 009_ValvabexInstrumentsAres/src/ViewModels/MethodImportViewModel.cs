@@ -1,12 +1,9 @@
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
-using Valvabex.Instruments.AresCSC48.Extensions;
 using Valvabex.Instruments.Ares.Properties;
 using Valvabex.Instruments.Ares.Services;
-using Valvabex.Portal.Security;
 using Valvabex.Products;
 using Valvabex.Protocols;
-using Valvabex.StorageManager.Client.IsoStorageProvider;
 using Valvabex.StorageManager.Contracts;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;

@@ -1,7 +1,5 @@
 using Valvabex.Products;
 using Valvabex.Protocols;
-using Valvabex.Protocols.Packaging;
-using Valvabex.UI.CommonInstrumentViewModels.Reagents;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;
 using System;
@@ -18,7 +16,6 @@ using Valvabex.Results;
 using Valvabex.StorageManager;
 using Valvabex.StorageManager.Contracts;
 using Security = Valvabex.Security;
-using Res = Valvabex.Protocols.Properties;
 using Valvabex.Generics.Business;
 
 namespace Valvabex.Instruments.Ares.ViewModels

@@ -5,23 +5,14 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using Valvabex.Generics;
-using Valvabex.Instruments.Ares.AresCSC48;
 using Valvabex.Instruments.Ares.Common;
-using Valvabex.Instruments.Ares.Model.Behaviors;
 using Valvabex.Instruments.Ares.Properties;
 using Valvabex.Instruments.Ares.Services;
-using Valvabex.Instruments.Ares.ViewModels.Setup;
-using Valvabex.Instruments.Ares.ViewModels.SharedActions;
 using Valvabex.Portal.Model;
 using Valvabex.Protocols;
 using Valvabex.Results;
-using Valvabex.UI.Common.InputHandling;
-using Valvabex.UI.Controls.MVVMCommon;
-using Valvabex.UI.Controls.StatusMessaging;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;
-using Valvabex.UI.ViewModels.Setup;
-using Valvabex.UI.ViewModels.Setup.Navigation;
 
 namespace Valvabex.Instruments.Ares.ViewModels
 {

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Valvabex.Generics;
 using Valvabex.Instruments.Ares.Properties;
 using Valvabex.Instruments.Ares.Services;
-using Valvabex.UI.Events;
 using Valvabex.UI.ViewModels;
 using Valvabex.UI.ViewModels.Dialogs;
 

@@ -10,7 +10,6 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
     using Valvabex.Generics;
     using Valvabex.Instruments.Ares.Common;
-    using Valvabex.Instruments.Ares.Database;
     using Valvabex.Instruments.Ares.Properties;
     using Valvabex.Instruments.Ares.Services;
     using Valvabex.Portal.Model;

@@ -4,14 +4,10 @@ namespace Valvabex.Instruments.Ares.ViewModels
     using Valvabex.Generics;
     using Valvabex.Generics.Business;
     using Valvabex.Generics.Exports;
-    using Valvabex.Logging;
     using Valvabex.Protocols;
-    using Valvabex.Protocols.Metadata;
-    using Valvabex.Protocols.Serialization;
     using Valvabex.Results;
     using Valvabex.StorageManager.Contracts;
     using Valvabex.UI.ViewModels;
-    using Valvabex.UI.ViewModels.DataContractSerialization;
     using Valvabex.UI.ViewModels.Dialogs;
     using System;
     using System.Collections.Generic;

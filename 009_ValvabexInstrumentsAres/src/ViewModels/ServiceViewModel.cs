@@ -2,7 +2,6 @@ namespace Valvabex.Instruments.Ares.ViewModels
 {
     using Generics;
     using Generics.Business;
-    using Logging;
     using Valvabex.ClientCore;
     using Valvabex.Protocols;
     using Valvabex.UI;
@@ -14,7 +13,6 @@ namespace Valvabex.Instruments.Ares.ViewModels
     using UI.Controls;
     using UI.ViewModels;
     using UI.ViewModels.Dialogs;
-    using Generics.Serial;
     using Results;
 
     /// <summary>

@@ -1,0 +1,2 @@
+# Clears the instrument's protocol-execution flag.
+Runtime.Instrument.Diagnostics.InstrumentStatus.IsExecuting = False

@@ -1,0 +1,2 @@
+# Closes the door (moves the tray in).
+Runtime.Instrument.Door.Close()

@@ -1,0 +1,2 @@
+# Returns whether the door is open in the IsDoorOpen parameter.
+IsDoorOpen = Runtime.Instrument.Door.IsOpen

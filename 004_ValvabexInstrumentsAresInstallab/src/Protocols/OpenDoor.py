@@ -1,0 +1,2 @@
+# Opens the door (moves the tray out to the door location).
+Runtime.Instrument.Door.Open()

@@ -1,0 +1,2 @@
+# Turns the machine vision camera off.
+Runtime.Instrument.Vision.MachineVisionOnOffCtrl(False)

@@ -1,0 +1,2 @@
+# Turns the machine vision camera on.
+Runtime.Instrument.Vision.MachineVisionOnOffCtrl(True)

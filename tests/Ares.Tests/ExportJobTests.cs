@@ -1,0 +1,38 @@
+using System;
+using System.Text;
+using Valvabex.ClientCore;
+using Valvabex.Generics.Business;
+using Valvabex.Instruments.Ares;
+using Valvabex.Results;
+using Xunit;
+
+namespace Ares.Tests
+{
+    public class ExportJobTests
+    {
+        static ExtractionRunReport Report()
+        {
+            var run = new ProtocolRunInfo { ProtocolDisplayName = "Blood DNA", RunDateTimeUnspecified = new DateTime(2026, 12, 13, 10, 0, 0), Duration = TimeSpan.FromMinutes(35), UserID = "tech", Status = ProtocolRunStatus.Completed };
+            var position = new ExtractionPosition { PositionNumber = 1, IsInUse = true, SampleID = "S-001", ElutionTubeID = "E-001" };
+            KitBox kit;
+            KitBox.TryParseBarcode("AS1010LOT0012027-06", out kit);
+            position.KitBox = kit;
+            var system = new SystemInfo { AppName = "Maxwell CSC 48", InstrumentName = "AresCSC48Sim", InstrumentSerialNo = "SIM0001", FirmwareRevision = "1" };
+            return new ExtractionRunReport(run, new[] { position, new ExtractionPosition { PositionNumber = 2 } }, system, new[] { new ChecklistItem { Name = "Door closed", IsConfirmed = true } }) { IsIVD = true, UserNotes = "ok" };
+        }
+
+        [Theory]
+        [InlineData("Tsv", typeof(AresTsvExporter), ".txt", "S-001")]
+        [InlineData("Pdf", typeof(AresPdfExporter), ".pdf", "%PDF")]
+        [InlineData("Excel", typeof(AresExcelExporter), ".xlsx", "PK")]
+        public void ExtractionReport_IsExported(string name, Type exporterType, string extension, string expected)
+        {
+            var exporter = AresExporter.Create(new ExporterMetadata(name, exporterType.FullName, name, extension));
+
+            var data = exporter.CreateExtractionRunReportFile(Report());
+
+            Assert.Equal("SIM0001_2026-12-13_10-00-00_Blood DNA" + extension, data.Name);
+            Assert.Contains(expected, Encoding.UTF8.GetString(data.Data));
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Threading;
+using Valvabex.ClientCore;
+using Valvabex.Protocols;
+using Xunit;
+
+namespace ClientCore.Tests
+{
+	[Collection("Hosts")]
+	public class ProtocolRunnerTests
+	{
+		private static RunEndedEventArgs RunToEnd(ProtocolRunner Runner)
+		{
+			RunEndedEventArgs ended = null;
+			var done = new ManualResetEventSlim();
+			Runner.RunEnded += (s, e) => { ended = e; done.Set(); };
+			Runner.RunAsync();
+			Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "run did not end");
+			return ended;
+		}
+
+		[Fact]
+		public void ConnectionRunsAProtocolAndAUserAbortEndsAnother()
+		{
+			InstrumentTests.StoreSimulator("Core instrument");
+			var connection = new InstrumentConnection(null, "Core instrument", "proxy");
+			connection.CreateSession();
+			try
+			{
+				var echo = (Protocol)ProtocolFactory.GetFromCode("Core echo", "echoes name", InstrumentTests.Echo, ProtocolType.IronPython);
+				echo.AddRequiredParameter("name", "core");
+				echo.AddRequiredParameter("echo", "");
+				var ended = RunToEnd(connection.CreateProtocolRunner(echo, new SynchronizationContext()));
+				Assert.Equal(ProtocolRunStatus.Completed, ended.RunInfo.Status);
+				Assert.Equal("hello core", ended.Result.Metadata.Execution.ReturnedParameters["echo"].AsString);
+
+				var loop = (Protocol)ProtocolFactory.GetFromCode("Core loop", "runs until aborted",
+					"import time\nfor i in range(600):\n    Runtime.Control.Execute()\n    time.sleep(0.1)\n", ProtocolType.IronPython);
+				var runner = connection.CreateProtocolRunner(loop, new SynchronizationContext());
+				runner.RunStarted += (s, e) => runner.AbortAsync();
+				ended = RunToEnd(runner);
+				Assert.Equal(ProtocolRunStatus.Aborted, ended.RunInfo.Status);
+				Assert.Contains("Aborted by user", ended.RunInfo.AbortReason);
+			}
+			finally
+			{
+				connection.TerminateSession();
+			}
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Threading.Tasks;
+using Valvabex.ProtocolManager;
+using Valvabex.ResultManager;
+using Valvabex.StorageManager;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ProtocolManager.Tests
+{
+	/// <summary>
+	/// The Storage (in memory), Result and Protocol Manager hosts started in process on the test
+	/// configuration's ports (38731/38732, 38741, 38751); each stop gets a bounded wait, since
+	/// closing duplex channels can hang under Mono
+	/// </summary>
+	public sealed class Hosts : IDisposable
+	{
+		private readonly StorageManagerService m_Storage = new StorageManagerService(false);
+		private readonly ResultManagerService m_Results = new ResultManagerService(false);
+		private readonly ProtocolManagerService m_Protocols = new ProtocolManagerService(false);
+
+		public Hosts()
+		{
+			m_Storage.Start();
+			m_Results.Start();
+			m_Protocols.Start();
+		}
+
+		public void Dispose()
+		{
+			Task.Run(() => m_Protocols.Stop()).Wait(TimeSpan.FromSeconds(20));
+			Task.Run(() => m_Results.Stop()).Wait(TimeSpan.FromSeconds(10));
+			Task.Run(() => m_Storage.Stop()).Wait(TimeSpan.FromSeconds(10));
+		}
+	}
+
+	[CollectionDefinition("Hosts")]
+	public class HostsCollection : ICollectionFixture<Hosts> { }
+}
