@@ -195,6 +195,10 @@ namespace Valvabex.Instruments.Ares
                         var optionsViewModel = new SetupViewModel(this, DialogService, Managers);
                         NavigateTo(optionsViewModel);
                         return;
+                    case AresView.PortalPage:
+                        // CanNavigateTo lets this page through only while sample tracking is on.
+                        NavigateTo(new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalHomeViewModel(this, DialogService)));
+                        return;
                 }
             }
 

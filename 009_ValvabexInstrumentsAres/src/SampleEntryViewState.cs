@@ -5,6 +5,8 @@ namespace Valvabex.Instruments.Ares
     /// </summary>
     public enum SampleEntryViewState
     {
+        EnteringSamples,
+
         /// <summary>
         /// View state is extracting.
         /// </summary>

@@ -18,7 +18,11 @@ namespace Valvabex.Instruments.Ares
                 buttonText = Properties.Resources.OkButtonText;
             }
             
-            dialogService.ShowMessageBox(message, caption, MessageBoxButton.OK, messageType, buttonText);
+            var provider = dialogService as Valvabex.UI.Common.DialogsProvider;
+            if (provider != null)
+                provider.ShowMessageBox(message, caption, MessageBoxButton.OK, messageType, buttonText, null, null, null, null);
+            else
+                dialogService.ShowMessageBox(message, caption, MessageBoxButton.OK, messageType);
         }
 
        

@@ -36,6 +36,9 @@ namespace ClientCore.Tests
 
 				var loop = (Protocol)ProtocolFactory.GetFromCode("Core loop", "runs until aborted",
 					"import time\nfor i in range(600):\n    Runtime.Control.Execute()\n    time.sleep(0.1)\n", ProtocolType.IronPython);
+				// profiled before (a valid baseline), so the Protocol Manager runs it at once
+				loop.MetaData.Execution.Metrics.Baseline.StepCount = 600;
+				loop.MetaData.Execution.Metrics.Baseline.RunningTime = TimeSpan.FromSeconds(60);
 				var runner = connection.CreateProtocolRunner(loop, new SynchronizationContext());
 				runner.RunStarted += (s, e) => runner.AbortAsync();
 				ended = RunToEnd(runner);

@@ -415,7 +415,7 @@ namespace Valvabex.Instruments.Ares.Services
 				// Idle requests that are not TimeStampedParameters carry no temperature.
 				return;
 			}
-			ParameterList parameters = timestampedParameters.Parameters;
+			ParameterList parameters = timestampedParameters.Parameters as ParameterList;
 			IParameter result;
 			if (parameters.TryGetValue("Temperature", out result))
 			{

@@ -10,6 +10,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
     using Valvabex.ClientCore;
     using Valvabex.Generics;
     using Valvabex.Generics.Business;
+    using Valvabex.Generics.Extensions;
+    using Valvabex.Security;
     using Valvabex.Instruments.Ares.Properties;
     using Valvabex.Instruments.Ares.Services;
     using Valvabex.Protocols;
@@ -229,7 +231,10 @@ namespace Valvabex.Instruments.Ares.ViewModels
         /// <summary>The instrument runs only protocols of its own product.</summary>
         protected bool Supports(Protocol protocol)
         {
-            return protocol != null && (Managers.Product == null || protocol.MetaData.Execution.Product == null || protocol.MetaData.Execution.Product.GetFirmwareID() == Managers.Product.GetFirmwareID());
+            if (protocol == null)
+                return false;
+            var supported = protocol.MetaData.Versioning.SupportedIDList;
+            return Managers.Product == null || supported == null || supported.Count == 0 || supported.Contains(Managers.Product.ID);
         }
 
         /// <summary>
@@ -290,9 +295,11 @@ namespace Valvabex.Instruments.Ares.ViewModels
             ShowError(string.Format(Resources.RunAbortedStatusMessage, runInfo.HasAbortReason ? runInfo.AbortReason : string.Empty));
         }
 
-        protected void ProcessProtocolError(Exception e)
+        /// <summary>Reports a run that ended with an error or an abort.</summary>
+        protected void ProcessProtocolError(RunEndedEventArgs e)
         {
-            ShowError(Resources.ExtractionFailedMessage, e);
+            if (e.RunInfo.Status != ProtocolRunStatus.Completed)
+                ShowRunError(e.RunInfo);
         }
 
         /// <summary>Asks for the run-time parameters; false when the user cancels.</summary>
@@ -307,7 +314,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         #region Instrument actions (system protocols of the product, see 004 AresProtocols)
 
         /// <summary>Sets the indicator LED (IndicatorLEDControl) and remembers the mode.</summary>
-        public void TurnLedIndicator(IndicatorLightMode mode, bool silent, bool ignoreErrors)
+        public void TurnLedIndicator(IndicatorLightMode mode, bool silent = true, bool resetFinishDurations = true)
         {
             Managers.SetIndicatorLightMode(mode);
             try
@@ -322,8 +329,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             catch (Exception ex)
             {
                 Logger.Error("Indicator LED", ex);
-                if (!ignoreErrors)
-                    ShowError(ex.Message, ex, silent: silent);
+                ShowError(ex.Message, ex, silent: silent);
             }
         }
 
@@ -335,8 +341,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
             if (!ExecuteProtocol("IsDoorOpen", Resources.LoadingMessage, out result))
                 return false;
             IParameter value;
-            if (result != null && result.Parameters.TryGetValue("IsDoorOpen", out value))
-                isOpen = value.AsBool;
+            if (result != null && result.DataParameters != null && result.DataParameters.TryGetValue("IsDoorOpen", out value))
+                isOpen = value.AsBoolean;
             return true;
         }
 
@@ -400,7 +406,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         /// Reads a kit barcode (scanning it when none is given and showDialog is set) and returns
         /// the IDs of the methods of the stored kits with that catalog number.
         /// </summary>
-        protected List<Guid> ScanProtocolID(out KitBox kitBox, string barcode, string catalogNumber, string lotNumber, bool showDialog = true)
+        protected List<Guid> ScanProtocolID(out KitBox kitBox, string barcode, string catalogNumber = null, string lotNumber = null, bool showDialog = true)
         {
             kitBox = null;
             if (string.IsNullOrEmpty(barcode) && showDialog)

@@ -26,6 +26,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
     using Valvabex.Metadata;
     using Protocol = Valvabex.Protocols.Protocol;
+    using Result = Valvabex.Results.Result;
 
     public class ExtractionMethodRunningViewModel : MethodRunningViewModel
     {
@@ -518,8 +519,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 else if (isAbortedByUser && this.ExtractionRunReport.RunInfo.HasAbortReason && this.ExtractionRunReport.RunInfo.AbortReason.ToLower() == "aborted by user")
                 {
                     string message = string.Format(Resources.ExtractionProtocolAbortedMessage, this.ProtocolName, this.ExtractionRunReport.RunInfo.HasAbortReason ? this.ExtractionRunReport.RunInfo.AbortReason : string.Empty);
-                    string title = Resources.ExtractionTitleText;
-                    Tools.ShowMessage(this.DialogService, message, title, MessageBoxImage.Hand);
+                    Tools.ShowMessage(this.DialogService, message, Resources.ExtractionTitleText, MessageBoxImage.Hand);
                 }
             }
             catch (Exception exc)

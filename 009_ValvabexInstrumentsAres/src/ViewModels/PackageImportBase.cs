@@ -321,7 +321,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
     {
       // A new storage client is created and connected for each protocol, so storing many protocols
       // opens and closes many connections.
-      var client = new Client(Managers.VolumeName);
+      var client = new Valvabex.StorageManager.Client(Managers.VolumeName);
       client.Connect();
       var itemToStore = new StoredItem((object)protocol);
       itemToStore.Name = protocol.Name;

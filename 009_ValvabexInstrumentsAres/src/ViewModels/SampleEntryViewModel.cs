@@ -2315,7 +2315,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             {
                 MachineVisionInspectionResult result = _visionSystem.MachineVisionInspection();
                 // A failed inspection stops the start before any per-position checks.
-                if (result != MachineVisionInspectionResult.Ok)
+                if (result != MachineVisionInspectionResult.OK)
                 {
                     ClearCartridgeSetupErrors();
                     string message = _visionSystem.GetMashineVisionErrorText(result);

@@ -53,7 +53,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         protected override void OnActivated()
         {
-            var allKits = this.Storage.RetrieveObjects<Valvabex.Instruments.Ares.Database.AresKit>();
+            var allKits = this.Storage.RetrieveObjects<Valvabex.Instruments.Ares.AresKit>();
             var protocolIds = this.Storage.Enumerate<Valvabex.Protocols.Protocol>();
             foreach (var kit in allKits)
             {
@@ -400,7 +400,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 // have portal samples are locked.
                 if (this.IsPortalEnabled && !this.IsNewRun)
                 {
-                    var samples = this.ApolloDB.GetSamples(this.FrontTrayBarcode, this.BackTrayBarcode);
+                    var samples = ApolloDB.GetSamples(this.FrontTrayBarcode, this.BackTrayBarcode);
 
                     var parser = new PortalSampleDataParser();
                     parser.Parse(aresNavigationParameter.ExtractionProtocolModel, samples);
@@ -584,7 +584,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 foreach (var protocolViewModel in Protocols)
                 {
                     StoredItem item = new StoredItem();
-                    storage.Retrieve(protocolViewModel.ID, ref item);
+                    storage.Retrieve(protocolViewModel.ID, out item);
 
                     Valvabex.Protocols.Protocol protocol = item.As<Valvabex.Protocols.Protocol>();
 

@@ -1,0 +1,135 @@
+namespace Valvabex.Instruments.Ares.ViewModels
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Valvabex.ClientCore;
+    using Valvabex.Instruments.Ares.Properties;
+    using Valvabex.Instruments.Ares.Services;
+    using Valvabex.Protocols;
+    using Valvabex.UI.ViewModels;
+    using Valvabex.UI.ViewModels.Dialogs;
+
+    /// <summary>
+    /// The deck camera: runs the product's MachineVisionInspection and
+    /// MachineVisionPlungersInspection protocols and reads what they report.
+    /// The scripts report the camera's answer as a run message of "Name=value" pairs separated by
+    /// ';' (Cartridges, Plungers, Tubes, Foils: one '0'/'1' per position; FrontDeck, BackDeck: 0/1).
+    /// </summary>
+    public class AresVisionSystemViewModel : AresViewModelBase
+    {
+        public AresVisionSystemViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, ManagersHelper managers)
+            : base(navigationController, dialogService, managers)
+        {
+        }
+
+        /// <summary>The vision system is switched on in the settings.</summary>
+        public new bool IsEnabled
+        {
+            get { return Managers.SettingsHelper.VisionSystemSettings.AllowVisionSystem; }
+        }
+
+        public bool IsVisionDetectionValid { get; private set; }
+        public string DetectedCartrigePositions { get; private set; }
+        public string DetectedPlungersPositions { get; private set; }
+        public string DetectedTubesPositions { get; private set; }
+        public string DetectedFoilsPositions { get; private set; }
+        public bool IsFrontDeckPresent { get; set; }
+        public bool IsBackDeckPresent { get; set; }
+
+        /// <summary>Parses the camera's answer into its named values.</summary>
+        public static Dictionary<string, string> ParseVisionMessage(string message)
+        {
+            return (message ?? string.Empty)
+                .Split(new[] { ';', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split(new[] { '=' }, 2))
+                .Where(p => p.Length == 2)
+                .ToDictionary(p => p[0].Trim(), p => p[1].Trim());
+        }
+
+        /// <summary>Inspects the whole deck; the detected positions are valid only after OK.</summary>
+        public MachineVisionInspectionResult MachineVisionInspection()
+        {
+            IsVisionDetectionValid = false;
+            string message;
+            if (!RunVisionProtocol("MachineVisionInspection", out message))
+                return MachineVisionInspectionResult.VisionSystemInspectionFailed;
+            var values = ParseVisionMessage(message);
+            string value;
+            IsFrontDeckPresent = values.TryGetValue("FrontDeck", out value) && value == "1";
+            IsBackDeckPresent = values.TryGetValue("BackDeck", out value) && value == "1";
+            if (!IsFrontDeckPresent && !IsBackDeckPresent)
+                return MachineVisionInspectionResult.VisionSystemErrorTraysNotDetected;
+            if (!values.TryGetValue("Cartridges", out value))
+                return MachineVisionInspectionResult.VisionSystemErrorIncorrectDeckRefPos;
+            DetectedCartrigePositions = value;
+            values.TryGetValue("Plungers", out value); DetectedPlungersPositions = value;
+            values.TryGetValue("Tubes", out value); DetectedTubesPositions = value;
+            values.TryGetValue("Foils", out value); DetectedFoilsPositions = value;
+            IsVisionDetectionValid = true;
+            return MachineVisionInspectionResult.OK;
+        }
+
+        public string GetMashineVisionErrorText(MachineVisionInspectionResult result)
+        {
+            switch (result)
+            {
+                case MachineVisionInspectionResult.VisionSystemErrorTraysNotDetected:
+                    return Resources.FrontDeckTrayNotDetected + "\n" + Resources.BackDeckTrayNotDetected;
+                case MachineVisionInspectionResult.VisionSystemErrorIncorrectDeckRefPos:
+                    return Resources.VisionSystemUnexpectedObjectAtElutionPositionError;
+                case MachineVisionInspectionResult.OK:
+                    return string.Empty;
+                default:
+                    return Resources.MachineVisionDetectionErrorMessage;
+            }
+        }
+
+        /// <summary>
+        /// Looks for plungers left in the present decks: none, some, or all positions of them.
+        /// Without the vision system none are reported.
+        /// </summary>
+        public EngagedPlungers CheckForEngagedPlungers()
+        {
+            string message;
+            if (!IsEnabled || (!IsFrontDeckPresent && !IsBackDeckPresent)
+                || !RunVisionProtocol("MachineVisionPlungersInspection", out message, IsFrontDeckPresent, IsBackDeckPresent))
+                return EngagedPlungers.None;
+            string plungers;
+            ParseVisionMessage(message).TryGetValue("Plungers", out plungers);
+            return CountEngaged(plungers ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
+        }
+
+        /// <summary>Front deck positions are the first 24, back deck the next 24.</summary>
+        public static EngagedPlungers CountEngaged(string plungers, bool front, bool back)
+        {
+            var positions = plungers.Select((c, i) => new { c, i }).Where(p => (p.i < 24 && front) || (p.i >= 24 && back)).ToList();
+            int engaged = positions.Count(p => p.c == '1');
+            if (engaged == 0)
+                return EngagedPlungers.None;
+            return engaged == positions.Count ? EngagedPlungers.All : EngagedPlungers.Partial;
+        }
+
+        bool RunVisionProtocol(string name, out string message, bool? front = null, bool? back = null)
+        {
+            message = null;
+            Protocol protocol;
+            if (!CreateSessionIfNeeded() || !TryRetrieveProtocol(name, out protocol))
+                return false;
+            if (front.HasValue)
+            {
+                protocol.MetaData.Execution.RequiredParameters["IsFrontDeckPresent"].Value = front.Value;
+                protocol.MetaData.Execution.RequiredParameters["IsBackDeckPresent"].Value = back.Value;
+            }
+            string received = null;
+            var runner = Managers.CreateProtocolRunner(protocol);
+            runner.RunMessageReceived += (s, e) => received = e.Message;
+            ProtocolRunStatus status = ProtocolRunStatus.Aborted;
+            runner.RunEnded += (s, e) => { status = e.RunInfo.Status; DialogService.CloseBusyIndicator(); };
+            runner.RunAsync();
+            DialogService.DisplayDialogBox(DialogStatus.Busy, "", Resources.MachineVisionInspection, true, this);
+            message = received;
+            return status == ProtocolRunStatus.Completed;
+        }
+    }
+}
