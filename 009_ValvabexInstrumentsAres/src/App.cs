@@ -58,7 +58,7 @@ namespace Valvabex.Instruments.Ares
 			{
 				// If the lock throws, another copy is taken to be running: exit with code 1 and
 				// return before any handler, setting or window is created.
-				Utilities.ObtainUniqueOwnership("AresCSC48", 3);
+				Valvabex.Generics.Utilities.ObtainUniqueOwnership("AresCSC48", 3);
 			}
 			catch (Exception exp)
 			{

@@ -245,7 +245,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         {
             if (!CreateSessionIfNeeded())
                 return null;
-            var vm = new MethodRunningViewModel(protocol, NavigationController, DialogService, Managers) { Title = description, AutoCloseOnCompleted = true };
+            var vm = new MethodRunningViewModel(protocol, NavigationController, DialogService, Managers) { Title = description, AutoCloseOnCompleted = true, DoNotCheckRunStatusOnCompleted = true };
             vm.Start();
             DialogService.DisplayDialogBox(DialogStatus.Normal, description, vm, true, this);
             return vm;

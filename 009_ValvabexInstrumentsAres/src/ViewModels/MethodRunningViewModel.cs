@@ -132,6 +132,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 RunResult = e.Result;
                 SystemInfo = Managers.SystemInfo;
                 IsAbortedByUser = IsAbortedByUser && e.RunInfo.Status == ProtocolRunStatus.Aborted;
+                Managers.SetInstrumentBusy(false);
+                ExtractionRunStatus = e.RunInfo.Status == ProtocolRunStatus.Completed ? RunStatus.Complete : RunStatus.Aborted;
                 OnRunEnded(e);
             };
             ExtractionRunStatus = RunStatus.Running;
@@ -153,11 +155,12 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         protected virtual void OnRunEnded(EventArgs args)
         {
-            Managers.SetInstrumentBusy(false);
-            ExtractionRunStatus = RunInfo.Status == ProtocolRunStatus.Completed ? RunStatus.Complete : RunStatus.Aborted;
-            Managers.StatusMessage = RunInfo.Status == ProtocolRunStatus.Completed ? Resources.RunCompletedStatusMessage : string.Format(Resources.RunAbortedStatusMessage, RunInfo.AbortReason);
-            if (!DoNotCheckRunStatusOnCompleted && RunInfo.Status != ProtocolRunStatus.Completed && !IsAbortedByUser)
-                ShowRunError(RunInfo);
+            if (!DoNotCheckRunStatusOnCompleted)
+            {
+                Managers.StatusMessage = RunInfo.Status == ProtocolRunStatus.Completed ? Resources.RunCompletedStatusMessage : string.Format(Resources.RunAbortedStatusMessage, RunInfo.AbortReason);
+                if (RunInfo.Status != ProtocolRunStatus.Completed && !IsAbortedByUser)
+                    ShowRunError(RunInfo);
+            }
             if (AutoCloseOnCompleted)
                 DialogService.CloseCurrentDialog(RunInfo.Status == ProtocolRunStatus.Completed);
             CommandManager.InvalidateRequerySuggested();
