@@ -124,7 +124,7 @@ namespace Valvabex.Instruments.Ares
             {
                 for (var i = 1; i < modesDef.Length; i++)
                 {
-                    var currentLevelDef = (object[])modesDef[i];
+                    var currentLevelDef = (System.Collections.IList)modesDef[i];
                     // Enum.Parse throws when a level name does not match SetCurrent.Level.
                     var level = (SetCurrent.Level)Enum.Parse(typeof(SetCurrent.Level), currentLevelDef[2].ToString());
 

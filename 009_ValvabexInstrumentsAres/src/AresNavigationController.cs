@@ -197,7 +197,7 @@ namespace Valvabex.Instruments.Ares
                         return;
                     case AresView.PortalPage:
                         // CanNavigateTo lets this page through only while sample tracking is on.
-                        NavigateTo(new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalHomeViewModel(this, DialogService)));
+                        NavigateTo(aresNavigationParameter.ViewModel ?? new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalHomeViewModel(this, DialogService)));
                         return;
                 }
             }

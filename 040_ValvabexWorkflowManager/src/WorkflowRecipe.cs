@@ -155,8 +155,8 @@ namespace Valvabex.WorkflowManager
                     //Validations
                     Validate();
 
-                    //Clear failure status since execution retrials can occur
-                    for (int i = 0; i < Segments.Count; i++) Segments[i].Attributes &= (~WorkflowNodeAttributes.IsError);
+                    //Clear failure and pause status since execution retrials (and continuation) can occur
+                    for (int i = 0; i < Segments.Count; i++) Segments[i].Attributes &= ~(WorkflowNodeAttributes.IsError | WorkflowNodeAttributes.IsPaused | WorkflowNodeAttributes.IsComplete);
 
                     //Check conditions
                     if (!CheckExecuteConditions()) return;

@@ -207,7 +207,7 @@ namespace Admin.Tests
 	}
 
 	/// <summary>
-	/// The Storage Manager host in process on this test configuration's ports (28731/28732)
+	/// The Storage Manager host in process on this test configuration's ports (48731/48732)
 	/// </summary>
 	public sealed class HostFixture : IDisposable
 	{

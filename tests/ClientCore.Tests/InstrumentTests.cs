@@ -70,7 +70,9 @@ namespace ClientCore.Tests
 			{
 				instrument.DisconnectAsync().Wait();
 			}
-			Assert.Equal("client result: hello client", File.ReadAllText(file));
+			var exported = File.ReadAllText(file);
+			File.Delete(file);
+			Assert.Equal("client result: hello client", exported);
 		}
 	}
 }

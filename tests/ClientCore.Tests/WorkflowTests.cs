@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Valvabex.ClientCore;
 using Valvabex.Protocols;
 using Valvabex.WorkflowManager;
@@ -22,7 +25,7 @@ namespace ClientCore.Tests
 		/// <summary>
 		/// A two-step greeting recipe on a session of a simulator product: Greet, then Shout, sharing echo
 		/// </summary>
-		private static void WithGreeting(string Instrument, Action<WorkflowEngine, WorkflowRecipe> Run)
+		private static void WithGreeting(string Instrument, Action<WorkflowEngine, WorkflowRecipe> Run, WorkflowProtocol First = null)
 		{
 			var product = InstrumentTests.StoreSimulator(Instrument);
 			Guid session;
@@ -38,8 +41,9 @@ namespace ClientCore.Tests
 					ResultManager = new Valvabex.ResultManager.Client(),
 				};
 				var recipe = new WorkflowRecipe(new WorkflowSegment(
-					Step("Greet", "echo = 'hello ' + str(name)\n", "name", "echo"),
-					Step("Shout", "echo = echo + '!'\n", "echo"))) { Name = "Greeting", Environment = environment };
+					First ?? Step("Greet", "echo = 'hello ' + str(name)\n", "name", "echo"),
+					Step("Shout", "echo = echo + '!'\n", "echo")) { SegmentAttributes = WorkflowSegmentAttributes.AbortWorkflowOnFailure })
+					{ Name = "Greeting", Environment = environment };
 				var engine = new WorkflowEngine(recipe);
 				engine.GlobalParameters.AddAsParameter("name", "workflow");
 				Run(engine, recipe);
@@ -81,6 +85,28 @@ namespace ClientCore.Tests
 				Assert.Equal("hello workflow!", recipe.Environment.SharedParameters["echo"].AsString);
 				Assert.True(recipe.IsEmpty);
 			});
+		}
+
+		[Fact]
+		public void AbortedRecipeEndsItsRunningProtocolAndRunsNoMore()
+		{
+			var loop = Step("Loop", "import time\nfor i in range(600):\n    Runtime.Control.Execute()\n    time.sleep(0.1)\n");
+			// profiled before (a valid baseline), so the Protocol Manager runs it at once
+			loop.Protocol.MetaData.Execution.Metrics.Baseline.StepCount = 600;
+			loop.Protocol.MetaData.Execution.Metrics.Baseline.RunningTime = TimeSpan.FromSeconds(60);
+			WithGreeting("Aborting instrument", (engine, recipe) =>
+			{
+				// aborted once the Protocol Manager runs it as a task
+				Task.Run(() =>
+				{
+					if (SpinWait.SpinUntil(() => recipe.Environment.Executing.Values.Any(i => i.ID != Guid.Empty), TimeSpan.FromSeconds(30)))
+						engine.Abort();
+				});
+				Assert.True(Task.Run(() => engine.Execute()).Wait(TimeSpan.FromSeconds(45)), "recipe did not end");
+				Assert.True(loop.Attributes.HasFlag(WorkflowNodeAttributes.IsError));
+				Assert.False(recipe.Environment.SharedParameters.ContainsKey("echo"));
+				Assert.False(recipe.IsEmpty);
+			}, loop);
 		}
 	}
 }

@@ -295,13 +295,13 @@ namespace Valvabex.Instruments.Ares.Properties
 			get { return ResourceManager.GetString("EmailNotificationExtractionBodyCompleted", resourceCulture); }
 		}
 
-		/// <summary>Looks up a localized string similar to Run {0} aborted on {1}.</summary>
+		/// <summary>Looks up a localized string similar to {0}: {1} aborted.</summary>
 		internal static string EmailNotificationExtractionSubjectAborted
 		{
 			get { return ResourceManager.GetString("EmailNotificationExtractionSubjectAborted", resourceCulture); }
 		}
 
-		/// <summary>Looks up a localized string similar to Run {0} completed on {1}.</summary>
+		/// <summary>Looks up a localized string similar to {0}: {1} completed.</summary>
 		internal static string EmailNotificationExtractionSubjectCompleted
 		{
 			get { return ResourceManager.GetString("EmailNotificationExtractionSubjectCompleted", resourceCulture); }
@@ -367,13 +367,13 @@ namespace Valvabex.Instruments.Ares.Properties
 			get { return ResourceManager.GetString("ExpirationDateMessage", resourceCulture); }
 		}
 
-		/// <summary>Looks up a localized string similar to Expiration date not specified.</summary>
+		/// <summary>Looks up a localized string similar to {0}: the expiration date is not specified.</summary>
 		internal static string ExpirationDateNotSpecified
 		{
 			get { return ResourceManager.GetString("ExpirationDateNotSpecified", resourceCulture); }
 		}
 
-		/// <summary>Looks up a localized string similar to Expired kit.</summary>
+		/// <summary>Looks up a localized string similar to {0}: the kit has expired.</summary>
 		internal static string ExpiredKit
 		{
 			get { return ResourceManager.GetString("ExpiredKit", resourceCulture); }

@@ -398,7 +398,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 return true;
             if (Managers.SettingsHelper.SetupSettings.AllowExpiredKits)
                 return true;
-            ShowError(string.Format(Resources.ExpirationDateMessage, expirationDate.ToString("yyyy-MM")), Resources.ExpiredKit);
+            ShowError(string.Format(Resources.ExpirationDateMessage, expirationDate.ToString("yyyy-MM")), Resources.Warning);
             return false;
         }
 

@@ -16,6 +16,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         RelayCommand _openPageCommand;
         RelayCommand _aboutCommand;
         RelayCommand _exportSettingsCommand;
+        RelayCommand _openPortalScreenCommand;
 
         public ToolsViewModel(IViewModelsNavigation navigationController, IDialogService dialogService, ManagersHelper managers)
             : base(navigationController, dialogService, managers)
@@ -39,6 +40,25 @@ namespace Valvabex.Instruments.Ares.ViewModels
             AresView view;
             System.Enum.TryParse(p as string ?? string.Empty, out view);
             return new AresNavigationParameter(view, NavigationType.Child);
+        }
+
+        /// <summary>
+        /// Opens a Portal screen (the Portal UI view model's class name, e.g.
+        /// PortalConcentrationViewModel) inside the application's Portal page.
+        /// </summary>
+        public ICommand OpenPortalScreenCommand
+        {
+            get
+            {
+                if (_openPortalScreenCommand == null)
+                    _openPortalScreenCommand = new RelayCommand(p =>
+                    {
+                        var type = typeof(PortalHomeViewModel).Assembly.GetType("Valvabex.Portal.UI.ViewModels." + p);
+                        var screen = (PortalViewModelBase)System.Activator.CreateInstance(type, NavigationController, DialogService);
+                        NavigationController.NavigateTo(new AresNavigationParameter(AresView.PortalPage, NavigationType.Child) { ViewModel = new AresPortalViewModel(NavigationController, DialogService, Managers, screen) });
+                    }, p => NavigationController.CanNavigateTo(new AresNavigationParameter(AresView.PortalPage, NavigationType.Child)));
+                return _openPortalScreenCommand;
+            }
         }
 
         public ICommand AboutCommand
