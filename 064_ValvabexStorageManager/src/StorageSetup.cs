@@ -238,7 +238,7 @@ namespace Valvabex.StorageManager
                 StoredIDList installedItems;
                 // Checks the base volume only, through GetActiveClient(), which also rebinds the
                 // cached client to the base volume.
-                GetActiveClient().Enumerate(new EnumerationCriteria(Guid.Empty, TypeID.GUID), out installedItems);
+                GetActiveClient().Enumerate(new EnumerationCriteria(Guid.Empty, StoredItem.GetTypeID(TypeID)), out installedItems);
                 return installedItems.ContainsKey(ID);
             }
         }

@@ -10,7 +10,7 @@ namespace Ares.Tests
 {
     public class ExportJobTests
     {
-        static ExtractionRunReport Report()
+        internal static ExtractionRunReport Report()
         {
             var run = new ProtocolRunInfo { ProtocolDisplayName = "Blood DNA", RunDateTimeUnspecified = new DateTime(2026, 12, 13, 10, 0, 0), Duration = TimeSpan.FromMinutes(35), UserID = "tech", Status = ProtocolRunStatus.Completed, Version = new Valvabex.Generics.Attributes.SupportedVersion(new Version(1, 0, 0)) };
             var position = new ExtractionPosition { PositionNumber = 1, IsInUse = true, SampleID = "S-001", ElutionTubeID = "E-001" };
