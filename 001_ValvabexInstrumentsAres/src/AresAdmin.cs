@@ -231,7 +231,7 @@ Package:
                 Deployment      deployment = new Deployment();
 
                 deployment.OnSetup += new StorageSetup.SetupEventHandler(OnUninstallEventHandler);
-                deployment.Uninstall(null);
+                deployment.Uninstall(deployment.Name);
                 Console.WriteLine($"Done.");
             }
             catch (Exception ex)

@@ -34,7 +34,7 @@ namespace ComponentPro.Pdf.Tables
 
     public class PdfColumn
     {
-        /// <summary>Relative width: a column's share of the table width is its Width over the sum of all widths (default 1 each... set by the table).</summary>
+        /// <summary>Relative width: a column's share of the table width is its Width over the sum of all widths (10 each by default).</summary>
         public float Width { get; set; }
     }
 
