@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Text;
 using Valvabex.ClientCore;
+using Valvabex.Generics;
 using Valvabex.Instruments.Ares;
+using Valvabex.Instruments.Ares.Installables;
 using Valvabex.Products;
 using Valvabex.Results;
 using Valvabex.StorageManager.Contracts;
@@ -9,21 +12,18 @@ using Xunit;
 
 namespace Ares.Tests
 {
-    /// <summary>Runs only with the Storage and Result Managers up and the Ares product installed (VALVABEX_SERVICES=1).</summary>
-    public sealed class ServicesFactAttribute : FactAttribute
-    {
-        public ServicesFactAttribute()
-        {
-            if (Environment.GetEnvironmentVariable("VALVABEX_SERVICES") != "1")
-                Skip = "needs the services up and Ares.Admin -install -all done (set VALVABEX_SERVICES=1)";
-        }
-    }
-
+    [Collection("Hosts")]
     public class ResultManagerJobTests
     {
-        [ServicesFact]
+        [Fact]
         public void ExtractionReport_IsExportedThroughTheResultManager()
         {
+            // As Ares.Admin -install -all does: the presets package (product, simulator, exporters) into the AresCSC48 volume.
+            // Its product's DefaultPathBins is the folder of AresCSC48.Common, i.e. this test's bin (no shadow copy).
+            var presets = new AresPresetsPackage();
+            presets.Create();
+            new Deployment(new ParameterList(), presets).Install(true);
+
             // As the instrument app does at the end of a run: the report is stored in the product's volume,
             // then exported by the Result Manager with each installed exporter.
             var report = ExportJobTests.Report();
@@ -31,13 +31,15 @@ namespace Ares.Tests
             storage.StoreObject(report);
             var product = storage.RetrieveObjectByName<Product>("AresCSC48Sim");
 
-            foreach (var name in new[] { "Tsv", "Pdf", "Excel" })
+            foreach (var expected in new[] { "Tsv:S-001", "Pdf:%PDF", "Excel:PK" })
             {
-                var exporter = storage.RetrieveObjectByName<ExporterMetadata>(name);
+                var exporter = storage.RetrieveObjectByName<ExporterMetadata>(expected.Split(':')[0]);
                 var data = new ResultHelper().Export(product, exporter.ID, StoredItem.GetTypeID(typeof(ExtractionRunReport)), report.ID, null);
-                File.WriteAllBytes(Path.Combine(Path.GetTempPath(), data.Name), data.Data);
-                Console.WriteLine("{0}: {1} bytes -> {2}", name, data.Data.Length, Path.Combine(Path.GetTempPath(), data.Name));
-                Assert.EndsWith(exporter.FileExtension, data.Name);
+                var file = Path.Combine(Path.GetTempPath(), data.Name);
+                File.WriteAllBytes(file, data.Data);
+                Assert.Equal("SIM0001_2026-12-13_10-00-00_Blood DNA" + exporter.FileExtension, data.Name);
+                Assert.Contains(expected.Split(':')[1], Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+                File.Delete(file);
             }
         }
     }
