@@ -53,6 +53,22 @@ namespace Valvabex.Instruments.Ares
         /// </summary>
         public override void NavigateTo(NavigationCommandParameter parameter)
         {
+            // The Portal screens' own pages open in the Portal page, with the template they show
+            // or edit; no template on the edit page means a new one.
+            var portalParameter = parameter as Valvabex.Portal.UI.PortalNavigationParameterBase;
+            switch (portalParameter?.NavigationKey)
+            {
+                case "PortalEditSampleReportPage":
+                    NavigateTo(new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalEditSampleReportViewModel(this, DialogService) { SelectedSampleReportTemplate = portalParameter.SampleReportTemplate ?? new Valvabex.Portal.UI.ViewModels.SampleReportTemplateViewModel() }));
+                    return;
+                case "PortalReportPage":
+                    NavigateTo(new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalReportViewModel(this, DialogService) { SelectedSampleReportTemplate = portalParameter.SampleReportTemplate }));
+                    return;
+                case "PortalSampleReportsPage":
+                    NavigateTo(new AresPortalViewModel(this, DialogService, Managers, new Valvabex.Portal.UI.ViewModels.PortalSampleReportTemplatesViewModel(this, DialogService)));
+                    return;
+            }
+
             var aresNavigationParameter = parameter as AresNavigationParameter;
 
             // Runs before dispatch so a Back navigation never lands on the sample entry page.

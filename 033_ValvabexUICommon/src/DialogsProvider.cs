@@ -170,6 +170,11 @@ namespace Valvabex.UI.Common
         /// </summary>
         public bool DisplayDialogBox(DialogStatus status, string title, object dataContext, bool hideDefaultActions, ItemViewModel owner)
         {
+            // An idle box with just a message is a busy indicator (see DialogStatus.Idle).
+            if (status == DialogStatus.Idle && dataContext is string)
+            {
+                status = DialogStatus.Busy;
+            }
             bool isActive = false;
             if (owner != null)
             {

@@ -37,5 +37,13 @@ namespace Valvabex.Instruments.Ares.ViewModels
             base.OnDeactivated();
         }
 
+        /// <summary>
+        /// The hosted screen may keep the page open (unsaved report template changes).
+        /// </summary>
+        public override bool CanDeactivate(NavigationCommandParameter parameter)
+        {
+            return Portal.CanDeactivate(parameter) && base.CanDeactivate(parameter);
+        }
+
     }
 }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -35,6 +36,7 @@ namespace Valvabex.Portal.UI.ViewModels
             this.Title = "CONCENTRATIONS";
  
             NewAssayCommand = new RelayCommand(ExecuteNewAssayCommand);
+            ImportCommand = new RelayCommand(ExecuteImportCommand);
         }
 
         protected override void OnActivated()
@@ -90,6 +92,31 @@ namespace Valvabex.Portal.UI.ViewModels
                 // RunCountLabel is derived from Assays, so it must be refreshed whenever the table
                 // is replaced.
                 OnPropertyChanged(nameof(RunCountLabel));
+            }
+        }
+
+        public ICommand ImportCommand { get; set; }
+
+        /// <summary>
+        /// Chooses the concentrations file (one sample a line, see Import) and imports its lines
+        /// into the selected assay.
+        /// </summary>
+        public void ExecuteImportCommand(object parameter)
+        {
+            var viewModel = new FileSelectViewModel(this);
+            viewModel.SelectedDirectoryFilesFilter = "*.csv";
+            viewModel.IsMultiSelectionEnabled = false;
+            if (!DialogService.DisplayDialogBox(DialogStatus.Success, "IMPORT CONCENTRATIONS", viewModel, false, this))
+            {
+                return;
+            }
+            try
+            {
+                ExecuteImport(File.ReadAllLines(viewModel.SelectedFile.FileInfo.FullName));
+            }
+            catch (Exception e)
+            {
+                ShowError("Failed to import", e);
             }
         }
 

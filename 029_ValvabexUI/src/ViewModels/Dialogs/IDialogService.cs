@@ -44,9 +44,14 @@ namespace Valvabex.UI.ViewModels.Dialogs
         CheckList,
 
         /// <summary>
-        /// Further statuses the applications show; DialogsProvider treats them as a normal dialog
+        /// With a message (a string) a busy indicator that CloseBusyIndicator closes, as the Portal
+        /// screens' "Loading..." boxes; with a view model a normal dialog, as the settings dialogs
         /// </summary>
         Idle,
+
+        /// <summary>
+        /// Further statuses the applications show; DialogsProvider treats them as a normal dialog
+        /// </summary>
         InUse,
         Info,
         Information,
