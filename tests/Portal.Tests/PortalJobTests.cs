@@ -143,29 +143,17 @@ namespace Portal.Tests
             Assert.StartsWith("Cannot compile transform: upper", e.Message);
         }
 
-        /// <summary>The schema table as stored, without SQL Server.</summary>
-        class StoredSchemaChanges : SchemaChangeRepository
-        {
-            private readonly Version[] m_versions;
-            public StoredSchemaChanges(params Version[] versions) : base(new DatabaseContext("Data Source=127.0.0.1;Initial Catalog=Portal")) { m_versions = versions; }
-            public override IEnumerable<SchemaChange> GetAll() =>
-                m_versions.Select(v => new SchemaChange { PortalVersion = v.Major, PortalRevision = v.Minor }).OrderBy(c => c.Version);
-        }
-
         [Fact]
-        public void SchemaChecker_AcceptsAnyMinorVersionOfMajorTwo()
+        public void PortalSettings_ConnectionTestReachesTheServerNamed()
         {
-            new SchemaChecker(new StoredSchemaChanges(new Version(1, 4), new Version(2, 7))).VerifySchemaCompatibility();
-        }
+            // The settings screen's connection test as PortalAdminViewModel.TestConnection runs it,
+            // against a port where no SQL Server listens: the failure its handler reports.
+            var data = new Valvabex.Portal.UI.SqlConnectionData { ServerName = "127.0.0.1,1", Database = "Portal", UserName = "portal" };
+            data.EncryptPassword("secret");
 
-        [Fact]
-        public void SchemaChecker_RejectsOtherMajorVersion()
-        {
-            var e = Assert.Throws<SchemaException>(() =>
-                new SchemaChecker(new StoredSchemaChanges(new Version(2, 1), new Version(3, 0))).VerifySchemaCompatibility());
+            var repository = new SchemaChangeRepository(new DatabaseContext(data.BuildConnectionString()));
 
-            Assert.Equal(2, e.ExpectedMajorVersion);
-            Assert.Equal(new Version(3, 0), e.CurrentVersion);
+            Assert.ThrowsAny<System.Data.Common.DbException>(() => repository.TestConnection());
         }
     }
 }

@@ -21,8 +21,8 @@ namespace Valvabex.Portal.Model
         Extraction = 1,
         PostProcessing = 2,
         Miscellaneous = 3,
-        // Names the callers use: the stations before and after the extraction instrument (Maxwell);
-        // the robotic pre-processing station's runs feed the Maxwell's trays (Sample runs).
+        // Names the callers use: the stations before and after the extraction instrument; the
+        // robotic pre-processing station's runs feed the extraction instrument's trays (Sample runs).
         PreExtractionStation = PreProcessing,
         PostExtractionStation = PostProcessing,
         Maxwell = Extraction,

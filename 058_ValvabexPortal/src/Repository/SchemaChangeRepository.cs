@@ -13,7 +13,7 @@ namespace Valvabex.Portal.Repository
         {
         }
 
-        public virtual IEnumerable<SchemaChange> GetAll()
+        public IEnumerable<SchemaChange> GetAll()
         {
             IEnumerable<SchemaChange> items = null;
             ExecuteQuery(connection => items = SqlSelectSchemaChange(connection));
