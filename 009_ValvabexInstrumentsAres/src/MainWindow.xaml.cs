@@ -41,6 +41,7 @@ namespace Valvabex.Instruments.Ares
 			string manualName = AppResources.OfflineHelp;
 			// These resources come from the XAML and exist only after InitializeComponent.
 			_dialogService = Resources["dialogsProvider"] as IDialogService;
+			ApolloDB.DialogService = _dialogService;
 			var xmlDataProvider = Resources["helpProvider"] as XmlDataProvider;
 			var xmlDoc = new XmlDocument();
 			xmlDoc.LoadXml(AppResources.HelpData);

@@ -43,6 +43,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             set
             {
                 _initializationViewModel = value;
+                value.NavigationController = NavigationController;
                 value.Completed += (s, e) => IsInstrumentInitialized = true;
                 CurrentViewModel = value;
             }

@@ -21,6 +21,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
     public class ProtocolRunReportViewModel : AresViewModelBase
     {
         RelayCommand _exportCommand;
+        WorkbookView _workbookView;
+        byte[] _workbook;
 
         public ProtocolRunReportViewModel(ProtocolRunInfo protocolRunInfo, IViewModelsNavigation navigationController, IDialogService dialogService, ManagersHelper managers)
             : base(navigationController, dialogService, managers)
@@ -36,7 +38,17 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         public Guid TypeID { get; set; }
 
-        public WorkbookView WorkbookView { get; set; }
+        /// <summary>Handed in by the view; a report generated before then is shown now.</summary>
+        public WorkbookView WorkbookView
+        {
+            get { return _workbookView; }
+            set
+            {
+                _workbookView = value;
+                if (_workbook != null)
+                    ShowWorkbook(_workbook);
+            }
+        }
 
         public ICommand ExportCommand
         {
@@ -74,6 +86,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         void ShowWorkbook(byte[] content)
         {
+            _workbook = content;
             if (WorkbookView == null)
                 return;
             WorkbookView.GetLock();

@@ -39,19 +39,23 @@ namespace Valvabex.UI.ViewModels
         /// Navigations the applications define for their own controllers
         /// </summary>
         Automatic,
-        Child,
-        Close,
         Dialog,
-        Forward,
         Modal,
-        Open,
         Page,
         Redirect,
-        ResetNavigation,
         SelectProtocols,
         Series,
         Virtual,
-        normalView
+
+        /// <summary>
+        /// Other names of Next (to a page by its key) and of Back
+        /// </summary>
+        Child = Next,
+        Forward = Next,
+        Open = Next,
+        ResetNavigation = Next,
+        normalView = Next,
+        Close = Back
     }
 
     /// <summary>

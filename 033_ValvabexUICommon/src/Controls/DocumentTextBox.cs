@@ -33,8 +33,8 @@ namespace Valvabex.UI.Common.Controls
         }
 
         /// <summary>
-        /// Does nothing before the template is applied or for a null document, so such a value
-        /// never reaches the inner box.
+        /// Does nothing before the template is applied (OnApplyTemplate hands the document in then)
+        /// or for a null document.
         /// </summary>
         private static void OnDocumentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -114,6 +114,12 @@ namespace Valvabex.UI.Common.Controls
 		{
 			get { return (bool)GetValue(UseUniformFontSizeProperty); }
 			set { SetValue(UseUniformFontSizeProperty, value); }
+		}
+
+		public override void OnApplyTemplate()
+		{
+			base.OnApplyTemplate();
+			OnDocumentChanged(this, new DependencyPropertyChangedEventArgs(DocumentProperty, null, Document));
 		}
 
 		/// <summary>
