@@ -25,7 +25,7 @@ namespace Valvabex.Instruments.DataLogger
         /// <summary>
         /// Joins the window to its view models once: the dialog service, the main view model with its
         /// navigation controller (which updates the navigation bar's status image), and the log view
-        /// as the home screen, which opens the Quantus parser when it is shown.
+        /// as the home screen, which opens the fluorometer's parser when it is shown.
         /// </summary>
         private void Initialize()
         {

@@ -33,7 +33,7 @@ namespace Valvabex.Communication.Structures {
                 case "p":
                 case "t":
                 case "f":
-                    subResult = GetResultFromRegisrty(MachineVisionCommand.SubCommand, new string('1', 12) + new string('0', 12) + '1');
+                    subResult = MachineVisionCommand.SubCommand == "i" ? AllOfDeckTray() : GetResultFromRegisrty(MachineVisionCommand.SubCommand, new string('1', 12) + new string('0', 12) + '1');
                     // Hack for testing
                     var newPrevious = _previosCommands + MachineVisionCommand.SubCommand;
                     _previosCommands = newPrevious.Substring(Math.Max(0, newPrevious.Length - snapc.Length));
@@ -51,11 +51,23 @@ namespace Valvabex.Communication.Structures {
             Results.AppendSafe(string.Format("sV{0}/{1};", MachineVisionCommand.MachineVisionIndex, subResult));
 
         }
+        /// <summary>
+        /// All of the deck tray, from each side's answers: "&lt;front tray&gt;&lt;back tray&gt;/&lt;cartridges&gt;/&lt;plungers&gt;/&lt;tubes&gt;/&lt;foils&gt;",
+        /// a tray '1' when "d" says it is seen, the others the first 24 characters of "c", "p", "t" and "f" of the
+        /// front side followed by those of the back side (positions 1-24, 25-48).
+        /// </summary>
+        private string AllOfDeckTray() {
+            string[] sides = { "Front", "Back" };
+            return string.Concat(sides.Select(side => GetResultFromRegisrty("d", "1", side)))
+                + string.Concat(new[] { "c", "p", "t", "f" }.Select(name => "/" + string.Concat(sides.Select(side =>
+                    GetResultFromRegisrty(name, new string('1', 12) + new string('0', 12) + '1', side).PadRight(24, '0').Substring(0, 24)))));
+        }
+
         const string RegistryPath = "Software\\Valvabex\\Services\\MachineVision\\";
-        private string GetResultFromRegisrty(string name, string defaultValue) {
+        private string GetResultFromRegisrty(string name, string defaultValue, string side = null) {
             var results = defaultValue;
             try {
-                var cameraSide = _side;
+                var cameraSide = side ?? _side;
                 string path = RegistryPath + cameraSide;
                 using (var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32).OpenSubKey(path, false)) {
                     if (key == null)

@@ -1,10 +1,9 @@
-// Stands in for USBPortLib, the Quantus fluorometer's USB library (MeasurementParser, IParserClient,
+// Stands in for USBPortLib, the fluorometer's USB library (MeasurementParser, IParserClient,
 // DataEntry). No device here: Open() reads the readings from the text file named by the app setting
 // "QuantusReadingsFile" (or the environment variable QUANTUS_READINGS_FILE), one reading a line:
 //   Protocol,Concentration,Unit[,Status,RawData,LowStandard,HighStandard,Volume]   (invariant culture)
 // A missing file is reported as a connection error (ChangeConnectionStatus(false), ShowConnectionError);
-// otherwise the client gets one DataParsed call per reading, on the calling thread. The connected state
-// of a real device is not simulated.
+// otherwise the client is told it is connected and gets one DataParsed call per reading, on the calling thread.
 using System;
 using System.Configuration;
 using System.Globalization;
@@ -44,7 +43,7 @@ namespace USBPortLib
 			m_client = client;
 		}
 
-		public static string ReadingsFile =>
+		private static string ReadingsFile =>
 			ConfigurationManager.AppSettings["QuantusReadingsFile"] ?? Environment.GetEnvironmentVariable("QUANTUS_READINGS_FILE");
 
 		public void Open()
@@ -61,6 +60,7 @@ namespace USBPortLib
 				return;
 			}
 			m_open = true;
+			m_client.ChangeConnectionStatus(true);
 			foreach (var line in File.ReadAllLines(file))
 			{
 				if (string.IsNullOrWhiteSpace(line))

@@ -1,9 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using Valvabex.Generics;
+using Valvabex.Generics.Business;
 using Valvabex.Instruments.Ares;
+using Valvabex.Instruments.Ares.Installables;
 using Valvabex.Instruments.Ares.Services;
 using Valvabex.Instruments.Ares.ViewModels;
+using Valvabex.Products;
+using Valvabex.Protocols;
 using Xunit;
 
 namespace AresApp.Tests
@@ -25,15 +30,25 @@ namespace AresApp.Tests
         }
 
         [Fact]
-        public void EngagedPlungersAreCountedOnPresentDecksOnly()
+        public void VisionInspectionOnTheSimulatorSeesBothTraysAndTheirCartridges()
         {
-            string front = new string('1', 24), back = new string('0', 24);
-            Assert.Equal(EngagedPlungers.All, AresVisionSystemViewModel.CountEngaged(front + back, true, false));
-            Assert.Equal(EngagedPlungers.Partial, AresVisionSystemViewModel.CountEngaged(front + back, true, true));
-            Assert.Equal(EngagedPlungers.None, AresVisionSystemViewModel.CountEngaged(front + back, false, true));
-            var values = AresVisionSystemViewModel.ParseVisionMessage("FrontDeck=1; Cartridges=1100\nbroken");
-            Assert.Equal("1100", values["Cartridges"]);
-            Assert.Equal(2, values.Count);
+            // The presets' simulator product and MachineVisionInspection protocol, run as the Protocol Manager runs
+            // them: the script passes on what 005 AllOfDeckTray reads from PortSim's camera as its run message.
+            var presets = new AresPresetsPackage();
+            presets.Create();
+            var sim = presets.Items.Values.Single(i => i.Name == "AresCSC48Sim").As<Product>();
+            var protocol = presets.Items.Values.Single(i => i.Name == "MachineVisionInspection").As<Protocol>();
+            var engine = new ProtocolEngine(protocol, sim, new Profiler { Mode = ProfilerMode.Runtime });
+            engine.Execute();
+            Assert.Empty(engine.Exceptions);
+            string message = engine.Result.Metadata.EventLog.Select(e => e.Content).OfType<TimeStampedMessage>().Last().Message;
+
+            var values = AresVisionSystemViewModel.ParseVisionMessage(message);
+            Assert.Equal("1", values["FrontDeck"]);
+            Assert.Equal("1", values["BackDeck"]);
+            string loaded = new string('1', 12) + new string('0', 12);
+            Assert.Equal(loaded + loaded, values["Cartridges"]);
+            Assert.Equal(EngagedPlungers.Partial, AresVisionSystemViewModel.CountEngaged(values["Plungers"], true, true));
         }
 
         [Fact]

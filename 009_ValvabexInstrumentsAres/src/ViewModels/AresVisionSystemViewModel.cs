@@ -13,8 +13,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
     /// <summary>
     /// The deck camera: runs the product's MachineVisionInspection and
     /// MachineVisionPlungersInspection protocols and reads what they report.
-    /// The scripts report the camera's answer as a run message of "Name=value" pairs separated by
-    /// ';' (Cartridges, Plungers, Tubes, Foils: one '0'/'1' per position; FrontDeck, BackDeck: 0/1).
+    /// The scripts report the camera's answer as their run message: all of the deck tray
+    /// (AllOfDeckTray) for the inspection, the plungers (Plungers) for the plungers inspection.
     /// </summary>
     public class AresVisionSystemViewModel : AresViewModelBase
     {
@@ -37,14 +37,20 @@ namespace Valvabex.Instruments.Ares.ViewModels
         public bool IsFrontDeckPresent { get; set; }
         public bool IsBackDeckPresent { get; set; }
 
-        /// <summary>Parses the camera's answer into its named values.</summary>
+        /// <summary>
+        /// Names the parts of the camera's answer for all of the deck tray,
+        /// "&lt;front tray&gt;&lt;back tray&gt;/&lt;cartridges&gt;/&lt;plungers&gt;/&lt;tubes&gt;/&lt;foils&gt;": FrontDeck and BackDeck
+        /// ('1' when seen), then Cartridges, Plungers, Tubes and Foils, one character per position
+        /// (front deck 1-24, then back deck 25-48).
+        /// </summary>
         public static Dictionary<string, string> ParseVisionMessage(string message)
         {
-            return (message ?? string.Empty)
-                .Split(new[] { ';', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Split(new[] { '=' }, 2))
-                .Where(p => p.Length == 2)
-                .ToDictionary(p => p[0].Trim(), p => p[1].Trim());
+            var parts = (message ?? string.Empty).Split('/');
+            var values = new[] { "Cartridges", "Plungers", "Tubes", "Foils" }.Zip(parts.Skip(1), (name, part) => new { name, part })
+                .ToDictionary(p => p.name, p => p.part);
+            values["FrontDeck"] = parts[0].Length > 0 ? parts[0].Substring(0, 1) : "";
+            values["BackDeck"] = parts[0].Length > 1 ? parts[0].Substring(1, 1) : "";
+            return values;
         }
 
         /// <summary>Inspects the whole deck; the detected positions are valid only after OK.</summary>
@@ -95,9 +101,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             if (!IsEnabled || (!IsFrontDeckPresent && !IsBackDeckPresent)
                 || !RunVisionProtocol("MachineVisionPlungersInspection", out message, IsFrontDeckPresent, IsBackDeckPresent))
                 return EngagedPlungers.None;
-            string plungers;
-            ParseVisionMessage(message).TryGetValue("Plungers", out plungers);
-            return CountEngaged(plungers ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
+            return CountEngaged(message ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
         }
 
         /// <summary>Front deck positions are the first 24, back deck the next 24.</summary>
