@@ -2,5 +2,5 @@
 vision = Runtime.Instrument.Vision
 if IsFrontDeckPresent or IsBackDeckPresent:
     vision.MachineVisionOnOffCtrl(True)
-    Runtime.Events.Message(Runtime, vision.Plungers())
+    Runtime.Events.Message(Runtime, vision.AllOfDeckTray())
     vision.MachineVisionOnOffCtrl(False)

@@ -13,8 +13,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
     /// <summary>
     /// The deck camera: runs the product's MachineVisionInspection and
     /// MachineVisionPlungersInspection protocols and reads what they report.
-    /// The scripts report the camera's answer as their run message: all of the deck tray
-    /// (AllOfDeckTray) for the inspection, the plungers (Plungers) for the plungers inspection.
+    /// The scripts report the camera's answer for all of the deck tray (AllOfDeckTray) as their run message.
     /// </summary>
     public class AresVisionSystemViewModel : AresViewModelBase
     {
@@ -101,7 +100,9 @@ namespace Valvabex.Instruments.Ares.ViewModels
             if (!IsEnabled || (!IsFrontDeckPresent && !IsBackDeckPresent)
                 || !RunVisionProtocol("MachineVisionPlungersInspection", out message, IsFrontDeckPresent, IsBackDeckPresent))
                 return EngagedPlungers.None;
-            return CountEngaged(message ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
+            string plungers;
+            ParseVisionMessage(message).TryGetValue("Plungers", out plungers);
+            return CountEngaged(plungers ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
         }
 
         /// <summary>Front deck positions are the first 24, back deck the next 24.</summary>
