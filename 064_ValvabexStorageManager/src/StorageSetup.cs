@@ -236,9 +236,8 @@ namespace Valvabex.StorageManager
             get
             {
                 StoredIDList installedItems;
-                // Checks the base volume only, through GetActiveClient(), which also rebinds the
-                // cached client to the base volume.
-                GetActiveClient().Enumerate(new EnumerationCriteria(Guid.Empty, StoredItem.GetTypeID(TypeID)), out installedItems);
+                // Asks the volume the setup's key is stored in (see Installables).
+                GetActiveClient(this.Name == DEFName ? string.Empty : this.Name).Enumerate(new EnumerationCriteria(Guid.Empty, StoredItem.GetTypeID(TypeID)), out installedItems);
                 return installedItems.ContainsKey(ID);
             }
         }

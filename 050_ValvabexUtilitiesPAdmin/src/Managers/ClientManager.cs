@@ -9,6 +9,7 @@ using Valvabex.Sessions;
 using Valvabex.Utilities.Common;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Protocol = Valvabex.Protocols.Protocol;
 using Result = Valvabex.Results.Result;
@@ -99,9 +100,16 @@ namespace Valvabex.Utilities.PAdmin.Managers
 
             LogManager.DebugConsole(LogManager.Log, String.Format("Queued protocol '{0}' for execution", protocol.Name));
             Guid task_id = Guid.Empty;
-            // listener.TaskID is assigned only after Execute returns, so a completion arriving
-            // before that is compared with the previous id.
-            client.Execute(protocol, out task_id);
+            try
+            {
+                client.Execute(protocol, out task_id);
+            }
+            catch
+            {
+                // A refused task never completes: release the waiting thread
+                this.taskCompleted.Set();
+                throw;
+            }
 
             // Set the task id
             listener.TaskID = task_id;
@@ -109,6 +117,11 @@ namespace Valvabex.Utilities.PAdmin.Managers
             // If we are synchronous, then we will join the listener here
             if (synchronous)
             {
+                // A completion that arrived before the id was set went unmatched: ask whether the task is complete
+                Valvabex.ProtocolManager.Contracts.TaskList tasks;
+                client.EnumerateTasks(out tasks);
+                if (tasks.Any(t => (t.Key as Valvabex.ProtocolManager.Contracts.TaskID).ID == task_id && (t.Value as Valvabex.ProtocolManager.Contracts.TaskInfo).Complete))
+                    this.taskCompleted.Set();
                 // Blocks until the listener thread has seen completion of task_id, which is the
                 // synchronous part of the run.
                 this.WaitForListeners();
