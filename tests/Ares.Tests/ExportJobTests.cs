@@ -17,7 +17,7 @@ namespace Ares.Tests
             KitBox kit;
             KitBox.TryParseBarcode("AS1010LOT0012027-06", out kit);
             position.KitBox = kit;
-            var system = new SystemInfo { AppName = "Maxwell CSC 48", InstrumentName = "AresCSC48Sim", InstrumentSerialNo = "SIM0001", FirmwareRevision = "1" };
+            var system = new SystemInfo { AppName = "the extraction instrument", InstrumentName = "AresCSC48Sim", InstrumentSerialNo = "SIM0001", FirmwareRevision = "1" };
             return new ExtractionRunReport(run, new[] { position, new ExtractionPosition { PositionNumber = 2 } }, system, new[] { new ChecklistItem { Name = "Door closed", IsConfirmed = true } }) { IsIVD = true, UserNotes = "ok" };
         }
 
