@@ -346,10 +346,10 @@ namespace Valtara.OrcaFlash4LT
         public event EventHandler<CaptureStatusArgs> OnStatus;
 
         /// <summary>
-        /// Machine-level TEMP, so every process and user sees the same signal files. If it is
-        /// unset, the path fields above throw during construction.
+        /// Machine-level TEMP, so every process and user sees the same signal files; where there is
+        /// none (Mono has no machine-level variables), the user's temporary folder.
         /// </summary>
-        private static string m_PathTemp = System.Environment.GetEnvironmentVariable("TEMP",EnvironmentVariableTarget.Machine);
+        private static string m_PathTemp = System.Environment.GetEnvironmentVariable("TEMP",EnvironmentVariableTarget.Machine) ?? Path.GetTempPath();
 
         public IParameters Properties
         {

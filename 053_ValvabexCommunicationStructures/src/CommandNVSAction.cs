@@ -38,6 +38,13 @@ namespace Valvabex.Communication.Structures
 
         public void ProcessNVSSetDataCommand(NVSSetDataCommand NVSSetDataCommand, ref StringBuilder Results)
         {
+            // sN99 restores the initial data
+            if (NVSSetDataCommand.FirmwareSection == (int)Section.SettingNVSDefaults)
+            {
+                this.NVSDataDictionary = new CommandNVSAction().NVSDataDictionary;
+                return;
+            }
+
             // Compose NVSID from section and index
             NonVolatileStorageID tempID = new NonVolatileStorageID();
             tempID.Section = (Section)NVSSetDataCommand.FirmwareSection;

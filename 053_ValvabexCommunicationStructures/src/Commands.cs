@@ -37,7 +37,8 @@ namespace Valvabex.Communication.Structures
         public string RegularExpressionPattern
         {
             // Group 1 captures every command in turn, so Captures yields them in order.
-            get { return @"^([a-z\|][ABCNSDEFHVR][-?\d+]*([A-Z][-?\d]*|V\"".*\""|C\"".+\""|T\"".+\"")*)+$"; }
+            // An NVS write with a bare Base64 value ends at its commit flag.
+            get { return @"^(sN\d+I\d+V[A-Za-z0-9+_\-]*?C\d+|[a-z\|][ABCNSDEFHVR][-?\d+]*([A-Z][-?\d]*|V\"".*\""|C\"".+\""|T\"".+\"")*)+$"; }
         }
 
         public bool TryParse(string ToParse)

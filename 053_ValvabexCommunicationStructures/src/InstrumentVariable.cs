@@ -22,20 +22,14 @@ namespace Valvabex.Communication.Structures
         PayloadCRC,
         PayloadPages,
         /// <summary>
-        /// Sent as quoted strings like PartNumber.
-        /// </summary>
-        LidVersion = 11,
-        NumberOfReagentChambers = 12,
-        /// <summary>
         /// The explicit 14 and 15 leave 11 to 13 unused. PayloadPages is 10.
         /// </summary>
         GspSetFlag = 14,
         PartNumber = 15,
         /// <summary>
-        /// Other names callers use.
+        /// Sent as quoted strings like PartNumber.
         /// </summary>
-        Serial = SerialNumber,
-        InstrumentProvisionedForGSP = GspSetFlag,
-        SoftwareStorage = PayloadPages
+        LidVersion,
+        NumberOfReagentChambers
     }
 }

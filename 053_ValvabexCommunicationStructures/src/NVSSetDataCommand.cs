@@ -54,7 +54,8 @@ namespace Valvabex.Communication.Structures
             get
             {
                 // prefix suffix are anchored (starting with ^ and ending in $).  This is so that they don't accidentally allow mangled or altered commands.
-                return @"^sN(\d+)([IVC]\d+|V"".*"")*$";
+                // A bare value (the project's Base64) runs from V to the closing commit flag.
+                return @"^sN(\d+)(V[A-Za-z0-9+_\-]*(?=C\d+$)|[IVC]\d+|V"".*"")*$";
             }
         }
 

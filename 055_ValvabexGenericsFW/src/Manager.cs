@@ -106,7 +106,7 @@ namespace Valvabex.Generics.FW
         /// </summary>
         public static bool Program(Channel Channel, string Path)
         {
-            string image = Convert.ToBase64String(File.ReadAllBytes(Path));
+            string image = Base64.Encode(File.ReadAllBytes(Path));
             int pages = (image.Length + FPGAPageLength - 1) / FPGAPageLength;
 
             for (int page = 0; page < pages; page++)

@@ -81,13 +81,13 @@ namespace Valvabex.Instruments
                 // alongside the pages.
                 pl.AddAsParameter(new NonVolatileStorageID
                 {
-                    Section = Section.SystemInfo,
+                    Section = Section.InstrumentVariables,
                     Index = 9
                 }.ToString(), CRC.ToString());
 
                 pl.AddAsParameter(new NonVolatileStorageID
                 {
-                    Section = Section.SystemInfo,
+                    Section = Section.InstrumentVariables,
                     Index = 10
                 }.ToString(), PageCount.ToString());
 
@@ -100,7 +100,7 @@ namespace Valvabex.Instruments
                     // PayloadForFirmwareService.
                     pl.AddAsParameter(new NonVolatileStorageID
                     {
-                        Section = Section.PayloadForFirmwareService,
+                        Section = Section.SoftwareStorage,
                         Index = PageCounter++
                     }.ToString(), page);
                 }
@@ -324,7 +324,7 @@ namespace Valvabex.Instruments
 
                 NonVolatileStorageID nvsID = new NonVolatileStorageID
                 {
-                    Section = Section.SystemInfo
+                    Section = Section.InstrumentVariables
                 };
 
                 // Reads every InstrumentVariable. Each one is a separate round trip to the
@@ -342,7 +342,7 @@ namespace Valvabex.Instruments
                     {
                         // Only these three variables are stored as Base64 of UTF-8. The others are
                         // returned raw.
-                        case (int)InstrumentVariable.Serial:
+                        case (int)InstrumentVariable.SerialNumber:
                         case (int)InstrumentVariable.InstrumentName:
                         case (int)InstrumentVariable.PartNumber:
                         {
@@ -378,8 +378,8 @@ namespace Valvabex.Instruments
                 Base64.Decode(
                 Proxy.NVS.GetData(new NonVolatileStorageID()
                 {
-                    Section = Section.SystemInfo,
-                    Index = (int)InstrumentVariable.Serial
+                    Section = Section.InstrumentVariables,
+                    Index = (int)InstrumentVariable.SerialNumber
                 })));
             }
 
@@ -390,8 +390,8 @@ namespace Valvabex.Instruments
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
                     new NonVolatileStorageID()
                     {
-                        Section = Section.SystemInfo,
-                        Index = (int)InstrumentVariable.Serial
+                        Section = Section.InstrumentVariables,
+                        Index = (int)InstrumentVariable.SerialNumber
                     },
                     Base64.Encode(
                     Encoding.UTF8.GetBytes(value))));
@@ -423,7 +423,7 @@ namespace Valvabex.Instruments
 
                     // The connection string is read only when the flag holds the marker. A missing
                     // or unparsable flag throws and ends in the catch, which returns empty.
-                    if (uint.Parse(GetData(Section.SystemInfo, (int)InstrumentVariable.InstrumentProvisionedForGSP)) != IsGspDeviceConnectionStringSet)
+                    if (uint.Parse(GetData(Section.InstrumentVariables, (int)InstrumentVariable.GspSetFlag)) != IsGspDeviceConnectionStringSet)
                     {
                         Proxy.Logger.Warn("GSP device connection flag not set");
 
@@ -432,7 +432,7 @@ namespace Valvabex.Instruments
 
                     // Stored at payload index 15. Reading it is Base64 decoding followed by
                     // decryption with the same key the setter uses.
-                    var conStr = GetData(Section.PayloadForFirmwareService, 15);
+                    var conStr = GetData(Section.SoftwareStorage, 15);
                     Proxy.Logger.Info("Found GSP device connection string");
                     return Encryption.Decrypt(Base64.DecodeAsString(conStr), GuidFactory.FromString(typeof(string), "ENCRYPTION_KEY_PLACEHOLDER"));
                 }
@@ -451,7 +451,7 @@ namespace Valvabex.Instruments
                 if (String.IsNullOrWhiteSpace(value))
                 {
                     Proxy.Logger.Info("GSP clearing device connection string");
-                    SetData(Section.SystemInfo, (int)InstrumentVariable.InstrumentProvisionedForGSP, 0);
+                    SetData(Section.InstrumentVariables, (int)InstrumentVariable.GspSetFlag, 0);
                 }
                 else
                 {
@@ -461,8 +461,8 @@ namespace Valvabex.Instruments
                     // The flag is written before the data. If the second write fails, the getter
                     // finds the flag, meets stale or missing data, and then returns empty through
                     // its catch.
-                    SetData(Section.SystemInfo, (int)InstrumentVariable.InstrumentProvisionedForGSP, IsGspDeviceConnectionStringSet);
-                    SetData(Section.PayloadForFirmwareService, 15, encryptedValue);
+                    SetData(Section.InstrumentVariables, (int)InstrumentVariable.GspSetFlag, IsGspDeviceConnectionStringSet);
+                    SetData(Section.SoftwareStorage, 15, encryptedValue);
                 }
             }
         }
@@ -478,7 +478,7 @@ namespace Valvabex.Instruments
                 Base64.Decode(
                 Proxy.NVS.GetData(new NonVolatileStorageID()
                 {
-                    Section = Section.SystemInfo,
+                    Section = Section.InstrumentVariables,
                     Index = (int)InstrumentVariable.InstrumentName
                 })));
             }
@@ -490,7 +490,7 @@ namespace Valvabex.Instruments
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
                     new NonVolatileStorageID()
                     {
-                        Section = Section.SystemInfo,
+                        Section = Section.InstrumentVariables,
                         Index = (int)InstrumentVariable.InstrumentName
                     },
                     Base64.Encode(
@@ -514,7 +514,7 @@ namespace Valvabex.Instruments
                             Proxy.NVS.GetData(
                                 new NonVolatileStorageID()
                                 {
-                                    Section = Section.SystemInfo,
+                                    Section = Section.InstrumentVariables,
                                     Index = (int)InstrumentVariable.PartNumber
                                 })));
                     Proxy.Logger.Info("Part number: " + partNumber);
@@ -536,7 +536,7 @@ namespace Valvabex.Instruments
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
                     new NonVolatileStorageID()
                     {
-                        Section = Section.SystemInfo,
+                        Section = Section.InstrumentVariables,
                         Index = (int)InstrumentVariable.PartNumber
                     },
                     Base64.Encode(
@@ -559,7 +559,7 @@ namespace Valvabex.Instruments
             {
                 string flags = GetData(new NonVolatileStorageID()
                 {
-                    Section = Section.SystemInfo,
+                    Section = Section.InstrumentVariables,
                     Index = (int)InstrumentVariable.RuntimeFlags
                 });
                 if (string.IsNullOrWhiteSpace(flags)) return RuntimeFlags.Default;
@@ -577,7 +577,7 @@ namespace Valvabex.Instruments
                 SetData(new SetNonVolatileStorageData(
                     new NonVolatileStorageID()
                     {
-                        Section = Section.SystemInfo,
+                        Section = Section.InstrumentVariables,
                         Index = (int)InstrumentVariable.RuntimeFlags
                     },
                     (int)value));
@@ -604,7 +604,7 @@ namespace Valvabex.Instruments
 
                 string dueDate = GetData(new NonVolatileStorageID()
                 {
-                    Section = Section.SystemInfo,
+                    Section = Section.InstrumentVariables,
                     Index = (int)InstrumentVariable.ServiceDue
                 });
 
@@ -630,7 +630,7 @@ namespace Valvabex.Instruments
                 SetData(new SetNonVolatileStorageData(
                         new NonVolatileStorageID()
                         {
-                            Section = Section.SystemInfo,
+                            Section = Section.InstrumentVariables,
                             Index = (int)InstrumentVariable.ServiceDue
                         },
                         value.ToShortBinary()));
@@ -650,7 +650,7 @@ namespace Valvabex.Instruments
                 return Encoding.UTF8.GetString(Base64.Decode(
                     Proxy.NVS.GetData(new NonVolatileStorageID()
                     {
-                        Section = Section.ServiceFirmware,
+                        Section = Section.ExternalSoftwareStorage,
                         Index = 0
                     })));
             }
@@ -660,7 +660,7 @@ namespace Valvabex.Instruments
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
                     new NonVolatileStorageID()
                     {
-                        Section = Section.ServiceFirmware,
+                        Section = Section.ExternalSoftwareStorage,
                         Index = 0
                     },
                     Base64.Encode(

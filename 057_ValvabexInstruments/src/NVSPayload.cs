@@ -47,7 +47,7 @@ namespace Valvabex.Instruments
         {
             get
             {
-                var crcs = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature });
+                var crcs = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature });
                 if (!String.IsNullOrWhiteSpace(crcs))
                 {
                     try { return Convert.ToUInt32(crcs); }
@@ -64,7 +64,7 @@ namespace Valvabex.Instruments
         {
             get
             {
-                string pgs = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount });
+                string pgs = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount });
                 if (!String.IsNullOrWhiteSpace(pgs))
                 {
                     try { return Convert.ToInt32(pgs); }
@@ -93,7 +93,7 @@ namespace Valvabex.Instruments
                 var sb = new StringBuilder();
                 for (int p = 0; p < pcount; p++)
                 {
-                    String page = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.NVSPayload, Index = p });
+                    String page = Proxy.NVS.GetData(new Valvabex.Communication.Structures.NonVolatileStorageID() { Section = Valvabex.Communication.Structures.Section.SoftwareStorage, Index = p });
 
                     sb.Append(page);
                 }
@@ -125,11 +125,11 @@ namespace Valvabex.Instruments
 
                 // Nuke payload signature
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
-                    new NonVolatileStorageID() { Section = Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, 0));
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, 0));
 
                 // Nuke payload pages
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
-                    new NonVolatileStorageID() { Section = Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount }, 0));
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount }, 0));
 
                         // No page content beyond this point
             }
@@ -244,11 +244,11 @@ namespace Valvabex.Instruments
 
                 // Store payload signature
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
-                    new NonVolatileStorageID() { Section = Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, payloadCRC32));
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, payloadCRC32));
 
                 // Store payload pages
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
-                    new NonVolatileStorageID() { Section = Section.Connection, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount }, payloadPages));
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadPageCount }, payloadPages));
 
                 // Page indices start at 0 in the NVSPayload section, matching the read loop in
                 // Data.
@@ -261,7 +261,7 @@ namespace Valvabex.Instruments
                     var page = payloadBase64.Substring(0, payloadBase64.Length > m_NVSPayloadMaxPageSizeInBytes ? m_NVSPayloadMaxPageSizeInBytes : payloadBase64.Length);
 
                     Proxy.NVS.SetData(new SetNonVolatileStorageData(new NonVolatileStorageID() { 
-                        Section = Valvabex.Communication.Structures.Section.NVSPayload, 
+                        Section = Valvabex.Communication.Structures.Section.SoftwareStorage, 
                         Index = pageID++ }, 
                         page));
                     byteCount += page.Length;

@@ -60,7 +60,7 @@ namespace StorageBrowser
         {
             var storageBuilder = new StringBuilder();
 
-            var softwareStorageCount = m_nvsFileParameters[GetInstrumentVariableKey(InstrumentVariable.SoftwareStorage)].AsInt;
+            var softwareStorageCount = m_nvsFileParameters[GetInstrumentVariableKey(InstrumentVariable.PayloadPages)].AsInt;
 
             for (var i = 0; i < softwareStorageCount; ++i)
             {

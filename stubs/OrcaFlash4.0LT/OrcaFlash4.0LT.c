@@ -1,9 +1,9 @@
 /* Stands in for the camera's native driver DLL (OrcaFlash4.0LT.dll, imported by 049 Interop.cs): the
    entry points Interop declares, for a 2048x2048 16-bit sensor. Capture writes each exposure as the
    driver does, a raw file <capture path>/Frame.<n> (n from 0; rows of little-endian 16-bit pixels,
-   binned size), waiting the exposure time before each. The pixels are computed: a dark level that
-   grows with the frame number plus a bright disc in the middle of the sensor. Built as
-   libOrcaFlash4.0LT.so, the name Mono looks for. */
+   binned size), created when its exposure starts and written when the exposure time is over. The
+   pixels are computed: a dark level that grows with the frame number plus a bright disc in the
+   middle of the sensor. Built as libOrcaFlash4.0LT.so, the name Mono looks for. */
 #include <math.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -24,7 +24,8 @@ int GetStatus(void) { return opened ? 2 : 1; }
 
 void GetModelInfo(int id, char *buffer, int size)
 {
-	static const char *info[] = { "Stand-in", "Hamamatsu", "C11440-42U", "S/N: 000000", "1.0", "1.0", "1.0", "4.0" };
+	/* by the low bits of 049's ModelInfoIDs: API version, bus, camera ID, vendor, model, versions */
+	static const char *info[] = { "4.0", "Stand-in", "S/N: 000000", "Valtara", "OrcaFlash4.0LT", "1.0", "1.0", "1.0" };
 	snprintf(buffer, size, "%s", info[(unsigned)id % 8]);
 }
 
@@ -53,13 +54,14 @@ int Capture(double exposure, int count)
 	for (n = 0; n < count && !aborting; n++) {
 		FILE *file;
 		size_t length = strlen(capture_path);
-		nanosleep(&wait, NULL);
 		snprintf(name, sizeof name, "%s%sFrame.%d", capture_path,
 			 length && (capture_path[length - 1] == '/' || capture_path[length - 1] == '\\') ? "" : "/", n);
 		if (!(file = fopen(name, "wb"))) {
 			free(row);
 			return -4;
 		}
+		/* the frame's file is there from the start of its exposure, so Frame.n marks Frame.n-1 done */
+		nanosleep(&wait, NULL);
 		for (y = 0; y < height; y++) {
 			for (x = 0; x < width; x++) {
 				double dx = (x + 0.5) * bin_x - SENSOR / 2, dy = (y + 0.5) * bin_y - SENSOR / 2;

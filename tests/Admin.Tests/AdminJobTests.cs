@@ -80,7 +80,9 @@ namespace Admin.Tests
 			Assert.True(AccountManager.CreateDefaultConfiguration(false).Wait(60000));
 			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.Service);
 
-			string output = Run("-port", "PortSim", "-set", "-runtime", "7", "-timeout", "30");
+			string output = Run("-port", "PortSim", "-set", "-name", "Lab1", "-runtime", "7", "-timeout", "30");
+			Assert.DoesNotContain("Error during execution", output);
+			Assert.Contains("= 'Lab1' (Instrument Name)", output);
 			Assert.Contains("= '7' (Runtime Flags)", output);
 			Assert.Contains("= '30' (Timeout)", output);
 		}
@@ -91,11 +93,13 @@ namespace Admin.Tests
 			string folder = Exe.NewFolder();
 			Exe.Run(IAdmin, folder, "-port", "PortSim", "-get", "-name", "-export", "f.nvs");
 			var exported = Serialization.FromXML<ParameterList>(File.ReadAllText(Path.Combine(folder, "f.nvs")));
-			Assert.Equal("U2ltdWxhdG9y", exported.Values.Single().AsString);
+			Assert.Equal("U2ltdWxhdG9y", exported["InstrumentVariables.1"].AsString);
 
-			string output = Exe.Run(IAdmin, folder, "-port", "PortSim", "-import", "f.nvs");
+			// The backup is named after the serial number the instrument holds when the import starts.
+			string output = Exe.Run(IAdmin, folder, "-port", "PortSim", "-set", "-sn", "ABC123", "-import", "f.nvs");
 			Assert.Contains("Importing from 'f.nvs'", output);
-			Assert.Single(Directory.GetFiles(folder, "BackupOnImport_*.nvs"));
+			Assert.Contains("Done. powercycle your instrument.", output);
+			Assert.Single(Directory.GetFiles(folder, "BackupABC123_BackupOnImport_*.nvs"));
 		}
 
 		[Fact]
@@ -114,7 +118,8 @@ namespace Admin.Tests
 		public void FpgaImageIsProgrammedThroughTheSimulator()
 		{
 			string folder = Exe.NewFolder();
-			File.WriteAllBytes(Path.Combine(folder, "fpga.rpd"), new byte[3000]);
+			// 4096 bytes: the Base64 image ends in padding.
+			File.WriteAllBytes(Path.Combine(folder, "fpga.rpd"), Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray());
 			string output = Exe.Run(IAdmin, folder, "-port", "PortSim", "-fpga", "fpga.rpd");
 			Assert.Contains("FPGA update completed successfully;", output);
 			Assert.Contains("R FPGA Rev", output);

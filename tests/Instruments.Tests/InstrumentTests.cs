@@ -51,9 +51,11 @@ namespace Instruments.Tests
                 proxy.IO.SetPortData(3, 5);
                 Assert.Equal(5, proxy.IO.GetPortData(3));
 
-                var id = new NonVolatileStorageID(Section.InstrumentVariables, (int)InstrumentVariable.Serial);
-                proxy.NVS.SetData(new SetNonVolatileStorageData(id, 42));
-                Assert.Equal("42", proxy.NVS.GetData(id));
+                var id = new NonVolatileStorageID(Section.InstrumentVariables, (int)InstrumentVariable.SerialNumber);
+                proxy.NVS.SetData(new SetNonVolatileStorageData(id, Base64.Encode("ABC123")));
+                Assert.Equal("QUJDMTIz", proxy.NVS.GetData(id));
+                proxy.NVS.SetData(new SetNonVolatileStorageData(new NonVolatileStorageID { Section = Section.SettingNVSDefaults }, null));
+                Assert.Equal("U2ltdWxhdG9yU04_", proxy.NVS.GetData(id));
 
                 proxy.SID.Enumerate();
                 Assert.Equal(20000, proxy.SID.DescOf("ROM143").Size);
