@@ -4,6 +4,7 @@
    binned size), created when its exposure starts and written when the exposure time is over. The
    pixels are computed: a dark level that grows with the frame number plus a bright disc in the
    middle of the sensor. Built as libOrcaFlash4.0LT.so, the name Mono looks for. */
+#include <errno.h>
 #include <math.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -44,7 +45,7 @@ int Capture(double exposure, int count)
 {
 	int width = SENSOR / bin_x, height = SENSOR / bin_y;
 	unsigned short *row = malloc(width * sizeof *row);
-	struct timespec wait = { (time_t)exposure, (long)((exposure - (time_t)exposure) * 1e9) };
+	struct timespec wait = { (time_t)exposure, (long)((exposure - (time_t)exposure) * 1e9) }, left;
 	char name[1100];
 	int n, x, y;
 
@@ -60,8 +61,11 @@ int Capture(double exposure, int count)
 			free(row);
 			return -4;
 		}
-		/* the frame's file is there from the start of its exposure, so Frame.n marks Frame.n-1 done */
-		nanosleep(&wait, NULL);
+		/* the frame's file is there from the start of its exposure, so Frame.n marks Frame.n-1 done;
+		   the whole exposure time is taken, also when a signal (Mono's GC) interrupts the wait */
+		left = wait;
+		while (nanosleep(&left, &left) && errno == EINTR)
+			;
 		for (y = 0; y < height; y++) {
 			for (x = 0; x < width; x++) {
 				double dx = (x + 0.5) * bin_x - SENSOR / 2, dy = (y + 0.5) * bin_y - SENSOR / 2;
