@@ -77,7 +77,7 @@ namespace Valvabex.Instruments
 
                 ParameterList pl = new ParameterList();
 
-                // The exported file stores CRC at SystemInfo index 9 and page count at index 10,
+                // The exported file stores CRC at InstrumentVariables index 9 and page count at index 10,
                 // alongside the pages.
                 pl.AddAsParameter(new NonVolatileStorageID
                 {

@@ -54,7 +54,7 @@ namespace StorageBrowser
 
         /// <summary>
         /// Joins the SoftwareStorage pages in index order. The page count is read from the
-        /// SoftwareStorage instrument variable, and a count of zero gives an empty string.
+        /// PayloadPages instrument variable, and a count of zero gives an empty string.
         /// </summary>
         private string GetSoftwareStorage()
         {
