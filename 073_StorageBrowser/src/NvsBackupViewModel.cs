@@ -54,13 +54,13 @@ namespace StorageBrowser
 
         /// <summary>
         /// Joins the SoftwareStorage pages in index order. The page count is read from the
-        /// SoftwareStorage instrument variable, and a count of zero gives an empty string.
+        /// PayloadPages instrument variable, and a count of zero gives an empty string.
         /// </summary>
         private string GetSoftwareStorage()
         {
             var storageBuilder = new StringBuilder();
 
-            var softwareStorageCount = m_nvsFileParameters[GetInstrumentVariableKey(InstrumentVariable.SoftwareStorage)].AsInt;
+            var softwareStorageCount = m_nvsFileParameters[GetInstrumentVariableKey(InstrumentVariable.PayloadPages)].AsInt;
 
             for (var i = 0; i < softwareStorageCount; ++i)
             {
