@@ -3,7 +3,7 @@
 // "QuantusReadingsFile" (or the environment variable QUANTUS_READINGS_FILE), one reading a line:
 //   Protocol,Concentration,Unit[,Status,RawData,LowStandard,HighStandard,Volume]   (invariant culture)
 // A missing file is reported as a connection error (ChangeConnectionStatus(false), ShowConnectionError);
-// otherwise the client is told it is connected and gets one DataParsed call per reading, on the calling thread.
+// otherwise the client gets one DataParsed call per reading, on the calling thread, and is then told it is connected.
 using System;
 using System.Configuration;
 using System.Globalization;
@@ -60,7 +60,6 @@ namespace USBPortLib
 				return;
 			}
 			m_open = true;
-			m_client.ChangeConnectionStatus(true);
 			foreach (var line in File.ReadAllLines(file))
 			{
 				if (string.IsNullOrWhiteSpace(line))
@@ -82,6 +81,7 @@ namespace USBPortLib
 					Time = DateTime.Now
 				});
 			}
+			m_client.ChangeConnectionStatus(true);
 		}
 
 		public void Close()

@@ -52,7 +52,10 @@ namespace Portal.Tests
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Environment.SetEnvironmentVariable("QUANTUS_READINGS_FILE", Data("quantus-readings.txt"));
             var log = new LogViewModel(null, null);
-            log.IsActive = true;   // the home screen is shown: the parser opens and delivers the readings
+            // The home screen is shown: the parser opens and delivers the readings, then reports connected,
+            // which sets the WPF status image (PresentationFramework, not under Mono).
+            var status = Record.Exception(() => log.IsActive = true);
+            Assert.Contains("PresentationFramework", status?.Message);
 
             Assert.Equal(2, log.Results.Count);
             // ExecuteSave opens Documents\QuantusData.csv and hands it to SaveResults; its error path
