@@ -162,10 +162,13 @@ namespace Valvabex.StorageManager
                 Logger.DebugFormat("Installing for volume '{0}'", string.IsNullOrWhiteSpace(volumeName) ? "Base" : volumeName);
                 if (!string.IsNullOrWhiteSpace(volumeName))
                 {
-                    // A named volume is registered before import. The client set on the next line
-                    // is reused by GetActiveClient because the volume names match.
+                    // A named volume is registered before import. The client set on the last line
+                    // is reused by GetActiveClient because the volume names match; the clients done
+                    // with are closed, since each holds one of the service's sessions until then.
                     ClientVolume volumeClient = new ClientVolume();
                     volumeClient.RegisterVolume(new StorageVolumeParameters(volumeName));
+                    volumeClient.Disconnect();
+                    this.Client?.Disconnect();
                     this.Client = new Valvabex.StorageManager.Client(volumeName);
                 }
                 

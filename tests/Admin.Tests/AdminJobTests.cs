@@ -51,6 +51,12 @@ namespace Admin.Tests
 
 		static string Run(params string[] Args) { return Exe.Run(IAdmin, Exe.NewFolder(), Args); }
 
+		static IAdminJobs()
+		{
+			Assert.True(AccountManager.CreateDefaultConfiguration(false).Wait(60000));
+			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.Service);
+		}
+
 		[Fact]
 		public void ListThenFirmwareVersionsOfTheSimulator()
 		{
@@ -77,9 +83,6 @@ namespace Admin.Tests
 		[Fact]
 		public void SetWritesTheFieldsAsServiceAccount()
 		{
-			Assert.True(AccountManager.CreateDefaultConfiguration(false).Wait(60000));
-			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.Service);
-
 			string output = Run("-port", "PortSim", "-set", "-runtime", "7", "-timeout", "30");
 			Assert.Contains("= '7' (Runtime Flags)", output);
 			Assert.Contains("= '30' (Timeout)", output);

@@ -133,8 +133,7 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
             return sn.AsString.Trim() != "None";
         }
         /// <summary>
-        /// Returns null when the property is missing or retrieval fails. The storage client is not
-        /// disconnected here.
+        /// Returns null when the property is missing or retrieval fails.
         /// </summary>
         public static Protocol TryRetrieveProtocolByDefaultPropertyName(this IProduct HostProduct, string DefaultPropertyName)
         {
@@ -153,6 +152,10 @@ namespace Valvabex.ProtocolManager.Impl.Extensions
                 catch (Exception X)
                 {
                     Logger.Warn("Protocol not found", X);
+                }
+                finally
+                {
+                    if (pc != null) pc.Disconnect();
                 }
             }
             else
