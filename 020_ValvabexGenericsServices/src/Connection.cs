@@ -1,4 +1,6 @@
+using System;
 using System.ServiceModel;
+using System.Threading.Tasks;
 
 namespace Valvabex.Generics.Services
 {
@@ -94,6 +96,37 @@ namespace Valvabex.Generics.Services
         }
 
         /// <summary>
+        /// How long one open of a new proxy may take, and how many proxies are tried before the last
+        /// one is waited for without a bound.
+        /// </summary>
+        private static readonly TimeSpan OpenWait = TimeSpan.FromSeconds(10);
+        private const int OpenAttempts = 3;
+
+        /// <summary>
+        /// Recycle opens a new proxy. Under Mono that open can wait without end: the service's TCP
+        /// listener now and then accepts a connection and never answers it, while later connections
+        /// are served. So an open gets OpenWait; then that proxy is aborted and a new one (a new
+        /// connection) opened in its place. Failures of the open itself pass on as before.
+        /// </summary>
+        private void RecycleWithin(string ContextID)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                var opening = Task.Factory.StartNew(() => Recycle(ContextID), TaskCreationOptions.LongRunning);
+                if (attempt == OpenAttempts || Task.WaitAny(new Task[] { opening }, OpenWait) == 0)
+                {
+                    opening.GetAwaiter().GetResult();
+                    return;
+                }
+                try
+                {
+                    m_ActiveProxy.Abort();
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>
         /// Connect the current connection proxy to the endpoint.
         /// </summary>
         /// <param name="ContextID">Optional id to use for the Client ID</param>
@@ -101,7 +134,7 @@ namespace Valvabex.Generics.Services
         {
             if (m_ActiveProxy == null)
             {
-                Recycle(ContextID);
+                RecycleWithin(ContextID);
             }
 
             // Any proxy not in the Opened state, whether new or faulted, is closed or aborted and
@@ -122,7 +155,7 @@ namespace Valvabex.Generics.Services
                 }
                 finally
                 {
-                    Recycle(ContextID);
+                    RecycleWithin(ContextID);
                 }
             }
 

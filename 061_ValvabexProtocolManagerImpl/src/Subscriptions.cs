@@ -163,10 +163,11 @@ namespace Valvabex.ProtocolManager.Impl
                         }
                         finally
                         {
-                            //remove those that failed
+                            //remove those that failed (by reference: under Mono a callback proxy's Equals
+                            //reaches its channel, which is never equal to the proxy, so Remove kept them)
                             foreach ( IEventCallback callback in failures )
                             {
-                                SessionIDToCallbacks[ SessionID ].Remove( callback );
+                                SessionIDToCallbacks[ SessionID ].RemoveAll( c => ReferenceEquals( c, callback ) );
                             }
                         }
                     }
