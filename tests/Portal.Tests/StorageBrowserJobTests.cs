@@ -66,7 +66,7 @@ namespace Portal.Tests
                 WaitFor(() => !browser.IsBusy && Directory.GetFiles(folder, "*.xml").Any());
 
                 browser.Duplicate(2);
-                WaitFor(() => !browser.IsBusy && browser.Items.Count(i => i.Name.StartsWith(name)) == 3);
+                WaitFor(() => !browser.IsBusy && browser.Items.Count(i => i.Name?.StartsWith(name) == true) == 3);
                 Assert.Contains(browser.Items, i => i.Name == name + " - copy 2");
 
                 client.Remove(item.ID);
@@ -78,7 +78,7 @@ namespace Portal.Tests
                 client.Retrieve(item.ID, out var imported);
                 Assert.Equal(name, imported.Name);
                 client.Enumerate(new EnumerationCriteria(Guid.Empty, item.TypeID), out var stored);
-                foreach (var id in stored.Values.Where(i => i.Name.StartsWith(name)).Select(i => i.ID).ToList())
+                foreach (var id in stored.Values.Where(i => i.Name?.StartsWith(name) == true).Select(i => i.ID).ToList())
                     client.Remove(id);
             }
             finally
