@@ -5,8 +5,6 @@ namespace Valvabex.Instruments.Ares
     /// </summary>
     public enum SampleEntryViewState
     {
-        EnteringSamples,
-
         /// <summary>
         /// View state is extracting.
         /// </summary>
@@ -20,6 +18,8 @@ namespace Valvabex.Instruments.Ares
         /// <summary>
         /// View state is measuring report volume.
         /// </summary>
-        MeasuringReport
+        MeasuringReport,
+
+        EnteringSamples
     }
 }

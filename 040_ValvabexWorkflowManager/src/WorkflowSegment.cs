@@ -157,6 +157,9 @@ namespace Valvabex.WorkflowManager
                         // pass. This assumes Protocols is not empty, which was checked above.
                         IWorkflowProtocol protocol = itr.Current;
 
+                        //A protocol that ran to completion before a pause is not run again when the segment continues
+                        if (protocol.IsEmpty) continue;
+
                         //If pause requested then break for nice execution upon protocols
                         if (HandlePauseRequest()) break;
                         

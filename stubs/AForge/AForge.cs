@@ -30,15 +30,6 @@ namespace AForge.Imaging
 {
 	public class Blob
 	{
-		public Blob(int id, Rectangle rectangle, AForge.Point centerOfGravity)
-		{
-			ID = id;
-			Rectangle = rectangle;
-			CenterOfGravity = centerOfGravity;
-		}
-
-		public int ID { get; private set; }
-
 		public Rectangle Rectangle { get; private set; }
 
 		public AForge.Point CenterOfGravity { get; private set; }

@@ -60,8 +60,6 @@ namespace AForge.Imaging.Filters
 
 	public class Merge : BaseInPlaceFilter2
 	{
-		public Merge() { }
-
 		public Merge(Bitmap overlayImage) : base(overlayImage) { }
 
 		protected override byte Combine(byte source, byte overlay) { return Math.Max(source, overlay); }
@@ -69,8 +67,6 @@ namespace AForge.Imaging.Filters
 
 	public class Add : BaseInPlaceFilter2
 	{
-		public Add() { }
-
 		public Add(Bitmap overlayImage) : base(overlayImage) { }
 
 		protected override byte Combine(byte source, byte overlay) { return (byte)Math.Min(255, source + overlay); }
@@ -79,8 +75,6 @@ namespace AForge.Imaging.Filters
 	public class Difference : BaseInPlaceFilter2
 	{
 		public Difference() { }
-
-		public Difference(Bitmap overlayImage) : base(overlayImage) { }
 
 		protected override byte Combine(byte source, byte overlay) { return (byte)Math.Abs(source - overlay); }
 	}
@@ -118,8 +112,6 @@ namespace AForge.Imaging.Filters
 		private readonly Rectangle rect;
 
 		public Crop(Rectangle rect) { this.rect = rect; }
-
-		public Rectangle Rectangle { get { return rect; } }
 
 		internal override PixelData Process(PixelData source)
 		{

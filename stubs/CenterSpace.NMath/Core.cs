@@ -47,8 +47,6 @@ namespace CenterSpace.NMath.Core
 		public DoubleMatrix(DoubleVector column) { columns = new[] { column.ToArray() }; }
 
 		public int Rows { get { return columns[0].Length; } }
-
-		public int Cols { get { return columns.Length; } }
 	}
 
 	public static class NMathConfiguration
@@ -70,8 +68,6 @@ namespace CenterSpace.NMath.Core
 		public Polynomial(DoubleVector coeff) { Coeff = coeff; }
 
 		public DoubleVector Coeff { get; private set; }
-
-		public int Degree { get { return Coeff.Length - 1; } }
 
 		public double Evaluate(double x) { return MathNet.Numerics.Evaluate.Polynomial(x, Coeff.data); }
 

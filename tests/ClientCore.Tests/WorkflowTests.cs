@@ -41,11 +41,12 @@ namespace ClientCore.Tests
 					ResultManager = new Valvabex.ResultManager.Client(),
 				};
 				var recipe = new WorkflowRecipe(new WorkflowSegment(
-					First ?? Step("Greet", "echo = 'hello ' + str(name)\n", "name", "echo"),
+					First ?? Step("Greet", "echo = 'hello ' + str(name)\ngreets = str(int(greets) + 1)\n", "name", "echo", "greets"),
 					Step("Shout", "echo = echo + '!'\n", "echo")) { SegmentAttributes = WorkflowSegmentAttributes.AbortWorkflowOnFailure })
 					{ Name = "Greeting", Environment = environment };
 				var engine = new WorkflowEngine(recipe);
 				engine.GlobalParameters.AddAsParameter("name", "workflow");
+				engine.GlobalParameters.AddAsParameter("greets", "0");
 				Run(engine, recipe);
 			}
 			finally
@@ -83,6 +84,7 @@ namespace ClientCore.Tests
 				engine.Events.Clear();
 				engine.Continue();
 				Assert.Equal("hello workflow!", recipe.Environment.SharedParameters["echo"].AsString);
+				Assert.Equal("1", recipe.Environment.SharedParameters["greets"].AsString);
 				Assert.True(recipe.IsEmpty);
 			});
 		}

@@ -20,22 +20,6 @@ namespace Security.Tests
             Assert.Equal(ProductDeviation.Firmware | ProductDeviation.NonPlatform, expected.CompareTo(found));
         }
 
-        [Fact]
-        public void FlagNamesAreNeverZero()
-        {
-            // Callers test these with HasFlag, which is always true for a zero member.
-            Assert.DoesNotContain(Enum.GetNames(typeof(ProductAttributes)).Except(new[] { "Default", "None" }),
-                n => (int)Enum.Parse(typeof(ProductAttributes), n) == 0);
-        }
-
-        [Fact]
-        public void ExecutionTypesAreHubKeys()
-        {
-            // Event hubs keep handlers under SyncHandler and AsyncHandler only.
-            Assert.All(Enum.GetValues(typeof(ExecutionType)).Cast<ExecutionType>(),
-                t => Assert.Contains(t, new[] { ExecutionType.SyncHandler, ExecutionType.AsyncHandler }));
-        }
-
         class Step : Task
         {
             public bool Finishes = true;

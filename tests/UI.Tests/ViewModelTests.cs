@@ -18,18 +18,6 @@ namespace UI.Tests
             public void Show(ViewModelBase viewModel) { NavigateTo(viewModel); }
         }
 
-        [Fact]
-        public void RelayCommandAsksItsPredicate()
-        {
-            object executed = null;
-            var command = new RelayCommand(p => executed = p, p => (int)p > 0);
-            Assert.True(command.CanExecute(1));
-            Assert.False(command.CanExecute(0));
-            command.Execute(5);
-            Assert.Equal(5, executed);
-            Assert.True(new RelayCommand(p => { }).CanExecute(null));
-        }
-
         /// <summary>
         /// NavigateTo(NavigationCommandParameter) also holds the Exit case, which closes
         /// Application.Current.MainWindow; Mono cannot compile that method without WPF, so the

@@ -62,7 +62,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         string _lotInputSelectedText;
 
         SampleEntrySettingsViewModel _sampleEntrySettings;
-        SampleEntryViewState _state;
+        SampleEntryViewState _state = SampleEntryViewState.EnteringSamples;
 
 
         RelayCommand _moveToNextItemCommand;
