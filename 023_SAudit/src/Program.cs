@@ -27,20 +27,18 @@ namespace SAudit
 
         static TimeSpan grace = TimeSpan.FromMinutes(5);
 
-        // Syntax names 035's Args.Syntax lacks, pointed at its own: Requires = SwitchRequired,
-        // NotAllowed = SwitchMissing.
         static void AddSyntaxChecks(Args args)
         {
-            args.AddSyntaxCheck(switchVOL, Args.Syntax.Mandatory);
+            args.AddSyntaxCheck(switchVOL, Args.Syntax.Requires);
 
-            args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchRequired, switchFROM, Args.Syntax.SwitchMissing);
-            args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchRequired, switchTO, Args.Syntax.SwitchMissing);
+            args.AddSyntaxCheck(switchTHIS, Args.Syntax.Requires, switchFROM, Args.Syntax.NotAllowed);
+            args.AddSyntaxCheck(switchTHIS, Args.Syntax.Requires, switchTO, Args.Syntax.NotAllowed);
             args.AddSyntaxCheck(switchEXPORT, Args.Syntax.Optional);
             args.AddSyntaxCheck(switchFROM, Args.Syntax.Optional);
             args.AddSyntaxCheck(switchGRACE, Args.Syntax.Optional);
             args.AddSyntaxCheck(switchTHIS, Args.Syntax.Optional);
-            args.AddSyntaxCheck(switchTO, Args.Syntax.SwitchRequired, switchFROM, Args.Syntax.SwitchRequired);
-            args.AddSyntaxCheck(switchTHIS, Args.Syntax.SwitchMissing, switchFROM, Args.Syntax.SwitchRequired);
+            args.AddSyntaxCheck(switchTO, Args.Syntax.Requires, switchFROM, Args.Syntax.Requires);
+            args.AddSyntaxCheck(switchTHIS, Args.Syntax.NotAllowed, switchFROM, Args.Syntax.Requires);
         } 
 
         /// <summary>

@@ -57,7 +57,13 @@ namespace Valvabex.Generics
 			Conditional = None,
 			Empty = None,
 			Ignored = None,
-			Unique = None
+			Unique = None,
+			Requires = SwitchRequired,
+			NotAllowed = SwitchMissing,
+			ParametersRequired = SwitchRequired | ValueRequired,
+			ParametersOptional = None,
+			NoParameters = ValueMissing,
+			ParametersNoValue = SwitchMissing
 		};
 
 		public void SetRootCommands(params string[] root_commands)

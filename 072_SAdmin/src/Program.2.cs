@@ -161,8 +161,6 @@ namespace SAdmin
             return (int)errorCode;
         }
 
-        // Syntax names pointed at 035's Args.Syntax: ParametersRequired = SwitchRequired | ValueRequired,
-        // ParametersOptional = None, NoParameters = ValueMissing, ParametersNoValue = SwitchMissing.
         private static void AddSyntaxChecks(Args args)
         {
             args.SetRootCommands(new string[] {
@@ -177,39 +175,39 @@ namespace SAdmin
                                               "-migrate",
                                               "-recache"});
 
-            args.AddSyntaxCheck("-child", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-parent", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-copies", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-dup", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-patch", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-product", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired) | Args.Syntax.ValueMissing);
+            args.AddSyntaxCheck("-child", Args.Syntax.ParametersRequired, "-parent", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-copies", Args.Syntax.ParametersRequired, "-dup", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-patch", Args.Syntax.ParametersRequired, "-product", Args.Syntax.ParametersRequired | Args.Syntax.NoParameters);
 
-            args.AddSyntaxCheck("-reg", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-vol", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-unreg", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-vol", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
+            args.AddSyntaxCheck("-reg", Args.Syntax.ParametersRequired, "-vol", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-unreg", Args.Syntax.ParametersRequired, "-vol", Args.Syntax.ParametersRequired);
 
-            args.AddSyntaxCheck("-pass", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-import", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-path", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-import", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
+            args.AddSyntaxCheck("-pass", Args.Syntax.ParametersRequired, "-import", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-path", Args.Syntax.ParametersRequired, "-import", Args.Syntax.ParametersRequired);
 
-            args.AddSyntaxCheck("-owner", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-reparent", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-product", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-protocol", Args.Syntax.None);
-            args.AddSyntaxCheck("-product", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-result", Args.Syntax.None);
-            args.AddSyntaxCheck("-protocol", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-result", Args.Syntax.None);
-            args.AddSyntaxCheck("-raw", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-product", Args.Syntax.None);
-            args.AddSyntaxCheck("-raw", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-protocol", Args.Syntax.None);
-            args.AddSyntaxCheck("-raw", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-result", Args.Syntax.None);
-            args.AddSyntaxCheck("-dup", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", Args.Syntax.None);
-            args.AddSyntaxCheck("-import", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", Args.Syntax.None);
-            args.AddSyntaxCheck("-patch", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", Args.Syntax.None);
-            args.AddSyntaxCheck("-reg", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-unreg", Args.Syntax.None);
+            args.AddSyntaxCheck("-owner", Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-reparent", Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-product", Args.Syntax.ParametersRequired, "-protocol", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-product", Args.Syntax.ParametersRequired, "-result", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-protocol", Args.Syntax.ParametersRequired, "-result", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-raw", Args.Syntax.ParametersRequired, "-product", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-raw", Args.Syntax.ParametersRequired, "-protocol", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-raw", Args.Syntax.ParametersRequired, "-result", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-dup", Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-import", Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-patch", Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersOptional);
+            args.AddSyntaxCheck("-reg", Args.Syntax.ParametersRequired, "-unreg", Args.Syntax.ParametersOptional);
 
-            args.AddSyntaxCheck("-list", Args.Syntax.None, "-del", Args.Syntax.ValueMissing);
+            args.AddSyntaxCheck("-list", Args.Syntax.ParametersOptional, "-del", Args.Syntax.NoParameters);
 
-            args.AddSyntaxCheck("-vol", Args.Syntax.SwitchMissing | (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired), "-list", (Args.Syntax.SwitchRequired | Args.Syntax.ValueRequired));
-            args.AddSyntaxCheck("-child", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-copies", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-dup", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-name", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-parent", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-import", Args.Syntax.ValueMissing);
-            args.AddSyntaxCheck("-reparent", Args.Syntax.ValueMissing);
+            args.AddSyntaxCheck("-vol", Args.Syntax.ParametersNoValue | Args.Syntax.ParametersRequired, "-list", Args.Syntax.ParametersRequired);
+            args.AddSyntaxCheck("-child", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-copies", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-dup", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-name", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-parent", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-import", Args.Syntax.NoParameters);
+            args.AddSyntaxCheck("-reparent", Args.Syntax.NoParameters);
         }
 
         private static void Syntax(string message)
