@@ -112,9 +112,7 @@ namespace Valvabex.StorageManager
             Validations.NotNull(CallStack.FindCallerWithAttributeType<Audited>(out callerAuditedClassType, out callerMethod), "Missing audited entity");
             AuditRecord record = new AuditRecord()
             {
-                // Each record its own ID: the scope ID is the audited item's, and storing under it is refused
-                // (type mismatch) or overwrites the previous record of the scope.
-                ID = Guid.NewGuid(),
+                ID = m_ScopeID,
                 Identity = AuditIdentity,
                 Message = AuditMessage,
                 Operation = callerAuditedClassType.Name + "." + callerMethod,

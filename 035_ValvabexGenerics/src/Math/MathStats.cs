@@ -81,7 +81,7 @@ namespace Valvabex.Generics.Math
             Validations.IsTrue(values.Count() > 0, "No values in list");
 
             // Seeding with MinValue means any real value replaces it. NaN inputs are kept by
-            // System.Math.Max.
+            // Math.Max.
             double maxValue = double.MinValue;
             foreach (double value in values)
             {

@@ -142,7 +142,7 @@ namespace Valvabex.UI.Controls
 
         /// <summary>
         /// While a Move drag of a protocol step is over the palette, the target operation is
-        /// reported as Cancel.
+        /// reported as Remove: a drop here removes the step from its list.
         /// </summary>
         private void OnHelperDragOver(object sender, HelperDragDropEventArgs e)
         {
