@@ -45,7 +45,6 @@ namespace Valvabex.Generics.Business
 		/// </summary>
 		Ready					= Setup,
 		NotStarted				= Setup,
-		Success					= Setup,
 		Started					= Start,
 		Executing				= Start,
 		SessionExecutionStarted	= Start,

@@ -63,7 +63,7 @@ namespace Valvabex.Instruments
         {
             m_Profiler = ProxyProfiler;
             m_Context = new InstrumentProxyContext(ProxyContext, ProxyRuntimeContext);
-            ((IScriptEventsPublisher)Context.Events).Status(this, WorkflowStatus.Success);
+            ((IScriptEventsPublisher)Context.Events).Status(this, WorkflowStatus.Setup);
             IsActive = true;
             // Every Initialize call adds the handler again, so initializing twice relays each
             // pause twice.

@@ -153,7 +153,7 @@ namespace Valvabex.ProtocolManager.Impl
       // Volatile and verification protocols may run on a product without a valid serial number.
       // Every other protocol requires one.
       if (!ToExecute.Attributes.HasFlag(ProtocolAttributes.VOLATILE) &&
-        !ToExecute.Attributes.HasFlag(ProtocolAttributes.VERIFICATION))
+        !ToExecute.Attributes.HasFlag(ProtocolAttributes.VOLATILE))
       {
         Validations.IsTrue(Sessions[SessionID].Properties.ManagedProduct.IsSerialNumberValid(),
           "Serial number missing or invalid", true);

@@ -291,7 +291,6 @@ namespace Valvabex.Protocols
         TestConfiguration = TestCode,
         Protected = BuiltInForService,
         ExpectProductModification = ValidateProduct,
-        VERIFICATION = VOLATILE,
     }
 
     [DataContract(Namespace = "")]

@@ -55,7 +55,7 @@ namespace Valvabex.Instruments.Profilers
             Controllers.Add<IRFIDController>(new RFIDControllerProfiled(this));
 
             // Final ceremony
-            ((IScriptEventsPublisher)Context.Events).Status(this, WorkflowStatus.Success);
+            ((IScriptEventsPublisher)Context.Events).Status(this, WorkflowStatus.Setup);
             IsActive = true;
 
             // Calls the parameterless Initialize, which subscribes the event profiler; Context
