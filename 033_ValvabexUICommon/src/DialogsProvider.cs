@@ -170,8 +170,8 @@ namespace Valvabex.UI.Common
         /// </summary>
         public bool DisplayDialogBox(DialogStatus status, string title, object dataContext, bool hideDefaultActions, ItemViewModel owner)
         {
-            // An idle box with just a message is a busy indicator (see DialogStatus.Idle).
-            if (status == DialogStatus.Idle && dataContext is string)
+            // An idle or plain box with just a message is a busy indicator (see DialogStatus.Idle).
+            if ((status == DialogStatus.Idle || status == DialogStatus.None) && dataContext is string)
             {
                 status = DialogStatus.Busy;
             }

@@ -199,7 +199,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             };
 
             worker.RunWorkerAsync();
-            DialogService.DisplayDialogBox(DialogStatus.Busy, "", "", true);
+            DialogService.DisplayDialogBox(DialogStatus.None, "", "", true);
         }
 
         public override bool CanDeactivate(NavigationCommandParameter parameter)

@@ -45,7 +45,8 @@ namespace Valvabex.UI.ViewModels.Dialogs
 
         /// <summary>
         /// With a message (a string) a busy indicator that CloseBusyIndicator closes, as the Portal
-        /// screens' "Loading..." boxes; with a view model a normal dialog, as the settings dialogs
+        /// screens' "Loading..." boxes; with a view model a normal dialog, as the settings dialogs.
+        /// None is taken the same way.
         /// </summary>
         Idle,
 
