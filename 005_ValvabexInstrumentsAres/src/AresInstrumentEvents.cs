@@ -78,7 +78,7 @@ namespace Valvabex.Instruments.Ares
             ResultBufferParsedParameters MotionEvents = null;
             try
             {
-                MotionEvents = Updated.GetAndLockQueueByType(ResultBufferParserType.MotionEvent);
+                MotionEvents = Updated.GetAndLockQueueByType(ResultBufferParserType.MotionEvents);
                 // Drains every queued motion event while the queue is locked. Entries of another
                 // parser type end the loop.
                 while (MotionEvents.Dequeue() is ResultBufferMotionEventsParser MotionEvent && null != MotionEvent)
@@ -144,7 +144,7 @@ namespace Valvabex.Instruments.Ares
             ResultBufferParsedParameters InterlockEvents = null;
             try
             {
-                InterlockEvents = Updated.GetAndLockQueueByType(ResultBufferParserType.InterlockEvent);
+                InterlockEvents = Updated.GetAndLockQueueByType(ResultBufferParserType.InterlockEvents);
                 // Drains every queued interlock event under the queue lock.
                 while (InterlockEvents.Dequeue() is ResultBufferInterlockEventsParser InterlockEvent && null != InterlockEvent)
                 {
@@ -201,7 +201,7 @@ namespace Valvabex.Instruments.Ares
             ResultBufferParsedParameters encoderErrorParams = null;
             try
             {
-                encoderErrorParams = Updated.GetAndLockQueueByType(ResultBufferParserType.EncoderError);
+                encoderErrorParams = Updated.GetAndLockQueueByType(ResultBufferParserType.EncoderStallDriftInfo);
                 while (encoderErrorParams.Dequeue() is ResultBufferEncoderEventsParser encoderErrorParser && null != encoderErrorParser)
                 {
                     // Any encoder event sets the motion error flag, whether or not it reports a

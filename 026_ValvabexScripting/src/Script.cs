@@ -239,7 +239,7 @@ namespace Valvabex.Scripting
                 try
                 {
                     Context.PreExecution();
-                    Context.Events.Status(this, WorkflowStatus.Executing);
+                    Context.Events.Status(this, WorkflowStatus.Start);
                     Validations.NotNull(Source, "Source").Execute(Scope);
                 }
                 catch (Exception Exc)

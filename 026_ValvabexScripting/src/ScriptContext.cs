@@ -86,7 +86,7 @@ namespace Valvabex.Scripting
                 Variables.LoadIntoScope(m_Scope, false);
                 m_Parameters.LoadIntoScope(m_Scope, false);
 
-                Events.Status(this, WorkflowStatus.Ready);
+                Events.Status(this, WorkflowStatus.Setup);
                 Control.Reset();
             }
         }

@@ -44,7 +44,7 @@ namespace Valvabex.Scripting
         {
             m_Log.DebugFormat("Status Event: {0}", Status.ToString());
             this.IncrementStatusTo(Status);
-            this.Publish(Sender, new Event(EventType.StatusChange, Status, new TimeStamped()));
+            this.Publish(Sender, new Event(EventType.Status, Status, new TimeStamped()));
         }
 
         public void Status(WorkflowStatus Status)
@@ -60,7 +60,7 @@ namespace Valvabex.Scripting
                 return;
 
             m_Log.InfoFormat("Message Event: {0}", Message);
-            this.Publish(Sender, new Event(EventType.MessageString, m_LastStatus, new TimeStampedMessage(Message)));
+            this.Publish(Sender, new Event(EventType.Message, m_LastStatus, new TimeStampedMessage(Message)));
         }
 
         public void Message(string Message)
@@ -164,7 +164,7 @@ namespace Valvabex.Scripting
             if (m_Profiler.IsExclusive)
                 return Guid.Empty;
 
-            Event RPCEvent = new Event(EventType.RemoteProcedure, m_LastStatus, new TimeStampedRPC(AssemblyName, ClassName, MethodName, ID) { MethodArgs = MethodArgs });
+            Event RPCEvent = new Event(EventType.RPC, m_LastStatus, new TimeStampedRPC(AssemblyName, ClassName, MethodName, ID) { MethodArgs = MethodArgs });
 
             m_Log.DebugFormat("RPC '{0}' Event: {1}.{2}.{3}()", RPCEvent.ID, AssemblyName, ClassName, MethodName);
             this.Publish(Sender, RPCEvent);
@@ -191,7 +191,7 @@ namespace Valvabex.Scripting
 
             // A null Payload throws here through ToString().
             m_Log.DebugFormat("RPC '{0}' Reply Event: '{1}'", ID, Payload.ToString());
-            this.Publish(Sender, new Event(EventType.RemoteProcedureReply, m_LastStatus, new TimeStampedRPCReply(ID) { Reply = Payload }));
+            this.Publish(Sender, new Event(EventType.RPCReply, m_LastStatus, new TimeStampedRPCReply(ID) { Reply = Payload }));
         }
 
         public void RPC(Guid ID, object Payload)

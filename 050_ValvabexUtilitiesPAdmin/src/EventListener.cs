@@ -14,7 +14,7 @@ namespace Valvabex.Utilities.PAdmin
     internal class EventListener : EventSub
     {
         #region Public Properties
-        public override ExecutionType HandlerExecution { get { return ExecutionType.Default; } }
+        public override ExecutionType HandlerExecution { get { return ExecutionType.Synchronious; } }
         #endregion
 
         #region Internal Properties

@@ -237,7 +237,7 @@ namespace Valvabex.Utilities.PAdmin
                 clientManager.Tasks.PrintTasks();
 
             // Start listening
-            clientManager.Listen(EventType.Task | EventType.Alert | EventType.Complete | EventType.Calculation | EventType.Read | EventType.ProtocolState | EventType.Start);
+            clientManager.Listen(EventType.Task | EventType.Exception | EventType.Status | EventType.Data | EventType.Progress | EventType.ProtocolState | EventType.Status);
 
             // Execute a protocol?
             if (args.IsSetWithValue(Switches.EXECUTE))

@@ -32,21 +32,8 @@ namespace Valvabex.Communication.Structures
         /// <summary>
         /// Other names callers use for the kinds above.
         /// </summary>
-        ParametersFW = FWParameters,
-        FW = FWParameters,
-        FPGA = FPGAParameters,
-        NVSData = NVSVariable,
         Peripheral = PeripheralInfo,
-        PeripheralSerialPortData = PeripheralInfo,
         NoneButGPIO = GPIO,
-        ChannelTypeResult = DataAcquisitionChannelType,
-        ControlNotificationResult = Protocol,
-        BarcodeDataResult = Barcode,
-        MachineVisionDataResult = MachineVision,
-        RFID_DATA_PARSABLE = RFID,
-        SID_DATA_PARSABLE = SID,
-        InterlockEvent = InterlockEvents,
-        MotionEvent = MotionEvents,
-        EncoderError = EncoderStallDriftInfo
+        RFID_DATA_PARSABLE = RFID
     }
 }

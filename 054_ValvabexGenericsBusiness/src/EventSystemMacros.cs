@@ -44,25 +44,15 @@ namespace Valvabex.Generics.Business
 		/// Other names callers give the same events; they share the value of the name they stand
 		/// for and carry no EnumMember, so they serialize under that name.
 		/// </summary>
-		StatusChange				= Status,
 		ProtocolEngineNotification	= Status,
 		ProtocolFinalized			= Status,
 		Script						= Status,
 		Task						= Status,
 		ProtocolState				= Status,
-		Start						= Status,
-		Complete					= Status,
-		Read						= Progress,
-		MessageString				= Message,
 		DataAcquisitionInfo			= Data,
 		Audit						= Data,
-		Calculation					= Data,
 		ExceptionThrown				= Exception,
-		Alert						= Exception,
-		RemoteProcedure				= RPC,
-		RemoteProcedureReply		= RPCReply,
 		CommandResult				= RPCReply,
-		ActiveUpdate				= Profile,
 		/// <summary>
 		/// The events a protocol run reports to its runner: status, progress, message and data.
 		/// </summary>

@@ -43,19 +43,12 @@ namespace Valvabex.Generics.Business
 		/// Other names callers give these statuses; they share the value of the status they stand
 		/// for and carry no EnumMember, so they serialize under that name.
 		/// </summary>
-		Ready					= Setup,
-		NotStarted				= Setup,
 		Started					= Start,
-		Executing				= Start,
-		SessionExecutionStarted	= Start,
 		Running					= InProgress,
 		Failure					= Faulted,
 		HALTED					= Faulted,
-		Canceled				= Abort,
 		Complete				= Finish,
-		SessionExecutionDone	= Finish,
 		Completed				= Finalized,
-		Finished				= Finalized,
 		RELEASED				= Finalized,
 	}
 }

@@ -84,7 +84,7 @@ namespace Valvabex.Generics.FW
             {
                 GetNonVolatileStorage gs = new GetNonVolatileStorage();
                 Channel.SendAndWaitForCompletion(gs);
-                bufToDequeue = ((ResultBuffer)Channel.ResultQueue).GetAndLockQueueByType(ResultBufferParserType.ParametersFW);
+                bufToDequeue = ((ResultBuffer)Channel.ResultQueue).GetAndLockQueueByType(ResultBufferParserType.FWParameters);
                 ResultBufferFWParametersParser item;
                 StringBuilder ver = new StringBuilder();
                 // The loop clears the builder each time, so only the last parameter record ends up

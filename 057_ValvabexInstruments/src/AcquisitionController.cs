@@ -38,7 +38,7 @@ namespace Valvabex.Instruments
 
                 // The queue stays locked from here until Unlock, so every path to Unlock must also
                 // put back the entries that were skipped.
-                ResultBufferParsedParameters parsed = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.ChannelTypeResult);
+                ResultBufferParsedParameters parsed = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.DataAcquisitionChannelType);
                 ResultBufferDataAcquisitionChannelTypeParser current;
                 var stack = new System.Collections.Generic.List<string>();
 
@@ -169,7 +169,7 @@ namespace Valvabex.Instruments
         {
             ControlNotificationResult result = null;
 
-            ResultBufferParsedParameters queue = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.ControlNotificationResult);
+            ResultBufferParsedParameters queue = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.Protocol);
             var res = queue.Dequeue() as ResultBufferControlNotificationParser;
             if (res != null) { result = res.Parsed; }
             queue.Unlock();

@@ -35,7 +35,7 @@ namespace Valvabex.Instruments
                 this.Proxy.Logger.DebugFormat("GetBarcodeData(): ReaderIndex {0}", ReaderIndex);
                 this.Proxy.Context.Events.Debug(this, string.Format("GetBarcodeData(): ReaderIndex {0},", ReaderIndex));
                 this.Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(new GetBarcodeOperation(ReaderIndex, 1));
-                barcoderesult = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.BarcodeDataResult);
+                barcoderesult = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.Barcode);
                 ResultBufferBarcodeDataParser current;
                 var stack = new System.Collections.Generic.List<string>();
                 string barcodedata = string.Empty;

@@ -231,7 +231,7 @@ namespace Valvabex.Instruments
         private String GetPerhipheralData(ref ResultBufferParsedParameters peripheralQueue)
         {
             // The queue stays locked on return, and the caller is responsible for Unlock.
-            peripheralQueue = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.PeripheralSerialPortData);
+            peripheralQueue = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.PeripheralInfo);
             object obj;
             List<String> toReturn = new List<string>();
             String fmr = "";

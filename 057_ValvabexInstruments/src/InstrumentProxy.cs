@@ -313,7 +313,7 @@ namespace Valvabex.Instruments
                     UpdateParameters.Merge(Protocol.MetaData.Execution.RequiredParameters.Subset("ContextID"));
                                         
                     // Publish a synchronous event
-                    Event E = new Event(EventType.ActiveUpdate, WorkflowStatus.Running, new TimeStampedParameters(UpdateParameters as ParameterList));
+                    Event E = new Event(EventType.Profile, WorkflowStatus.Running, new TimeStampedParameters(UpdateParameters as ParameterList));
                     Context.Events.Publish(GetType(), E);
                 }
                 catch (Exception ex)

@@ -40,7 +40,7 @@ namespace Valvabex.Instruments
                 this.Proxy.Context.Events.Debug(this, string.Format("GetMachineVisionData(): CameraIndex {0},", cameraIndex));
                 // The sub-command text is passed through unchanged to the operation.
                 this.Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(new GetMachineVisionOperation(cameraIndex, subCommand));
-                Machineresult = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.MachineVisionDataResult);
+                Machineresult = this.Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.MachineVision);
                 ResultBufferMachineVisionDataParser current;
                 var stack = new System.Collections.Generic.List<string>();
                 string machineVisiondata = string.Empty;

@@ -226,7 +226,7 @@ namespace Valvabex.Instruments
 
                 // The queue stays locked until the finally block, so other readers cannot take the
                 // FPGA result in between.
-                pv = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.FPGA);
+                pv = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.FPGAParameters);
 
 
                 ResultBufferFPGAParametersParser version =
@@ -270,7 +270,7 @@ namespace Valvabex.Instruments
                 {
                     Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(new GetNonVolatileStorage());
 
-                    Container = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.FW);
+                    Container = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.FWParameters);
 
 
                     ResultBufferFWParametersParser FW =
@@ -703,7 +703,7 @@ namespace Valvabex.Instruments
                 Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(
                     new GetNonVolatileStorage(ToGet));
 
-                Container = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.NVSData);
+                Container = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.NVSVariable);
 
                 ResultBufferNVSDataParser Pr;
                 List<string> Rest = new List<string>();

@@ -227,7 +227,7 @@ namespace Valvabex.Instruments
 
                 Proxy.Context.CommunicationChannel.SendAndWaitForCompletion<GetSIDStorageOperation>(
                     new GetSIDStorageOperation(ToGet, chipIndex, label, pageNumber));
-                queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.SID_DATA_PARSABLE);
+                queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.SID);
 
                 ResultBufferSIDDataParser parsedParameter;
                 while ((parsedParameter = queueLocked.Dequeue() as ResultBufferSIDDataParser) != null)

@@ -316,7 +316,7 @@ namespace Valvabex.Protocols
             // its start.
             Script.Context.Variables.Merge(Protocol.MetaData.Execution.RequiredParameters);
 
-            Events.Publish(this, new Event(EventType.Script, WorkflowStatus.NotStarted, new TimeStampedMessage(string.Format("Queued task {0}", Executer.ID))));
+            Events.Publish(this, new Event(EventType.Script, WorkflowStatus.Setup, new TimeStampedMessage(string.Format("Queued task {0}", Executer.ID))));
 
             switch (Protocol.MetaData.Execution.Type)
             {

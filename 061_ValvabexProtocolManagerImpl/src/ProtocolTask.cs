@@ -543,7 +543,7 @@ namespace Valvabex.ProtocolManager.Impl
 
             // The Finished event is held back and sent only after persistence and error storage in
             // Procedure's finally.
-            if ( Payload.Status == WorkflowStatus.Finished )
+            if ( Payload.Status == WorkflowStatus.Finalized )
             {
                 //cache this event to produce finally
                 m_FinalizedEvent = Payload;
@@ -574,7 +574,7 @@ namespace Valvabex.ProtocolManager.Impl
             get
             {
                 //execute as blocking and in-proc
-                return Metadata.ExecutionType.Blocking;
+                return Metadata.ExecutionType.Synchronious;
             }
         }
 

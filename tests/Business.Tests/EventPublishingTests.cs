@@ -26,7 +26,7 @@ namespace Business.Tests
 			hub.Subscribe(EventType.Audit, sub);
 
 			hub.Publish(this, new Event(EventType.DataAcquisitionInfo, WorkflowStatus.Running, new TimeStampedMessage("reading")));
-			hub.Publish(this, new Event(EventType.MessageString, WorkflowStatus.Running, new TimeStampedMessage("text")));
+			hub.Publish(this, new Event(EventType.Message, WorkflowStatus.Running, new TimeStampedMessage("text")));
 
 			Assert.Single(sub.Received);
 			Assert.Equal(EventType.Data, sub.Received[0].Type);

@@ -127,7 +127,7 @@ namespace Communication.Tests
             Assert.Equal(7, read.ID);
             Assert.Equal(1500.0, read.Reading.ResultValue);
 
-            var notes = buffer.GetAndLockQueueByType(ResultBufferParserType.ControlNotificationResult);
+            var notes = buffer.GetAndLockQueueByType(ResultBufferParserType.Protocol);
             var note = ((ResultBufferControlNotificationParser)notes.Dequeue()).Parsed;
             notes.Unlock();
             Assert.Equal(ControlNotification.Timestamp, note.Notification);

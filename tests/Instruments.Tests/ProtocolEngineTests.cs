@@ -58,7 +58,7 @@ namespace Instruments.Tests
 
             engine.Execute();
             // A pause requested before the script starts is reset by its pre-execution.
-            Assert.True(engine.Events.WorkflowNotifications.WaitOne(WorkflowStatus.Executing, TimeSpan.FromSeconds(10)));
+            Assert.True(engine.Events.WorkflowNotifications.WaitOne(WorkflowStatus.Start, TimeSpan.FromSeconds(10)));
             engine.Pause();
             Assert.True(Within(() => control.Status == WorkflowStatus.Pause));
             engine.Continue();

@@ -16,18 +16,6 @@ namespace Valvabex.Metadata
         [EnumMember]
         SyncHandler = Synchronious,
         [EnumMember]
-        AsyncHandler = Asynchronious,
-        [EnumMember]
-        Default = Synchronious,
-        [EnumMember]
-        Synchronous = Synchronious,
-        [EnumMember]
-        Blocking = Synchronious,
-        /// <summary>Runs inline, before the instruction goes on</summary>
-        [EnumMember]
-        BeforeInstructionExecution = Synchronious,
-        /// <summary>Runs beside the instruction</summary>
-        [EnumMember]
-        AfterInstructionExecution = Asynchronious
+        AsyncHandler = Asynchronious
     }
 }

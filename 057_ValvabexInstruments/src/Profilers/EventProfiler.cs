@@ -31,7 +31,7 @@ namespace Valvabex.Instruments.Profilers
         public ExecutionType HandlerExecution
         {
             // Synchronous, so the count is updated before Publish returns.
-            get { return ExecutionType.Synchronous; }
+            get { return ExecutionType.Synchronious; }
         }
         #endregion IEventSub Memebers
     }

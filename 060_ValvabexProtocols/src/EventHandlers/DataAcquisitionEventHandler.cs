@@ -38,7 +38,7 @@ namespace Valvabex.Protocols.EventHandlers
             m_ProtocolResult = ProtocolResult.NotNull("ProtocolResult");
             // Registered to run before the instruction executes, unlike the execution time
             // handler, which runs after it.
-            HandlerExecution = ExecutionType.BeforeInstructionExecution;
+            HandlerExecution = ExecutionType.Synchronious;
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Valvabex.Protocols.EventHandlers
             m_ProtocolResult = ProtocolResult.NotNull("ProtocolResult");
             // Registered to run after the instruction executes, so the stamped times come from
             // completed events.
-            HandlerExecution = Metadata.ExecutionType.AfterInstructionExecution;
+            HandlerExecution = Metadata.ExecutionType.Asynchronious;
         }
 
         /// <summary>
@@ -66,14 +66,14 @@ namespace Valvabex.Protocols.EventHandlers
         {
             switch (Payload.Status)
             {
-                case WorkflowStatus.SessionExecutionStarted:
+                case WorkflowStatus.Start:
                     // TimeSpan.MaxValue marks a session that has started but not finished, so a
                     // reader can tell it apart from a zero-length run.
                     m_StartTime = Payload.TimeStamp;
                     m_ProtocolResult.Metadata.Execution.ActualTime = TimeSpan.MaxValue;
                     break;
 
-                case WorkflowStatus.SessionExecutionDone: 
+                case WorkflowStatus.Finish: 
                     m_FinishTime = Payload.TimeStamp;
                     // If the done event arrives with no start event first, m_StartTime is still
                     // DateTime.MinValue and the difference equals the finish timestamp's full tick

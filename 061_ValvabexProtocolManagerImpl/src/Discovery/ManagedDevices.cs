@@ -232,7 +232,7 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
         {
             ProtocolTasks.ActiveSessions.Disconnect(idSession);
             ProtocolTasks.ActiveSubscriptions.RelayEvent(idSession,
-                typeof(ManagedDevices).Name, new Event(EventType.Disconnected, WorkflowStatus.Canceled,
+                typeof(ManagedDevices).Name, new Event(EventType.Disconnected, WorkflowStatus.Abort,
                     new TimeStampedMessage("Device removed")));
 
         }
