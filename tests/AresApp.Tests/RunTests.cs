@@ -48,7 +48,10 @@ namespace AresApp.Tests
             Assert.Equal("1", values["BackDeck"]);
             string loaded = new string('1', 12) + new string('0', 12);
             Assert.Equal(loaded + loaded, values["Cartridges"]);
-            Assert.Equal(EngagedPlungers.Partial, AresVisionSystemViewModel.CountEngaged(values["Plungers"], true, true));
+            // The run's end reads the plunger check as CheckForEngagedPlungers does: every plunger sits in its cartridge;
+            // a detected cartridge whose plunger is not seen has it still engaged.
+            Assert.Equal(EngagedPlungers.None, AresVisionSystemViewModel.CountEngaged(values["Cartridges"], values["Plungers"], true, true));
+            Assert.Equal(EngagedPlungers.Partial, AresVisionSystemViewModel.CountEngaged(values["Cartridges"], "0" + values["Plungers"].Substring(1), true, true));
         }
 
         [Fact]

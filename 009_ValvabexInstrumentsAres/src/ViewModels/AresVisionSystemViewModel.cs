@@ -91,8 +91,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
         }
 
         /// <summary>
-        /// Looks for plungers left in the present decks: none, some, or all positions of them.
-        /// Without the vision system none are reported.
+        /// Looks for plungers still engaged (held by the plunger bar) over the cartridges of the present decks:
+        /// none, some, or all of them. Without the vision system none are reported.
         /// </summary>
         public EngagedPlungers CheckForEngagedPlungers()
         {
@@ -100,19 +100,24 @@ namespace Valvabex.Instruments.Ares.ViewModels
             if (!IsEnabled || (!IsFrontDeckPresent && !IsBackDeckPresent)
                 || !RunVisionProtocol("MachineVisionPlungersInspection", out message, IsFrontDeckPresent, IsBackDeckPresent))
                 return EngagedPlungers.None;
-            string plungers;
-            ParseVisionMessage(message).TryGetValue("Plungers", out plungers);
-            return CountEngaged(plungers ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
+            string cartridges, plungers;
+            var values = ParseVisionMessage(message);
+            values.TryGetValue("Cartridges", out cartridges);
+            values.TryGetValue("Plungers", out plungers);
+            return CountEngaged(cartridges ?? string.Empty, plungers ?? string.Empty, IsFrontDeckPresent, IsBackDeckPresent);
         }
 
-        /// <summary>Front deck positions are the first 24, back deck the next 24.</summary>
-        public static EngagedPlungers CountEngaged(string plungers, bool front, bool back)
+        /// <summary>
+        /// A plunger is engaged where a cartridge is detected ('1') on a present deck and no plunger ('1') is seen
+        /// in it. Front deck positions are the first 24, back deck the next 24.
+        /// </summary>
+        public static EngagedPlungers CountEngaged(string cartridges, string plungers, bool front, bool back)
         {
-            var positions = plungers.Select((c, i) => new { c, i }).Where(p => (p.i < 24 && front) || (p.i >= 24 && back)).ToList();
-            int engaged = positions.Count(p => p.c == '1');
+            var detected = cartridges.Select((c, i) => new { c, i }).Where(p => p.c == '1' && ((p.i < 24 && front) || (p.i >= 24 && back))).ToList();
+            int engaged = detected.Count(p => p.i >= plungers.Length || plungers[p.i] != '1');
             if (engaged == 0)
                 return EngagedPlungers.None;
-            return engaged == positions.Count ? EngagedPlungers.All : EngagedPlungers.Partial;
+            return engaged == detected.Count ? EngagedPlungers.All : EngagedPlungers.Partial;
         }
 
         bool RunVisionProtocol(string name, out string message, bool? front = null, bool? back = null)
