@@ -217,7 +217,7 @@ namespace Valvabex.Instruments.Ares
                 checkListsTable.Columns.Add(" ");
                 if (catalogNumber != null)
                 {
-                    checkListsTable.Rows.Add(new string[] { ResourcesAresCommon.RunInfoCatalogNumber + catalogNumber });
+                    checkListsTable.Rows.Add(new string[] { string.Format(ResourcesAresCommon.RunInfoCatalogNumber, "", catalogNumber) });
                 }
                 checkListsTable.Rows.Add(new string[] { " " });
             }
@@ -227,7 +227,7 @@ namespace Valvabex.Instruments.Ares
                 // the first row; without one, the confirmation text becomes the header.
                 if (catalogNumber != null)
                 {
-                    checkListsTable.Columns.Add(ResourcesAresCommon.RunInfoCatalogNumber + catalogNumber);
+                    checkListsTable.Columns.Add(string.Format(ResourcesAresCommon.RunInfoCatalogNumber, "", catalogNumber));
                     checkListsTable.Rows.Add(new string[] { ResourcesAresCommon.Confirmed });
                 }
                 else

@@ -459,7 +459,7 @@ namespace Valvabex.Instruments.Ares
 
                 // Cells holding the catalog number label or the confirmed text are black, all
                 // others gray. A null cell value would throw here.
-                if (args.Value.Contains(ResourcesAresCommon.RunInfoCatalogNumber) || args.Value.Contains(ResourcesAresCommon.Confirmed))
+                if (args.Value.Contains(string.Format(ResourcesAresCommon.RunInfoCatalogNumber, "", "").Trim()) || args.Value.Contains(ResourcesAresCommon.Confirmed))
                 {
                     table.Style.DefaultStyle.TextBrush = PdfBrushes.Black;
                 }

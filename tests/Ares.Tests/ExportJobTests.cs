@@ -1,9 +1,11 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Valvabex.ClientCore;
 using Valvabex.Generics.Business;
 using Valvabex.Instruments.Ares;
 using Valvabex.Results;
+using SpreadsheetGear;
 using Xunit;
 
 namespace Ares.Tests
@@ -33,6 +35,13 @@ namespace Ares.Tests
 
             Assert.Equal("SIM0001_2026-12-13_10-00-00_Blood DNA" + extension, data.Name);
             Assert.Contains(expected, Encoding.UTF8.GetString(data.Data));
+            if (name == "Excel")
+            {
+                // The checklist's header: the catalog number in the text, no placeholder left.
+                var header = Factory.GetWorkbookSet(CultureInfo.CurrentCulture).Workbooks.OpenFromMemory(data.Data).Worksheets[0].Cells
+                    .Find("Catalog #", null, FindLookIn.Values, LookAt.Part, SearchOrder.ByRows, SearchDirection.Next, true);
+                Assert.Equal(" Catalog #: AS1010 ", header.Value);
+            }
         }
     }
 }
