@@ -112,7 +112,7 @@ namespace Valvabex.StorageManager
             Validations.NotNull(CallStack.FindCallerWithAttributeType<Audited>(out callerAuditedClassType, out callerMethod), "Missing audited entity");
             AuditRecord record = new AuditRecord()
             {
-                ID = m_ScopeID,
+                ID = Guid.NewGuid(),
                 Identity = AuditIdentity,
                 Message = AuditMessage,
                 Operation = callerAuditedClassType.Name + "." + callerMethod,

@@ -34,7 +34,7 @@ namespace Admin.Tests
 		}
 
 		[Fact]
-		public void SAdminImportsThePackageIntoTheVolume()
+		public void SAdminImportsAndPatchesAndSAuditListsThePatch()
 		{
 			string folder = Exe.NewFolder();
 			string output = Exe.Run(SAdmin, folder, "-import", Demo(folder));
@@ -45,6 +45,12 @@ namespace Admin.Tests
 			client.Retrieve(new Guid("33333333-0000-0000-0000-000000000004"), out child);
 			client.Disconnect();
 			Assert.Equal("Package child", child.Name);
+
+			File.Copy(Path.Combine(Root, "tests/Storage.Tests/data/demo-product.xml"), Path.Combine(folder, "demo-product.xml"));
+			Exe.Run(SAdmin, folder, "-import", "demo-product.xml", "-product");
+			output = Exe.Run(SAdmin, folder, "-patch", "-product", "22222222-0000-0000-0000-000000000002", "-type", "int", "Retries=3");
+			Assert.Contains("Product 'Demo product' stored, done.", output);
+			Assert.Contains("|Demo product:Retries=3;|", Exe.Run(SAudit, folder, "-vol", "-this", "day"));
 		}
 
 		[Fact]
