@@ -239,8 +239,9 @@ namespace Valvabex.StorageManager
             get
             {
                 StoredIDList installedItems;
-                // Asks the volume the setup's key is stored in (see Installables).
-                GetActiveClient(this.Name == DEFName ? string.Empty : this.Name).Enumerate(new EnumerationCriteria(Guid.Empty, StoredItem.GetTypeID(TypeID)), out installedItems);
+                // Checks the base volume only, through GetActiveClient(), which also rebinds the
+                // cached client to the base volume.
+                GetActiveClient().Enumerate(new EnumerationCriteria(Guid.Empty, StoredItem.GetTypeID(TypeID)), out installedItems);
                 return installedItems.ContainsKey(ID);
             }
         }

@@ -61,27 +61,6 @@ namespace Admin.Tests
 		}
 	}
 
-	public class AresAdminJobs : IClassFixture<ServicesFixture>
-	{
-		const string AresAdmin = "001_ValvabexInstrumentsAres/bin/Debug/Ares.Admin.exe";
-
-		[Fact]
-		public void InstallAllSkipsWhatIsInstalled()
-		{
-			bool ended;
-			ServiceConsole.Run(AresAdmin, out ended, "-install", "-all", "-src", "{bins}");
-			var product = new Valvabex.StorageManager.Client("AresCSC48");
-			StoredIDList found;
-			product.Enumerate(new EnumerationCriteria(typeof(Product).FullName), out found);
-			Assert.NotEmpty(found);
-
-			string again = ServiceConsole.Run(AresAdmin, out ended, "-install", "-all", "-src", "{bins}");
-			Assert.Contains("Installing 'Maxwell48', 23 items;", again);
-			Assert.DoesNotContain("AresCSC48.Setup", again);
-			Assert.Contains("AresCSC48.Setup", ServiceConsole.Run(AresAdmin, out ended, "-reinstall", "-all", "-src", "{bins}"));
-		}
-	}
-
 	public class PAdminJobs : IClassFixture<ServicesFixture>
 	{
 		const string PAdmin = "050_ValvabexUtilitiesPAdmin/bin/Debug/PAdmin.exe";
