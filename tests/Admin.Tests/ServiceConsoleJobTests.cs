@@ -61,6 +61,26 @@ namespace Admin.Tests
 		}
 	}
 
+	public class AresAdminJobs : IClassFixture<ServicesFixture>
+	{
+		const string AresAdmin = "001_ValvabexInstrumentsAres/bin/Debug/Ares.Admin.exe";
+
+		[Fact]
+		public void InstallAllStoresTheProductsAndServiceAddsItsProtocols()
+		{
+			bool ended;
+			StoredIDList products, protocols;
+			ServiceConsole.Run(AresAdmin, out ended, "-uninstall", "-install", "-all", "-src", "{bins}");
+			var volume = new Valvabex.StorageManager.Client("AresCSC48");
+			volume.Enumerate(new EnumerationCriteria(typeof(Product).FullName), out products);
+			Assert.Contains("AresCSC48Sim", products.Values.Select(p => p.Name));
+			ServiceConsole.Run(AresAdmin, out ended, "-install", "-all", "-service", "-src", "{bins}");
+			volume.Enumerate(new EnumerationCriteria(typeof(Protocol).FullName), out protocols);
+			volume.Disconnect();
+			Assert.Contains("FunctionalTest", protocols.Values.Select(p => p.Name));
+		}
+	}
+
 	public class PAdminJobs : IClassFixture<ServicesFixture>
 	{
 		const string PAdmin = "050_ValvabexUtilitiesPAdmin/bin/Debug/PAdmin.exe";
