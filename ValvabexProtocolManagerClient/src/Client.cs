@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading;
 using Valvabex.Generics;
@@ -117,6 +118,10 @@ namespace Valvabex.ProtocolManager
                     Call(m_Connection.ActiveProxy);
                 }
                 catch (FaultException<Fault> fEx) { FaultExceptions.LogAndThrowAsException(m_Logger, fEx.Detail); }
+                // A call that fails to serialize leaves the channel's session out of step with the
+                // service, which answers no later call on it: the channel is closed, the next call
+                // opens a new one
+                catch (SerializationException) { CloseConnection(); throw; }
             }
             catch (Exception tEx)
             {
