@@ -240,8 +240,11 @@ namespace Valvabex.ProtocolManager
         public void Execute(Protocol ToExecute, out Guid TaskID)
         {
             Validations.NotNull(ToExecute, "Protocol");
+            // The contract carries a Protocol, and Mono's WCF ignores ServiceKnownType on it: a derived
+            // one (the sequencer's StyledProtocol) goes as the Protocol it builds on, with its code
+            Protocol sent = ToExecute.GetType() == typeof(Protocol) ? ToExecute : new Protocol(ToExecute);
             Guid id = Guid.Empty;
-            Invoke("Failed to execute", p => p.Execute(ToExecute, out id));
+            Invoke("Failed to execute", p => p.Execute(sent, out id));
             TaskID = id;
         }
 

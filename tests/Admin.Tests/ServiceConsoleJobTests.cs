@@ -8,6 +8,8 @@ using Valvabex.Products;
 using Valvabex.ProtocolManager;
 using Valvabex.ProtocolManager.Contracts;
 using Valvabex.Protocols;
+using Valvabex.Protocols.Sequencer;
+using Valvabex.Protocols.Sequencer.PythonStylers;
 using Valvabex.Security.Accounts;
 using Valvabex.Sessions;
 using Valvabex.StorageManager;
@@ -97,9 +99,19 @@ namespace Admin.Tests
 			product.Name = "PAdmin job product";
 			var hello = (Protocol)ProtocolFactory.GetFromCode("PAdminHello", "says hello", "echo = 'hello ' + str(name)\n", ProtocolType.IronPython);
 			hello.ID = new Guid("6d1c2a52-55a4-4b0e-9b0c-0a6d6b1f4e02");
+			// and a sequencer protocol, stored as the protocol editor stores it: count to 3, then say so
+			var root = ProtocolElementFactory.Sequence.CreateForLoop(1);
+			root.Elements.Add(ProtocolElementFactory.Execute.CreateRawCode("count = 0"));
+			var loop = ProtocolElementFactory.Sequence.CreateForLoop(3);
+			loop.Elements.Add(ProtocolElementFactory.Execute.CreateRawCode("count = count + 1"));
+			root.Elements.Add(loop);
+			root.Elements.Add(ProtocolElementFactory.Execute.CreateRawCode("Runtime.Events.Message('counted ' + str(count))"));
+			var counting = new StyledProtocol { ID = new Guid("6d1c2a52-55a4-4b0e-9b0c-0a6d6b1f4e03"), Name = "PAdminCount" };
+			new ProtocolStylerEngine(new PythonStylerRegistry()).Style(root, ref counting);
 			var storage = new Valvabex.StorageManager.Client();
 			storage.Store(new StoredItem(product));
 			storage.Store(new StoredItem(hello));
+			storage.Store(new StoredItem(counting, StoredItemAttributes.None));
 			storage.Disconnect();
 			var session = new Valvabex.ProtocolManager.Client();
 			Guid id;
@@ -108,12 +120,12 @@ namespace Admin.Tests
 
 			// the test configuration allows 2 tasks until they are removed: two runs end, the third is refused
 			bool ended;
-			for (int run = 0; run < 2; run++)
-			{
-				string output = ServiceConsole.Run(PAdmin, out ended, "-session", id.ToString(), "-exec", "PAdminHello", "name=World", "-sync");
-				Assert.True(ended, output);
-				Assert.Contains("Protocol 'PAdminHello' execution complete", output);
-			}
+			string output = ServiceConsole.Run(PAdmin, out ended, "-session", id.ToString(), "-exec", "PAdminHello", "name=World", "-sync");
+			Assert.True(ended, output);
+			Assert.Contains("Protocol 'PAdminHello' execution complete", output);
+			output = ServiceConsole.Run(PAdmin, out ended, "-session", id.ToString(), "-exec", "PAdminCount", "-sync", "-result");
+			Assert.True(ended, output);
+			Assert.Contains("<Message>counted 3</Message>", output);
 			TaskList tasks;
 			session.EnumerateTasks(out tasks);
 			Assert.Equal(2, tasks.Values.Count(t => ((TaskInfo)t).Complete));
