@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Valvabex.Security.Accounts;
 using Valvabex.StorageManager;
 using Valvabex.StorageManager.Contracts;
 using Xunit;
@@ -26,6 +27,12 @@ namespace Admin.Tests
 
 		static readonly string SAdmin = Copy("072_SAdmin/bin/Debug", "SAdmin.exe");
 		static readonly string SAudit = Copy("023_SAudit/bin/Debug", "SAudit.exe");
+
+		static StorageAdminJobs()
+		{
+			Assert.True(AccountManager.CreateDefaultConfiguration(false).Wait(60000));
+			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.StorageManager);
+		}
 
 		static string Demo(string Folder)
 		{
