@@ -149,14 +149,12 @@ namespace Portal.Tests
         [Fact]
         public void PortalSettings_ConnectionTestReachesTheServerNamed()
         {
-            // The settings screen's connection test as PortalAdminViewModel.TestConnection runs it,
-            // against a port where no SQL Server listens: the failure its handler reports.
-            var data = new Valvabex.Portal.UI.SqlConnectionData { ServerName = "127.0.0.1,1", Database = "Portal", UserName = "portal" };
-            data.EncryptPassword("secret");
+            // The settings screen's connection test with integrated security and the user name and password
+            // left untouched, against a port where no SQL Server listens: the failure its handler reports.
+            var settings = new Valvabex.Portal.UI.ViewModels.PortalAdminViewModel(null, null) { ServerName = "127.0.0.1,1", Database = "Portal", IntegratedSecurity = true };
+            var testConnection = typeof(Valvabex.Portal.UI.ViewModels.PortalAdminViewModel).GetMethod("TestConnection", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            var repository = new SchemaChangeRepository(new DatabaseContext(data.BuildConnectionString()));
-
-            Assert.ThrowsAny<System.Data.Common.DbException>(() => repository.TestConnection());
+            Assert.ThrowsAny<System.Data.Common.DbException>((Action)testConnection.CreateDelegate(typeof(Action), settings));
         }
     }
 }

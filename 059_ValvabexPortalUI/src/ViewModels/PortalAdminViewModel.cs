@@ -107,15 +107,12 @@ namespace Valvabex.Portal.UI.ViewModels
             {
                 ServerName = ServerName,
                 Database = Database,
-                UserName = UserName,
+                UserName = UserName ?? string.Empty,
                 IntegratedSecurity = IntegratedSecurity,
             };
 
-            // With no password entered, the data carries no encrypted password.
-            if (Password != null)
-            {
-                data.EncryptPassword(Password.GetString());
-            }
+            // With no user name or password entered, the data carries empty ones.
+            data.EncryptPassword(Password?.GetString() ?? string.Empty);
 
             return data;
         }
