@@ -237,7 +237,7 @@ namespace Valvabex.Utilities.PAdmin
                 clientManager.Tasks.PrintTasks();
 
             // Start listening
-            clientManager.Listen(EventType.Task | EventType.Exception | EventType.Status | EventType.Data | EventType.Progress | EventType.ProtocolState | EventType.Status);
+            clientManager.Listen(EventType.Task | EventType.Exception | EventType.Status | EventType.Data | EventType.Progress | EventType.ProtocolState);
 
             // Execute a protocol?
             if (args.IsSetWithValue(Switches.EXECUTE))

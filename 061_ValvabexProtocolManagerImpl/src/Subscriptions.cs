@@ -163,8 +163,7 @@ namespace Valvabex.ProtocolManager.Impl
                         }
                         finally
                         {
-                            //remove those that failed (by reference: under Mono a callback proxy's Equals
-                            //reaches its channel, which is never equal to the proxy, so Remove kept them)
+                            //remove those that failed, each matched by reference
                             foreach ( IEventCallback callback in failures )
                             {
                                 SessionIDToCallbacks[ SessionID ].RemoveAll( c => ReferenceEquals( c, callback ) );
