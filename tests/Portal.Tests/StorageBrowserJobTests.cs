@@ -27,11 +27,21 @@ namespace Portal.Tests
 
         /// <summary>
         /// Runs the workers' progress and completion handlers one at a time, in order, as the WPF
-        /// dispatcher would.
+        /// dispatcher would; a worker started from a handler (the reload after Duplicate or Import)
+        /// reports through it too, as it does on the dispatcher's thread.
         /// </summary>
         class InOrder : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) { lock (this) d(state); }
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (this)
+                {
+                    var outer = Current;
+                    SetSynchronizationContext(this);
+                    try { d(state); }
+                    finally { SetSynchronizationContext(outer); }
+                }
+            }
             public bool Read(Func<bool> condition) { lock (this) return condition(); }
         }
 
