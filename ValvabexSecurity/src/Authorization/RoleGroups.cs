@@ -33,10 +33,14 @@ namespace Valvabex.Security.Authorization
             return IsWindows ? Run("net", "user \"" + UserName + "\"") == 0 : Run("getent", "passwd " + UserName) == 0;
         }
 
+        /// <summary>
+        /// Creates the group when missing; on Unix a group created meanwhile by another process
+        /// counts as created (groupadd -f).
+        /// </summary>
         public static void Create(string Group)
         {
             if (!Exists(Group))
-                Check(IsWindows ? Run("net", "localgroup \"" + Group + "\" /add") : Run("groupadd", Group), "create group " + Group);
+                Check(IsWindows ? Run("net", "localgroup \"" + Group + "\" /add") : Run("groupadd", "-f " + Group), "create group " + Group);
         }
 
         public static void Delete(string Group)
@@ -66,7 +70,11 @@ namespace Valvabex.Security.Authorization
                 return;
             }
             if (!UserExists(UserName))
-                Check(Run("useradd", "-r -M -s /usr/sbin/nologin " + UserName), "create account " + UserName);
+            {
+                // Exit code 9: the name is taken, by a configuration running beside this one.
+                int created = Run("useradd", "-r -M -s /usr/sbin/nologin " + UserName);
+                Check(created == 9 ? 0 : created, "create account " + UserName);
+            }
             Check(Run("chpasswd", null, UserName + ":" + Password), "set password of " + UserName);
         }
 
