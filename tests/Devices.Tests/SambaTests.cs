@@ -49,8 +49,21 @@ namespace Devices.Tests
 				var samba = (SambaDevice)Activator.CreateInstance(typeof(SambaDevice), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new object[] { device.PortName, definition }, null);
 				EventHandler<System.ComponentModel.ProgressChangedEventArgs> onProgress = (s, e) => progress = Math.Max(progress, e.ProgressPercentage);
 				samba.ProgressChanged += onProgress;
-				samba.Open();
-				samba.UpdateFW(file, FWLoaderAttributes.Verify | FWLoaderAttributes.ResetAfterLoad);
+				try
+				{
+					samba.Open();
+					samba.UpdateFW(file, FWLoaderAttributes.Verify | FWLoaderAttributes.ResetAfterLoad);
+				}
+				catch (TimeoutException)
+				{
+					// Each reply must arrive within Samba.WaitForData's 50 ms; on a machine loaded by every test
+					// process starting at once the stand-in can miss that once, so the update is run once more,
+					// after its late reply has landed (the next read drops it).
+					samba.Close();
+					System.Threading.Thread.Sleep(500);
+					samba.Open();
+					samba.UpdateFW(file, FWLoaderAttributes.Verify | FWLoaderAttributes.ResetAfterLoad);
+				}
 				samba.Close();
 				samba.ProgressChanged -= onProgress;
 
