@@ -253,7 +253,7 @@ namespace Valvabex.Instruments.Ares
                     usersNotesTop = nextTableLayout.Bounds.Bottom + this.spaceHeight;
                 }
 
-                page.Graphics.DrawString(report.UserNotes, this.defaultFont, PdfBrushes.Black, new PointF(0, usersNotesTop));
+                page.Graphics.DrawString(report.UserNotes, this.defaultFont, PdfBrushes.Black, new RectangleF(0, usersNotesTop, page.GetClientSize().Width, size.Height));
             }
 
             if (report.Quantitations != null)
@@ -309,7 +309,7 @@ namespace Valvabex.Instruments.Ares
             table.Style.CellPadding = 2;
 
             // The table is given the full page height from just under the header.
-            table.Draw(page.Graphics, new RectangleF(0, this.spaceHeight + (this.headerHeight / 2), page.Graphics.ClientSize.Width, page.Graphics.ClientSize.Height));
+            table.Draw(page, new RectangleF(0, this.spaceHeight + (this.headerHeight / 2), page.Graphics.ClientSize.Width, page.Graphics.ClientSize.Height));
         }
 
         /// <summary>
