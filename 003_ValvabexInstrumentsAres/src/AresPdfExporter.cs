@@ -191,7 +191,7 @@ namespace Valvabex.Instruments.Ares
                         page = randLayout.Page;
                         notesTop = randLayout.Bounds.Bottom + headerHeight;
                     }
-                    page.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new PointF(0, notesTop));
+                    page.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new RectangleF(0, notesTop, page.GetClientSize().Width, noteLayoutSize.Height));
                 }
             }
                
@@ -246,8 +246,8 @@ namespace Valvabex.Instruments.Ares
         }
 
         /// <summary>
-        /// Adds one portrait-agnostic page holding the quantitation table below a title rule, sized
-        /// to the full client area.
+        /// Adds one portrait-agnostic page holding the quantitation table below a title rule, across
+        /// the full client width; the table goes on onto new pages as needed.
         /// </summary>
         private void AppendQuantitationData(PdfDocument document, ExtractionRunReport report)
         {
@@ -282,7 +282,8 @@ namespace Valvabex.Instruments.Ares
             qtTable.Style.HeaderStyle = headerStyle;
             qtTable.Style.ShowHeader = true;
             qtTable.Style.CellPadding = 2;
-            qtTable.Draw(page.Graphics, new RectangleF(0, spaceHeight + headerHeight / 2, page.Graphics.ClientSize.Width, page.Graphics.ClientSize.Height));
+            // Drawn onto the page so that rows past the page bottom go on onto new pages.
+            qtTable.Draw(page, new PointF(0, spaceHeight + headerHeight / 2));
         }
         #endregion
 

@@ -131,6 +131,12 @@ namespace ComponentPro.Pdf.Graphics
             }
         }
 
+        /// <summary>Draws the text wrapped at word boundaries to the rectangle's width, from its top left corner.</summary>
+        public void DrawString(string s, PdfTrueTypeFont font, PdfBrush brush, RectangleF layoutRectangle)
+        {
+            DrawString(font.Wrap(s, layoutRectangle.Width), font, brush, layoutRectangle.Location);
+        }
+
         public void DrawLine(PdfPen pen, PointF from, PointF to)
         {
             if (pen.Color.A == 0) return;
@@ -178,19 +184,25 @@ namespace ComponentPro.Pdf.Fonts
         /// <summary>Size of the text wrapped at word boundaries to the given width.</summary>
         public SizeF MeasureString(string text, float width)
         {
-            int lines = 0;
+            return new SizeF(width, Wrap(text, width).Split('\n').Length * Height);
+        }
+
+        /// <summary>The text with a line break wherever a line would pass the given width (between words).</summary>
+        internal string Wrap(string text, float width)
+        {
+            var lines = new List<string>();
             foreach (var paragraph in (text ?? "").Replace("\r\n", "\n").Split('\n'))
             {
-                lines++;
                 string line = "";
                 foreach (var word in paragraph.Split(' '))
                 {
                     var candidate = line.Length == 0 ? word : line + " " + word;
-                    if (line.Length > 0 && Width(candidate) > width) { lines++; line = word; }
+                    if (line.Length > 0 && Width(candidate) > width) { lines.Add(line); line = word; }
                     else line = candidate;
                 }
+                lines.Add(line);
             }
-            return new SizeF(width, lines * Height);
+            return string.Join("\n", lines);
         }
     }
 }

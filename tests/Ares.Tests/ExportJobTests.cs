@@ -43,5 +43,32 @@ namespace Ares.Tests
                 Assert.Equal(" Catalog #: AS1010 ", header.Value);
             }
         }
+
+        [Fact]
+        public void ExtractionReportPdf_QuantitationOfAllPositionsRunsOntoANewPage()
+        {
+            var exporter = AresExporter.Create(new ExporterMetadata("Pdf", typeof(AresPdfExporter).FullName, "Pdf", ".pdf"));
+            var report = Report();
+            var positions = new ExtractionPosition[48];
+            var concentrations = new QuantitaionData[48];
+            for (int i = 0; i < 48; i++)
+            {
+                positions[i] = i == 0 ? report.ExtractionPositions[0] : new ExtractionPosition { PositionNumber = i + 1 };
+                concentrations[i] = new QuantitaionData { Concentration = i, Unit = "ng/ul", Protocol = "dsDNA", Volume = "1" };
+            }
+            report = new ExtractionRunReport(report.RunInfo, positions, report.SystemInfo, report.Checklist) { UserNotes = "ok" };
+            var withoutQuantitation = PageCount(exporter.CreateExtractionRunReportFile(report).Data);
+            report.Quantitations = new[] { new Quantitation { User = "tech", DateTime = new DateTime(2026, 12, 13), StandardUsed = "std", KitUsed = "kit", QuantitationPositions = concentrations } };
+
+            var data = exporter.CreateExtractionRunReportFile(report);
+
+            // 48 position rows, a blank row and 7 info rows: more than one page.
+            Assert.Equal(withoutQuantitation + 2, PageCount(data.Data));
+        }
+
+        static int PageCount(byte[] pdf)
+        {
+            return PdfSharpCore.Pdf.IO.PdfReader.Open(new System.IO.MemoryStream(pdf), PdfSharpCore.Pdf.IO.PdfDocumentOpenMode.Import).PageCount;
+        }
     }
 }
