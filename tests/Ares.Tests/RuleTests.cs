@@ -60,6 +60,24 @@ namespace Ares.Tests
         }
 
         [Fact]
+        public void MethodPackage_WithoutCatalogNumberIsReadBack()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "AresMethod" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "script.py"), "Runtime.Instrument.Door.Open()");
+            File.WriteAllText(Path.Combine(dir, "method.xml"), "<MethodData><Name>BloodDNA</Name><Description>Blood DNA kit</Description>" +
+                "<Version>1.2.3</Version><AppVersion>1.0.0</AppVersion><PlatformVersion>1.0.0</PlatformVersion><ProtocolAttributes>0</ProtocolAttributes><Duration>00:35:00</Duration></MethodData>");
+            var creator = new PackageCreator { ScriptFile = Path.Combine(dir, "script.py"), MethodDataFile = Path.Combine(dir, "method.xml") };
+
+            creator.CreatePackage(AresInstrumentType.Ares48);
+            creator.CreatePackageFile(Path.Combine(dir, creator.PackageFilename));
+            var text = PackageCreator.ReadPackageFile(Path.Combine(dir, creator.PackageFilename), AresInstrumentType.Ares48);
+
+            Assert.Contains("00:35:00", text);
+            Assert.Contains("Runtime.Instrument.Door.Open()", text);
+        }
+
+        [Fact]
         public void CalibrationSignature_IsCrcOfPlungerMagnetTray()
         {
             var product = AresProducts.GetAres("AresCSC48");

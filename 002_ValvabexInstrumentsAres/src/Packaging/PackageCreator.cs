@@ -84,8 +84,8 @@ namespace Valvabex.Instruments.Ares.Packaging
             // Protocol first, kit second. ReadPackageFile reads index 0 as the protocol and index
             // 1 as the kit.
             items.Populate(protocol, AresProducts.SetupID, StoredItemAttributes.Private);
-            // Without a catalog number the package holds only the protocol, so ReadPackageFile's
-            // second item is missing and only an error message is returned.
+            // Without a catalog number the package holds only the protocol, and ReadPackageFile
+            // then shows no kit details.
             if (!string.IsNullOrEmpty(kit.CatalogNumber))
             {
                 items.Populate(kit, AresProducts.SetupID, StoredItemAttributes.Private);
@@ -141,15 +141,17 @@ namespace Valvabex.Instruments.Ares.Packaging
 
                 // These indexes follow the order in which CreatePackage populated the items.
                 var item1 = package.Items.ElementAt(0).Value;
-                var item2 = package.Items.ElementAt(1).Value;
-
-                var kit = item2.As<AresKit>();
-                sb.AppendLine(ResourcesAresCommon.KitNameLabelText + kit.Name);
-                sb.AppendLine(ResourcesAresCommon.KitIDLabelText + kit.ID);
-                sb.AppendLine(ResourcesAresCommon.KitProtocolIDLabelText + kit.ProtocolID);
-                sb.AppendLine(ResourcesAresCommon.KitCatalogNumberLabelText + kit.CatalogNumber);
-                sb.AppendLine(ResourcesAresCommon.KitDescriptionLabelText + kit.Description);
-                sb.AppendLine("");
+                // A package made without a catalog number holds no kit.
+                if (package.Items.Count() > 1)
+                {
+                    var kit = package.Items.ElementAt(1).Value.As<AresKit>();
+                    sb.AppendLine(ResourcesAresCommon.KitNameLabelText + kit.Name);
+                    sb.AppendLine(ResourcesAresCommon.KitIDLabelText + kit.ID);
+                    sb.AppendLine(ResourcesAresCommon.KitProtocolIDLabelText + kit.ProtocolID);
+                    sb.AppendLine(ResourcesAresCommon.KitCatalogNumberLabelText + kit.CatalogNumber);
+                    sb.AppendLine(ResourcesAresCommon.KitDescriptionLabelText + kit.Description);
+                    sb.AppendLine("");
+                }
 
                 var protocol = item1.As<Protocol>();
                 var protocolVersion = protocol.MetaData.Versioning.SupportedBaselineVersion;

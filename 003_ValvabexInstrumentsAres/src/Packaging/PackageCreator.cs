@@ -141,7 +141,7 @@ namespace Valvabex.Instruments.Ares.Packaging
             if (!String.IsNullOrEmpty(kit.CatalogNumber))
                 {
                 // Without a catalog number the package holds only the protocol. Reading it back
-                // then fails at item 1 and shows that exception's message.
+                // then skips the kit details.
                 storedItems.Populate(kit, AresProducts.SetupID, StoredItemAttributes.Default);
                 }
 
@@ -215,15 +215,18 @@ namespace Valvabex.Instruments.Ares.Packaging
                 // grab the items
                 IStoredItem protocolItem = package.Items.ElementAt(0).Value;
                 // The kit is expected at index 1, right after the protocol.
-                var kit = package.Items.ElementAt(1).Value.As<AresKit>();
+                if (package.Items.Count() > 1)
+                    {
+                    var kit = package.Items.ElementAt(1).Value.As<AresKit>();
 
-                // kit data
-                result.AppendLine(ResourcesAresCommon.KitNameLabelText + kit.Name);
-                result.AppendLine(ResourcesAresCommon.KitIDLabelText + kit.ID);
-                result.AppendLine(ResourcesAresCommon.KitProtocolIDLabelText + kit.ProtocolID);
-                result.AppendLine(ResourcesAresCommon.KitCatalogNumberLabelText + kit.CatalogNumber);
-                result.AppendLine(ResourcesAresCommon.KitDescriptionLabelText + kit.Description);
-                result.AppendLine("");
+                    // kit data
+                    result.AppendLine(ResourcesAresCommon.KitNameLabelText + kit.Name);
+                    result.AppendLine(ResourcesAresCommon.KitIDLabelText + kit.ID);
+                    result.AppendLine(ResourcesAresCommon.KitProtocolIDLabelText + kit.ProtocolID);
+                    result.AppendLine(ResourcesAresCommon.KitCatalogNumberLabelText + kit.CatalogNumber);
+                    result.AppendLine(ResourcesAresCommon.KitDescriptionLabelText + kit.Description);
+                    result.AppendLine("");
+                    }
 
                 // get protocol data
                 var protocol = protocolItem.As<Valvabex.Protocols.Protocol>();
@@ -248,7 +251,7 @@ namespace Valvabex.Instruments.Ares.Packaging
                 }
             catch (Exception ex)
                 {
-                // Any failure, such as an unknown type, a wrong passphrase, a missing kit or an
+                // Any failure, such as an unknown type, a wrong passphrase or an
                 // unreadable file, becomes a message line. Callers get text rather than an
                 // exception.
                 result.AppendLine(ex.Message);
