@@ -219,9 +219,9 @@ namespace Valvabex.Instruments.Ares
             {
                 throw new Exception("Plunger bar is in the way of magnet bar");
             }
-            // The step bounds are passed to the range overload, which converts its arguments with
-            // StepSizeInMm.
-            Shake(minShakePositionInSteps, maxShakePositionInSteps, Cycles, Speed);            
+            // The step bounds are passed to the controller directly, as they are already in steps.
+            Shake shake = new Shake(Cycles, (int)Speed);
+            m_InternalProxy.Motion.Shake(shake, new ShakedAxis(AxisID, minShakePositionInSteps, maxShakePositionInSteps));
         }
 
         public void Shake(double RangeTop, double RangeBottom, double Frequency, TimeSpan Time)

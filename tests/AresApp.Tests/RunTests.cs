@@ -55,6 +55,30 @@ namespace AresApp.Tests
         }
 
         [Fact]
+        public void MagnetBarShakesByDeltaAroundWhereItStands()
+        {
+            // A method's shake of 1 mm either way (20 steps of 0.05 mm) with the magnet bar at 200 steps and the
+            // plunger bar below it at 600, run on the simulator product as the Protocol Manager runs it.
+            string[] position = ShakeOnTheSimulator("ares.MagnetBar.Shake(1.0, 2, 1000.0)");
+
+            Assert.InRange(int.Parse(position[0]), 180, 220);
+        }
+
+        internal static string[] ShakeOnTheSimulator(string shake)
+        {
+            var presets = new AresPresetsPackage();
+            presets.Create();
+            var sim = presets.Items.Values.Single(i => i.Name == "AresCSC48Sim").As<Product>();
+            var protocol = (Protocol)ProtocolFactory.GetFromCode("Shake", "shakes the bars", "ares = Runtime.Instrument\nares.PlungerBar.Initialize()\n" +
+                "ares.MagnetBar.Initialize()\nares.PlungerBar.MoveTo(30.0)\nares.MagnetBar.MoveTo(10.0)\n" + shake + "\n" +
+                "Runtime.Events.Message(Runtime, '%d %d' % (ares.MagnetBar.Info['CurrentPosition'].AsInt, ares.PlungerBar.Info['CurrentPosition'].AsInt))\n", ProtocolType.IronPython);
+            var engine = new ProtocolEngine(protocol, sim, new Profiler { Mode = ProfilerMode.Runtime });
+            engine.Execute();
+            Assert.Empty(engine.Exceptions);
+            return engine.Result.Metadata.EventLog.Select(e => e.Content).OfType<TimeStampedMessage>().Last().Message.Split(' ');
+        }
+
+        [Fact]
         public void ChecklistConfirmationsGoIntoTheReport()
         {
             var checkList = new AresCheckListViewModelBase(new ExtractionCheckList("1-3, 5", "DNA").Items);
