@@ -110,9 +110,10 @@ namespace Valvabex.Instruments.Ares
                 throw new System.Exception("Shake amplitude will resonate beyond home position");
             }
 
-            // The step values go to the millimetre overload and are converted to steps a second
-            // time there.
-            Shake(rangeTopInSteps, rangeBottomInSteps, Cycles, Speed);
+            // The step values are passed straight to the motion layer for both axes.
+            Parameters.Shake shake = new Parameters.Shake(Cycles, (int)(Speed / m_InternalProxy.Properties["VerticalMotionSpeedGain"].AsDouble));
+            List<ShakedAxis> axes = new List<ShakedAxis> { new Parameters.ShakedAxis(2, rangeTopInSteps, rangeBottomInSteps), new Parameters.ShakedAxis(1, rangeTopInSteps, rangeBottomInSteps) };
+            m_InternalProxy.Motion.Shake(shake, axes);
         }
         public void Shake(double frequency, System.TimeSpan Time, double Delta=0.0)
         {

@@ -64,6 +64,16 @@ namespace AresApp.Tests
             Assert.InRange(int.Parse(position[0]), 180, 220);
         }
 
+        [Fact]
+        public void BothBarsShakeByDeltaAroundTheMagnetBar()
+        {
+            // 1 mm either way around the magnet bar's 200 steps, for both bars.
+            string[] position = ShakeOnTheSimulator("ares.PlungerAndMagnetBars.Shake(1.0, 2, 1000.0)");
+
+            Assert.InRange(int.Parse(position[0]), 180, 220);
+            Assert.InRange(int.Parse(position[1]), 180, 220);
+        }
+
         internal static string[] ShakeOnTheSimulator(string shake)
         {
             var presets = new AresPresetsPackage();
