@@ -87,11 +87,17 @@ namespace Valvabex.Instruments.Ares
       // The interlock is lifted only while the plunger sits at the pick up location and the tray
       // slides under it.
       m_PublicProxy.Diagnostics.Interlock = false;
-      // Index 7 is the eighth well, offset back by the aperture offset.
-      MoveTrayToStep(TrayWellLocation(7) - m_InternalProxy.Properties["PlungerApertureOffset"].AsInt);
-      MoveToHome();
-      // The interlock is set again only after the bar is back home.
-      m_PublicProxy.Diagnostics.Interlock = true;
+      try
+      {
+        // Index 7 is the eighth well, offset back by the aperture offset.
+        MoveTrayToStep(TrayWellLocation(7) - m_InternalProxy.Properties["PlungerApertureOffset"].AsInt);
+        MoveToHome();
+      }
+      finally
+      {
+        // The interlock is set again once the bar has gone home or the sequence has ended.
+        m_PublicProxy.Diagnostics.Interlock = true;
+      }
     }
     //----------------------------------------------------
     /// <summary>
@@ -113,11 +119,17 @@ namespace Valvabex.Instruments.Ares
       MoveTrayToStep(TrayWellLocation((int)Number - 1) - m_InternalProxy.Properties["PlungerApertureOffset"].AsInt);
       MoveToPickUpLocation();
       m_PublicProxy.Diagnostics.Interlock = false;
-      // With the plunger lowered, the tray then moves to the well location plus the engage
-      // adjustment. This second tray move is what engages the plungers.
-      MoveTrayToStep(TrayWellLocation((int)Number - 1) + m_InternalProxy.Properties["PlungerEngageAdjustment"].AsInt);
-      MoveToHome();
-      m_PublicProxy.Diagnostics.Interlock = true;
+      try
+      {
+        // With the plunger lowered, the tray then moves to the well location plus the engage
+        // adjustment. This second tray move is what engages the plungers.
+        MoveTrayToStep(TrayWellLocation((int)Number - 1) + m_InternalProxy.Properties["PlungerEngageAdjustment"].AsInt);
+        MoveToHome();
+      }
+      finally
+      {
+        m_PublicProxy.Diagnostics.Interlock = true;
+      }
     }
     //----------------------------------------------------
     /// <summary>
@@ -134,13 +146,25 @@ namespace Valvabex.Instruments.Ares
       // A tap is allowed its own step loss threshold for the duration of the move. The plunger bar
       // default is restored after homing.
       StepLossThreshold = m_InternalProxy.Properties["PlungerTapAllowedStepLoss"].AsInt;
-      // The custom current is raised to 1023 for the tap move only. Setting it to -1 afterwards
-      // drops the custom value.
-      m_InternalProxy.Motion.CustomCurrent = 1023;
-      MoveToStep(m_InternalProxy.Properties["PlungerTapLocation"].AsInt);
-      m_InternalProxy.Motion.CustomCurrent = -1;
-      MoveToHome();
-      StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+      try
+      {
+        // The custom current is raised to 1023 for the tap move only. Setting it to -1 afterwards
+        // drops the custom value.
+        m_InternalProxy.Motion.CustomCurrent = 1023;
+        try
+        {
+          MoveToStep(m_InternalProxy.Properties["PlungerTapLocation"].AsInt);
+        }
+        finally
+        {
+          m_InternalProxy.Motion.CustomCurrent = -1;
+        }
+        MoveToHome();
+      }
+      finally
+      {
+        StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+      }
     }
     //----------------------------------------------------
     /// <summary>
@@ -161,11 +185,23 @@ namespace Valvabex.Instruments.Ares
       // The cartridge tap uses its own step loss allowance and tap depth, then restores the
       // default threshold.
       StepLossThreshold = m_InternalProxy.Properties["PlungerTapCartridgeAllowedStepLoss"].AsInt;
-      m_InternalProxy.Motion.CustomCurrent = 1023;
-      MoveToStep(m_InternalProxy.Properties["PlungerTapCartridgeSteps"].AsInt);
-      m_InternalProxy.Motion.CustomCurrent = -1;
-      MoveToHome();
-      StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+      try
+      {
+        m_InternalProxy.Motion.CustomCurrent = 1023;
+        try
+        {
+          MoveToStep(m_InternalProxy.Properties["PlungerTapCartridgeSteps"].AsInt);
+        }
+        finally
+        {
+          m_InternalProxy.Motion.CustomCurrent = -1;
+        }
+        MoveToHome();
+      }
+      finally
+      {
+        StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+      }
     }
     //----------------------------------------------------
     /// <summary>
@@ -177,14 +213,20 @@ namespace Valvabex.Instruments.Ares
       MoveToHome();
       m_PublicProxy.Tray.MoveToWell(9u);
       // The interlock stays lifted for the whole descent to the ninth well and is set again after
-      // homing.
+      // homing, or when a move fails.
       m_PublicProxy.Diagnostics.Interlock = false;
-      double locationInMm = m_InternalProxy.Properties["PlungerTapElutionTubesLocationMm"].AsDouble;
-      // The speed is read as an int and widened to double for the millimetre overload.
-      double speed = m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt;
-      MoveTo(locationInMm, speed);
-      MoveToHome();
-      m_PublicProxy.Diagnostics.Interlock = true;
+      try
+      {
+        double locationInMm = m_InternalProxy.Properties["PlungerTapElutionTubesLocationMm"].AsDouble;
+        // The speed is read as an int and widened to double for the millimetre overload.
+        double speed = m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt;
+        MoveTo(locationInMm, speed);
+        MoveToHome();
+      }
+      finally
+      {
+        m_PublicProxy.Diagnostics.Interlock = true;
+      }
     }
     //----------------------------------------------------
     /// <summary>
