@@ -137,9 +137,9 @@ namespace Valvabex.Instruments.Ares
         {
             int stepTop = MotionUtils.ConvertToSteps(RangeTop, StepSizeInMm);
             int stepBottom = MotionUtils.ConvertToSteps(RangeBottom, StepSizeInMm);
-            // Only the bottom argument is checked against the plunger bar position; the top
-            // argument is not checked.
+            // Both the bottom and the top arguments are checked against the plunger bar position.
             VerifyPlungerBarNotInTheAway(stepBottom);
+            VerifyPlungerBarNotInTheAway(stepTop);
 
             Shake shakeDef = new Shake(Cycles, (int)Speed);
             ShakedAxis shakeAxis = new ShakedAxis(AxisID, stepTop, stepBottom);
@@ -165,9 +165,10 @@ namespace Valvabex.Instruments.Ares
             {
                 throw new Exception("Plunger bar is in the way of magnet bar");
             }
-            // The values passed here are already in steps, and the called overload converts them
-            // to steps again with StepSizeInMm.
-            Shake((double)stepBottom, (double)stepTop, Cycles, Speed);
+            // The values here are already in steps, so they are passed to the motion controller
+            // directly, the one nearer home (stepBottom here) first as before.
+            Shake shakeDef = new Shake(Cycles, (int)Speed);
+            m_InternalProxy.Motion.Shake(shakeDef, new ShakedAxis(AxisID, stepBottom, stepTop));
         }
 
         public void Shake(double RangeTop, double RangeBottom, double Frequency, TimeSpan Time)
@@ -176,6 +177,7 @@ namespace Valvabex.Instruments.Ares
             int stepTop = MotionUtils.ConvertToSteps(RangeTop, StepSizeInMm);
             int stepBottom = MotionUtils.ConvertToSteps(RangeBottom, StepSizeInMm);
             VerifyPlungerBarNotInTheAway(stepBottom);
+            VerifyPlungerBarNotInTheAway(stepTop);
 
             Shake shakeDef = new Shake(Frequency, Time);
             ShakedAxis shakeAxis = new ShakedAxis(AxisID, stepTop, stepBottom, StepSizeInMm);
