@@ -118,9 +118,12 @@ namespace Valvabex.Instruments.Ares
             if (rangeBottomInSteps < 0 && !m_InternalProxy.Profiler.IsExclusive)
                 throw new Exception("Shake amplitude will resonate beyond home position");
 
-            // These values are already in steps but go to an overload taking millimetres and are
-            // converted again; bottom is passed as top and top as bottom.
-            Shake(rangeBottomInSteps, rangeTopInSteps, Cycles, Speed);
+            // These values are already in steps, so they go straight to the motion layer, the one
+            // nearer home (rangeBottomInSteps here) first as before.
+            var shake = new Shake(Cycles, (int)Speed);
+            var plungerShake = new ShakedAxis((int)AresAxes.PlungerBar, rangeBottomInSteps, rangeTopInSteps);
+            var magnetShake = new ShakedAxis((int)AresAxes.MagnetBar, rangeBottomInSteps, rangeTopInSteps);
+            m_InternalProxy.Motion.Shake(shake, new List<ShakedAxis>() { magnetShake, plungerShake });
             return;
         }
 
