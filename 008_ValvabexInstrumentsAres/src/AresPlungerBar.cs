@@ -61,15 +61,19 @@ namespace Valvabex.Instruments.Ares
 
             // release interlock
             m_PublicProxy.Diagnostics.Interlock = false;
+            try
+            {
+                // move to eject cone
+                m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[8 - 1] + m_InternalProxy.Properties["PlungerApertureOffset"].AsInt, m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
 
-            // move to eject cone
-            m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[8 - 1] + m_InternalProxy.Properties["PlungerApertureOffset"].AsInt, m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
-
-            // raise the cone
-            MoveToHome();
-
-            // engage interlock
-            m_PublicProxy.Diagnostics.Interlock = true;
+                // raise the cone
+                MoveToHome();
+            }
+            finally
+            {
+                // engage interlock
+                m_PublicProxy.Diagnostics.Interlock = true;
+            }
 
         }
 
@@ -103,15 +107,19 @@ namespace Valvabex.Instruments.Ares
 
             // release the interlock
             m_PublicProxy.Diagnostics.Interlock = false;
+            try
+            {
+                // stretch the cone from the eject bracket
+                m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[(int)(Number - 1)] - m_InternalProxy.Properties["PlungerEngageAdjustment"].AsInt, m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
 
-            // stretch the cone from the eject bracket
-            m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[(int)(Number - 1)] - m_InternalProxy.Properties["PlungerEngageAdjustment"].AsInt, m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
-
-            // raise the cone
-            MoveToHome();
-
-            // engage the interlock
-            m_PublicProxy.Diagnostics.Interlock = true;
+                // raise the cone
+                MoveToHome();
+            }
+            finally
+            {
+                // engage the interlock
+                m_PublicProxy.Diagnostics.Interlock = true;
+            }
         }
 
         public void Tap()
@@ -124,12 +132,17 @@ namespace Valvabex.Instruments.Ares
             MoveToHome();
             m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[8 - 1] + tapOffsetFromWellBottom, m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
             // While tapping, a tap-specific allowed step loss replaces the default. The default is
-            // restored only after MoveToHome succeeds; if any step throws, the tap value stays in
-            // place.
+            // restored after homing, or when a move fails.
             StepLossThreshold = m_InternalProxy.Properties["PlungerTapAllowedStepLoss"].AsInt;
-            MoveToStep(m_InternalProxy.Properties["PlungerTapLocation"].AsInt);
-            MoveToHome();
-            StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+            try
+            {
+                MoveToStep(m_InternalProxy.Properties["PlungerTapLocation"].AsInt);
+                MoveToHome();
+            }
+            finally
+            {
+                StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+            }
         }
 
         public void TapCartridges(int well)
@@ -149,9 +162,15 @@ namespace Valvabex.Instruments.Ares
             // at the well location.
             m_InternalProxy.Motion.MoveTo(3, m_InternalProxy.Properties["TrayWellLocations"].AsTypeOf<int[]>()[well - 1], m_InternalProxy.Properties["DefaultTraySpeed"].AsInt);
             StepLossThreshold = m_InternalProxy.Properties["PlungerTapCartridgeAllowedStepLoss"].AsInt;
-            MoveToStep(m_InternalProxy.Properties["PlungerTapCartridgeSteps"].AsInt);
-            MoveToHome();
-            StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+            try
+            {
+                MoveToStep(m_InternalProxy.Properties["PlungerTapCartridgeSteps"].AsInt);
+                MoveToHome();
+            }
+            finally
+            {
+                StepLossThreshold = m_InternalProxy.Properties["DefaultStepLossThresholdPlungerBar"].AsInt;
+            }
         }
         
         public void TapElutionTubes()
@@ -159,16 +178,21 @@ namespace Valvabex.Instruments.Ares
             m_PublicProxy.MagnetBar.MoveTo(0);
             MoveToHome();
             m_PublicProxy.Tray.MoveToWell(9);
-            // The interlock is released for the tap and re-engaged only after the bar returns
-            // home. An exception between these two steps leaves the interlock released.
+            // The interlock is released for the tap and re-engaged after the bar returns home, or
+            // when a move fails.
             m_PublicProxy.Diagnostics.Interlock = false;
+            try
+            {
+                double location = m_InternalProxy.Properties["PlungerTapElutionTubesLocationMm"].AsDouble;
+                double speed = (double)m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt;
+                MoveTo(location, speed);
 
-            double location = m_InternalProxy.Properties["PlungerTapElutionTubesLocationMm"].AsDouble;
-            double speed = (double)m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt;
-            MoveTo(location, speed);
-
-            MoveToHome();
-            m_PublicProxy.Diagnostics.Interlock = true;
+                MoveToHome();
+            }
+            finally
+            {
+                m_PublicProxy.Diagnostics.Interlock = true;
+            }
         }
 
         public int AxisID
@@ -329,9 +353,9 @@ namespace Valvabex.Instruments.Ares
             {
                 throw new Exception("Plunger bar is in the way of magnet bar");
             }
-            // As in the magnet bar, step values are passed into an overload that converts its
-            // arguments to steps again.
-            Shake((double)stepBottom, (double)stepTop, Cycles, Speed);
+            // The step values are passed straight to the shake definition without further conversion,
+            // the one nearer home (stepBottom here) first as before.
+            Shake(new Shake(Cycles, (int)Speed), new ShakedAxis(AxisID, stepBottom, stepTop));
         }
 
         public void Shake(double RangeTop, double RangeBottom, double Frequency, TimeSpan Time)
