@@ -82,6 +82,8 @@ namespace Valvabex.Instruments.Ares
 				ManagersHelper.IsQuantusSimulator = true;
 			}
 			var volumeName = "AresCSC48";
+			if (args.IsSetWithValue(CommandLineArgVolume))
+				volumeName = args[CommandLineArgVolume];
 			if (e.Args.Length != 0)
 			{
 				ManagersHelper.IsQuantusUISimulator = e.Args.Contains(CommandLineArgQuantusUISimulator);
