@@ -172,6 +172,7 @@ namespace Valvabex.Instruments.Ares.Controls
                         // up events still arrive when the pointer leaves an item.
                         CurrentToggleButton.IsChecked = IsItemChecked;
                         this.CaptureMouse();
+                        e.Handled = true;
                     }
                     else
                     {
