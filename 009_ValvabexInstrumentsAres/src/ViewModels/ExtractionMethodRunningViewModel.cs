@@ -381,6 +381,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 if (this.IsActive)
                 {
                     this.FinishExtraction();
+                    this._isFinalized = true;
                 }
                 else
                 {
