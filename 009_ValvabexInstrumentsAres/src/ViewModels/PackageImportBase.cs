@@ -400,11 +400,12 @@ namespace Valvabex.Instruments.Ares.ViewModels
     }
 
     /// <summary>
-    /// Display fields here come from the storage record, not the protocol, and the protocol is not
-    /// kept, so Protocol stays null for instances built this way.
+    /// Display fields here come from the storage record, not the protocol, and the protocol is
+    /// kept so that Protocol returns it for instances built this way.
     /// </summary>
     public ProtocolViewModel(IStoredID storedID, Protocols.Protocol protocol, SelectProtocolViewModel selectProtocolViewModel)
     {
+      _protocol = protocol;
       Name = storedID.DisplayName();
       Description = protocol.MetaData.Description;
       OwnerName = storedID.OwnerName();
