@@ -346,9 +346,9 @@ namespace Valvabex.Instruments.Ares.ViewModels
         {
             CheckIfIsAllowedToContinue();
                 
-            // The same-day flags are computed but not part of this condition; only expiry, kit
-            // match, state match and at least one tray with data gate the button.
-            return ValidateKitExpirationDate() && IsKitCompatible && IsStateCompatible  && (IsFrontTrayDataAvailable || IsBackTrayDataAvailable);
+            // Expiry, same-day preprocessing, kit match, state match and at least one tray with
+            // data gate the button.
+            return ValidateKitExpirationDate() && IsDateModifiedValid && IsBackTrayDateValid && IsKitCompatible && IsStateCompatible  && (IsFrontTrayDataAvailable || IsBackTrayDataAvailable);
         }
             
         public virtual void ExecuteContinueCommand(object parameter)
