@@ -72,6 +72,8 @@ namespace Valvabex.Instruments.Ares.ViewModels
             }
             
             CopySettings(_settings, Managers.SettingsHelper.SampleEntrySettings);
+            FirstCustomFieldHasError = false;
+            SecondCustomFieldHasError = false;
 
             // If Sample Tracking is enabled and Sample ID is not currently checked, check Sample ID.
             if (Managers.SettingsHelper.InterconnectSoftwareSettings.IsEnabledSampleTracking && !_settings.SampleID)
