@@ -1217,9 +1217,9 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         private bool ValidateDataEntry(bool isEmptySelectionAllowed = false)
         {
-            // Errors are reset only for the visible page. The per-position checks below then
+            // Errors are reset for all positions. The per-position checks below then
             // recompute errors across all positions.
-            foreach (CartridgeItem item in ActivePage)
+            foreach (CartridgeItem item in CartridgeItems)
             {
                 item.HasErrors = false;
                 item.ErrorMessage = "";
