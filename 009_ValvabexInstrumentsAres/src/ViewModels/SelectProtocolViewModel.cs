@@ -145,7 +145,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
             base.OnKeyboardInput(propertyName, input);
 
             // A scanned barcode arrives as keyboard input and runs the same path as the open-code
-            // command; the scanned text itself is passed, yet that path reads ProtocolCode.
+            // command; the scanned text itself is passed and used as the code.
             if (propertyName == "Barcode")
             {
                 this.ExecuteOpenProtocol(input);
@@ -755,7 +755,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
         }
         public virtual void ExecuteOpenProtocol(object parameter)
         {
-            string inputCode = ProtocolCode;
+            string inputCode = string.IsNullOrEmpty(parameter as string) ? ProtocolCode : (string)parameter;
 
             try
             {
