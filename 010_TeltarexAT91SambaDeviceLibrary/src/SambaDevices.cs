@@ -102,6 +102,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
                         if( chipDef == null )
                         {
                             messageBroadcaster.BroadcastStatus( "Unable to Recognize Chip" );
+                            samba.CloseConnection();
                             continue;
                         }
 
