@@ -83,6 +83,9 @@ namespace Valvabex.ProtocolManager
         // Cleans up whatever was opened before the failure. If the ServiceHost constructor threw,
         // the host field is still null and only the power flag is reset.
         OnStop();
+        if ( IsService ) {
+          throw;
+        }
       }
     }
 

@@ -50,6 +50,8 @@ namespace Valvabex.StorageManager
 			{
 				Logger.Error("Service Failed to Start", xcp);
 				OnStop();
+				if (IsService)
+					throw;
 			}
 		}
 
