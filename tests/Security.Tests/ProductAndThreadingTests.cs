@@ -45,5 +45,22 @@ namespace Security.Tests
             stuck.Run(null);
             Assert.False(stuck.IsComplete);
         }
+
+        class Failing : Step
+        {
+            public override void Procedure(object Context) { throw new InvalidOperationException("step failed"); }
+        }
+
+        [Fact]
+        public void ParallelTasksDoNotWaitOutTheTimeoutForAFailingChild()
+        {
+            var group = new ParallelTasks(TimeSpan.FromSeconds(30));
+            group.Add(new Step());
+            group.Add(new Failing());
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            group.Run(null);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+            Assert.Equal("step failed", group.Errors.Single().Message);
+        }
     }
 }

@@ -64,10 +64,9 @@ namespace Valvabex.Generics.Threading
             if (mapWaitHandles.ContainsKey(task))
                 return true;
 
-            // At 64 pending handles, waits for the current batch instead of starting this task,
-            // which is then not started in this pass.
-            if (mapWaitHandles.Count >= 64)
-                return execute(ref mapWaitHandles);
+            // At 64 pending handles, waits for the current batch before starting this task.
+            if (mapWaitHandles.Count >= 64 && !execute(ref mapWaitHandles))
+                return false;
 
             // Each task gets its own background thread, so the threads do not keep the process
             // alive.
@@ -80,9 +79,8 @@ namespace Valvabex.Generics.Threading
                 catch (Exception e)
                 {
                     task.Error = e;
-                    // A failing task sets the group's flag, not the task's, so its own OnComplete
-                    // is not signalled by this catch.
-                    this.IsComplete = true;
+                    // A failing task signals its own OnComplete so the group does not wait for it.
+                    task.OnComplete.Set();
                 }
             });
             th.Name = "TasksParallel " + th.ManagedThreadId.ToString();
@@ -141,7 +139,8 @@ namespace Valvabex.Generics.Threading
 
                 // Waits up to the given timeout for the tasks started by the last run to signal
                 // completion.
-                WaitHandle.WaitAll(Handles, Timeout, true);
+                if (Handles.Length > 0)
+                    WaitHandle.WaitAll(Handles, Timeout, true);
             }
         }
 
