@@ -89,9 +89,8 @@ namespace Valvabex.Generics.Threading
             }
             set
             {
-                // Any assigned value sets the flag true, so the group's completion cannot be reset
-                // through this setter.
-                base.IsComplete = true;
+                // The assigned value is passed to the group's own completion flag.
+                base.IsComplete = value;
             }
         }
 
