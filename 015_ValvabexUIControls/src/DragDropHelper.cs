@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Media3D;
 
 namespace Valvabex.UI.Controls
 {
@@ -189,8 +190,10 @@ namespace Valvabex.UI.Controls
             }
 
             // VisualTreeHelper.GetParent throws for objects that are not a Visual or Visual3D, so
-            // the element must be part of the visual tree.
-            DependencyObject parent = VisualTreeHelper.GetParent(element);
+            // it is only called for those.
+            DependencyObject parent = (element is Visual || element is Visual3D)
+                ? VisualTreeHelper.GetParent(element)
+                : null;
             while (parent != null)
             {
                 helper = GetDragHelper(parent);
