@@ -106,7 +106,7 @@ namespace Valvabex.UI.Controls
                     // Recursion always uses the default, so hidden descendants are skipped even
                     // when skipNotVisibleParent is false.
                     children.AddRange(child.GetChildren(predicate));
-                    if (predicate(child))
+                    if (predicate(child) && (children.Count == 0 || children[children.Count - 1] != child))
                         children.Add(child);
                 }
             }
