@@ -31,7 +31,8 @@ namespace Valvabex.UI.Controls
             if (double.IsInfinity(availableSize.Height) && double.IsInfinity(availableSize.Width))
                 return new Size();
             else
-                return availableSize;
+                return new Size(double.IsInfinity(availableSize.Width) ? 0.0 : availableSize.Width,
+                                double.IsInfinity(availableSize.Height) ? 0.0 : availableSize.Height);
         }
 
         /// <summary>
