@@ -13,7 +13,7 @@ namespace Valvabex.UI.Controls
     {
         /// <summary>
         /// Holds the scroller for each loaded ListBox so its collection handler stays reachable;
-        /// entries are never removed here.
+        /// entries are removed when the ListBox unloads or the behaviour is switched off.
         /// </summary>
         private static Dictionary<ListBox, ListBoxScroller> m_scrollMap = new Dictionary<ListBox, ListBoxScroller>();
 
@@ -57,6 +57,17 @@ namespace Valvabex.UI.Controls
             {
                 listBox.Loaded -= ListBoxLoaded;
                 listBox.Unloaded -= ListBoxUnloaded;
+                RemoveScroller(listBox);
+            }
+        }
+
+        private static void RemoveScroller(ListBox listBox)
+        {
+            ListBoxScroller scroller;
+            if (m_scrollMap.TryGetValue(listBox, out scroller))
+            {
+                scroller.Detach();
+                m_scrollMap.Remove(listBox);
             }
         }
 
@@ -64,11 +75,14 @@ namespace Valvabex.UI.Controls
         {
             ListBox listBox = (ListBox)sender;
             listBox.Unloaded -= ListBoxUnloaded;
+            RemoveScroller(listBox);
+            listBox.Loaded -= ListBoxLoaded;
+            listBox.Loaded += ListBoxLoaded;
         }
 
         /// <summary>
-        /// The scroller is created on the first Loaded only, because the handler unsubscribes
-        /// itself; a later Loaded replaces nothing.
+        /// The scroller is created on Loaded; the handler unsubscribes itself until the next
+        /// Unloaded subscribes it again.
         /// </summary>
         private static void ListBoxLoaded(object sender, RoutedEventArgs e)
         {
@@ -78,6 +92,8 @@ namespace Valvabex.UI.Controls
                 return;
             }
             listBox.Loaded -= ListBoxLoaded;
+            listBox.Unloaded -= ListBoxUnloaded;
+            listBox.Unloaded += ListBoxUnloaded;
 
             m_scrollMap[listBox] = new ListBoxScroller(listBox);
         }
@@ -91,6 +107,11 @@ namespace Valvabex.UI.Controls
             }
 
             private ListBox ListBox { get; set; }
+
+            public void Detach()
+            {
+                ((INotifyCollectionChanged)ListBox.Items).CollectionChanged -= CollectionChanged;
+            }
 
             /// <summary>
             /// Only the first of the added items is scrolled to and selected, so a multi-item add
