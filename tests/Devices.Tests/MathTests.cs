@@ -51,6 +51,17 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void NonlinearFitR2IsTheCoefficientOfDetermination()
+		{
+			var y = X.Select((x, i) => 10 * x / (2 + x) + (i % 2 == 0 ? 0.3 : -0.3)).ToArray();
+			var fit = (TwoParameterFit)BaseFit.Create(FittingModel.TwoParameter, X, y);
+			double mean = y.Average();
+			double sse = X.Select((x, i) => Math.Pow(y[i] - fit.YatX(x), 2)).Sum();
+			double sst = y.Sum(v => (v - mean) * (v - mean));
+			Assert.Equal(1 - sse / sst, fit.R2, 6);
+		}
+
+		[Fact]
 		public void FourParameterFitNeedsFourPoints()
 		{
 			var e = Assert.Throws<ArgumentException>(() => BaseFit.Create(FittingModel.FourParameterSimple, new[] { 1.0, 2, 3 }, new[] { 1.0, 2, 3 }));

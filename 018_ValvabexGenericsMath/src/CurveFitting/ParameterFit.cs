@@ -33,9 +33,9 @@ namespace Valvabex.Generics.Math.CurveFitting
             {
                 throw new ArgumentException("Y-data vector must have at least 2 values");
             }
-            var sst = NMathFunctions.SumOfSquares(y);
+            var sst = NMathFunctions.SumOfSquares(y - NMathFunctions.Mean(y));
             var sse1 = fitter.Minimizer.FinalResidual;
-            // FinalResidual is squared to get SSE. SST is the raw sum of squares of y, not centred
+            // FinalResidual is squared to get SSE. SST is the sum of squares of y centred
             // on the mean.
             var sse2 = sse1 * sse1;
             var r2 = 1.0 - (sse2 / sst);
