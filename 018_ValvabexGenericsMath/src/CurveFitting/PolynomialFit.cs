@@ -126,15 +126,15 @@ namespace Valvabex.Generics.Math.CurveFitting
             }
             var x0 = System.Math.Min(_xdata[idx0], _xdata[idx1]);
             var x1 = System.Math.Max(_xdata[idx0], _xdata[idx1]);
-            // Widens a degenerate interval to neighbouring x values. idx1 can step past the end
-            // and make the read after the loop throw.
+            // Widens a degenerate interval to neighbouring x values. idx1 stops at the last
+            // point, as idx0 stops at the first.
             if (x0 == x1)
             {
                 while (idx0 > 0 && _xdata[idx0] >= x0)
                 {
                     idx0--;
                 }
-                while (idx1 < _xdata.Length && _xdata[idx1] <= x1)
+                while (idx1 < _xdata.Length - 1 && _xdata[idx1] <= x1)
                 {
                     idx1++;
                 }
