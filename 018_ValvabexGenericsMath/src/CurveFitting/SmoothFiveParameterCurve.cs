@@ -67,7 +67,7 @@ namespace Valvabex.Generics.Math.CurveFitting
             double minx = xxdata.Min();
             double miny = yydata.Min();
 
-            // If all values are equal the increment is zero and the matching loop never ends. NaN
+            // If all values are equal the increment is zero and the matching loop adds one point. NaN
             // data makes the comparisons false, so no points are added.
             double xincrement = (maxx - minx)/tickCoefficient;
             double yincrement = (maxy - miny)/tickCoefficient;
@@ -83,6 +83,7 @@ namespace Valvabex.Generics.Math.CurveFitting
                     // series.
                     double x = XatY(y);
                     smoothPoints.Add(new Point(x, y));
+                    if (yincrement == 0) break;
                     y += yincrement;
                 }
             }
@@ -93,6 +94,7 @@ namespace Valvabex.Generics.Math.CurveFitting
                 {
                     double y = YatX(x);
                     smoothPoints.Add(new Point(x, y));
+                    if (xincrement == 0) break;
                     x += xincrement;
                 }
             }
