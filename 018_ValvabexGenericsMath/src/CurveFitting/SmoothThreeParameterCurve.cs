@@ -54,8 +54,8 @@ namespace Valvabex.Generics.Math.CurveFitting
         }
 
         /// <summary>
-        /// Same sampling rules as the five-parameter version. Equal or NaN min and max values stall
-        /// or empty the loop.
+        /// Same sampling rules as the five-parameter version. Equal min and max values yield a single
+        /// point; NaN min and max values empty the loop.
         /// </summary>
         public IList<Point> ToSmoothPoints(double[] xdata, double[] ydata, double tickCoefficient = 100, bool yInterpolead = false)
         {
@@ -80,6 +80,8 @@ namespace Valvabex.Generics.Math.CurveFitting
                 {
                     double x = XatY(y);
                     smoothPoints.Add(new Point(x, y));
+                    if (yincrement == 0)
+                        break;
                     y += yincrement;
                 }
             }
@@ -90,6 +92,8 @@ namespace Valvabex.Generics.Math.CurveFitting
                 {
                     double y = YatX(x);
                     smoothPoints.Add(new Point(x, y));
+                    if (xincrement == 0)
+                        break;
                     x += xincrement;
                 }
             }
