@@ -36,7 +36,8 @@ namespace CenterSpace.NMath.Stats
 
 	public static class StatsFunctions
 	{
-		public static double Mean(double[] data) { return MathNet.Numerics.Statistics.Statistics.Mean(data); }
+		/// <summary>Mean ignoring NaN values.</summary>
+		public static double NaNMean(double[] data) { return MathNet.Numerics.Statistics.Statistics.Mean(data.Where(d => !double.IsNaN(d))); }
 
 		/// <summary>Sample standard deviation ignoring NaN values.</summary>
 		public static double NaNStandardDeviation(double[] data) { return MathNet.Numerics.Statistics.Statistics.StandardDeviation(data.Where(d => !double.IsNaN(d))); }

@@ -51,6 +51,13 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void ZPrimeFactorSkipsAMissingReading()
+		{
+			var z = new ZPrimeFactor(X, X, new[] { 19.0, double.NaN, 20, 21 }, new[] { 7.0, 8, 9 });
+			Assert.Equal(0.5, z.ZPrime, 6);
+		}
+
+		[Fact]
 		public void NonlinearFitR2IsTheCoefficientOfDetermination()
 		{
 			var y = X.Select((x, i) => 10 * x / (2 + x) + (i % 2 == 0 ? 0.3 : -0.3)).ToArray();
