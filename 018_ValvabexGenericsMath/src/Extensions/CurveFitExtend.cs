@@ -69,9 +69,9 @@ namespace Valvabex.Generics.Math.Extensions
                 }
             }
 
-            // Min throws if every consecutive x gap was skipped, for example when all points share
-            // one x.
-            var dxi = diffPoints.Min(p => p.X)/4;
+            // If every consecutive x gap was skipped, for example when all points share one x, the
+            // range-based cap is used instead of the smallest gap.
+            var dxi = diffPoints.Count > 0 ? diffPoints.Min(p => p.X)/4 : xrange/minPoints;
 
             var dxf = xrange/maxPoints;
             // Step is a quarter of the smallest data gap, capped at range/minPoints and floored at
@@ -99,7 +99,12 @@ namespace Valvabex.Generics.Math.Extensions
         {
             var step = (max - min) / stepsCount;
             // Accumulated floating-point addition may stop one sample short of max. When min
-            // equals max the step is zero and the loop does not end.
+            // equals max a single sample is returned.
+            if (max <= min)
+            {
+                yield return min;
+                yield break;
+            }
             for (double val = min; val <= max; val += step)
             {
                 yield return val;
