@@ -27,10 +27,10 @@ namespace Valvabex.Generics.Math.Extensions
 
         public static double Closest(double target, IEnumerable<double> collection)
         {
-            // The candidate is truncated to long before comparison, so 2.9 is measured as 2 from
+            // The candidate is compared at full precision, so 2.9 is measured as 0.1 from
             // the target. An empty collection throws.
             return collection
-                          .OrderBy(x => System.Math.Abs((long)x - target))
+                          .OrderBy(x => System.Math.Abs(x - target))
                           .First();
         }
 
@@ -194,9 +194,9 @@ namespace Valvabex.Generics.Math.Extensions
                 variance += System.Math.Pow(values[i] - mean, 2);
             }
             int n = (end - start);
-            // The divisor is n only when start is zero and n-1 otherwise. Example: range 0..4
-            // gives 4, range 1..5 gives 3.
-            if (start > 0) n -= 1;
+            // The divisor is n-1 whatever the start. Example: range 0..4
+            // gives 3, range 1..5 gives 3.
+            n -= 1;
             return variance / n;
         }
 
