@@ -32,8 +32,18 @@ namespace Valvabex.UI.Controls.QRCode
             System.Windows.Media.PixelFormat pixelFormat = srs.Format;
 
             //number of bytes in each row of pixels
-            //rounding up pixelformat bits per pixel to whole bytes
-            int stride = width * ((pixelFormat.BitsPerPixel + 7) / 8);
+            //rounding up pixelformat bits per pixel to whole bytes, and each row to a multiple of four bytes
+            int stride = ((width * ((pixelFormat.BitsPerPixel + 7) / 8)) + 3) & ~3;
+
+            //matching GDI+ pixel format for the copied pixel data
+            System.Drawing.Imaging.PixelFormat drawingFormat =
+                pixelFormat.BitsPerPixel == 32
+                    ? (pixelFormat == System.Windows.Media.PixelFormats.Bgr32
+                        ? System.Drawing.Imaging.PixelFormat.Format32bppRgb
+                        : System.Drawing.Imaging.PixelFormat.Format32bppArgb)
+                    : pixelFormat.BitsPerPixel == 24
+                        ? System.Drawing.Imaging.PixelFormat.Format24bppRgb
+                        : System.Drawing.Imaging.PixelFormat.Format1bppIndexed;
 
             // Stays zero until allocation succeeds, so the finally block can tell whether there is
             // anything to free. The buffer holds height * stride bytes; for example, 50 rows of a
@@ -48,7 +58,7 @@ namespace Valvabex.UI.Controls.QRCode
                 //copying image pixel data from the imagesource to the buffer defined by pointer
                 srs.CopyPixels(new Int32Rect(0, 0, width, height), ptrHolder, (height * stride), stride);
                 //creating a new bitmap
-                using (Bitmap bitmap = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format1bppIndexed, ptrHolder))
+                using (Bitmap bitmap = new Bitmap(width, height, stride, drawingFormat, ptrHolder))
                 {
                     //new bitmap containing the bitmap
                     return new Bitmap(bitmap);
