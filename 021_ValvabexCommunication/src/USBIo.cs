@@ -47,9 +47,10 @@ namespace Valvabex.Communication
 						{
 							SetupDiAPI.SP_DEVICE_INTERFACE_DETAIL_DATA detail = new SetupDiAPI.SP_DEVICE_INTERFACE_DETAIL_DATA();
 							// cbSize must be the size of the fixed header plus one character, not
-							// the size of the marshaled struct: offset 4 + 2 = 6 with Unicode. The
-							// extra 2 assumes 2-byte characters.
-							detail.cbSize = Marshal.OffsetOf(typeof(SetupDiAPI.SP_DEVICE_INTERFACE_DETAIL_DATA), "DevicePath").ToInt32() + 2;
+							// the size of the marshaled struct: offset 4 + 2 = 6 with Unicode in a
+							// 32-bit process, and 8 in a 64-bit process. The extra 2 assumes 2-byte
+							// characters.
+							detail.cbSize = IntPtr.Size == 8 ? 8 : Marshal.OffsetOf(typeof(SetupDiAPI.SP_DEVICE_INTERFACE_DETAIL_DATA), "DevicePath").ToInt32() + 2;
 
 							uint reqSize;
 							bool isSuccess = SetupDiAPI.SetupDiGetDeviceInterfaceDetail(hDevInfo, ref deviceInfo, ref detail, Marshal.SizeOf(detail), out reqSize, IntPtr.Zero);
@@ -132,6 +133,7 @@ namespace Valvabex.Communication
 			catch (Exception exp)
 			{
 				Log.Initialize().Error(exp);
+				throw;
 			}
 		}
 
@@ -161,6 +163,7 @@ namespace Valvabex.Communication
 			catch (Exception exp)
 			{
 				Log.Initialize().Error(exp);
+				throw;
 			}
 
 			return 0;
