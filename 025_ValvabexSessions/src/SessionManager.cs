@@ -18,10 +18,12 @@ namespace Valvabex.Sessions
         /// </summary>
         private static volatile SessionContexts m_Sessions;
         /// <summary>
-        /// The claim is static and taken at most once, by the first instance created with an owner
-        /// and uniqueness enforced.
+        /// The claim is static and taken by the first instance created with an owner and uniqueness
+        /// enforced; it is released when that instance is finalized.
         /// </summary>
         private static volatile Mutex m_Claimed = null;
+        private static readonly object m_AddLock = new object();
+        private bool m_OwnsClaim;
         private ILog m_Loggger = Log.Initialize();
 
         static SessionManager()
@@ -31,8 +33,11 @@ namespace Valvabex.Sessions
 
         ~SessionManager()
         {
-            if (m_Claimed != null)
+            if (m_OwnsClaim && m_Claimed != null)
+            {
                 m_Claimed.Close();
+                m_Claimed = null;
+            }
         }
 
         /// <summary>
@@ -101,7 +106,10 @@ namespace Valvabex.Sessions
         public SessionManager(IIdentifiable Owner = null, bool EnforceUniqueness = false)
         {
             if (Owner != null && m_Claimed == null && EnforceUniqueness)
+            {
                 m_Claimed = Validations.NotAlreadyClaimed(Owner);
+                m_OwnsClaim = true;
+            }
         }
 
         public ISession this[Guid SessionID]
@@ -172,21 +180,24 @@ namespace Valvabex.Sessions
         {
             // Rejects a second session for the same product before anything is validated or
             // connected.
-            if (m_Sessions.Contains(Session.Properties))
-                throw new ArgumentException("An active session with these requested resources is already in progress", "Session");
-
-			Session.Properties.Validate();
-            HandleSessionChannel(Session);
-
-            // When the ID is already present, the existing session is kept and the product and
-            // channel must match; otherwise the validation call fails.
-            m_Sessions.AddOrUpdate(Session.ID, Session, (id, existingSession) => 
+            lock (m_AddLock)
             {
-                Validations.IsTrue(Session.Properties.ManagedProduct == existingSession.Properties.ManagedProduct, "Invalid session request: Product mismatch");
-                // Compares channel names, which requires both sessions to have a channel.
-                Validations.IsTrue(Session.Properties.CommunicationChannel.Name == existingSession.Properties.CommunicationChannel.Name, "Invalid session request: Channel mismatch");
-                return existingSession;
-            });
+                if (m_Sessions.Contains(Session.Properties))
+                    throw new ArgumentException("An active session with these requested resources is already in progress", "Session");
+
+                Session.Properties.Validate();
+                HandleSessionChannel(Session);
+
+                // When the ID is already present, the existing session is kept and the product and
+                // channel must match; otherwise the validation call fails.
+                m_Sessions.AddOrUpdate(Session.ID, Session, (id, existingSession) => 
+                {
+                    Validations.IsTrue(Session.Properties.ManagedProduct == existingSession.Properties.ManagedProduct, "Invalid session request: Product mismatch");
+                    // Compares channel names, which requires both sessions to have a channel.
+                    Validations.IsTrue(Session.Properties.CommunicationChannel.Name == existingSession.Properties.CommunicationChannel.Name, "Invalid session request: Channel mismatch");
+                    return existingSession;
+                });
+            }
 
             return Session.ID;
         }
@@ -228,12 +239,13 @@ namespace Valvabex.Sessions
             if (!m_Sessions.ContainsKey(SessionID))
                 throw new ArgumentException("Invalid session ID", "SessionID");
 
-            // The channel reference stays on the session after disconnecting.
+            // The channel reference is cleared from the session after disconnecting.
             var channel = m_Sessions[SessionID].Properties.CommunicationChannel;
             if (channel != null)
             {
                 TryUnregister(SessionID);
                 ChannelFactory.Disconnect(channel);
+                m_Sessions[SessionID].Properties.CommunicationChannel = null;
             }
         }
 
