@@ -57,5 +57,15 @@ namespace UI.Tests
             Assert.Equal(ValidationErrorType.InvalidPrecision, rule.Validate(2.25));
             Assert.Equal(ValidationErrorType.None, rule.Validate(2.5));
         }
+
+        [Fact]
+        public void NullPassesDomainAndPatternRulesThatAllowIt()
+        {
+            var domain = new DomainPropertyValidationMetadata<int>("Count", "Count", 1, new[] { 1, 2 }, true);
+            var pattern = new RegexPropertyValidationMetadata<string>("Name", "Name", "A", "^[A-Z]+$", true);
+            Assert.Equal(ValidationErrorType.None, domain.Validate(null));
+            Assert.Equal(ValidationErrorType.None, pattern.Validate(null));
+            Assert.Equal(ValidationErrorType.OutOfRange, domain.Validate(3));
+        }
     }
 }

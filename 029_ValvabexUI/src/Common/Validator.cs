@@ -184,12 +184,12 @@ namespace Valvabex.UI.Common
 
         public override ValidationErrorType Validate(object value)
         {
-            // Base checks run first, so a null value returns here and is never cast.
+            // Base checks run first; a null value that passes them is never cast.
             ValidationErrorType result = base.Validate(value);
             if (result != ValidationErrorType.None)
                 return result;
 
-            if (Domain != null)
+            if (Domain != null && value != null)
             {
                 var val = (T)value;
                 if (!Domain.Contains(val))
@@ -252,7 +252,7 @@ namespace Valvabex.UI.Common
             if (result != ValidationErrorType.None)
                 return result;
 
-            if (!string.IsNullOrWhiteSpace(RegularExpression))
+            if (!string.IsNullOrWhiteSpace(RegularExpression) && value != null)
             {
                 // The match is not anchored, so the pattern passes if it occurs anywhere in the
                 // text unless it uses ^ and $ itself.
