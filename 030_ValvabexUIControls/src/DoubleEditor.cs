@@ -93,9 +93,9 @@ namespace Valvabex.UI.Controls
                 return string.Empty;
             }
 
-            // Uses StringFormat alone with no culture passed, so the current thread culture
-            // decides the separator here.
-            return Value.Value.ToString(StringFormat);
+            // Uses StringFormat with the editor culture, so the separator matches the one used
+            // when parsing.
+            return Value.Value.ToString(StringFormat, this.CultureInfo);
         }
 
         /// <summary>
