@@ -66,9 +66,8 @@ namespace Valvabex.UI.Controls
                 {
                     var milliseconds = int.Parse(parts[1]);
                     text = parts[0];
-                    // The fraction counts as tenths whatever its length: ".5" gives 500 ms, but
-                    // ".25" gives 2500 ms.
-                    return new TimeSpan(0, 0, 0, 0, milliseconds*100);
+                    // The fraction is scaled by its length: ".5" gives 500 ms and ".25" gives 250 ms.
+                    return new TimeSpan(0, 0, 0, 0, (int)(milliseconds * 1000.0 / Math.Pow(10, parts[1].Length)));
                 }
             }
 

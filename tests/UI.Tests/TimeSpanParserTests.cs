@@ -33,6 +33,13 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void FractionIsScaledByItsLength()
+        {
+            Assert.Equal(new TimeSpan(0, 0, 0, 1, 250), Parse("1.25", DurationUnits.SSS));
+            Assert.Equal(new TimeSpan(0, 0, 2, 3, 125), Parse("2:03.125", DurationUnits.MMSS));
+        }
+
+        [Fact]
         public void SecondsRangeDependsOnUnits()
         {
             Assert.Equal(TimeSpan.FromSeconds(75), Parse("75", DurationUnits.SSS));
