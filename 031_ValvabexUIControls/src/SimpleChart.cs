@@ -762,9 +762,13 @@ namespace Valvabex.UI.Controls
             }
 
             // The midpoint assigned here is overwritten by the next line, so GetYPos divides by
-            // the full value span, not by half of it.
+            // the full value span, not by half of it, or by 1 when the span is zero.
             double middle = valueY1 + (valueY2 - valueY1) / 2;
             middle = valueY2 - valueY1;
+            if (middle == 0)
+            {
+                middle = 1;
+            }
             GraphPath = new Path();
             GraphPath.Fill = GraphFill;
             GraphPath.Stroke = GraphStroke;
