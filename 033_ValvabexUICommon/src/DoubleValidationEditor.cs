@@ -33,12 +33,13 @@ namespace Valvabex.UI.Common
             nameof(PropertyLabel), typeof(string), typeof(DoubleValidationEditor), new PropertyMetadata());
 
         /// <summary>
-        /// The last segment of the Value binding path is used as the property name, so this throws
-        /// if Value is not bound.
+        /// The last segment of the Value binding path is used as the property name, or null if
+        /// Value is not bound.
         /// </summary>
         protected override double? ConvertTextToValue(string text)
         {
-            string propertyName = GetBindingExpression(ValueProperty).ParentBinding.Path.Path.Split('.').Last();
+            var valueBinding = GetBindingExpression(ValueProperty);
+            string propertyName = valueBinding == null ? null : valueBinding.ParentBinding.Path.Path.Split('.').Last();
 
             if (ValidationService != null)
             {

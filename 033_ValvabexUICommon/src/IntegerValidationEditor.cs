@@ -32,9 +32,10 @@ using ViewModels;
         protected override int? ConvertTextToValue(string text)
         {
             // Only the last segment of the binding path is reported, so a binding to
-            // "Settings.Pump.Speed" is reported as "Speed". This throws if Value has no binding,
-            // even when no validation service is set.
-            string fullPropertyName = GetBindingExpression(ValueProperty).ParentBinding.Path.Path.Split('.').Last();
+            // "Settings.Pump.Speed" is reported as "Speed". If Value has no binding, the name is
+            // reported as null.
+            var valueBinding = GetBindingExpression(ValueProperty);
+            string fullPropertyName = valueBinding == null ? null : valueBinding.ParentBinding.Path.Path.Split('.').Last();
             if (ValidationService != null)
             {
                 int? inputValue = null;

@@ -31,9 +31,10 @@ using ViewModels;
 
         protected override TimeSpan? ConvertTextToValue(string text)
         {
-            // This reads the binding of Value before checking for the service, so an unbound
-            // editor throws here.
-            string fullPropertyName = GetBindingExpression(ValueProperty).ParentBinding.Path.Path.Split('.').Last();
+            // This reads the binding of Value before checking for the service; an unbound editor
+            // reports the name as null.
+            var valueBinding = GetBindingExpression(ValueProperty);
+            string fullPropertyName = valueBinding == null ? null : valueBinding.ParentBinding.Path.Path.Split('.').Last();
             if (ValidationService != null)
             {
                 // Minimum and Maximum are formatted only for error messages, using the same units
