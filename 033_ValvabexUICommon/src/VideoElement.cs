@@ -150,16 +150,13 @@ namespace Valvabex.UI.Common
         }
 
         /// <summary>
-        /// Values above 60 are divided by 60, so 90 becomes 1.5; values of 60 or less pass through
-        /// unchanged.
+        /// Packs whole minutes into the hundreds and whole seconds into the last two digits, so 90
+        /// becomes 130 and shows as 01:30 with the 00:00 format.
         /// </summary>
         private double ChangeTimeScale(double seconds)
         {
-            if (seconds > 60)
-            {
-                seconds /= 60;
-            }
-            return seconds;
+            seconds = Math.Floor(seconds);
+            return Math.Floor(seconds / 60) * 100 + seconds % 60;
         }
         #endregion
 
@@ -388,9 +385,9 @@ namespace Valvabex.UI.Common
 
         private void VideoElement_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Close removes the clock and timeline. Once the element is loaded again, it stays
-            // closed until Play is set.
-            CurrentState = MediaState.Close;
+            // Close removes the clock and timeline. CurrentState is kept, so when the element is
+            // loaded again a stored Play builds a new timeline.
+            SetMediaElementState(CurrentState, MediaState.Close);
         }
 
         private void SetMediaElementState(MediaState oldState, MediaState newState)
