@@ -157,9 +157,10 @@ namespace Valvabex.Generics.ApplicationSettings.Providers
         /// </param>
 		public void Remove(string name)
 		{
-            // This works on the dataset as last read or written. The file is not reread first.
+            // The file is reread first so rows written by others are kept.
             lock(this)
             {
+                this.ReadFile();
                 // do we have it?
                 var row = this.dataset.Settings.Rows.Find(new object[] { name, this.Identifier }) as AppDataSettingsDataset.SettingsRow;
                 if (row == null)
@@ -183,10 +184,11 @@ namespace Valvabex.Generics.ApplicationSettings.Providers
         /// </param>		
         public void WriteAll(IApplicationSettingsContainer settings)
         {
-            // This also works on the in-memory dataset without rereading the file. Settings absent
+            // The file is reread first so rows written by others are kept. Settings absent
             // from the container are kept, not deleted.
             lock(this)
             {
+                this.ReadFile();
                 // make sure path exists
                 var fn = System.IO.Path.GetDirectoryName(this.Path);
                 // Creates the Valvabex folder on the first write.
