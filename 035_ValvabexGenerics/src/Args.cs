@@ -298,7 +298,7 @@ namespace Valvabex.Generics
 
 		protected virtual void ParseValue(ref string[] args, ref int index)
 		{
-			string[] split = args[index].Split('=');
+			string[] split = args[index].Split(new[] { '=' }, 2);
 
 			if (split.Length == 2)
 			{

@@ -20,6 +20,14 @@ namespace Generics.Tests
         }
 
         [Fact]
+        public void NameValuePairKeepsAnEqualsSignInItsValue()
+        {
+            var args = new Args(new[] { "filter=Name=tray" });
+
+            Assert.Equal("Name=tray", args.Values["filter"].AsString);
+        }
+
+        [Fact]
         public void SyntaxChecksReportMissingSwitchValueAndDependency()
         {
             var missingSwitch = new Args(new[] { "-list" });
