@@ -46,7 +46,7 @@ namespace Valvabex.Generics
 
 		public static string Encode(string text)
 		{
-			return string.IsNullOrEmpty(text) ? string.Empty : Encode(Encoding.ASCII.GetBytes(text));
+			return string.IsNullOrEmpty(text) ? string.Empty : Encode(Encoding.UTF8.GetBytes(text));
 		}
 
 		public static string EncodeFile(string path)
@@ -61,7 +61,7 @@ namespace Valvabex.Generics
 
 		public static string DecodeAsString(string base64)
 		{
-			return string.IsNullOrEmpty(base64) ? string.Empty : Encoding.ASCII.GetString(Decode(base64));
+			return string.IsNullOrEmpty(base64) ? string.Empty : Encoding.UTF8.GetString(Decode(base64));
 		}
 
 		public static void DecodeToFile(string base64, string path)
