@@ -41,13 +41,13 @@ namespace Valvabex.Generics.Cache
             }
         }
         /// <summary>
-        /// Returns the live key collection, so enumerating it after the lock is released is not
-        /// protected from concurrent changes.
+        /// Returns a copy of the keys taken under the lock, so enumerating it is safe from
+        /// concurrent changes.
         /// </summary>
         public virtual IEnumerable<TKey> Keys {
             get {
                 lock (m_Storage)
-                    return m_Storage.Keys;
+                    return new List<TKey>(m_Storage.Keys);
             }
         }
         public virtual IEnumerable<TKey> Query(ICacheQuery Criteria)
@@ -87,9 +87,9 @@ namespace Valvabex.Generics.Cache
             Value = default(TValue);
             if (!Active)
                 return false;
-            // Locks on the instance rather than m_Storage, so this read does not exclude Store or
+            // Locks on m_Storage, so this read excludes Store and
             // Flush.
-            lock (this) {
+            lock (m_Storage) {
                 if (m_Storage.TryGetValue(Key, out Value))
                     return Value.ExpirationTime >= DateTime.Now;
             }
