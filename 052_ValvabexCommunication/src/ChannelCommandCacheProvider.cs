@@ -32,9 +32,11 @@ namespace Valvabex.Communication
         #region Compare
         public override bool Equals(object obj)
         {
-            // Equality compares hash codes only. For an Operation that is the hash of its sq0
-            // text, so two operations with the same sq0 compare equal.
-            return GetHashCode() == obj.GetHashCode();
+            // Two operations with the same sq0 text compare equal; other commands compare by
+            // their values.
+            if (Value is Operation && (obj as Cached).Value is Operation)
+                return (Value as Operation).sq0 == ((obj as Cached).Value as Operation).sq0;
+            return base.Equals(obj);
         }
 
         public override int GetHashCode()

@@ -6,12 +6,11 @@ namespace Valvabex.Generics.Cache
         public Object Value { get; set; }
         public DateTime ExpirationTime { get; set; }
         /// <summary>
-        /// Equality compares hash codes of Value, so distinct values that share a hash compare as
-        /// equal.
+        /// Equality compares Value using its Equals method.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return (obj as Cached).GetHashCode() == GetHashCode();
+            return Object.Equals((obj as Cached).Value, Value);
         }
         public override int GetHashCode()
         {
