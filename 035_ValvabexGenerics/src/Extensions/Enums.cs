@@ -118,8 +118,11 @@ namespace Valvabex.Generics.Extensions
         {
             string lStringVal = enumeration.ToString();
             // GetField returns null for a value with no single named member, such as a flag
-            // combination, and the call throws there.
-            DescriptionAttribute[] lAttrs = (DescriptionAttribute[])enumeration.GetType().GetField(lStringVal).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // combination, and the text form is returned as is there.
+            var lField = enumeration.GetType().GetField(lStringVal);
+            if (lField == null)
+                return lStringVal;
+            DescriptionAttribute[] lAttrs = (DescriptionAttribute[])lField.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (lAttrs.Length == 0)
                 return lStringVal;
             return lAttrs[0].Description;
