@@ -27,8 +27,8 @@ namespace Valvabex.Generics.Extensions
                 for (; lGapSize / lDivisions > MaxItemRange; lDivisions++) ;
                 
                 var lRangeLength = (double)lGapSize / lDivisions;
-                // Each gap starts one past the end of the range before it.
-                var lCurrent = (C.Max + 1) * 1.0d;
+                // Each gap starts at the end of the range before it, so the pieces span exactly the gap.
+                var lCurrent = C.Max * 1.0d;
 
                 while (lDivisions > 0)
                 {
