@@ -18,9 +18,14 @@ namespace Valvabex.Generics.Extensions
             // The buffer is sized from the marshaled layout, not the managed size.
             int lTypeSize = Marshal.SizeOf(typeof(T));
             byte[] buffer = new byte[lTypeSize];
-            // Offset is an index into the buffer, not a stream position, so any nonzero Offset
-            // with a full-size read runs past the buffer and throws. A short read returns null.
-            if (Source.Read(buffer, Offset, lTypeSize) != lTypeSize)
+            // Offset is a number of bytes to skip in the stream from its current position.
+            // Returns null when the stream ends before a whole structure is read.
+            if (Offset != 0)
+                Source.Seek(Offset, SeekOrigin.Current);
+            int lRead = 0, lCount;
+            while (lRead < lTypeSize && (lCount = Source.Read(buffer, lRead, lTypeSize - lRead)) > 0)
+                lRead += lCount;
+            if (lRead != lTypeSize)
                 return null;
 
             // Pinning keeps the buffer from moving while the marshaler reads it.
@@ -104,7 +109,10 @@ namespace Valvabex.Generics.Extensions
             where TTarget : struct
         {
             if (SwapToggle)
+            {
+                Source = (TSource[])Source.Clone();
                 Array.Reverse(Source);
+            }
             var lSourceBytes = GetArrayBytes<TSource>(Source, false);
             var lTargetBytes = new byte[Marshal.SizeOf(typeof(TTarget))];
             // Extra source bytes are dropped, and a short source leaves the rest of the target as
