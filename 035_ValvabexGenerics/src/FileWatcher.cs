@@ -29,7 +29,7 @@ namespace Valvabex.Generics
 
 			m_Watcher = new FileSystemWatcher(m_DirectoryName);
 
-			m_Watcher.NotifyFilter = Filters;
+			m_Watcher.NotifyFilter = Filters | NotifyFilters.FileName;
 			m_Watcher.Filter = m_Filename;
 
 			m_Watcher.Created += OnCreated;
@@ -97,7 +97,9 @@ namespace Valvabex.Generics
 				return true;
 
 			m_Watcher.EnableRaisingEvents = true;
-			return m_Triggered.WaitOne(MaxTime);
+			bool triggered = m_Triggered.WaitOne(MaxTime);
+			if (triggered) m_Triggered.Reset();
+			return triggered;
 		}
 	}
 }
