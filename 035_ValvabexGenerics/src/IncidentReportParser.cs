@@ -99,7 +99,7 @@ namespace Valvabex.Generics
             var dir = new DirectoryInfo(this.IncidentReportPath);
 
             var listOfFilesCreators = dir.GetFiles().Where(file => file.LastWriteTime >= startingTime && file.LastWriteTime <= endingTime)
-                .Select(@file => @file.FullName.Split(' ')[3]);
+                .Select(@file => @file.Name.Split(' ')).Where(parts => parts.Length > 3).Select(parts => parts[3]);
 
             // A creator with several files appears once per file, so its reports are gathered
             // repeatedly; the Distinct in ToString removes the repeats.
