@@ -80,7 +80,7 @@ namespace Valvabex.Generics
             for (int i = 0; i < Tokens.Length - 1; i++)
                 Reconstructed.AppendFormat("{0}\\", Tokens[i]);
             var Open = Extended.OpenSubKey(Reconstructed.ToString());
-            return Open.GetValue(Name, null);
+            return Open == null ? null : Open.GetValue(Name, null);
         }
         #endregion
 
