@@ -16,15 +16,15 @@ namespace Valvabex.Generics.Math
 
         public override bool Equals(double a, double b)
         {
-            // Values within Precision of each other count as equal, but GetHashCode hashes the
-            // exact value. Close but unequal doubles can therefore land in different buckets of a
+            // Values within Precision of each other count as equal, so GetHashCode returns the
+            // same value for every double. Close doubles therefore always share a bucket of a
             // hash-based collection.
             return System.Math.Abs(a - b) <= Precision;
         }
 
         public override int GetHashCode(double a)
         {
-            return a.GetHashCode();
+            return 0;
         }
     }
 }
