@@ -88,6 +88,8 @@ namespace Valvabex.Generics.Providers
                         else
                         {
                             RegistryKey _ArrayContainer = m_Container.CreateSubKey(_Key);
+                            foreach (String _OldValueName in _ArrayContainer.GetValueNames())
+                                _ArrayContainer.DeleteValue(_OldValueName);
                             Int32 _RegistryArrayKeyCount = 0;
                             foreach (object _Value in (_RValue as Array))
                             {
