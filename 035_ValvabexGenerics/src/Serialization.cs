@@ -211,7 +211,7 @@ namespace Valvabex.Generics
         public static void ToUnEncryptedFile<TSerialized>(string Filename, TSerialized ToSerialize)
         {
             lock (LockRegistry.Name(Filename))
-                using (var fs = new FileStream(Filename, FileMode.OpenOrCreate))
+                using (var fs = new FileStream(Filename, FileMode.Create))
                     ToStream(fs, ToSerialize);
         }
 
@@ -234,7 +234,7 @@ namespace Valvabex.Generics
         public static void ToFile<TSerialized>(string Filename, TSerialized ToSerialize, string PassPhrase = null)
         {
             lock (LockRegistry.Name(Filename))
-                using (var fs = new FileStream(Filename, FileMode.OpenOrCreate))
+                using (var fs = new FileStream(Filename, FileMode.Create))
                     ToStream(fs, ToSerialize, (PassPhrase == null ? DefaultEncryptionKey.ToByteArray() : GuidFactory.FromString(typeof(Serialization), PassPhrase).ToByteArray()));
         }
 
