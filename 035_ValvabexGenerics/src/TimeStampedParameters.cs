@@ -58,9 +58,8 @@ namespace Valvabex.Generics
             foreach (var param in Params.Values)
             {
                 var exported = true;
-                // Reads the type of param.Value, so a parameter whose value is null cannot pass
-                // this step.
-                var attributes = AttributeFactory.GetForType<ExportedContainer>(param.Value.GetType());
+                // Reads the type of param.Value; a parameter whose value is null has no attributes.
+                var attributes = param.Value == null ? null : AttributeFactory.GetForType<ExportedContainer>(param.Value.GetType());
 
                 if (attributes != null)
                     foreach (var attribute in attributes)
@@ -108,9 +107,10 @@ namespace Valvabex.Generics
 		#region OVERRIDES
 		public override object Clone()
 		{
-			// MemberwiseClone shares the parameter container, and Copy then runs on that shared
-			// list.
+			// MemberwiseClone shares the parameter container, so the clone gets its own list
+			// before Copy runs.
 			var cloned = (TimeStampedParameters)this.MemberwiseClone();
+			cloned.Parameters = new ParameterList();
 			cloned.Parameters.Copy(this.Parameters);
 			return cloned;
 		}

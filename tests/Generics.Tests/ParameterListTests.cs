@@ -72,5 +72,16 @@ namespace Generics.Tests
             Assert.Equal(3, cloned.Parameters["Step"].AsInt);
             Assert.Equal(3, original.Parameters["Step"].AsInt);
         }
+
+        [Fact]
+        public void TimeStampedParametersTakeAParameterWithoutValue()
+        {
+            var variables = new ParameterList();
+            variables.AddAsParameter("Count", 2);
+            variables.Add(new Parameter { Name = "Pending", Value = null });
+            var message = new TimeStampedParameters(variables);
+            Assert.Equal(2, message.Parameters["Count"].AsInt);
+            Assert.True(message.Parameters.ContainsKey("Pending"));
+        }
     }
 }
