@@ -29,10 +29,15 @@ namespace Valvabex.Generics
                 Validations.IsTrue(Ownership.WaitOne(TimeSpan.FromSeconds(WaitTimeoutSec)), "Mutex failed to release", true);
 
             // If the same context is obtained twice, only the first mutex is kept; the later one
-            // stays owned but is never tracked for release.
+            // is released and disposed at once.
             lock (NamedMutexes)
                 if (!NamedMutexes.ContainsKey(ContextName))
                     NamedMutexes.Add(ContextName, Ownership);
+                else
+                {
+                    Ownership.ReleaseMutex();
+                    Ownership.Dispose();
+                }
         }
 
         /// <summary>
