@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Valvabex.Generics
@@ -18,7 +19,15 @@ namespace Valvabex.Generics
         /// </summary>
         public class SingletonAssembly : IIdentifiable
         {
-            public Guid ID { get{ return Assembly.GetExecutingAssembly().GetType().GUID; } }
+            public Guid ID
+            {
+                get
+                {
+                    var _Entry = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+                    var _Attrs = _Entry.GetCustomAttributes(typeof(GuidAttribute), false);
+                    return _Attrs.Length > 0 ? new Guid(((GuidAttribute)_Attrs[0]).Value) : _Entry.ManifestModule.ModuleVersionId;
+                }
+            }
         }
 
 		/// <summary>
