@@ -99,10 +99,12 @@ namespace Valvabex.Generics.Win32
         {
             lock (this)
             {
-                m_Tree = new FileNode { Parent = Tree, Name = Path, Index = ++ItemCount };
+                var Node = new FileNode { Parent = Tree, Name = Path, Index = ++ItemCount };
+                if (m_Tree == null)
+                    m_Tree = Node;
                 if (!Directory.Exists(Path))
                     return;
-                Append(m_Tree, Filter, Recurse);
+                Append(Node, Filter, Recurse);
             }
         }
     }
