@@ -22,10 +22,13 @@ namespace Valvabex.Generics.Windows
             var CurrentThread = Thread.CurrentThread;
             if (CurrentThread.GetApartmentState() != ApartmentState.STA)
             {
-                var Handler = new Thread(Executable);
+                Exception Error = null;
+                var Handler = new Thread(() => { try { Executable(); } catch (Exception e) { Error = e; } });
                 Handler.SetApartmentState(ApartmentState.STA);
                 Handler.Start();
                 Handler.Join();
+                if (Error != null)
+                    throw Error;
             }
             else
                 Executable();
