@@ -121,8 +121,16 @@ namespace Valvabex.Generics
 
 				WindowState = FormWindowState.Minimized;
 				ShowInTaskbar = false;
-                
-				Host.m_TrapReady.Set ();
+			}
+
+			/// <summary>
+			/// Signals the host once the window handle exists
+			/// </summary>
+			protected override void OnHandleCreated(EventArgs e)
+			{
+				base.OnHandleCreated(e);
+
+				m_Host.m_TrapReady.Set ();
 			}
 
 			/// <summary>
