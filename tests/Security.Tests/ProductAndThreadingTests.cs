@@ -62,5 +62,15 @@ namespace Security.Tests
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
             Assert.Equal("step failed", group.Errors.Single().Message);
         }
+
+        [Fact]
+        public void ExecutionAuditsExtendTheStoredHistory()
+        {
+            var stored = new ProductRuntimeProperties();
+            stored.AddExecutionAudit("first");
+            var reloaded = Valvabex.Generics.Serialization.FromXML<ProductRuntimeProperties>(Valvabex.Generics.Serialization.ToXML(stored));
+            reloaded.AddExecutionAudit("second");
+            Assert.Equal(new[] { "first", "second" }, reloaded["ProtocolsExecuted"].AsTypeOf<string[]>());
+        }
     }
 }

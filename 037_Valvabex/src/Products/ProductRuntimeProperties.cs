@@ -30,8 +30,8 @@ namespace Valvabex.Products
         /// </summary>
         private int m_MaxProtocolsExecuted = 100;
         /// <summary>
-        /// Lives only in memory and starts empty, so after deserialization new audits replace the
-        /// stored ProtocolsExecuted array instead of extending it.
+        /// Working copy of the audit history, reloaded from the stored ProtocolsExecuted array
+        /// before each new audit is added.
         /// </summary>
         private List<string> m_ProtocolsExecuted = new List<string>();
 
@@ -73,6 +73,7 @@ namespace Valvabex.Products
         {
             string jdata = audit.ToString();
 
+            m_ProtocolsExecuted = new List<string>(this.TryGetTypeByName("ProtocolsExecuted", new string[] { }));
             m_ProtocolsExecuted.Add(jdata);
 
             if (m_ProtocolsExecuted.Count > m_MaxProtocolsExecuted)
