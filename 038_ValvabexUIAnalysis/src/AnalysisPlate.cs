@@ -658,13 +658,13 @@ public class AnalysisPlate : Plate<UnifiedWellData>
     }
 
     /// <summary>
-    /// ExecuteCopy reports its own failures, so the clear still runs when the copy did not succeed.
+    /// The selected wells are cleared only after the copy to the clipboard has succeeded.
     /// </summary>
     public virtual void ExecuteCut(object parameter)
     {
         try
         {
-            ExecuteCopy(parameter);
+            Clipboard.SetText(Wells.ExportToString(this.UserSelection));
             ExecuteClear(parameter);
         }
         catch (Exception ex)
