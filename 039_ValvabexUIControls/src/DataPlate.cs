@@ -752,10 +752,10 @@ namespace Valvabex.UI.Controls
 
         private void OnCurrentWellChanged(WellCoordinate old, WellCoordinate cur)
         {
-            if (old != null)
-                SetIsCurrentWell(GetDataWell(old), false);
-            if (cur != null)
-                SetIsCurrentWell(GetDataWell(cur), true);
+            if (old != null && GetDataWell(old) is DataWell oldWell)
+                SetIsCurrentWell(oldWell, false);
+            if (cur != null && GetDataWell(cur) is DataWell curWell)
+                SetIsCurrentWell(curWell, true);
         }
 
         public WellCoordinate CurrentWell
@@ -1425,6 +1425,10 @@ namespace Valvabex.UI.Controls
         /// <param name="modifiedItems">New collection items.</param>
         private void AddNewResults(int startIndex, IList modifiedItems)
         {
+            // Before the wells are built, the results are written by Update when the plate loads.
+            if (_panel == null || _panel.Children.Count != Rows * Columns)
+                return;
+
             for (int i = 0; i < modifiedItems.Count; i++)
             {
                 // Get current well data.
@@ -1675,9 +1679,11 @@ namespace Valvabex.UI.Controls
 
         private DataWell GetDataWell(WellCoordinate pos)
         {
-            // This assumes a coordinate inside the plate and a built panel. Otherwise the indexer
-            // throws.
-            return _panel.Children[pos.RowIndex * Columns + pos.ColumnIndex] as DataWell;
+            // Returns null while the panel has not built this well yet.
+            int index = pos.RowIndex * Columns + pos.ColumnIndex;
+            if (_panel == null || index >= _panel.Children.Count)
+                return null;
+            return _panel.Children[index] as DataWell;
         }
 
         #region Event Handlers
@@ -1704,6 +1710,8 @@ namespace Valvabex.UI.Controls
             InitializePlate();
             Update();
             UpdateSelection();
+            if (CurrentWell != null)
+                OnCurrentWellChanged(null, CurrentWell);
         }
 
         private void ResultsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
