@@ -206,6 +206,10 @@ namespace Valvabex.UI.Controls
 				// selection.
 				plateMapThumbnail.SelectedWells = plateMapThumbnail.GetAllWellCoordinatesByPlateFormat(plateFormat);
 			}
+			else
+			{
+				plateMapThumbnail.Update();
+			}
 		}
 
 		private static void OnSelectedWellsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -301,13 +305,18 @@ namespace Valvabex.UI.Controls
 		{
 			base.Loaded += new RoutedEventHandler(delegate(object s, RoutedEventArgs e)
 			{
+				if (SelectedWells != null)
+				{
+					((ObservableCollection<IPosition>)SelectedWells).CollectionChanged -= new NotifyCollectionChangedEventHandler(SelectedWells_CollectionChanged);
+					((ObservableCollection<IPosition>)SelectedWells).CollectionChanged += new NotifyCollectionChangedEventHandler(SelectedWells_CollectionChanged);
+				}
 				Update();
 			});
 			base.Unloaded += new RoutedEventHandler(delegate(object s, RoutedEventArgs e)
 			{
 				// The subscription is released on unload because the collection may outlive the
-				// control. Loaded does not subscribe again, so changes to the same collection are
-				// not tracked after a reload.
+				// control. Loaded subscribes again, so changes to the same collection are
+				// tracked after a reload.
 				if (SelectedWells != null)
 				{
 					((ObservableCollection<IPosition>)SelectedWells).CollectionChanged -= new NotifyCollectionChangedEventHandler(SelectedWells_CollectionChanged);
