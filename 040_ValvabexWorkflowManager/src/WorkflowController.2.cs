@@ -18,6 +18,7 @@ namespace Valvabex.WorkflowManager
             // Timeout value is added to protect against resetting the event
             // while the calling method thread is within execution flow
             //
+            bool claimed = false;
             try
             {
                 if (Controlled as IFlowControl == null)
@@ -28,6 +29,7 @@ namespace Valvabex.WorkflowManager
                 // Claims the ready event; the finally block releases it even when the abort
                 // throws.
                 AssertIsReady();
+                claimed = true;
 
                 (Controlled as IFlowControl).Abort();
             }
@@ -43,7 +45,8 @@ namespace Valvabex.WorkflowManager
                 if (Controlled != null)
                     m_Logger.DebugFormat("Abort request for '{0}' serviced", Controlled.Name);
                 //
-                NowReady();
+                if (claimed)
+                    NowReady();
             }
         }
 
@@ -100,8 +103,8 @@ namespace Valvabex.WorkflowManager
                 //
                 m_Logger.DebugFormat("Pause for '{0}' requested", Controlled.Name);
 
-                // Waits without claiming; NowReady in finally then sets an event that is already
-                // set.
+                // Pause only waits for readiness and never resets the event, so nothing here
+                // needs to release it.
                 AssertIsReady(false);
 
                 // Marks the pause as requested; CommitState later moves PendingState back to
@@ -119,8 +122,6 @@ namespace Valvabex.WorkflowManager
             {
                 if (Controlled != null)
                     m_Logger.DebugFormat("Pause request for '{0}' serviced", Controlled.Name);
-
-                NowReady();
             }
         }
 
@@ -150,8 +151,6 @@ namespace Valvabex.WorkflowManager
             {
                 if (Controlled != null)
                     m_Logger.DebugFormat("Pause request for '{0}' serviced", Controlled.Name);
-
-                NowReady();
             }
         }
 

@@ -17,6 +17,7 @@ namespace Valvabex.WorkflowManager
             // Timeout value is added to protect against resetting the event
             // while the calling method thread is within execution flow
             //
+            bool claimed = false;
             try
             {
                 if (Controlled == null)
@@ -25,6 +26,7 @@ namespace Valvabex.WorkflowManager
                 m_Logger.DebugFormat("State '{0}' commit for '{1}' requested", State, Controlled.Name);
 
                 AssertIsReady();
+                claimed = true;
 
                 // Any committed state clears the pausing request, whatever the new state is.
                 PendingState = WorkflowNodeAttributes.IsPending;
@@ -43,7 +45,8 @@ namespace Valvabex.WorkflowManager
                 if (Controlled != null)
                     m_Logger.DebugFormat("State '{0}' commit for '{1}' serviced", State, Controlled.Name);
                 //
-                NowReady();
+                if (claimed)
+                    NowReady();
             }
         }
     }
