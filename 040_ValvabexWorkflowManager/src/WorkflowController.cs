@@ -51,8 +51,7 @@ namespace Valvabex.WorkflowManager
         //
         private void NowReady()
         {
-            lock (m_Ready)
-                m_Ready.Set();
+            m_Ready.Set();
         }
 
         // For pause and abort, give a certain amount of time
