@@ -164,6 +164,10 @@ namespace Valvabex.WorkflowManager
                 // From this point Abort, Pause and Continue act on the running task instead of
                 // queuing.
                 ID = m_ActiveTaskID;
+                lock (this)
+                {
+                    if (m_AbortRequest) m_Environment.ProtocolManager.Abort(m_ActiveTaskID);
+                }
                 // Blocks until ProtocolFinalized sees this task's ID. WaitOne has no timeout, so
                 // this waits for as long as the task runs.
                 Finalized.WaitOne().IsTimeOut(m_Events, Invoked, new TimeStampedMessage(String.Format("Protocol '{0}' Timed Out", Invoked.Name)), null);
@@ -458,15 +462,18 @@ namespace Valvabex.WorkflowManager
             try
             {
 
-                if (m_ActiveTaskID == Guid.Empty)
+                lock (this)
                 {
-                    m_Log.Debug("Queuing abort request");
-                    m_AbortRequest = true;
-                }
-                else
-                {
-                    m_Log.DebugFormat("Aborting active task '{0}'", Name);
-                    m_Environment.ProtocolManager.Abort(m_ActiveTaskID);
+                    if (m_ActiveTaskID == Guid.Empty)
+                    {
+                        m_Log.Debug("Queuing abort request");
+                        m_AbortRequest = true;
+                    }
+                    else
+                    {
+                        m_Log.DebugFormat("Aborting active task '{0}'", Name);
+                        m_Environment.ProtocolManager.Abort(m_ActiveTaskID);
+                    }
                 }
 
             }
