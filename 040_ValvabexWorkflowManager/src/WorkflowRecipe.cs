@@ -220,7 +220,7 @@ namespace Valvabex.WorkflowManager
                                             Segments.Remove(segment);
                                         }
                                         //Otherwise keep for further re-execution
-                                        else if (Attributes.HasFlag(WorkflowNodeAttributes.IsError))
+                                        else if (segment.Attributes.HasFlag(WorkflowNodeAttributes.IsError))
                                         {
                                             Events.Raise(WorkflowEventType.Error, this, new TimeStampedMessage("Execution failure"));
                                         }
