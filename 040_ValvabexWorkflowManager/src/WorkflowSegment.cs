@@ -163,8 +163,8 @@ namespace Valvabex.WorkflowManager
                         //If pause requested then break for nice execution upon protocols
                         if (HandlePauseRequest()) break;
                         
-                        //Register for progress updates
-                        Events.Register(WorkflowEventType.Progress, delegate (IWorkflowNode source, ITimeStamped req, object data)
+                        //Register for progress updates while this protocol runs
+                        WorkflowEvent onProgress = delegate (IWorkflowNode source, ITimeStamped req, object data)
                         {
                             if (req is TimeStampedProgress && m_Invoker != null)
                             {
@@ -173,7 +173,8 @@ namespace Valvabex.WorkflowManager
                                 // reported time left.
                                 protocol.Duration = progress.EndingIn;
                             }
-                        });
+                        };
+                        Events.Register(WorkflowEventType.Progress, onProgress);
                       
                         //Execute
                         try
@@ -206,6 +207,11 @@ namespace Valvabex.WorkflowManager
                                 // goes on to the next one.
                                 break;
                             }
+                        }
+
+                        finally
+                        {
+                            Events.Unregister(WorkflowEventType.Progress, onProgress);
                         }
                     }
                     while (itr.MoveNext());
