@@ -60,17 +60,20 @@ namespace Valvabex.WorkflowManager
         }
 
         /// <summary>
-        /// This goes through the RemoveAt below, so the executing check still applies, but the
-        /// search is not done under the lock.
+        /// This goes through the RemoveAt below, so the executing check still applies, and the
+        /// search is done under the lock.
         /// </summary>
         public new bool Remove(Guid ID)
         {
-            for (int i = 0; i < Count; i++)
+            lock (this)
             {
-                if (this[i].ID == ID)
+                for (int i = 0; i < Count; i++)
                 {
-                    this.RemoveAt(i);
-                    return true;
+                    if (this[i].ID == ID)
+                    {
+                        this.RemoveAt(i);
+                        return true;
+                    }
                 }
             }
 
