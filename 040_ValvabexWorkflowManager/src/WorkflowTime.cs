@@ -7,7 +7,7 @@ namespace Valvabex.WorkflowManager
     using Interfaces;
 
     /// <summary>
-    /// Only the plain Duration, percentage, ID and name are kept here; none of these properties is
+    /// Only the plain Duration, percentage, ID and name are kept here; each of these properties is
     /// a data member.
     /// </summary>
     [DataContract(Namespace = "")]
@@ -29,12 +29,16 @@ namespace Valvabex.WorkflowManager
             PercentageComplete = ToCopy.PercentageComplete;
         }
 
+        [DataMember]
         public TimeSpan Duration { get; set; }
 
+        [DataMember]
         public int PercentageComplete { get; set; }
 
+        [DataMember]
         public Guid ID { get; internal set; }
 
+        [DataMember]
         public string Name { get; internal set; }
     }
 }
