@@ -20,7 +20,8 @@ namespace Valvabex.Utilities.FAdmin
             textDomainName.Text = DomainName;
             this.Text = Title;
             textPassword.CharacterCasing = PasswordCasing;
-            textPassword.PasswordChar = PasswordChar;
+            if (PasswordChar != '\x0')
+                textPassword.PasswordChar = PasswordChar;
         }
 
         private void InitializeComponent() 
