@@ -77,6 +77,7 @@ namespace Valvabex.ResultManager
 
 				// call stop in a controlled manner if there is an error
 				OnStop();
+				throw;
 			}
 		}
 
