@@ -125,6 +125,8 @@ class InstrumentController
         var resultResponse = null as ResponseResult;
         do
         {
+            resultResponse = null;
+
             // Query response
             Request request = new RequestResult();
 
