@@ -122,7 +122,7 @@ namespace Valvabex.Utilities.IAdmin
                 Channel.Parameters.AddOrReplace(timeout);
                 Response response = Channel.SendAndWaitForCompletion(ref result, ref result);
 
-                if (response != null) faultResult = new ResponseResult(Channel.SendAndWaitForCompletion(ref result, ref result));
+                faultResult = response != null ? new ResponseResult(Channel.SendAndWaitForCompletion(ref result, ref result)) : null;
 
                 Console.ForegroundColor = ConsoleColor.Green;
                 Console.WriteLine($"R '{((faultResult == null || string.IsNullOrEmpty(faultResult.ResultString)) ? "empty" : faultResult.ResultString)}'");
@@ -190,6 +190,8 @@ namespace Valvabex.Utilities.IAdmin
         /// <param name="path">The path.</param>
         public void WriteFirmware([NotNull] string path)
         {
+            AccountManager.AssertValvabexServiceAccount();
+
             Validations.NotNullNorWhiteSpace(path, "Invalid firmware file path");
             // A missing file throws before the try, so no audit record is written for it.
             Validations.IsTrue(System.IO.File.Exists(path), "Firmware file path does not exist");
@@ -200,7 +202,8 @@ namespace Valvabex.Utilities.IAdmin
                 // Firmware is programmed over a channel discovered through the current one, not
                 // over Channel itself.
                 var fwChannel = Manager.Discover(new DeviceTeltarex(), Channel);
-                if (Manager.Program(fwChannel, path))
+                bool programmed = Manager.Program(fwChannel, path);
+                if (programmed)
                 {
                     Console.WriteLine("FW update completed successfully;");
                 }
@@ -210,7 +213,7 @@ namespace Valvabex.Utilities.IAdmin
                     Console.WriteLine("{0} = {1}", v.Name, v.AsString);
                 }
 
-                AuditRecordManager.Create(Resources.AuditOperationFWUpdate, path, AuditItemOperationResult.Success);
+                AuditRecordManager.Create(Resources.AuditOperationFWUpdate, path, programmed ? AuditItemOperationResult.Success : AuditItemOperationResult.Failure);
             }
 
             catch(Exception)
@@ -227,6 +230,8 @@ namespace Valvabex.Utilities.IAdmin
         /// <param name="path">The path.</param>
         public void WriteFPGA([NotNull] string path)
         {
+            AccountManager.AssertValvabexServiceAccount();
+
             Validations.NotNullNorWhiteSpace(path, "Invalid FPGA file path");
             Validations.IsTrue(System.IO.File.Exists(path), "FPGA file path does not exist");
 
