@@ -24,6 +24,7 @@ namespace Valvabex.Utilities.IAdmin {
         IStorageHelper storageHelper;
         ISettingsHelper nvsBackupSettingsHelper;
         readonly ParameterList exportBuffer = new ParameterList();
+        bool lastExportWritten;
         
         public NVSManager(Channel channel) {
             Validations.NotNull(channel, "Inavlid channel for NVS operations");
@@ -33,6 +34,7 @@ namespace Valvabex.Utilities.IAdmin {
 
         public void Export(bool show_ui, string export_path) {
             
+            lastExportWritten = false;
             if (string.IsNullOrWhiteSpace(export_path))
                 export_path = GenerateExportFilename("{0}.nvs");
 
@@ -64,6 +66,7 @@ namespace Valvabex.Utilities.IAdmin {
             Console.ForegroundColor = System.ConsoleColor.White;
             Console.WriteLine($"Successfully exported to '{export_path}'.");
             File.WriteAllText(export_path, Serialization.ToXML(exportBuffer));
+            lastExportWritten = true;
             AuditRecordManager.Create(Resources.AuditOperationExportNVS, export_path);
 
             if (show_ui)
@@ -277,8 +280,10 @@ namespace Valvabex.Utilities.IAdmin {
             Console.WriteLine($"Creating a backup:");
             GetAll(data_export_path);
             // With show_ui true this opens the save dialog again; cancelling it returns from
-            // Export without writing a backup, yet the import below still goes ahead.
+            // Export without writing a backup, and the import below is then skipped.
             Export(show_ui, GenerateExportFilename("BackupOnImport_{0}.nvs"));
+            if (!lastExportWritten)
+                return;
 
             // STEP 2: Import NVS 
             Console.WriteLine();
