@@ -44,6 +44,7 @@ namespace Valvabex.Utilities.IAdmin {
         readonly ParameterList exportBuffer = new ParameterList();
         IStorageHelper storageHelper;
         ISettingsHelper nvsBackupSettingsHelper;
+        bool exportWritten;
 
         public NVSManager(Channel channel) {
             Validations.NotNull<Channel>(channel, "Inavlid channel for NVS operations");
@@ -91,6 +92,7 @@ namespace Valvabex.Utilities.IAdmin {
             Console.ForegroundColor = ConsoleColor.White;
             Console.WriteLine($"Successfully exported to '{export_path}'.");
             File.WriteAllText(export_path, Serialization.ToXML(exportBuffer));
+            exportWritten = true;
             AuditRecordManager.Create(Resources.AuditOperationExportNVS, export_path, AuditItemOperationResult.Success);
 
             if (show_ui) {
@@ -364,7 +366,11 @@ namespace Valvabex.Utilities.IAdmin {
             // receives the decoded payload.
             var backup = this.GetAll(data_export_path);
 
+            exportWritten = false;
             this.Export(show_ui, GenerateExportFilename("BackupOnImport_{0}.nvs"));
+            if (!exportWritten) {
+                return;
+            }
 
             Console.WriteLine($"{Environment.NewLine}Importing from '{nvs_import_path}':");
 
