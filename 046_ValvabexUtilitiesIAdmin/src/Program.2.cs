@@ -203,7 +203,7 @@ internal class Program
         Manager.OnRebootRequest += Manager_PrintRebootRequest;
 
         // Firmware program
-        if (args.IsSet(Switches.FW))
+        if (args.IsSetWithValue(Switches.FW))
         {
             if (!args.IsSetWithValue(Switches.FW))
             {
