@@ -546,7 +546,7 @@ namespace Valvabex.Utilities.IAdmin.UI
 
         /// <summary>
         /// Runs on a worker thread, so CanProvisionPN is checked again here. Exceptions inside the
-        /// try are only reported through StatusMessage and the log, not through the worker's Error.
+        /// try are logged and rethrown, so they reach the worker's Error.
         /// </summary>
         private void ProvisionPN()
         {
@@ -569,6 +569,7 @@ namespace Valvabex.Utilities.IAdmin.UI
             {
                 StatusMessage = ex.Message;
                 LogManager.Log.Error("Error while provisioning part number", ex);
+                throw;
             }
         }
 
@@ -597,6 +598,7 @@ namespace Valvabex.Utilities.IAdmin.UI
             {
                 StatusMessage = ex.Message;
                 LogManager.Log.Error("Error while resetting instrument NVS", ex);
+                throw;
             }
         }
 
