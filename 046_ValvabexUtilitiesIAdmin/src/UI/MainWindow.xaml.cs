@@ -670,7 +670,7 @@ namespace Valvabex.Utilities.IAdmin.UI
             this.SetBusyFlag(true);
 
             // Busy is set before this check so the buttons stay disabled while it runs. Exceptions
-            // caught below never reach endEvent.Error; only this check throws out of ProvisionPN.
+            // caught below are logged and rethrown, so they reach endEvent.Error.
             Validations.IsTrue(this.AssertServerIsReady() != true, "Valvabex Protocol Manager is running, please stop it first.");
             this.StatusMessage = string.Format("Provisioning Instrument as '{0}'...", this.ProvisionedAs);
 
@@ -687,12 +687,13 @@ namespace Valvabex.Utilities.IAdmin.UI
             {
                 this.StatusMessage = exc.Message;
                 LogManager.Log.Error("Error while provisioning part number", exc);
+                throw;
             }
         }
 
         /// <summary>
-        /// ResetNVS catches its own exceptions, so worker_RunWorkerCompleted sees no Error for it
-        /// and goes on to run diagnostics.
+        /// ResetNVS logs its exceptions and rethrows them, so worker_RunWorkerCompleted sees the Error
+        /// and runs no diagnostics.
         /// </summary>
         private void ResetNVS()
         {
@@ -711,6 +712,7 @@ namespace Valvabex.Utilities.IAdmin.UI
             {
                 this.StatusMessage = exc.Message;
                 LogManager.Log.Error("Error while resetting instrument NVS", exc);
+                throw;
             }
         }
 
