@@ -127,14 +127,14 @@ namespace Valvabex.Instruments.Ares
                     if (layoutResult.Bounds.Bottom + headerHeight + textSize.Height > pageSize.Height)
                     {
                         currentPage = document.Pages.Add();
-                        currentPage.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new PointF(0f, headerHeight));
+                        currentPage.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new RectangleF(0f, headerHeight, pageSize.Width, pageSize.Height - headerHeight));
                     }
                     else
                     {
                         // The results table may spill onto more pages, so the notes go on the page
                         // where it ended, not the first page.
                         currentPage = layoutResult.Page;
-                        currentPage.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new PointF(0f, layoutResult.Bounds.Bottom + headerHeight));
+                        currentPage.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new RectangleF(0f, layoutResult.Bounds.Bottom + headerHeight, pageSize.Width, pageSize.Height - (layoutResult.Bounds.Bottom + headerHeight)));
                     }
                 }
             }
@@ -235,7 +235,7 @@ namespace Valvabex.Instruments.Ares
             table.Style.CellPadding = 2;
             // Uses the float division headerHeight / 2f, the same as the first page, so both pages
             // put the table at the same height.
-            table.Draw(currentPage.Graphics, new RectangleF(0, spaceHeight + headerHeight / 2f, currentPage.Graphics.ClientSize.Width, currentPage.Graphics.ClientSize.Height));
+            table.Draw(currentPage, new PointF(0, spaceHeight + headerHeight / 2f));
         }
 
         /// <summary>
