@@ -55,7 +55,6 @@ namespace Valvabex.Instruments.DataLogger {
             var dl_parameter = parameter as DataLoggerNavigationParameter;
             if (dl_parameter != null)
             {
-                ViewModelBase viewModel = null;
                 switch (dl_parameter.NavigationKey)
                 {
                     case DataLoggerView.SettingsPage:
@@ -72,8 +71,8 @@ namespace Valvabex.Instruments.DataLogger {
                         }
                       return;
                 }
-                // Reached for keys other than SettingsPage; viewModel is still null here.
-                base.NavigateTo(viewModel); 
+                // Reached for keys other than SettingsPage; the base handles its navigation type.
+                base.NavigateTo(parameter); 
             }
             else {
                 // A plain modal request always opens the About dialog.
