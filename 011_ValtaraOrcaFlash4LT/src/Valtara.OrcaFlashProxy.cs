@@ -584,8 +584,15 @@ namespace Valtara.OrcaFlash4LT
                     {
                         // The handler is checked again inside the task, because listeners may
                         // unsubscribe between scheduling and running.
-                        if (this.OnFrame != default(EventHandler<CaptureFrameArgs>))
-                            this.OnFrame(this, OnFrameToRelay);
+                        try
+                        {
+                            if (this.OnFrame != default(EventHandler<CaptureFrameArgs>))
+                                this.OnFrame(this, OnFrameToRelay);
+                        }
+                        catch (Exception Ex)
+                        {
+                            m_Log.Error("Frame handler failure", Ex);
+                        }
                     });
                 }
             }

@@ -430,10 +430,10 @@ namespace Valtara.OrcaFlash4LT
         public void Abort()
         {
             // Not locked, so the capture watcher can call this while Capture holds the lock. The
-            // native result is only logged, and Mode always ends as Available.
+            // native result is only logged, and Mode ends as Available unless it was uninitialized.
+            if (Mode == CaptureMode.Uninitialized) return;
             try
             {
-                if (Mode == CaptureMode.Uninitialized) return;
                 Mode = CaptureMode.Abort;
 
                 int Resultant = Interop.Abort();
@@ -655,7 +655,14 @@ namespace Valtara.OrcaFlash4LT
                 {
                     // Runs on its own task; an exception thrown by a handler is not caught by the
                     // try above.
-                    if (OnFrame != null) OnFrame(this, OnFrameToRelay);
+                    try
+                    {
+                        if (OnFrame != null) OnFrame(this, OnFrameToRelay);
+                    }
+                    catch (Exception ex)
+                    {
+                        m_Log.Error("Frame handler failure", ex);
+                    }
                 });
             }
             catch(Exception ex)

@@ -43,6 +43,26 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void FramesAfterAFailingHandlerAreStillRelayed()
+		{
+			var frames = new List<int>();
+			using (var camera = new OrcaFlash { CapturePath = Path.Combine(folder, "frames") })
+			{
+				camera.OnFrame += (s, e) =>
+				{
+					lock (frames) frames.Add(e.FrameIndex);
+					if (e.FrameIndex == 1) throw new InvalidOperationException("handler failed once");
+				};
+				camera.Initialize();
+				camera.Binning = new Size(4, 4);
+				camera.Capture(new ExposureStreaming { Duration = TimeSpan.FromMilliseconds(100), FrameCount = 3 });
+				for (int i = 0; i < 50 && frames.Count < 3; i++) Thread.Sleep(100);
+
+				lock (frames) Assert.Equal(new[] { 1, 2, 3 }, frames.OrderBy(i => i));
+			}
+		}
+
+		[Fact]
 		public void CropOutsideTheSensorRejectsTheFrame()
 		{
 			using (var camera = new OrcaFlash())
