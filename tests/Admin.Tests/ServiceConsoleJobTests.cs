@@ -136,5 +136,39 @@ namespace Admin.Tests
 			session.Terminate();
 			session.Disconnect();
 		}
+
+		[Fact]
+		public void ListenAfterAnAsyncExecWaitsForTheSessionToEnd()
+		{
+			Assert.True(AccountManager.CreateDefaultConfiguration(false).Wait(60000));
+			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.Administrator);
+			var product = (Product)ProductFactory.GetPlatformProduct("PortSim");
+			product.ID = new Guid("6d1c2a52-55a4-4b0e-9b0c-0a6d6b1f4e11");
+			product.Name = "PAdmin listen product";
+			var hello = (Protocol)ProtocolFactory.GetFromCode("PAdminListenHello", "says hello", "echo = 'hello ' + str(name)\n", ProtocolType.IronPython);
+			hello.ID = new Guid("6d1c2a52-55a4-4b0e-9b0c-0a6d6b1f4e12");
+			// profiled before (a valid baseline), so the Protocol Manager runs it at once
+			hello.MetaData.Execution.Metrics.Baseline.StepCount = 1;
+			hello.MetaData.Execution.Metrics.Baseline.RunningTime = TimeSpan.FromSeconds(1);
+			var storage = new Valvabex.StorageManager.Client();
+			storage.Store(new StoredItem(product));
+			storage.Store(new StoredItem(hello));
+			storage.Disconnect();
+			var session = new Valvabex.ProtocolManager.Client();
+			Guid id;
+			SessionStatus status;
+			session.Connect(new SessionProperties() { ManagedProduct = product }, out id, out status);
+
+			// the task ends within seconds while PAdmin listens; listening goes on until the session ends
+			bool ended = false;
+			var run = Task.Run(() => ServiceConsole.Run(PAdmin, out ended, "-session", id.ToString(), "-exec", "PAdminListenHello", "name=World", "-listen"));
+			Assert.False(run.Wait(TimeSpan.FromSeconds(20)), run.IsCompleted ? run.Result : "");
+
+			session.Terminate();
+			Task.Run(() => session.Disconnect()).Wait(TimeSpan.FromSeconds(10));
+			Assert.True(run.Wait(TimeSpan.FromSeconds(60)));
+			Assert.True(ended, run.Result);
+			Assert.Contains("' complete", run.Result);
+		}
 	}
 }

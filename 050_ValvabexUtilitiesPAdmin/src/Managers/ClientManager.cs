@@ -179,6 +179,7 @@ namespace Valvabex.Utilities.PAdmin.Managers
                     // yet added their handle block until this returns. WaitAll accepts at most 64
                     // handles.
                     WaitHandle.WaitAll(handles);
+                    listeners.Clear();
                 }
             }
         }
@@ -207,9 +208,10 @@ namespace Valvabex.Utilities.PAdmin.Managers
 
                   // Setup and wait
                   this.listener.Active = true;
-                  // Only one TaskCompleteEvent is held at a time, so a later wait replaces the
-                  // event of an earlier one.
-                  listener.TaskCompleteEvent = complete_event;
+                  // Only one TaskCompleteEvent is held at a time, so a later task wait replaces
+                  // the event of an earlier one. A session wait does not take it.
+                  if (complete_event != this.sessionTerminated)
+                      listener.TaskCompleteEvent = complete_event;
                   running_event.Set();
 
                   // Listening
