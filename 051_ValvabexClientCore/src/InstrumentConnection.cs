@@ -453,14 +453,45 @@ namespace Valvabex.ClientCore
             // subscribe. Product and SessionID are assigned only after all of these succeed.
             ProtocolHelper.StartSession(product, out sessionID);
 
-            // Initialize the results helper
-            ResultHelper.Initialize(product);
+            try
+            {
+                // Initialize the results helper
+                ResultHelper.Initialize(product);
 
-            // Start the protocol manager client
-            m_connectionClient = new Client(ClientAttributes.Local);
-            m_connectionClient.Connect(sessionID);
-            m_connectionClient.Events.OnIdleTaskComplete += Events_OnIdleTaskComplete;
-            m_connectionClient.Events.OnDeviceDisconnected += new ClientEventHandler(Events_OnDeviceDisconnected);
+                // Start the protocol manager client
+                m_connectionClient = new Client(ClientAttributes.Local);
+                m_connectionClient.Connect(sessionID);
+                m_connectionClient.Events.OnIdleTaskComplete += Events_OnIdleTaskComplete;
+                m_connectionClient.Events.OnDeviceDisconnected += new ClientEventHandler(Events_OnDeviceDisconnected);
+            }
+            catch
+            {
+                if (m_connectionClient != null)
+                {
+                    m_connectionClient.Events.OnIdleTaskComplete -= Events_OnIdleTaskComplete;
+                    m_connectionClient.Events.OnDeviceDisconnected -= new ClientEventHandler(Events_OnDeviceDisconnected);
+                    try
+                    {
+                        m_connectionClient.Disconnect();
+                    }
+                    catch (Exception disconnectEx)
+                    {
+                        Logger.Warn("Failed to disconnect client: " + disconnectEx.Message);
+                    }
+                    m_connectionClient = null;
+                }
+
+                try
+                {
+                    ProtocolHelper.TerminateSession(sessionID);
+                }
+                catch (Exception terminateEx)
+                {
+                    Logger.Warn("Failed to terminate session: " + terminateEx.Message);
+                }
+
+                throw;
+            }
 
             //Everything was successful, this object now represents an instrument with an established session
             Product = product;

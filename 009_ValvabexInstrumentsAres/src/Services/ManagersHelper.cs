@@ -391,7 +391,18 @@ namespace Valvabex.Instruments.Ares.Services
 			this.ProtocolHelper.StartSession(product_found, out sessionId);
 
 			m_connectionClient = new Valvabex.ProtocolManager.Client();
-			m_connectionClient.Connect(sessionId);
+			try
+			{
+				m_connectionClient.Connect(sessionId);
+			}
+			catch
+			{
+				// The started session is ended, so a retry of CreateSession does not leave it behind.
+				m_connectionClient.Disconnect();
+				m_connectionClient = null;
+				this.ProtocolHelper.TerminateSession(sessionId);
+				throw;
+			}
 
 			m_connectionClient.Events.OnDeviceDisconnected += Events_OnDeviceDisconnected;
 			m_connectionClient.Events.OnIdleTaskComplete += Events_OnIdleTaskComplete;
