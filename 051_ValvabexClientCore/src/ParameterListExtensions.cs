@@ -39,9 +39,8 @@ namespace Valvabex.ClientCore
             IParameter param;
             if (paramList.TryGetValue(key, out param))
             {
-                // A stored zero is reported as null, the same as a missing key: 5 gives 5, but 0
-                // gives null, so a real zero cannot be read through this method.
-                p = ((param.AsInt == 0) ? (int?)null : param.AsInt);
+                // A stored value is returned as is, zero included; only a missing key gives null.
+                p = param.AsInt;
             }
 
             return p;
@@ -59,9 +58,8 @@ namespace Valvabex.ClientCore
             IParameter param;
             if (paramList.TryGetValue(key, out param))
             {
-                // As with ints, 0.0 collapses to null. Only a value that compares unequal to zero
-                // is returned.
-                p = ((param.AsDouble == 0) ? (double?)null : param.AsDouble);
+                // As with ints, a stored value is returned as is, 0.0 included.
+                p = param.AsDouble;
             }
 
             return p;
