@@ -314,13 +314,15 @@ namespace Valvabex.ClientCore
                         results.Start();
                         break;
                     case ServiceControllerStatus.PausePending:
-                        // A pending pause is waited out; the service is then started again.
+                        // A pending pause is waited out; the service is then continued.
                         results.WaitForStatus(ServiceControllerStatus.Paused, WaitFor.Value);
-                        results.Start();
+                        results.Continue();
                         break;
                     case ServiceControllerStatus.Stopped:
-                    case ServiceControllerStatus.Paused:
                         results.Start();
+                        break;
+                    case ServiceControllerStatus.Paused:
+                        results.Continue();
                         break;
                     case ServiceControllerStatus.Running:
                     default:
