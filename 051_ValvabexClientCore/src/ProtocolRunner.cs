@@ -291,8 +291,8 @@ namespace Valvabex.ClientCore
                     remainingTimeInMs -= m_timeoutIdle.TotalMilliseconds;
                     var idleTime = DateTime.UtcNow - m_datetimeLastEvent;
                     // Events update m_datetimeLastEvent, so a quiet stretch longer than 10 seconds
-                    // ends the wait, even when the overall limit has time left.
-                    if (idleTime > m_timeoutIdle)
+                    // ends the wait once the task is no longer active, even when the overall limit has time left.
+                    if (idleTime > m_timeoutIdle && !IsTaskActive())
                     {
                         m_logger.InfoFormat("No event received within {0}s. Time elapsed {1}", m_timeoutIdle.TotalSeconds, idleTime);
                         break;

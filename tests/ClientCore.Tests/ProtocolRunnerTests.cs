@@ -50,5 +50,26 @@ namespace ClientCore.Tests
 				connection.TerminateSession();
 			}
 		}
+
+		[Fact]
+		public void QuietStepLongerThanTheIdleWaitCompletes()
+		{
+			InstrumentTests.StoreSimulator("Quiet instrument");
+			var connection = new InstrumentConnection(null, "Quiet instrument", "proxy");
+			connection.CreateSession();
+			try
+			{
+				// no event for longer than the runner's 10 s idle wait while the task still runs
+				var quiet = (Protocol)ProtocolFactory.GetFromCode("Core quiet", "sleeps", "import time\ntime.sleep(12)\n", ProtocolType.IronPython);
+				quiet.MetaData.Execution.Metrics.Baseline.StepCount = 1;
+				quiet.MetaData.Execution.Metrics.Baseline.RunningTime = TimeSpan.FromSeconds(12);
+				var ended = RunToEnd(connection.CreateProtocolRunner(quiet, new SynchronizationContext()));
+				Assert.Equal(ProtocolRunStatus.Completed, ended.RunInfo.Status);
+			}
+			finally
+			{
+				connection.TerminateSession();
+			}
+		}
 	}
 }
