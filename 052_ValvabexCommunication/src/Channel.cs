@@ -496,7 +496,7 @@ namespace Valvabex.Communication
         private void QueryAndClearFirmwareException()
         {
             Request exceptionQuery = new RequestIOException();
-            var exceptionResponse = SendAndWaitForCompletion(ref exceptionQuery, TimeSpan.FromSeconds(15000));
+            var exceptionResponse = SendAndWaitForCompletion(ref exceptionQuery, TimeSpan.FromMilliseconds(15000));
             if (exceptionResponse == null)
             {
                 throw new InvalidOperationException("Failed to query for exception; no firmware response.");
