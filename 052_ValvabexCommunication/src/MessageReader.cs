@@ -61,7 +61,11 @@ namespace Valvabex.Communication
         {
             ArrayList names = new ArrayList();
             while (DataAvailable)
+            {
                 names.Add(ReadName());
+                if (DataAvailable && !IsSymbolChar(reader.Peek()))
+                    reader.Read();
+            }
             return (string[])names.ToArray(typeof(string));
         }
 
@@ -108,6 +112,11 @@ namespace Valvabex.Communication
                         //Skip any and all
                         this.ReadSymbol();
                     }
+                }
+                else if (DataAvailable && !IsSymbolChar(reader.Peek()))
+                {
+                    // A stray control character is dropped.
+                    reader.Read();
                 }
             }
         }
