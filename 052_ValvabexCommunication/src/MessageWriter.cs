@@ -111,7 +111,7 @@ namespace Valvabex.Communication
         {
           case TypeCode.Single:
             // The "R" format round-trips a Single, so the reader parses back the same value.
-            return ((Single)data).ToString("R");
+            return ((Single)data).ToString("R", CultureInfo.InvariantCulture);
 
           case TypeCode.String:
             //There are instences where the string may be string.Empty but null is _not_ valid for filling a fixed-length
