@@ -330,17 +330,17 @@ namespace Valvabex.Communication
                 // Frames shorter than the checksum are dropped without faulting.
                 if (count >= ChecksumLength)
                 {
-                    // With count 10 and a 4-digit checksum, bytes 0-5 are the payload and bytes
-                    // 6-9 the received checksum. With detection off, the whole frame is payload.
+                    // With count 10 and a 4-digit checksum, the first 6 bytes from offset are the
+                    // payload and the last 4 the received checksum. With detection off, the whole frame is payload.
                     var PacketLength = count - ChecksumLength;
-                    var PacketChecksum = this.Checksum.Calculate(buffer, 0, PacketLength);
-                    var PacketChecksumReceived = this.Checksum.Encoding.GetString(buffer, PacketLength, ChecksumLength);
+                    var PacketChecksum = this.Checksum.Calculate(buffer, offset, PacketLength);
+                    var PacketChecksumReceived = this.Checksum.Encoding.GetString(buffer, offset + PacketLength, ChecksumLength);
 
                     // Hex is compared case-insensitively. A frame with a mismatched checksum is
                     // dropped silently.
                     if (SoftwareErrorDetection == false || string.Compare(PacketChecksum, PacketChecksumReceived, true) == 0)
                     {
-                        var Packet = this.Checksum.Encoding.GetString(buffer, 0, PacketLength);
+                        var Packet = this.Checksum.Encoding.GetString(buffer, offset, PacketLength);
                         LoggerTraffic.Info($"<{ClassName:4} {(m_LastSentPacket == DateTime.MinValue ? 0 : (long)(DateTime.Now - m_LastSentPacket).TotalMilliseconds)}|{Packet}");
 
                         PacketReceived(new Packet(Packet));
