@@ -67,7 +67,7 @@ namespace Valvabex.Communication
             // change.
             Valvabex.Generics.Validations.NotNullNorWhiteSpace(path, "Invalid device path");
 
-            lock (DefaultPorts)
+            lock (AccessLock)
             {
                 // Instruments
                 try
@@ -127,7 +127,7 @@ namespace Valvabex.Communication
         /// <param name="Available">Instrument to register</param>
         public static void Register(IPort Available, bool ReRegister = true)
         {
-            lock (UserPorts)
+            lock (AccessLock)
             {
                 m_Log.DebugFormat("Port '{0}' registered", Available.Name.Trim());
 
@@ -146,7 +146,7 @@ namespace Valvabex.Communication
         /// <param name="Unavailable">Instrument to unregister</param>
         public static void Unregister(IPortID Unavailable)
         {
-            lock (UserPorts)
+            lock (AccessLock)
             {
                 m_Log.DebugFormat("Port '{0}' unregistered", Unavailable.Name.Trim());
                 UserPorts.Remove(Unavailable.Name.Trim());
