@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
@@ -28,10 +29,15 @@ namespace Valvabex.Communication
 
         /// <summary>
         /// Shared by every instance. The first instance in polling mode starts it, and it keeps
-        /// polling that instance for the life of the process. Nothing here clears it, so later
-        /// instances never start another.
+        /// polling every instance in m_Polled for the life of the process. Nothing here clears it,
+        /// so later instances never start another.
         /// </summary>
         static Thread m_DeviceMonitor = null;
+
+        /// <summary>
+        /// Initialized polling-mode instances scanned by the shared monitor thread. Guarded by Lock.
+        /// </summary>
+        private static List<PortUSBHIDDiscovery> m_Polled = new List<PortUSBHIDDiscovery>();
 
         #endregion
 
@@ -105,6 +111,8 @@ namespace Valvabex.Communication
             {
                 try
                 {
+                    m_Polled.Remove(this);
+
                     if (m_DeviceManagementInterop != null && m_DeviceNotificationsHandle != IntPtr.Zero)
                     {
                         m_DeviceManagementInterop.StopReceivingDeviceNotifications(m_DeviceNotificationsHandle);
@@ -176,8 +184,10 @@ namespace Valvabex.Communication
             {
                 while (true)
                 {
-                    // Runs without Lock held; only the broadcasts inside take it.
-                    Repopulate();
+                    // Scans every polling instance with Lock held.
+                    lock (Lock)
+                        foreach (var Instance in m_Polled.ToArray())
+                            if (m_Polled.Contains(Instance)) Instance.Repopulate();
                     Thread.Sleep(TimeSpan.FromMilliseconds(500));
                 }
             }
@@ -228,15 +238,19 @@ namespace Valvabex.Communication
 
                     // Either poll for device changes or register to be woken by Windows when a USB device change occurs
                     if (!m_PollingMode) Refresh(); // Populate all attached devices
-                    else if (m_DeviceMonitor == null) // Only one global device monitor necessary
+                    else
                     {
-                        // The lambda captures this instance, so the thread scans with its
-                        // parameters and updates its list.
-                        m_DeviceMonitor = new Thread((o => DeviceMonitor()));
-                        m_DeviceMonitor.Name = "USBDeviceMonitor " + m_DeviceMonitor.ManagedThreadId;
-                        // Background so the endless loop does not keep the process alive at exit.
-                        m_DeviceMonitor.IsBackground = true;
-                        m_DeviceMonitor.Start();
+                        m_Polled.Add(this);
+                        if (m_DeviceMonitor == null) // Only one global device monitor necessary
+                        {
+                            // The thread scans each polling instance with its own parameters
+                            // and updates that instance's list.
+                            m_DeviceMonitor = new Thread((o => DeviceMonitor()));
+                            m_DeviceMonitor.Name = "USBDeviceMonitor " + m_DeviceMonitor.ManagedThreadId;
+                            // Background so the endless loop does not keep the process alive at exit.
+                            m_DeviceMonitor.IsBackground = true;
+                            m_DeviceMonitor.Start();
+                        }
                     }
                 }
                 catch (Exception ex)
