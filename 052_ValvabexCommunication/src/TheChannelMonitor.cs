@@ -47,6 +47,12 @@ namespace Valvabex.Communication
 
     private TimeSpan m_StaleThreshold = TimeSpan.FromMilliseconds(75);
 
+    /// <summary>
+    /// The thread whose priority the constructor raised, and its priority before; Dispose restores it.
+    /// </summary>
+    private Thread m_RaisedThread;
+    private ThreadPriority m_PreviousPriority;
+
     #endregion
 
     #region Construction
@@ -68,7 +74,9 @@ namespace Valvabex.Communication
       //Define resolution from Channel's monitor resolution global default (in case it changes over time)
       MonitorResolution = MonitoredChannel.Parameters["ChannelRequestToMonitorMatchPolling"].AsValueTypeOf<TimeSpan>();
 
-      // Raises the priority of the calling thread, not of a monitor-owned thread.
+      // Raises the priority of the calling thread, not of a monitor-owned thread; Dispose restores it.
+      m_RaisedThread = Thread.CurrentThread;
+      m_PreviousPriority = m_RaisedThread.Priority;
       Thread.CurrentThread.Priority = ThreadPriority.Highest;
       Status |= ChannelMonitorStatus.IsActive;
     }
@@ -305,6 +313,10 @@ namespace Valvabex.Communication
           
           //Help with  GC
           this.Monitored = null;
+
+          if (m_RaisedThread != null && m_RaisedThread.IsAlive)
+            m_RaisedThread.Priority = m_PreviousPriority;
+          m_RaisedThread = null;
         }
 
         m_Disposed = true;

@@ -23,6 +23,9 @@ namespace Valvabex.Communication
 
         AutoResetEvent m_OnMonitoredPacket = new AutoResetEvent(false);
 
+        Thread m_RaisedThread;
+        ThreadPriority m_PreviousPriority;
+
         #endregion
 
         #region Construction
@@ -38,8 +41,10 @@ namespace Valvabex.Communication
             
             MonitorResolution = Monitored.Parameters["ChannelRequestToMonitorMatchPolling"].AsValueTypeOf<TimeSpan>();
             m_isWaitingForException = isWaitingForException;
-            // Raises the priority of the calling thread, not a monitor thread, so the change
-            // outlives this object.
+            // Raises the priority of the calling thread, not a monitor thread; Dispose restores
+            // the previous priority.
+            m_RaisedThread = System.Threading.Thread.CurrentThread;
+            m_PreviousPriority = m_RaisedThread.Priority;
             System.Threading.Thread.CurrentThread.Priority = ThreadPriority.Highest;
             Status |= ChannelMonitorStatus.IsActive;
         }
@@ -238,6 +243,10 @@ namespace Valvabex.Communication
                 // Release managed 
                 Monitored.Port.OnPacketReceived -= new PacketReceiver(OnPacketReceived);
                 Monitored = null;
+
+                if (m_RaisedThread != null && m_RaisedThread.IsAlive)
+                    m_RaisedThread.Priority = m_PreviousPriority;
+                m_RaisedThread = null;
             }
 
             m_Disposed = true;
