@@ -96,6 +96,7 @@ namespace Valvabex.Communication.Structures
 
                     // Set Enc Flags if moved X-Axis  (3) to Column 12 (15000)
                     if (axis == 3 &&
+                        processedAxisInfo[axis].ContainsKey("H") &&
                         processedAxisInfo[axis]["H"] >= 15000)
                     {
                         CommandGPIOAction.portData[4] = 1;
@@ -103,6 +104,7 @@ namespace Valvabex.Communication.Structures
 
                     // Clear Enc Flags
                     if (axis == 3 &&
+                        processedAxisInfo[axis].ContainsKey("H") &&
                         processedAxisInfo[axis]["H"] <= 7185)
                     {
                         CommandGPIOAction.portData[4] = 0;
