@@ -55,8 +55,8 @@ namespace Valvabex.Communication.Structures
             
             Axes = new List<int> { };
             
-            // Convert.ToInt16 throws when the mask is above 32767.
-            string binaryWord = Convert.ToString(Convert.ToInt16(axesWord), 2);
+            // The full 32-bit mask is converted, so every axis bit that ToString can set is kept.
+            string binaryWord = Convert.ToString(axesWord, 2);
             // Reversing the string puts bit 0 first, so each character index is an axis number.
             binaryWord = ReverseString(binaryWord);
 
