@@ -21,8 +21,8 @@ namespace Valvabex.Communication.Structures
 
         public int? Index
         {
-            get { return int.Parse(m_paramTable["I"]); }
-            set { m_paramTable["I"] = value.ToString(); }
+            get { string s; return m_paramTable.TryGetValue("I", out s) && !string.IsNullOrEmpty(s) ? int.Parse(s) : (int?)null; }
+            set { m_paramTable["I"] = value.HasValue ? value.ToString() : null; }
         }
 
         public string Value
