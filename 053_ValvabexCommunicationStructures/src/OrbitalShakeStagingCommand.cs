@@ -37,6 +37,7 @@ namespace Valvabex.Communication.Structures
                 if (Parameters.ParameterMapToFW.TryGetValue(parameter.Name,out ParameterCommandValue))
                 {
                     sb.Append(ParameterCommandValue);
+                    sb.Append(parameter.Value);
                 }
             }
 
