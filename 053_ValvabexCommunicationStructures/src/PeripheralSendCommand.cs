@@ -20,7 +20,8 @@ namespace Valvabex.Communication.Structures
 
             sb.AppendFormat("dS{0}", SerialPortNo);
 
-            sb.Append("C\"" + FWCommand + "\"");
+            // FWCommand keeps its surrounding quotes from TryParse, as the simulator's patterns expect.
+            sb.Append("C" + FWCommand);
 
             return sb.ToString();
         }
