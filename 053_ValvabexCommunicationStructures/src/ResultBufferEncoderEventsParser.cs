@@ -50,8 +50,10 @@ namespace Valvabex.Communication.Structures
             Axis = System.Convert.ToInt32(axisIdStr);
             Label = System.Convert.ToInt32(labelStr);
 
-            // B means a stall and C a drift. Flags are only ever set to true, so a reused parser
-            // keeps flags from earlier lines.
+            // B means a stall and C a drift. Flags are cleared for each line, so a reused parser
+            // reports only the current line's event.
+            IsStall = false;
+            IsDrift = false;
             if (stalldriftStr.Substring(0, 1) == "B")
             {
                 IsStall = true;

@@ -143,6 +143,20 @@ namespace Communication.Tests
         }
 
         [Fact]
+        public void EncoderDriftAfterAStallIsNoStall()
+        {
+            var buffer = new ResultBuffer();
+            Assert.True(buffer.TryParse("mH3A1B0/5;mH4A2C0/6;"));
+            var events = buffer.GetAndLockQueueByType(ResultBufferParserType.EncoderStallDriftInfo);
+            var stall = (ResultBufferEncoderEventsParser)events.Dequeue();
+            Assert.True(stall.IsStall);
+            var drift = (ResultBufferEncoderEventsParser)events.Dequeue();
+            events.Unlock();
+            Assert.True(drift.IsDrift);
+            Assert.False(drift.IsStall);
+        }
+
+        [Fact]
         public void FirmwareErrorBecomesItsException()
         {
             var sim = new FaultySim();
