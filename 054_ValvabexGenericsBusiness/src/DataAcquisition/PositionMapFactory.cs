@@ -75,10 +75,10 @@ namespace Valvabex.Generics.Business.DataAcquisition
 
             PositionDataList positionDataList = new PositionDataList();
 
-            // The start lies one spacing past the far corner: with 8 rows at 9 mm from offset 0, Y
-            // starts at 72.
-            double positionY = gridLayout.YOffsetA1 + (gridLayout.Rows * gridLayout.YCenterToCenterDist);
-            double positionX = gridLayout.XOffsetA1 + (gridLayout.Columns * gridLayout.XCenterToCenterDist);
+            // When the first column goes up, Y starts one spacing past the far row: with 8 rows at 9 mm
+            // from offset 0, Y starts at 72.
+            double positionY = gridLayout.YOffsetA1 + ((gridLayout.Columns - 1) % 2 != 0 ? gridLayout.Rows * gridLayout.YCenterToCenterDist : 0);
+            double positionX = gridLayout.XOffsetA1 + ((gridLayout.Columns - 1) * gridLayout.XCenterToCenterDist);
 
             for (int col = (gridLayout.Columns - 1); col >= 0; col--)
             {
@@ -88,8 +88,8 @@ namespace Valvabex.Generics.Business.DataAcquisition
                 {
                     for (int row = (gridLayout.Rows - 1); row >= 0; row--)
                     {
-                        double[] position = new[] { positionX, positionY };
                         positionY -= gridLayout.YCenterToCenterDist;
+                        double[] position = new[] { positionX, positionY };
                         var letter = ToLetter(row);
                         var number = ToNumber(col);
 
