@@ -33,7 +33,7 @@ namespace Valvabex.Generics.Business
         {
             // Dispatch matches on the exact delegate type, so an Action of a base event type is
             // not called for a derived event.
-            foreach (var action in Actions)
+            foreach (var action in Actions.ToList())
             {
                 if (action is Action<T>)
                 {
