@@ -63,15 +63,17 @@ namespace Valvabex.Generics.Business
         private int EventLogMaxCount { get; set; }
 
         /// <summary>
-        /// The indexer is not shifted by RemoveAt, so after a trim or a replacement the stored
-        /// positions can point at other entries.
+        /// RemoveAt shifts later positions, so the indexer is rebuilt after a trim or a
+        /// replacement.
         /// </summary>
         public void Add(Event ToLog)
         {
             int index = 0;
+            bool removed = false;
             if (m_EventIndexer.TryGetValue(ToLog.ID, out index))
             {
                 RemoveAt(index);
+                removed = true;
             }
             else
             {
@@ -86,11 +88,26 @@ namespace Valvabex.Generics.Business
             if (Count > EventLogMaxCount)
             {
                 RemoveAt(0);
+                removed = true;
+            }
+            if (removed)
+            {
+                RebuildIndex();
             }
             // System events are stored but not forwarded.
             if (!(ToLog.Type.HasFlag(EventType.System)))
             {
                 m_EventMultiplexer.Publish(this, ToLog);
+            }
+        }
+
+        private void RebuildIndex()
+        {
+            m_EventIndexer.Clear();
+            int position = 0;
+            foreach (Event e in this)
+            {
+                m_EventIndexer[e.ID] = position++;
             }
         }
 
@@ -168,7 +185,7 @@ namespace Valvabex.Generics.Business
 
         /// <summary>
         /// Drops events whose Type is exactly Data; events that combine Data with other flags are
-        /// kept. The result is rebuilt through Add so the index is regenerated.
+        /// kept. The result is re-added without publishing and the index is regenerated.
         /// </summary>
         public void Optimize()
         {
@@ -187,8 +204,9 @@ namespace Valvabex.Generics.Business
             Clear();
             foreach (Event e in optimized)
             {
-                Add(e);
+                base.Add(e);
             }
+            RebuildIndex();
         }
 
         public void Flush()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
 using Valvabex.Generics.Business.Events;
@@ -86,6 +87,22 @@ namespace Business.Tests
 			hub.Publish(this, e);
 
 			Assert.Single(sub.Received);
+		}
+
+		[Fact]
+		public void EventLoggedAgainReplacesOnlyItsOwnEntry()
+		{
+			var log = new EventLog();
+			var first = new Event(EventType.Message, WorkflowStatus.Running, new TimeStampedMessage("first"));
+			var second = new Event(EventType.Message, WorkflowStatus.Running, new TimeStampedMessage("second"));
+
+			// An event logged again replaces its own earlier entry and no other.
+			log.Publish(this, first);
+			log.Publish(this, second);
+			log.Publish(this, first);
+			log.Publish(this, first);
+
+			Assert.Equal(new[] { second.ID, first.ID }, log.Select(e => e.ID));
 		}
 	}
 }
