@@ -20,16 +20,18 @@ namespace Valvabex.Generics.Business
         /// </summary>
         public virtual void Multiplex(IEventMultiplexer Multiplexer, EventMultiplexerFlow Flow = EventMultiplexerFlow.HalfDuplex)
         {
+            bool linkBack = false;
             lock (m_Multiplexers)
             {
                 if (!(m_Multiplexers.Contains(Multiplexer)))
                 {
                     m_Multiplexers.Add(Multiplexer);
-                    if (EventMultiplexerFlow.FullDuplex == Flow)
-                    {
-                        Multiplexer.Multiplex(this, Flow);
-                    }
+                    linkBack = (EventMultiplexerFlow.FullDuplex == Flow);
                 }
+            }
+            if (linkBack)
+            {
+                Multiplexer.Multiplex(this, Flow);
             }
         }
 
