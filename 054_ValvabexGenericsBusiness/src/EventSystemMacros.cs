@@ -11,7 +11,7 @@ namespace Valvabex.Generics.Business
 		/// Default combines Status, Progress, Message, Data, Exception, RPC, RPCReply and System,
 		/// leaving out Debug.
 		/// </summary>
-		[EnumMember]Default			= 0x00000031F,
+		[EnumMember]Default			= 0x00000131F,
 
 		
 		[EnumMember]Status					= 0x000000001,
