@@ -15,6 +15,8 @@ namespace Valvabex.Generics.Business
             var autoEvent = new System.Threading.AutoResetEvent(false);
 
             var geoCoordinateWatcher = new GeoCoordinateWatcher(GeoPositionAccuracy.Default);
+            try
+            {
             geoCoordinateWatcher.StatusChanged += (sender, args) =>
             {
                 // Disabled also releases the wait so a failed sensor does not wait for the full
@@ -46,6 +48,13 @@ namespace Valvabex.Generics.Business
             }
 
             return geoCoordinateWatcher.Position.Location;
+            }
+            finally
+            {
+                geoCoordinateWatcher.Stop();
+                geoCoordinateWatcher.Dispose();
+                autoEvent.Dispose();
+            }
         }
     }
 
