@@ -39,9 +39,9 @@ namespace Valvabex.Generics.Business
         /// </summary>
         public void Reset()
         {
-            // Clearing here also drops replies queued early, so any reply that arrives before the
-            // next WaitFor is lost once a wait has ended.
+            // Clearing here also drops replies queued during the wait that has just ended.
             m_Pending.Clear();
+            m_WaitingFor = null;
         }
 
         /// <summary>
@@ -145,10 +145,9 @@ namespace Valvabex.Generics.Business
         private void EventHandleForRPCReplyEvents(Object Sender, Event Payload)
         {
             var reply = Payload.Content as TimeStampedRPCReply;
-            if (m_WaitingFor != null)
+            if (m_WaitingFor is Guid)
             {
-                // If a message wait is active, WaitingFor holds a string list and this cast
-                // throws.
+                // Only an RPC wait holds a Guid; during a message wait the reply is queued.
                 var id = (Guid)this.m_WaitingFor;
                 // A reply matches when any reply is accepted or when its ID equals the awaited ID.
                 switch (id == Guid.Empty || id == reply.ID)
