@@ -39,11 +39,12 @@ namespace Valvabex.Generics.Business
     {
       get
       {
-        if (m_Workflow != null)
+        WorkflowProgress Progress = m_Progress;
+        if (m_Workflow != null && Progress != null)
         {
           // A workflow is set only by RecordProfiled, which also sets m_Progress, so this is
           // non-null unless Clear ran in between.
-          return m_Progress.AsTimeStampedProgress;
+          return Progress.AsTimeStampedProgress;
         }
         else
         {
@@ -65,6 +66,7 @@ namespace Valvabex.Generics.Business
       // m_IsActive is set.
       Thread MonitorThread = new Thread((object o) => { Execute(o); });
       MonitorThread.Name = "WorkflowProgressMonitor " + MonitorThread.ManagedThreadId;
+      MonitorThread.IsBackground = true;
       MonitorThread.Start(Profiler);
     }
 
