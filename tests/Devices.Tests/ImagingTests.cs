@@ -34,6 +34,25 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void BandPassKeepsRowsWithPaddingAligned()
+		{
+			// 5 pixels of 24bpp are 15 bytes, so each row has a byte of padding; white is inside the band.
+			var image = new Bitmap(5, 2, PixelFormat.Format24bppRgb);
+			for (int y = 0; y < 2; y++)
+				for (int x = 0; x < 5; x++)
+					image.SetPixel(x, y, Color.White);
+
+			var filter = new BandPass(new Valvabex.Generics.Range<float>(50, 100));
+			filter.Source.Add(image);
+			filter.Execute();
+
+			var result = filter.Processed.Single();
+			for (int y = 0; y < 2; y++)
+				for (int x = 0; x < 5; x++)
+					Assert.Equal(Color.White.ToArgb(), result.GetPixel(x, y).ToArgb());
+		}
+
+		[Fact]
 		public void HistogramOfARawCapture()
 		{
 			var raw = new[] { new ushort[] { 10, 10, 20 }, new ushort[] { 30, 10, 40 } };

@@ -60,15 +60,16 @@ namespace Valvabex.Generics.Imaging.Filters
                     lBmpData = lFilteredBmp.LockBits(new Rectangle(0, 0, lFilteredBmp.Width, lFilteredBmp.Height), ImageLockMode.ReadWrite, lFilteredBmp.PixelFormat);
                     IntPtr lPtr = lBmpData.Scan0;
                     int lDataLen = lBmpData.Stride * lBmpData.Height;
-                    // Bytes per pixel are derived from the stride, so with row padding the value
-                    // can exceed the true pixel size.
-                    int lBPP = lBmpData.Stride / lBmpData.Width;
+                    // Bytes per pixel are derived from the pixel format, so row padding does not
+                    // affect the value.
+                    int lBPP = System.Math.Max(1, System.Drawing.Image.GetPixelFormatSize(lBmpData.PixelFormat) / 8);
+                    int lRowLen = System.Math.Min(lBmpData.Stride, lBmpData.Width * lBPP);
                     byte[] lImageData = new byte[lDataLen];
                     Marshal.Copy(lPtr, lImageData, 0, lDataLen);
 
-                    // The walk runs over padding bytes too, since the stride is used as the data
-                    // length.
-                    for (int i = 0; i < lDataLen; i += lBPP)
+                    // The walk goes row by row and skips the padding bytes at the end of each row.
+                    for (int lRow = 0; lRow < lDataLen; lRow += lBmpData.Stride)
+                    for (int i = lRow; i + lBPP <= lRow + lRowLen; i += lBPP)
                     {
                         //BGR
                         float lLuminosity = 0;
