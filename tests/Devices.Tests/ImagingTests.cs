@@ -53,6 +53,16 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void CropFromAnOffsetKeepsTheRestOfTheFrame()
+		{
+			var image = new Bitmap(32, 32, PixelFormat.Format24bppRgb);
+			var crop = new Crop(8, 4);
+			crop.Source.Add(image);
+			crop.Execute();
+			Assert.Equal(new Size(24, 28), crop.Processed.Single().Size);
+		}
+
+		[Fact]
 		public void HistogramOfARawCapture()
 		{
 			var raw = new[] { new ushort[] { 10, 10, 20 }, new ushort[] { 30, 10, 40 } };

@@ -1,3 +1,4 @@
+using System;
 using AForge.Imaging.Filters;
 using DC = System.Runtime.Serialization;
 using System.Drawing;
@@ -17,8 +18,8 @@ namespace Valvabex.Generics.Imaging.Filters
         }
 
         /// <summary>
-        /// Defaults of int.MaxValue for Width and Height are stored as given; the rectangle is
-        /// passed unchanged to the AForge crop at execution time.
+        /// Defaults of int.MaxValue for Width and Height are stored as given; width and height are
+        /// limited to each frame's size at execution time.
         /// </summary>
         public Crop(int Left = 0, int Top = 0,
             int Width = int.MaxValue, int Height = int.MaxValue)
@@ -40,9 +41,13 @@ namespace Valvabex.Generics.Imaging.Filters
             // stores.
             var rect = Properties["Rectangle"].AsTypeOf<int[]>();
 
-            var x = new AForge.Imaging.Filters.Crop(new Rectangle(rect[0], rect[1], rect[2], rect[3]));
             foreach (var frame in Source)
+            {
+                var w = System.Math.Min(rect[2], frame.Width - rect[0]);
+                var h = System.Math.Min(rect[3], frame.Height - rect[1]);
+                var x = new AForge.Imaging.Filters.Crop(new Rectangle(rect[0], rect[1], w, h));
                 Processed.Add(x.Apply(frame));
+            }
         }
     }
 }
