@@ -63,6 +63,21 @@ namespace Devices.Tests
 		}
 
 		[Fact]
+		public void RotateNearestNeighborWorksInTheChosenPixelFormat()
+		{
+			var image = new Bitmap(8, 4, PixelFormat.Format24bppRgb);
+			var chosen = new RotateNearestNeighbor(90, PixelFormat.Format32bppArgb);
+			var plain = new RotateNearestNeighbor(90);
+			chosen.Source.Add(image);
+			plain.Source.Add(image);
+			chosen.Execute();
+			plain.Execute();
+			Assert.Equal(PixelFormat.Format32bppArgb, chosen.Processed.Single().PixelFormat);
+			Assert.Equal(PixelFormat.Format24bppRgb, plain.Processed.Single().PixelFormat);
+			Assert.Equal(new Size(4, 8), plain.Processed.Single().Size);
+		}
+
+		[Fact]
 		public void HistogramOfARawCapture()
 		{
 			var raw = new[] { new ushort[] { 10, 10, 20 }, new ushort[] { 30, 10, 40 } };

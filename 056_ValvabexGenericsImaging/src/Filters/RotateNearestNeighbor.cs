@@ -21,11 +21,12 @@ namespace Valvabex.Generics.Imaging.Filters
         /// </summary>
         /// <param name="Angle">for giving a angle</param>
         /// <param name="FilterPixelFormat">for giving a pixelformat</param>
-        public RotateNearestNeighbor(double Angle = 0, PixelFormat FilterPixelFormat = PixelFormat.Format64bppArgb)
+        public RotateNearestNeighbor(double Angle = 0, PixelFormat FilterPixelFormat = PixelFormat.Format24bppRgb)
             : this()
         {
             Properties = new Config.ParameterList();
             Properties.AddAsParameter("Angle", Angle);
+            this.FilterPixelFormat = FilterPixelFormat;
         }
 
         public override void Execute()
