@@ -123,11 +123,16 @@ namespace Valvabex.Instruments
             var operation = new Operation() { go = 1, sq0 = command.ToString() };
 
             ChannelResultQueue queue = this.Proxy.Context.CommunicationChannel.ResultQueue;
-            // If SendAndWaitForCompletion throws, the handler is not detached and stays subscribed
-            // to the shared queue.
+            // The handler is detached even if SendAndWaitForCompletion throws.
             queue.OnUpdated += this.ProcessQueueUpdates;
-            this.Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(operation);
-            queue.OnUpdated -= this.ProcessQueueUpdates;
+            try
+            {
+                this.Proxy.Context.CommunicationChannel.SendAndWaitForCompletion(operation);
+            }
+            finally
+            {
+                queue.OnUpdated -= this.ProcessQueueUpdates;
+            }
         }
 
         /// <summary>
