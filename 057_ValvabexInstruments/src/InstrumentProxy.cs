@@ -289,14 +289,18 @@ namespace Valvabex.Instruments
                 }
 
                 // Check for no-report protocol
-                if (Protocol.Attributes.HasFlag(ProtocolAttributes.NoAutomaticParameterUpdate))
+                if (Protocol != null && Protocol.Attributes.HasFlag(ProtocolAttributes.NoAutomaticParameterUpdate))
                     return;
 
                 try
                 {
                     // Manage the pending micro event if any.
                     if (Pending != null)
-                        throw Pending;
+                    {
+                        Exception PendingException = Pending;
+                        Pending = null;
+                        throw PendingException;
+                    }
 
                     // Update parameters                
                     IParameters UpdateParameters = new ParameterList();
@@ -310,7 +314,8 @@ namespace Valvabex.Instruments
                         UpdateParameters.AddAsParameter("ProtocolID", Protocol.ID);
 
                     // Update remote parameters
-                    UpdateParameters.Merge(Protocol.MetaData.Execution.RequiredParameters.Subset("ContextID"));
+                    if (Protocol != null)
+                        UpdateParameters.Merge(Protocol.MetaData.Execution.RequiredParameters.Subset("ContextID"));
                                         
                     // Publish a synchronous event
                     Event E = new Event(EventType.Profile, WorkflowStatus.Running, new TimeStampedParameters(UpdateParameters as ParameterList));
