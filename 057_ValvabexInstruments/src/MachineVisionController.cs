@@ -63,8 +63,9 @@ namespace Valvabex.Instruments
             }
             catch (Exception e)
             {
-                // When error handling does not rethrow, execution falls through and returns the
-                // empty returnValue.
+                // When error handling does not rethrow, execution falls through and returns an
+                // error response, so the status is reported as Error.
+                returnValue = "vision_response_error";
                 e.Handle(this, this.Proxy);
             }
             finally
