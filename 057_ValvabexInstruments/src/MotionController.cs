@@ -65,6 +65,8 @@ namespace Valvabex.Instruments
         };
         Proxy.Context.CommunicationChannel.SendAndWaitForCompletion( oc );
         var resultBuffer = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType( Communication.ResultBufferParserType.MotionAxisInfo );
+        try
+        {
 
         result.Add( new Parameter { Name = "ID", Value = Id } );
         Communication.ResultBufferMotionAxisInfoParser resultItem;
@@ -86,9 +88,13 @@ namespace Valvabex.Instruments
         // Unlock would let another reader miss them.
         resultBuffer.Add( foundItemsNOT );
         result.Merge( foundItems );
-        // An exception between GetAndLockQueueByType and this line skips Unlock, and the queue
-        // stays locked.
-        resultBuffer.Unlock();
+        }
+        finally
+        {
+          // Unlock runs in finally, so an exception after GetAndLockQueueByType still releases
+          // the queue.
+          resultBuffer.Unlock();
+        }
         result.Validate();
         return result;
       }
