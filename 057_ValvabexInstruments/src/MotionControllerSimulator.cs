@@ -288,10 +288,13 @@ namespace Valvabex.Instruments
             }
             finally
             {
-                // When Motion is null this line throws from inside finally, after the handler has
+                // When Motion is null the closing trace is skipped, because the handler has
                 // already run.
-                Proxy.Logger.DebugFormat("/MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt);
-                Proxy.Context.Events.Debug(TraceContext.Status.Busy, String.Format("/MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt));
+                if (Motion != null)
+                {
+                    Proxy.Logger.DebugFormat("/MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt);
+                    Proxy.Context.Events.Debug(TraceContext.Status.Busy, String.Format("/MoveTo(): {0} to {1}", Motion["ID"].AsInt, Motion["TargetPosition"].AsInt));
+                }
             }
         }
 
