@@ -73,7 +73,8 @@ namespace Valvabex.Instruments
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                string dir = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
 
                 ParameterList pl = new ParameterList();
 
