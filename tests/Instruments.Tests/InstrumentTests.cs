@@ -81,5 +81,25 @@ namespace Instruments.Tests
             Assert.Equal(2, profiler[ProfilerOperationType.Motion]);
             Assert.Equal(1, profiler[ProfilerOperationType.Wait]);
         }
+
+        [Fact]
+        public void ProfilerDryRunEstimatesTheTimeOfAShake()
+        {
+            // 100 cycles over a 500-step stroke at speed 50000: 25000 * 1000 * 100 / 50000 = 50000 ms,
+            // plus a few seconds for the run's other steps.
+            var profiler = Run.Profiler(Exclusive: true);
+            var engine = new ProtocolEngine(Run.Protocol("Shake",
+                "import clr\nclr.AddReference('Valvabex.Instruments')\n" +
+                "from Valvabex.Instruments.Parameters import Shake, ShakedAxis, ShakeParameters\n" +
+                "from System.Collections.Generic import List\n" +
+                "axes = List[ShakedAxis]()\naxes.Add(ShakedAxis(1, 0, 500))\n" +
+                "NullProduct.Motion.Shake(ShakeParameters(Shake(100, 50000), axes))"),
+                ProductFactory.GetNullProduct(), profiler);
+
+            engine.Execute();
+
+            TimeSpan estimate = engine.Protocol.MetaData.Execution.Metrics.Baseline.RunningTime;
+            Assert.InRange(estimate, TimeSpan.FromSeconds(50), TimeSpan.FromSeconds(60));
+        }
     }
 }

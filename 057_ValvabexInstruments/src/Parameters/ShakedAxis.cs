@@ -94,7 +94,7 @@ namespace Valvabex.Instruments.Parameters
             const Int32 StepsPerMs = 25000;
             // Example: travel 1000, 2 cycles, speed 50000 gives 25000*1000*2/50000 = 1000. A speed
             // of 0 yields infinity.
-            var time = StepsPerMs * axisTravel *cycleCount / speed;
+            var time = (Double) StepsPerMs * axisTravel *cycleCount / speed;
 
             return (Int32) time;
         }
