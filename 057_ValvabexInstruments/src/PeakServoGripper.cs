@@ -209,9 +209,9 @@ namespace Valvabex.Instruments
                 PeripheralData.NotNullNorEmpty("PeakServoGripper data not found");
                 string data = PeripheralData != "sto" ? PeripheralData.HexToString() : PeripheralData;
 
-                // Skips the two-character prefix of the decoded reply. Convert.ToInt16 limits the
-                // value to -32768..32767 and throws on a non-numeric tail.
-                return Convert.ToInt16(data.Substring(2));
+                // Skips the two-character prefix of the decoded reply. Convert.ToInt32 throws on a
+                // non-numeric tail.
+                return Convert.ToInt32(data.Substring(2));
             }
             catch (Exception ex)
             {
@@ -292,6 +292,8 @@ namespace Valvabex.Instruments
 
                     string data = PeripheralData != "sto" ? PeripheralData.HexToString() : PeripheralData;
                     if(data.Contains("Origin")) return;
+                    peripheralQueue.Unlock();
+                    peripheralQueue = null;
                 }
 
                 // Reached only after all four attempts have failed; it is routed through Handle
@@ -318,7 +320,7 @@ namespace Valvabex.Instruments
         /// <summary>
         /// Estimates motion time for a trapezoidal profile, then applies a 1.5x margin plus 200 ms.
         /// For example, d=100000, v=125000, a=10750 gives sacc of about 726744; because 2*sacc
-        /// &gt;= d, t = sqrt(100000/10750) ≈ 3.05 s, giving a timeout of about 4774 ms.
+        /// &gt;= d, t = 2*sqrt(100000/10750) ≈ 6.10 s, giving a timeout of about 9349 ms.
         /// </summary>
         private int GetTimeout(int distance, int speed, int acceleration = DefaultAcceleration)
         {
@@ -344,7 +346,7 @@ namespace Valvabex.Instruments
             {
                 // Time for a short move comes from the distance and acceleration only; the speed
                 // does not enter this branch.
-                ttotal = Math.Sqrt((1.0 * distance / acceleration));
+                ttotal = 2 * Math.Sqrt((1.0 * distance / acceleration));
             }
             else
             {
