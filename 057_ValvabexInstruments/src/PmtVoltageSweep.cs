@@ -80,10 +80,15 @@ namespace Valvabex.Instruments
             // none is raised synchronously before the unsubscribe.
             ReadResultEventHandler Handler = Reply => { Result = Reply; };
             m_acquisition.ReadResultReceived += Handler;
-            m_acquisition.SendCommandAndReadResultBuffer(Read);
-            // Unsubscribing is not in a finally block, so a send that throws leaves the handler
-            // attached.
-            m_acquisition.ReadResultReceived -= Handler;
+            try
+            {
+                m_acquisition.SendCommandAndReadResultBuffer(Read);
+            }
+            finally
+            {
+                // The handler is detached even if the send throws.
+                m_acquisition.ReadResultReceived -= Handler;
+            }
             return Result;
         }
 
@@ -112,15 +117,21 @@ namespace Valvabex.Instruments
             };
 
             m_acquisition.ReadResultReceived += Handler;
-            // The last step may stop below endVoltage. For example, 500 to 700 in steps of 150
-            // reads 500 and 650.
-            for (int Voltage = startVoltage; Voltage <= endVoltage; Voltage += voltageIncrement)
+            try
             {
-                Read.ID = Voltage;
-                Read.UpdateVoltage(mode, Voltage);
-                m_acquisition.SendCommandAndReadResultBuffer(Read);
+                // The last step may stop below endVoltage. For example, 500 to 700 in steps of 150
+                // reads 500 and 650.
+                for (int Voltage = startVoltage; Voltage <= endVoltage; Voltage += voltageIncrement)
+                {
+                    Read.ID = Voltage;
+                    Read.UpdateVoltage(mode, Voltage);
+                    m_acquisition.SendCommandAndReadResultBuffer(Read);
+                }
             }
-            m_acquisition.ReadResultReceived -= Handler;
+            finally
+            {
+                m_acquisition.ReadResultReceived -= Handler;
+            }
             return DataPoints;
         }
 
