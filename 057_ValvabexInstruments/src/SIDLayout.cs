@@ -328,6 +328,7 @@ namespace Valvabex.Instruments
 
             set 
             {
+                EnsureEnumerated();
                 Write(SID, value);
             }
         }
