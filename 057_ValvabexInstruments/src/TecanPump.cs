@@ -402,9 +402,9 @@ namespace Valvabex.Instruments
        
             }
 
-            // The loop ends only on Ready. A device that reports Error or Unavailable keeps it
-            // polling every 100 ms until an abort is requested.
-            while (status != PeripheralStatus.Ready)
+            // The loop polls every 100 ms while the device is Busy, and ends on Ready, Error or
+            // Unavailable.
+            while (status == PeripheralStatus.Busy)
             {
                 status = GetPeripheralComponentStatus();
                 if (m_isAbortRequested)
