@@ -271,7 +271,7 @@ namespace Valvabex.Portal.Repository
             DataTable dataTable = new DataTable();
             ExecuteQuery(connection =>
             {
-                SqlCommand cmd = new SqlCommand("SELECT COUNT(*) AS NumSample, SUM(CAST(sc.IsDeactivated AS tinyint)) AS NumActive \r\n                                                      FROM ConcentrationDataSet c \r\n                                                      JOIN SampleConcentration sc ON c.ConcentrationDataSetID = sc.ConcentrationDataSetID \r\n                                                      WHERE c.AssayID = @AssayID", connection);
+                SqlCommand cmd = new SqlCommand("SELECT COUNT(*) AS NumSample, SUM(CASE sc.IsDeactivated WHEN 1 THEN 0 ELSE 1 END) AS NumActive \r\n                                                      FROM ConcentrationDataSet c \r\n                                                      JOIN SampleConcentration sc ON c.ConcentrationDataSetID = sc.ConcentrationDataSetID \r\n                                                      WHERE c.AssayID = @AssayID", connection);
                 cmd.Parameters.AddWithValue("@AssayID", assayID);
                 using (SqlDataReader sqlReader = cmd.ExecuteReader())
                 {
