@@ -830,6 +830,10 @@ namespace Valvabex.Portal.Repository
                 context.Connection.Execute(query, new { SampleRecordID = record.ID }, context.Transaction);
             }
 
+            // Positions of stored sample records that are no longer in the run object are deleted too.
+            query = "DELETE FROM dbo.SampleRecordPosition WHERE SampleRecordID IN (SELECT SampleRecordID FROM dbo.SampleRecord WHERE RunID = @RunID)";
+            context.Connection.Execute(query, new { RunID = run.ID }, context.Transaction);
+
             //Delete sample records
             query = "DELETE FROM dbo.SampleRecord WHERE RunID = @RunID";
             context.Connection.Execute(query, new { RunID = run.ID }, context.Transaction);
