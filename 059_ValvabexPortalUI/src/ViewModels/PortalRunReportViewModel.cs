@@ -29,6 +29,10 @@ namespace Valvabex.Portal.UI.ViewModels
         private DataRowView m_selectedRunRow;
         private DataRowView m_selectedSampleRow;
 
+        // Ids of the most recently requested run and sample; results for older requests are dropped.
+        private Guid m_currentRunId;
+        private Guid m_currentSampleId;
+
         private RunRepository m_runRepository;
         #endregion
 
@@ -150,9 +154,11 @@ namespace Valvabex.Portal.UI.ViewModels
                     // Positions belong to a sample of the previous run, so they are cleared at
                     // once rather than left showing until a sample is picked.
                     SamplePositions = new DataTable();
+                    m_currentSampleId = Guid.Empty;
                     // The row must carry a Guid RunID column; another type or a DBNull throws an
                     // InvalidCastException here in the setter.
                     Guid runId = (Guid)value.Row["RunID"];
+                    m_currentRunId = runId;
 
                     // Three independent workers start here, each with its own busy indicator;
                     // their results can arrive in any order.
@@ -174,6 +180,7 @@ namespace Valvabex.Portal.UI.ViewModels
                     // The sample row must carry a Guid SampleRecordID column, otherwise the cast
                     // throws.
                     Guid sampleId = (Guid)value.Row["SampleRecordID"];
+                    m_currentSampleId = sampleId;
                     ReadSampleRecordPositions(sampleId);
                 }
             }
@@ -186,22 +193,22 @@ namespace Valvabex.Portal.UI.ViewModels
 
         private void ReadSampleRecords(Guid runId)
         {
-            RunQuery(() => m_runRepository.GetSampleRecords(runId), (t) => SampleRecords = t);
+            RunQuery(() => m_runRepository.GetSampleRecords(runId), (t) => { if (runId == m_currentRunId) SampleRecords = t; });
         }
 
         private void ReadSampleRecordPositions(Guid sampleRecordId)
         {
-            RunQuery(() => m_runRepository.GetSampleRecordPositions(sampleRecordId), (t) => SamplePositions = t);
+            RunQuery(() => m_runRepository.GetSampleRecordPositions(sampleRecordId), (t) => { if (sampleRecordId == m_currentSampleId) SamplePositions = t; });
         }
 
         private void ReadVariantVariables(Guid runId)
         {
-            RunQuery(() => m_runRepository.GetVariantVariables(runId), (t) => VariantVariables = t);
+            RunQuery(() => m_runRepository.GetVariantVariables(runId), (t) => { if (runId == m_currentRunId) VariantVariables = t; });
         }
 
         private void ReadTipTypeCounts(Guid runId)
         {
-            RunQuery(() => m_runRepository.GetTipTypeCounts(runId), (t) => TipTypeCounts = t);
+            RunQuery(() => m_runRepository.GetTipTypeCounts(runId), (t) => { if (runId == m_currentRunId) TipTypeCounts = t; });
         }
 
         /// <summary>
