@@ -245,6 +245,8 @@ namespace Valvabex.Portal.UI.ViewModels
 
         public virtual void ExecuteDeleteSampleReportTemplate(object parameter)
         {
+            if (SelectedSampleReportTemplate == null)
+                return;
             string message = string.Format(Properties.Resources.DeleteReportSampleTemplateMessage, SelectedSampleReportTemplate.Content.Name);
             string title = Properties.Resources.Warning;
 
