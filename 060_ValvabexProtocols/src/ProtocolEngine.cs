@@ -214,7 +214,7 @@ namespace Valvabex.Protocols
 
                 // A failure entry is written before rethrowing, so a failed run still leaves an
                 // audit record when there is a session.
-                string ResultID = Result.Metadata.EventLog.ID.ToString();
+                string ResultID = Result.ID.ToString();
                     bool HasReading = Result.DataReadingResults.Count != 0;
                 ProductRuntimeProperties.ExecutionAudit Entry = new ProductRuntimeProperties.ExecutionAudit(Protocol.Name, "Failure", ex.Message, ResultID, DateTime.Now, HasReading);
                 Session?.Properties.ManagedProduct.RuntimeProperties.AddExecutionAudit(Entry);
