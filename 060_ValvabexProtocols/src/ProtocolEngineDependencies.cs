@@ -65,6 +65,8 @@ namespace Valvabex.Protocols
             // ones are not added.
             if (!Engine.Script.DependencyList.ContainsKey(DependentProtocol.Name)) {
                 Engine.Script.DependencyList.Add(DependentProtocol.Name, Script);
+            } else {
+                return;
             }
 
             if (DependentProtocol.MetaData.Execution.DependencyParameters == null)

@@ -40,6 +40,21 @@ namespace Instruments.Tests
             Assert.Contains(result.Metadata.EventLog, e => e.Content is TimeStampedMessage && ((TimeStampedMessage)e.Content).Message == "acquired");
         }
 
+        [Fact]
+        public void ProtocolsThatDependOnEachOtherRun()
+        {
+            var first = Run.Protocol("First", "first = 1\n");
+            var second = Run.Protocol("Second", "second = 2\n");
+            first.MetaData.Execution.DependencyParameters.AddAsParameter("Second", second);
+            second.MetaData.Execution.DependencyParameters.AddAsParameter("First", first);
+
+            var engine = new ProtocolEngine(first, ProductFactory.GetPlatformProduct("PortSim"), Run.Profiler());
+            engine.Execute();
+
+            Assert.Empty(engine.Exceptions);
+            Assert.Equal(new[] { "First", "Second" }, engine.Script.DependencyList.Keys.OrderBy(k => k));
+        }
+
         static bool Within(Func<bool> Condition)
         {
             for (int i = 0; i < 200 && !Condition(); i++) Thread.Sleep(50);
