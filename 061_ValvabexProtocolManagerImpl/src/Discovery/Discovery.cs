@@ -25,7 +25,16 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
                 // Each read of Registered rebuilds the cache from storage, so it is costly and
                 // replaces the old cache.
                 m_Registry = new PartNumbers();
-                string[] volumes = ManagedHost.GetVolumeNames(ClientFactory<Client>.Create(), true);
+                string[] volumes;
+                Client infoClient = ClientFactory<Client>.Create();
+                try
+                {
+                    volumes = ManagedHost.GetVolumeNames(infoClient, true);
+                }
+                finally
+                {
+                    infoClient.Disconnect();
+                }
                 foreach (Client pc in  ClientFactory<Client>.CreateMultiple(volumes))
                 {
                     try
