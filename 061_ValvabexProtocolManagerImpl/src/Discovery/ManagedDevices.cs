@@ -159,6 +159,7 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
                                     {
                                         AppendToReport(ReportKeys.Errors, "Storage failure: " + e.Message);
                                     }
+                                    finally { productClient.Disconnect(); }
                                 }
                             }
                             catch (Exception e)
@@ -270,9 +271,11 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
                         catch (Exception e) { Logger.Warn(e.Message); }
                     }
                     //Gather all the volumes on this host
-                    var volumes = ManagedHost.GetVolumeNames(ClientFactory<Client>.Create(), true);
+                    var hostClient = ClientFactory<Client>.Create();
+                    var volumes = ManagedHost.GetVolumeNames(hostClient, true);
                     //create a client for each volume
                     var clients = ClientFactory<Client>.CreateMultiple(volumes);
+                    if (hostClient != null) hostClient.Disconnect();
                     foreach (var client in clients)
                     {
                         // A null client ends the whole handler, so volumes after it are not

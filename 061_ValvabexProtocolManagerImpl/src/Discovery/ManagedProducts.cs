@@ -63,7 +63,10 @@ namespace Valvabex.ProtocolManager.Impl.Discovery
             // get a partly filled list.
             m_HostProductTemplates = new ProductList();
             //Gather all the volumes on this host
-            var volumes = ManagedHost.GetVolumeNames(ClientFactory<Client>.Create(), true);
+            var hostClient = ClientFactory<Client>.Create();
+            string[] volumes;
+            try { volumes = ManagedHost.GetVolumeNames(hostClient, true); }
+            finally { hostClient.Disconnect(); }
             //create a client for each volume
             var clients = ClientFactory<Client>.CreateMultiple(volumes);
 
