@@ -77,17 +77,42 @@ namespace Valvabex.ProtocolManager.Impl
         {
             m_Log.DebugFormat( "Waiting on host available for {0}, Locking = '{1}', Description ='{2}'"  ,Timeout,AndLock , Description );
 
-            // Returns false without locking when the host stays locked past the timeout.
-            if ( !(m_HostAvailable.WaitOne( Timeout )) )
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew( );
+            TimeSpan remaining = Timeout;
+            while ( true )
             {
-                m_Log.Debug( String.Format( "Wait timeout ({0})", Timeout ) );
+                // Returns false without locking when the host stays locked past the timeout.
+                if ( !(m_HostAvailable.WaitOne( remaining )) )
+                {
+                    m_Log.Debug( String.Format( "Wait timeout ({0})", Timeout ) );
 
-                return false;
+                    return false;
+                }
+
+                if ( !AndLock )
+                {
+                    return true;
+                }
+
+                // The availability check and the lock happen under the same monitor, so only one
+                // waiter can take the host; the others wait again for the remaining time.
+                lock ( m_HostAvailable )
+                {
+                    if ( m_HostAvailable.WaitOne( 0 ) )
+                    {
+                        return Lock( Description );
+                    }
+                }
+
+                if ( Timeout >= TimeSpan.Zero )
+                {
+                    remaining = Timeout - watch.Elapsed;
+                    if ( remaining < TimeSpan.Zero )
+                    {
+                        remaining = TimeSpan.Zero;
+                    }
+                }
             }
-
-            // The wait and the lock are two separate steps, so another caller can lock the host
-            // between them and this Lock still succeeds.
-            return !AndLock || Lock( Description );
 
         }
 
