@@ -367,6 +367,7 @@ namespace Valvabex.ProtocolManager.Impl
       Status = SessionStatus.NOTSET;
       Identity id = null;
       Protocol startupProto = null;
+      bool driverClaimed = false;
       try
       {
         AssertInactiveSession();
@@ -378,6 +379,7 @@ namespace Valvabex.ProtocolManager.Impl
         // User client is responsible for tracking the other one.
         // Instrument driver is responsible for tracking exactly one instance.
         //
+        driverClaimed = !Properties.ManagedProduct.Attributes.HasFlag(ProductAttributes.BUSYDRIVER);
         Properties.ManagedProduct.Claim(ProductAttributes.BUSYDRIVER, true);
 
         if (!Properties.ManagedProduct.Attributes.HasFlag(ProductAttributes.VOLATILE))
@@ -400,6 +402,11 @@ namespace Valvabex.ProtocolManager.Impl
       }
       catch (Exception exp)
       {
+        if (driverClaimed)
+        {
+          try { Properties.ManagedProduct.Claim(ProductAttributes.BUSYDRIVER, false); }
+          catch (Exception releaseExp) { Logger.Warn(releaseExp.Message); }
+        }
         this.AuditThis(IsAuditable, AuditItemOperationResult.FAILURE, id, exp.Message);
         FaultExceptions.LogAndThrowAsFault(Logger, exp);
       }
@@ -570,6 +577,11 @@ namespace Valvabex.ProtocolManager.Impl
       }
       catch (Exception exp)
       {
+        if (IgnoreFailures)
+        {
+          Logger.Warn(exp.Message);
+          return;
+        }
         this.AuditThis(IsAuditable, AuditItemOperationResult.FAILURE, id, exp.Message);
         FaultExceptions.LogAndThrowAsFault(Logger, exp);
       }
