@@ -66,8 +66,10 @@ namespace Valvabex.ProtocolManager.Impl
             //hook on to engine events
             m_ProtocolEngine.Subscribe( EventType.All & ~ ( EventType.RPC | EventType.Profile | EventType.Progress ), this );
 
-            // The interval is derived from the stored baseline metrics, so the constructor needs
-            // Metrics to be set on the protocol metadata.
+            // The interval is derived from the stored baseline metrics; a protocol without
+            // metrics gets empty ones, which the profiling run fills.
+            if (Engine.Protocol.MetaData.Execution.Metrics == null)
+                Engine.Protocol.MetaData.Execution.Metrics = new LiveMetrics();
             ProgressMonitor = new WorkflowProgressMonitor( m_ProtocolEngine.Events,
                                                             WorkflowProgressMonitor.GetOptimalInterval(Engine.Protocol.MetaData.Execution.Metrics.Baseline) ,
                                                            m_ProtocolEngine.Profiler);
@@ -117,9 +119,8 @@ namespace Valvabex.ProtocolManager.Impl
                 //we don't have profiling data available.. execute in advance to profile
                 m_ProtocolEngine.Profiler.Mode = ProfilerMode.Exclusive;
                 ( (IExecutable)m_ProtocolEngine ).Execute( );
-                // Relies on the profiling run to have filled Metrics; a null Metrics here throws
-                // out of Procedure before the try, so no error report is stored and the host stays
-                // locked.
+                // Relies on the profiling run to have filled Metrics; a null Metrics here throws,
+                // and Procedure's catch and finally handle it.
                 profiled = Engine.Protocol.MetaData.Execution.Metrics.Baseline;
 
                 m_Logger.DebugFormat("Profiled protocol '{0}' at {1} steps, running for {2}", Engine.Protocol.Name, profiled.StepCount, profiled.RunningTime.ToCompactString( ));
@@ -172,11 +173,12 @@ namespace Valvabex.ProtocolManager.Impl
         public override void Procedure( object Context )
         {
           
-            // Runs outside the try, so a profiling failure skips all the cleanup in finally.
-            var profiled = this.Profiled();
+            // Runs inside the try, so a profiling failure still gets the cleanup in finally.
+            bool profiled = false;
 
             try
             {
+                profiled = this.Profiled();
                 IsComplete = false;
                 m_Logger.DebugFormat("Executing protocol '{0}'", Engine.Protocol.Name);
                 // Resets the start time so ActualTime excludes the profiling run.

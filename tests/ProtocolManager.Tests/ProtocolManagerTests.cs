@@ -122,6 +122,21 @@ namespace ProtocolManager.Tests
 		}
 
 		[Fact]
+		public void ProtocolWithoutMetricsIsProfiledAndRun()
+		{
+			var client = Initiate(StoreSimulator("PM unprofiled product"));
+			var protocol = Echoing("unprofiled");
+			protocol.MetaData.Execution.Metrics = null;
+			var task = RunToEnd(client, protocol);
+
+			Result result;
+			client.Retrieve(task, out result);
+			Assert.Equal("hello unprofiled", result.Metadata.Execution.ReturnedParameters["echo"].AsString);
+			client.Remove(task);
+			Close(client);
+		}
+
+		[Fact]
 		public void AbortedTaskEndsWithItsCancellation()
 		{
 			var client = Initiate(StoreSimulator("PM abort product"));
