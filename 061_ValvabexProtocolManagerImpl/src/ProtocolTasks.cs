@@ -90,7 +90,7 @@ namespace Valvabex.ProtocolManager.Impl
                         {
                             // Indexes ActiveSessions directly, so the session must still be
                             // registered when it owns a task.
-                            return ActiveSessions[SessionID].Properties.CommunicationChannel.IsActive && !pTask.IsActive;
+                            return ActiveSessions[SessionID].Properties.CommunicationChannel?.IsActive == true && !pTask.IsActive;
                         }
                     }
                 }
@@ -115,13 +115,17 @@ namespace Valvabex.ProtocolManager.Impl
         public void RelayTaskEvent(Guid TaskID, string SenderName, Event Payload)
         {
             // Events for removed or unknown tasks are logged and dropped rather than thrown.
-            if (!TaskIDtoSessionID.ContainsKey(TaskID))
+            Guid sessionID;
+            lock (TaskIDtoSessionID)
             {
-                Logger.WarnFormat("Failed to relay event, task '{0}' does not exist", TaskID);
-                return;
-            }
+                if (!TaskIDtoSessionID.ContainsKey(TaskID))
+                {
+                    Logger.WarnFormat("Failed to relay event, task '{0}' does not exist", TaskID);
+                    return;
+                }
 
-            Guid sessionID = TaskIDtoSessionID[TaskID];
+                sessionID = TaskIDtoSessionID[TaskID];
+            }
             RelaySessionEvent(sessionID, SenderName, Payload);
         }
 
@@ -139,7 +143,7 @@ namespace Valvabex.ProtocolManager.Impl
             {
                 ProtocolTask task = new ProtocolTask(ToExecute, this);
 
-                TaskIDtoSessionID.Add(task.ID, SessionID);
+                lock (TaskIDtoSessionID) TaskIDtoSessionID.Add(task.ID, SessionID);
                 TaskIDtoTask.Add(task.ID, task);
                 ActiveTasks.Add(task);
                 ActiveTasks.Fork(this);
@@ -318,7 +322,7 @@ namespace Valvabex.ProtocolManager.Impl
                 // wait.
                 AssertTaskInactive(SessionID, TaskID);
                 ActiveTasks.Remove(TaskIDtoTask[TaskID]);
-                TaskIDtoSessionID.Remove(TaskID);
+                lock (TaskIDtoSessionID) TaskIDtoSessionID.Remove(TaskID);
                 TaskIDtoTask.Remove(TaskID);
             }
         }
@@ -351,7 +355,7 @@ namespace Valvabex.ProtocolManager.Impl
                 foreach (Guid taskID in taskIDs)
                 {
                     ActiveTasks.Remove(TaskIDtoTask[taskID]);
-                    TaskIDtoSessionID.Remove(taskID);
+                    lock (TaskIDtoSessionID) TaskIDtoSessionID.Remove(taskID);
                     TaskIDtoTask.Remove(taskID);
                 }
             }
