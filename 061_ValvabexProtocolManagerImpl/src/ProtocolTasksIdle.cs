@@ -166,9 +166,10 @@ namespace Valvabex.ProtocolManager.Impl
                                                 catch ( Exception ex )
                                                 {
                                                     Logger.WarnFormat( "Failed executing idle task, '{0}': {1}", idleProtocol.Name, ex.Message );
-                                                    // Continue skips the interval wait, so a protocol
-                                                    // that keeps failing retries straight away after
-                                                    // only the abort and ready checks.
+                                                    // A failed run waits the interval before the next
+                                                    // attempt, ending early if the session is aborted.
+                                                    TimeSpan retryTimeout = Product.RuntimeProperties.IdleTaskIntervalMSec;
+                                                    aborted = ProcUtils.WaitUntil( ref retryTimeout, new ProcUtils.WaitBreak( IsSessionAborted ), idSession );
                                                     continue;
                                                 }
 
@@ -191,6 +192,7 @@ namespace Valvabex.ProtocolManager.Impl
                 // so a second Install for the same session starts no thread.
                 m_IdleTasks.Add( idSession, new ManualResetEvent( true ) );
 
+                thread.IsBackground = true;
                 thread.Start( );
 
                 // Waits at most one interval for the thread to start; a timeout is not checked.
