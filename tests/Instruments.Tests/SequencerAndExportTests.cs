@@ -37,6 +37,26 @@ namespace Instruments.Tests
         }
 
         [Fact]
+        public void CommentOverSeveralLinesIsStyledToPythonThatRuns()
+        {
+            var root = ProtocolElementFactory.Sequence.CreateForLoop(1);
+            root.Elements.Add(ProtocolElementFactory.Comment.Create("counts once\nthen stops"));
+            root.Elements.Add(ProtocolElementFactory.Execute.CreateRawCode("count = 1"));
+
+            var engine = new ProtocolStylerEngine(new PythonStylerRegistry());
+            StyledProtocol styled = new StyledProtocol { Name = "Commented" };
+            engine.Style(root, ref styled);
+
+            var script = Run.Script(styled.Code, Run.Profiler());
+            try
+            {
+                script.Execute();
+                Assert.Equal(1, script.Scope.GetVariable<int>("count"));
+            }
+            finally { Run.Close(script); }
+        }
+
+        [Fact]
         public void ExportBuildersWriteNameValuesAndTables()
         {
             var table = new ExportTableBuilder(",");

@@ -19,9 +19,10 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Misc
             Validations.NotNull(ToStyle, "ToStyle").Validate();
             IParameter comment;
             Validations.IsTrue(ToStyle.Parameters.TryGetValue(ProtocolStylerDefaults.Misc.Comment.Value, out comment), ProtocolStylerDefaults.Misc.Comment.Value);
-            // Only one "# " is added, so a multi-line text would leave its later lines
+            // Each line of the text gets its own "# ", so no line is left
             // uncommented.
-            return "# " + comment.AsString + Environment.NewLine;
+            string text = comment.AsString.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", Environment.NewLine + "# ");
+            return "# " + text + Environment.NewLine;
         }
     }
 }
