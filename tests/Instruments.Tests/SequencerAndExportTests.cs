@@ -57,6 +57,25 @@ namespace Instruments.Tests
         }
 
         [Fact]
+        public void FixedSetLoopRunsOverItemsWithQuotes()
+        {
+            var loop = ProtocolElementFactory.Sequence.CreateForeachLoop("tube", new[] { "Sample's tube" });
+            loop.Elements.Add(ProtocolElementFactory.Execute.CreateRawCode("last = tube"));
+
+            var engine = new ProtocolStylerEngine(new PythonStylerRegistry());
+            StyledProtocol styled = new StyledProtocol { Name = "Tubes" };
+            engine.Style(loop, ref styled);
+
+            var script = Run.Script(styled.Code, Run.Profiler());
+            try
+            {
+                script.Execute();
+                Assert.Equal("Sample's tube", script.Scope.GetVariable<string>("last"));
+            }
+            finally { Run.Close(script); }
+        }
+
+        [Fact]
         public void ExportBuildersWriteNameValuesAndTables()
         {
             var table = new ExportTableBuilder(",");

@@ -41,7 +41,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Sequence
     			list = "[";
     			foreach (var item in (ToStyle as IProtocolElementSequenceSet).Items)
     			{
-    				list += string.Format("'{0}',", item);
+    				list += string.Format("'{0}',", ("" + item).Replace("\\", "\\\\").Replace("'", "\\'"));
     			}
     			// Drops only the trailing comma left by the loop. With no items, "[" stays
     			// unchanged.
