@@ -59,7 +59,10 @@ namespace Valvabex.Results
 			  }
 
 			  // Drops the trailing delimiter after the last header field.
-			  stringBuilder.Remove(stringBuilder.Length - m_delimiter.Length, m_delimiter.Length);
+			  if (m_fields.Count > 0)
+			  {
+					stringBuilder.Remove(stringBuilder.Length - m_delimiter.Length, m_delimiter.Length);
+			  }
 			  stringBuilder.AppendLine();
 
 			  foreach (var dict in m_rows)
