@@ -174,9 +174,8 @@ namespace Valvabex.StorageManager
                 
                 foreach (Guid installedID in GetActiveClient(volumeName).ImportPackage(GetPackage(volumeName), IDList))
                 {
-                    // Items are looked up in the package for the current name, not in the package
-                    // of the volume being processed.
-                    IStoredItem installedItem = Installables.Items[installedID];
+                    // Items are looked up in the package of the volume being processed.
+                    IStoredItem installedItem = keyValue.Value.Items[installedID];
                     Logger.DebugFormat("{0} '{1}', {2} installed", installedItem.TypeName, installedItem.Name, installedItem.ID);
                     if (OnSetup != null)
                     {
