@@ -404,8 +404,14 @@ namespace Valvabex.StorageManager.Impl
         {
             lock (this)
             {
-                // IDList must be the list of IDs actually imported; a null list throws here. IDs
-                // not in the package are skipped.
+                // IDList is the list of IDs actually imported; a null list imports every item of
+                // the package. IDs not in the package are skipped.
+                if (IDList == null)
+                {
+                    foreach (IStoredItem Each in ToImport.Items.Values)
+                        AddToCache(Each);
+                }
+                else
                 foreach (Guid Each in IDList)
                 {
                     IStoredItem ItemFound;
