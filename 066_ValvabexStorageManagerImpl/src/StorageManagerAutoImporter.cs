@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using Valvabex.Generics;
 using Valvabex.StorageManager.Contracts;
 
@@ -57,8 +58,10 @@ namespace Valvabex.StorageManager.Impl
             lock (this)
             {
                 // Check time limit
-                if (DateTime.UtcNow - m_LastImported < TimeSpan.FromHours (1))
-                    return;
+                DateTime lastImported;
+                lock (m_LastImportedByVolume)
+                    if (m_LastImportedByVolume.TryGetValue (Host.VolumeName, out lastImported) && DateTime.UtcNow - lastImported < TimeSpan.FromHours (1))
+                        return;
 
                 // Check if host volume has a corresponding folder
                 var autoImportVolumePath = System.IO.Path.Combine (Path, Host.VolumeName);
@@ -76,6 +79,8 @@ namespace Valvabex.StorageManager.Impl
 
                 // Success
                 m_LastImported = DateTime.UtcNow;
+                lock (m_LastImportedByVolume)
+                    m_LastImportedByVolume[Host.VolumeName] = m_LastImported;
             }
         }
 
@@ -87,6 +92,8 @@ namespace Valvabex.StorageManager.Impl
         #region Privates
 
         private static DateTime m_LastImported = DateTime.MinValue;
+
+        private static readonly Dictionary<string, DateTime> m_LastImportedByVolume = new Dictionary<string, DateTime> ();
 
         private log4net.ILog m_Logger = Log.Initialize();
 
