@@ -332,7 +332,7 @@ namespace Valvabex.StorageManager.Impl
                 lock (Storage)
                 {
                     // Verify that existing item is 'writable', 
-                    AssertWriteAccess (ClientIdentity, ID, Guid.Empty, false);
+                    AssertWriteAccess (ClientIdentity, ID, Guid.Empty, !Config["DisableImmutableProtection"].AsBoolean);
 
                     // Remove 
                     Storage.Remove (ID);
@@ -362,7 +362,7 @@ namespace Valvabex.StorageManager.Impl
                 {
                     // Verify that items are 'writable'
                     foreach (var itemID in IDList.Keys)
-                        AssertWriteAccess (ClientIdentity, itemID, Guid.Empty, false);
+                        AssertWriteAccess (ClientIdentity, itemID, Guid.Empty, !Config["DisableImmutableProtection"].AsBoolean);
 
                     // Remove items
                     Storage.RemoveBatch (IDList);

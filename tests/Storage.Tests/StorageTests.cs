@@ -75,6 +75,21 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void ImmutableItemCannotBeRemoved()
+		{
+			var client = new Client();
+			var item = NewItem("immutable kept", StoredItemAttributes.Immutable);
+			client.Store(item);
+			Assert.ThrowsAny<Exception>(() => client.Remove(item.ID));
+			Assert.ThrowsAny<Exception>(() => client.RemoveBatch(new StoredIDList(new[] { item.ID })));
+
+			StoredItem back;
+			client.Retrieve(item.ID, out back);
+			Assert.Equal("immutable kept description", back.As<Patch>().Description);
+			client.Disconnect();
+		}
+
+		[Fact]
 		public void VolumeIsRegisteredStoredIntoAndUnregistered()
 		{
 			var volumes = new ClientVolume();
