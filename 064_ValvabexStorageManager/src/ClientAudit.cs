@@ -80,9 +80,9 @@ namespace Valvabex.StorageManager
                 Name = Item.ToString(),
                 ParentID = m_ScopeParentID
             };
-            // The store runs on a background thread, so the caller never waits and never sees a
-            // store failure. Failures only reach the log, and a background thread can be cut off
-            // when the process exits.
+            // The store runs on its own thread, so the caller never waits and never sees a
+            // store failure. Failures only reach the log; a process that exits waits for the
+            // thread, so a console's record is not lost.
             new Thread(() =>
             {
                 try
@@ -97,7 +97,7 @@ namespace Valvabex.StorageManager
             })
             {
                 Name = "Audit " + toStore.ID,
-                IsBackground = true
+                IsBackground = false
             }.Start();
             // The ID is returned before the store finishes and stays valid even if the store later
             // fails.
