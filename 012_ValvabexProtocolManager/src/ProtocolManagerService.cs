@@ -10,6 +10,7 @@ using Valvabex.Security.Accounts;
 using Valvabex.Generics;
 using log4net;
 using Valvabex.Generics.Windows;
+using Valvabex.Generics.Services;
 using log4net.Appender;
 using log4net.Core;
 using System.Threading;
@@ -71,6 +72,7 @@ namespace Valvabex.ProtocolManager
                 SystemPower.RequireSystemAwake = true;
                 Logger.Debug( "Protocol Manager Service Started" );
         m_ProtocolManager = new ServiceHost( typeof( ProtocolManagerImpl ) );
+        m_ProtocolManager.Description.Behaviors.Add( new SessionInstanceContexts() );
         m_ProtocolManager.Description.Behaviors.Add( new FaultReplyBehavior() );
         m_ProtocolManager.Open();
 

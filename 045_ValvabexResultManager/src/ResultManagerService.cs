@@ -7,6 +7,7 @@ using log4net;
 
 using Valvabex.Generics.Windows;
 using Valvabex.Generics;
+using Valvabex.Generics.Services;
 
 namespace Valvabex.ResultManager
 {
@@ -67,6 +68,7 @@ namespace Valvabex.ResultManager
 
 				// Setup and start the WCF
 				m_ResultManager = new ServiceHost( typeof( ResultManagerImpl ) );
+				m_ResultManager.Description.Behaviors.Add( new SessionInstanceContexts() );
 				m_ResultManager.Open();
 			}
 			catch (Exception xcp)

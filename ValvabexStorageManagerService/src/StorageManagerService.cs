@@ -6,6 +6,7 @@ using log4net;
 
 using Valvabex.Generics;
 using Valvabex.StorageManager.Impl;
+using Valvabex.Generics.Services;
 
 namespace Valvabex.StorageManager
 {
@@ -44,6 +45,7 @@ namespace Valvabex.StorageManager
 				Logger.Debug("Service Started");
 
 				m_StorageManager = new ServiceHost(typeof(StorageManagerImpl));
+				m_StorageManager.Description.Behaviors.Add(new SessionInstanceContexts());
 				m_StorageManager.Open();
 			}
 			catch (Exception xcp)
