@@ -109,7 +109,7 @@ namespace Valvabex.StorageManager.Impl
             foreach (StoredItem Each in ToImport.Items.Values)
             {
                 // Ignore if wrong ID
-                if (IDList != null && !IDList.Contains(Each.ID))
+                if (IDList != null && IDList.Count > 0 && !IDList.Contains(Each.ID))
                     continue;
 
                 // Setup parent

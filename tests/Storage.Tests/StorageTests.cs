@@ -138,6 +138,20 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void ProviderImportsTheWholePackageForAnEmptyIDList()
+		{
+			IStorageProvider provider = StorageProviderFactory.GetStorageProvider("LiteDB");
+			var package = new Package() { Name = "Whole" };
+			var item = new StoredItem(new Product() { ID = Guid.NewGuid(), Name = "whole package product" });
+			package.Add(item);
+
+			Assert.Contains(item.ID, provider.ImportPackage(package, new Valvabex.Metadata.IdentifiableList()));
+			StoredItem back;
+			provider.Retrieve(item.ID, out back);
+			Assert.Equal("whole package product", back.As<Product>().Name);
+		}
+
+		[Fact]
 		public void HybridProviderResolvesToFileIOWithoutMigrationLog()
 		{
 			var config = new StorageManagerConfig();
