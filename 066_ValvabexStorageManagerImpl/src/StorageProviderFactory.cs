@@ -13,6 +13,7 @@ namespace Valvabex.StorageManager.Impl {
 		/// </summary>
 		private static Dictionary<string, IStorageProvider> m_Registered = new Dictionary<string, IStorageProvider>();
 		private static ILog m_Logger = Log.Initialize();
+		private static readonly object m_Lock = new object();
 
 		#region - Registration - 
 		private static string GetRegisteredName(string ProviderName, string VolumeName = null) {
@@ -123,15 +124,17 @@ namespace Valvabex.StorageManager.Impl {
 		public static IStorageProvider GetStorageProvider(string Name, string VolumeName = null) {
 			Validations.NotNullNorEmpty(Name, "Name");
 			var regName = GetRegisteredName(Name, VolumeName);
-			if (!m_Registered.ContainsKey(regName)) {
-				// An unknown name triggers a full rescan, picking up volumes registered since
-				// startup before the lookup fails.
-				Refresh();
+			lock (m_Lock) {
 				if (!m_Registered.ContainsKey(regName)) {
-					throw new ArgumentException(string.Format("Invalid storage provider name '{0}'", regName), "Name");
+					// An unknown name triggers a full rescan, picking up volumes registered since
+					// startup before the lookup fails.
+					Refresh();
+					if (!m_Registered.ContainsKey(regName)) {
+						throw new ArgumentException(string.Format("Invalid storage provider name '{0}'", regName), "Name");
+					}
 				}
+				return m_Registered[regName];
 			}
-			return m_Registered[regName];
 		}
 	}
 }
