@@ -42,9 +42,13 @@ namespace Valvabex.StorageManager.Impl {
 
 		#region - Public Methods - 
 		public override void Initialize() {
-			// Each new instance resets the shared type list, losing types recorded by earlier
-			// stores.
-			Info.Types = new StoredIDList();
+			// The shared type list is created once and kept across instances, so types recorded by
+			// earlier stores remain.
+			lock (DataStore) {
+				if (Info.Types == null) {
+					Info.Types = new StoredIDList();
+				}
+			}
 		}
 		public override void Store(StoredItem ToStore) {
 			lock (DataStore) {
