@@ -31,6 +31,13 @@ namespace Valvabex.StorageManager.Impl {
 			return Refresh(ProviderName) ?? new string[0];
 		}
 
+		private static string[] GetStorageVolumes(string ProviderName) {
+			var platformKey = LocalRegistry.Service;
+			using (var stores = platformKey == null ? null : platformKey.OpenSubKey("Storage")) {
+				return (stores == null ? null : stores.GetValue(ProviderName) as string[]) ?? new string[0];
+			}
+		}
+
 		private static void Print(string format, object arg = null) {
 			#region - LogThrottled - 
 			// Messages inside the hour window are dropped, not queued, so after the first message
@@ -142,9 +149,8 @@ namespace Valvabex.StorageManager.Impl {
 		/// <param name="ProviderName"></param>
 		/// <param name="VolumeName"></param>
 		public static void RegisterVolume(string ProviderName, string VolumeName) {
-			// The list includes import-folder and instrument volumes, so registering one volume
-			// also writes all of them into the provider's "Storage" value.
-			string[] curVols = GetVolumes(ProviderName);
+			// Only the volumes already held in the provider's "Storage" value are rewritten.
+			string[] curVols = GetStorageVolumes(ProviderName);
 			if (!curVols.Contains(VolumeName)) {
 				List<string> newVols = curVols.ToList();
 				newVols.Add(VolumeName);
@@ -158,7 +164,7 @@ namespace Valvabex.StorageManager.Impl {
 		/// <param name="ProviderName"></param>
 		/// <param name="VolumeName"></param>
 		public static void UnregisterVolume(string ProviderName, string VolumeName) {
-			string[] curVols = GetVolumes(ProviderName);
+			string[] curVols = GetStorageVolumes(ProviderName);
 			if (curVols.Contains(VolumeName)) {
 				List<string> newVols = curVols.ToList();
 				// Only the "Storage" value is rewritten; a name that also comes from the import

@@ -112,6 +112,23 @@ namespace Storage.Tests
 			Assert.DoesNotContain("TestVolume", volumes.Volumes);
 			volumes.Disconnect();
 		}
+
+		[Fact]
+		public void VolumeRegistrationLeavesInstrumentVolumesOutOfTheStorageValue()
+		{
+			// an instrument key lists a volume of its name until the key is gone (in lower case under Mono)
+			string instrument = "instrument" + Guid.NewGuid().ToString("N");
+			LocalRegistry.Valvabex.CreateSubKey("Instruments\\" + instrument).Close();
+			var volumes = new ClientVolume();
+			try
+			{
+				volumes.RegisterVolume(new StorageVolumeParameters("OtherVolume"));
+				volumes.UnregisterVolume(new StorageVolumeParameters("OtherVolume"));
+			}
+			finally { LocalRegistry.Valvabex.DeleteSubKey("Instruments\\" + instrument); }
+			Assert.DoesNotContain(instrument, volumes.Volumes);
+			volumes.Disconnect();
+		}
 	}
 
 	public class ProviderRules
