@@ -83,7 +83,10 @@ namespace Valvabex.Tools.InstallAssist
         private static void InitializeAccounts()
         {
             Task task = AccountManager.CreateDefaultConfiguration(false);
-            task.Wait(TimeSpan.FromMinutes(1));
+            if (!task.Wait(TimeSpan.FromMinutes(1)))
+            {
+                throw new System.TimeoutException("Account configuration did not complete within 1 minute");
+            }
 
             if (task.Exception != null)
             {
@@ -167,7 +170,11 @@ namespace Valvabex.Tools.InstallAssist
                 // failing query reaches Main as UninstallError.
                 try
                 {
-                    product.InvokeMethod("Uninstall", null);
+                    object result = product.InvokeMethod("Uninstall", null);
+                    if (Convert.ToUInt32(result) != 0)
+                    {
+                        log.Warn($"'Uninstall' function returned status {result} for '{product.Properties["Name"].Value}'");
+                    }
                 }
                 catch (Exception ex)
                 {
