@@ -87,11 +87,12 @@ namespace Valvabex.UI.ViewModels.Common
 
         #region Methods
         /// <summary>
-        /// Each activation starts a fresh read; the list is not cleared here, so records are added
-        /// after any already shown.
+        /// Each activation starts a fresh read; the list is cleared first, so records already
+        /// shown are replaced.
         /// </summary>
         protected override void OnActivated()
         {
+            AuditRecords.Clear();
             ReadAuditRecordsAsync();
         }
         #endregion Methods

@@ -64,7 +64,9 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
             if (this.AuditRecordsViewModel != null)
             {
-                // Records are read again on every activation, so the list and count stay current.
+                // Records are read again on every activation, so the list and count stay current;
+                // the list is cleared first, so records already shown are replaced.
+                this.AuditRecordsViewModel.AuditRecords.Clear();
                 this.AuditRecordsViewModel.ReadAuditRecordsAsync();
             }
         }
