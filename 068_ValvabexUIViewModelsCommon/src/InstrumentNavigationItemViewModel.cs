@@ -112,6 +112,11 @@ namespace Valvabex.UI.ViewModels.Common
                     throw sessionCreationError;
 
                 ReloadProduct();
+                if (Instrument.Product == null)
+                {
+                    Instrument.Connection.TerminateSession();
+                    return false;
+                }
                 WarnOnDiscoveryErrors();
                 // Short-circuit: the corrupt-payload check runs only when the backup call returns
                 // false, and both must agree before the session is terminated.
