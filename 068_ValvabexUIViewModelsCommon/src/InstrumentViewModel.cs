@@ -149,6 +149,7 @@ namespace Valvabex.UI.InstrumentViewModel
         {
             // Connect and disconnect both replace the product with whatever the connection holds.
             Product = Connection.Product;
+            OnPropertyChanged(nameof(IsConnected));
         }
 
         #region ClearLogMessages Command
