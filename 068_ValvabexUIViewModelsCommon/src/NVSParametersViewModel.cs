@@ -75,6 +75,7 @@ namespace Valvabex.UI.ViewModels.Common
                 CurrentValue = m_parameterTable[value].Value.ToString();
                 // Null skips conversion in the NewValue setter. Only a change notification is
                 // raised.
+                NewValueAsObject = null;
                 NewValue = null;
                 OnPropertyChanged("SelectedParameterName");
             }
