@@ -89,10 +89,11 @@ namespace Valvabex.UI.ViewModels.Common
                 return;
 
             // The chosen name and value are written into the protocol's required parameters under
-            // fixed keys, but the protocol is not run from here.
+            // fixed keys, and the protocol is then run.
             protocol.MetaData.Execution.RequiredParameters.Modify("varPropertyName", name);
             protocol.MetaData.Execution.RequiredParameters.Modify("varPropertyValue", value);
             protocol.Attributes |= ProtocolAttributes.CustomScriptProtocol; // has embedded data
+            NavigationController.NavigateTo(new NavigationParameterBase<object>(protocol, NavigationType.Virtual));
 
         }
 
