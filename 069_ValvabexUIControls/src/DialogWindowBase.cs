@@ -64,7 +64,10 @@ namespace Valvabex.UI.Controls
             // marked open again and DialogOpened is raised again.
             if (e.Cancel)
             {
-                DialogResult = null;
+                if (IsModal)
+                {
+                    DialogResult = null;
+                }
                 IsOpen = true;
 
                 RoutedEventArgs eventArgs = new RoutedEventArgs(DialogOpenedEvent);
