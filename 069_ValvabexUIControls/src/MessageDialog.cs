@@ -112,8 +112,8 @@ namespace Valvabex.UI.Controls
 
         public Style DialogWindowHeaderStyle
         {
-            get { return (Style) GetValue(DialogWindow.DialogWindowHeaderStyleProperty); }
-            set { SetValue(DialogWindow.DialogWindowHeaderStyleProperty, value); }
+            get { return (Style) GetValue(DialogWindowHeaderStyleProperty); }
+            set { SetValue(DialogWindowHeaderStyleProperty, value); }
         }
 
         #endregion
