@@ -329,7 +329,7 @@ namespace Valvabex.UI.ViewModels {
                 // A cancel or a null result leaves it as it was.
                 _kbdDialog.Show(kbdTextBox.Text, kbdTextBox.PropertyName, Window.GetWindow(kbdTextBox), (kbdDialogResult) => 
                 {
-                    if (kbdDialogResult.Result.Value == true) 
+                    if (kbdDialogResult.Result == true) 
                     {
                         kbdTextBox.Text = _kbdDialog.Text;
                     }
