@@ -659,7 +659,7 @@ namespace Valvabex.UI.Controls
                     if (operationDataObject.SourceList != null && e.SourceOperation == DragDropOperation.Move)
                     {
                         // The index is read before removal. Removing a step that sat ahead of the
-                        // insert-after position shifts that position down by one. Example: moving
+                        // insert-after or insert-before position shifts that position down by one. Example: moving
                         // item 1 after item 3 changes the after index to 2, and the step is
                         // inserted at 3.
                         int num = itemsList.IndexOf(operationDataObject.ProtocolOperation);
@@ -667,6 +667,10 @@ namespace Valvabex.UI.Controls
                         if (num >= 0 && num < this._insertAfterIndex)
                         {
                             this._insertAfterIndex--;
+                        }
+                        if (num >= 0 && num < this._insertBeforeIndex)
+                        {
+                            this._insertBeforeIndex--;
                         }
                     }
                     if (itemsList.Count == 0)
