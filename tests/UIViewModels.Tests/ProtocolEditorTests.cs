@@ -1,3 +1,4 @@
+using System;
 using Valvabex.ClientCore;
 using Valvabex.UI.ViewModels;
 using Xunit;
@@ -7,6 +8,7 @@ namespace UIViewModels.Tests
 	public class ProtocolEditorTests
 	{
 		public class GroupOperation : ProtocolOperationStep<ContainerStep> { }
+		public class BoxOperation : ProtocolOperationStep<ContainerStep> { public BoxOperation() { IsContainer = true; } }
 
 		[Fact]
 		public void EditedOperationsKeepTheStepTreeInOrder()
@@ -21,6 +23,22 @@ namespace UIViewModels.Tests
 
 			protocol.Operations.Remove(first);
 			Assert.Equal(new Step[] { second.Step }, protocol.RootStep.Steps);
+		}
+
+		[Fact]
+		public void AStartingStepStartsTheProgressOfItsContainer()
+		{
+			var box = new BoxOperation() { EstimatedDuration = TimeSpan.FromSeconds(90) };
+			var step = new GroupOperation();
+			box.Operations.Add(step);
+			step.IsExecuting = true;
+			Assert.Equal(TimeSpan.FromSeconds(90), box.TimeRemaining);
+			step.IsExecuting = false;
+			Assert.Equal(100, box.Progress);
+
+			step.IsExecuting = true;
+			Assert.Equal(0, box.Progress);
+			Assert.Equal(TimeSpan.FromSeconds(90), box.TimeRemaining);
 		}
 	}
 }

@@ -871,7 +871,7 @@ namespace Valvabex.UI.ViewModels
             {
                 // Parents are started first so a container's timer runs alongside its first
                 // running child; a container already running is not restarted.
-                if (!ParentOperation.ExecutionInProgress)
+                if (!ParentOperation.IsExecuting && ParentOperation._progressTimer == null)
                 {
                     ParentOperation.StartProgressEvaluation();
                 }
