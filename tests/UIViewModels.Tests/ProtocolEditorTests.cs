@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Valvabex.ClientCore;
 using Valvabex.UI.ViewModels;
 using Xunit;
@@ -9,6 +10,7 @@ namespace UIViewModels.Tests
 	{
 		public class GroupOperation : ProtocolOperationStep<ContainerStep> { }
 		public class BoxOperation : ProtocolOperationStep<ContainerStep> { public BoxOperation() { IsContainer = true; } }
+		public class OtherStep : ContainerStep { }
 
 		[Fact]
 		public void EditedOperationsKeepTheStepTreeInOrder()
@@ -39,6 +41,19 @@ namespace UIViewModels.Tests
 			step.IsExecuting = true;
 			Assert.Equal(0, box.Progress);
 			Assert.Equal(TimeSpan.FromSeconds(90), box.TimeRemaining);
+		}
+
+		[Fact]
+		public void AStepOfAnUnknownTypeInAContainerIsLeftOut()
+		{
+			var box = new ContainerStep();
+			box.AddStep(new OtherStep());
+			box.AddStep(new ContainerStep());
+			var root = new ContainerStep();
+			root.AddStep(box);
+			var protocol = new ProtocolViewModel() { RootStep = root, OperationViewModelDictionary = new Dictionary<object, Type>() { { typeof(ContainerStep), typeof(BoxOperation) } } };
+			protocol.LoadOperations();
+			Assert.Equal(2, protocol.GetOperationsCount());
 		}
 	}
 }

@@ -639,7 +639,9 @@ namespace Valvabex.UI.ViewModels
         {
             foreach (var step in containerStep.Steps)
             {
-                operation.Operations.Add(GetOperation(step));
+                ProtocolOperationBase childOperation = GetOperation(step);
+                if (childOperation != null)
+                    operation.Operations.Add(childOperation);
             }
         }
 
