@@ -979,9 +979,9 @@ namespace SAdmin
 
             // apply patch
             ParameterList patchArguments = new ParameterList();
-            // Every parsed argument is applied as a patch parameter with the same -type
-            // conversion. This includes the switches themselves, so only values that convert under
-            // that type get through.
+            // Every name=value argument is applied as a patch parameter with the same -type
+            // conversion. Args keeps the switches and their values apart, so they are not among
+            // them.
             foreach (IParameter i in args.Values.Values)
             {
                 object value = GetValue(args, i);
@@ -1212,11 +1212,11 @@ namespace SAdmin
                             Message = string.Format("{0} {1} {2}", iIndex, audit.Message, DateTime.Now.Ticks),
                             Operation = audit.Operation,
                             Result = audit.Result,
-                            TimeStamp = (DateTime)date, // the item timestamp can differ too from the audit record one
+                            TimeStamp = date ?? audit.TimeStamp, // the item timestamp can differ too from the audit record one
                         };
                         // This ID comes from the message, which holds the index and the current
                         // ticks, plus the date, so each audit copy gets its own ID.
-                        record.ID = GuidFactory.FromString(typeof(StoredItem), record.Message + ((DateTime)date).ToString());
+                        record.ID = GuidFactory.FromString(typeof(StoredItem), record.Message + record.TimeStamp.ToString());
 
                         var auditItem = new StoredItem(record);
                         if (date != null)

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Valvabex.Generics.Business;
+using Valvabex.Security;
 using Valvabex.Security.Accounts;
 using Valvabex.StorageManager;
 using Valvabex.StorageManager.Contracts;
@@ -58,6 +60,19 @@ namespace Admin.Tests
 			output = Exe.Run(SAdmin, folder, "-patch", "-product", "22222222-0000-0000-0000-000000000002", "-type", "int", "Retries=3");
 			Assert.Contains("Product 'Demo product' stored, done.", output);
 			Assert.Contains("|Demo product:Retries=3;|", Exe.Run(SAudit, folder, "-vol", "-this", "day"));
+		}
+
+		[Fact]
+		public void SAdminDuplicatesAnAuditRecordWithoutADate()
+		{
+			AccountManager.AssignRole(Environment.UserName, ValvabexRoles.Service);
+			var record = new AuditRecord { ID = Guid.NewGuid(), Operation = "SAdmin job", Message = "dup", Result = AuditItemOperationResult.Success, Identity = new Identity() };
+			var client = new Client("Default");
+			client.Store(new StoredItem((object)record) { ID = record.ID, Name = record.ToString() });
+			client.Disconnect();
+
+			string output = Exe.Run(SAdmin, Exe.NewFolder(), "-dup", record.ID.ToString(), "-copies", "2");
+			Assert.Contains("Storing... Done.", output);
 		}
 
 		[Fact]
