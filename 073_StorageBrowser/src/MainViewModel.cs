@@ -215,6 +215,11 @@ namespace StorageBrowser
 			{
 				return;
 			}
+			if (IsBusy)
+			{
+				m_refresh = true;
+				return;
+			}
 			// The list is emptied here, and the worker then refills it one entry at a time through
 			// ItemRetreived.
 			m_items.Clear();

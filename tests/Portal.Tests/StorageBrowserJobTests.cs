@@ -97,5 +97,49 @@ namespace Portal.Tests
                 host.Stop();
             }
         }
+
+        [Fact]
+        public void StorageBrowser_ListsTheTypeChosenWhileAnExportRuns()
+        {
+            var host = new StorageManagerService(false);
+            host.Start();
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(m_inOrder);
+            try
+            {
+                var client = new Client();
+                client.Connect();
+                var name = "browser type " + Guid.NewGuid();
+                var patch = new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name };
+                var other = new StoredItem((object)new StorageVolumeParameters(name)) { ID = Guid.NewGuid(), Name = name };
+                client.Store(patch);
+                client.Store(other);
+
+                var browser = new MainViewModel(client);
+                browser.Initialize();
+                browser.SelectedType = browser.Types.Single(t => t.ID == patch.TypeID);
+                WaitFor(() => !browser.IsBusy && browser.Items.Any(i => i.ID == patch.ID));
+                browser.SelectedItems = browser.Items.Where(i => i.ID == patch.ID).ToList();
+
+                // The other type is chosen before the export's completion reaches the dispatcher.
+                var folder = Path.Combine(Path.GetTempPath(), "browser-export-" + Guid.NewGuid());
+                Directory.CreateDirectory(folder);
+                lock (m_inOrder)
+                {
+                    browser.Export(folder);
+                    browser.SelectedType = browser.Types.Single(t => t.ID == other.TypeID);
+                }
+                WaitFor(() => !browser.IsBusy && browser.Items.Any(i => i.ID == other.ID));
+                Directory.Delete(folder, true);
+
+                client.Remove(patch.ID);
+                client.Remove(other.ID);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                host.Stop();
+            }
+        }
     }
 }
