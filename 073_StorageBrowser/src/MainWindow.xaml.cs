@@ -349,7 +349,14 @@ namespace StorageBrowser
 
 		void btnRefreshTypes_Click(object sender, RoutedEventArgs e)
 		{
-            m_viewModel.Initialize();
+			try
+			{
+				m_viewModel.Initialize();
+			}
+			catch (Exception ex)
+			{
+				HandleException("Refresh types failed", ex);
+			}
             
 		}
 
