@@ -40,10 +40,11 @@ namespace StorageBrowser.Misc
                     }
                     catch(Exception ex)
                     {
-                        // A failed entry keeps the old element at the same index; if the new list
-                        // is longer than the old one, GetValue throws here.
+                        // A failed entry keeps the old element at the same index; entries past the
+                        // end of the old array keep the element type's default value.
                         Array value1 = (Parameter as IValue).Value as Array;
-                        arr.SetValue(value1.GetValue(i), i);
+                        if (i < value1.Length)
+                            arr.SetValue(value1.GetValue(i), i);
                     }
                 }
                 
