@@ -112,6 +112,23 @@ namespace Storage.Tests
 			Assert.DoesNotContain("TestVolume", volumes.Volumes);
 			volumes.Disconnect();
 		}
+
+		[Fact]
+		public void VolumeRegistrationLeavesInstrumentVolumesOutOfTheStorageValue()
+		{
+			// an instrument key lists a volume of its name until the key is gone (in lower case under Mono)
+			string instrument = "instrument" + Guid.NewGuid().ToString("N");
+			LocalRegistry.Valvabex.CreateSubKey("Instruments\\" + instrument).Close();
+			var volumes = new ClientVolume();
+			try
+			{
+				volumes.RegisterVolume(new StorageVolumeParameters("OtherVolume"));
+				volumes.UnregisterVolume(new StorageVolumeParameters("OtherVolume"));
+			}
+			finally { LocalRegistry.Valvabex.DeleteSubKey("Instruments\\" + instrument); }
+			Assert.DoesNotContain(instrument, volumes.Volumes);
+			volumes.Disconnect();
+		}
 	}
 
 	public class ProviderRules
@@ -135,6 +152,20 @@ namespace Storage.Tests
 			StoredIDList ids;
 			provider.Enumerate(new EnumerationCriteria(typeof(Product).FullName), out ids);
 			Assert.True(ids.ContainsKey(item.ID));
+		}
+
+		[Fact]
+		public void ProviderImportsTheWholePackageForAnEmptyIDList()
+		{
+			IStorageProvider provider = StorageProviderFactory.GetStorageProvider("LiteDB");
+			var package = new Package() { Name = "Whole" };
+			var item = new StoredItem(new Product() { ID = Guid.NewGuid(), Name = "whole package product" });
+			package.Add(item);
+
+			Assert.Contains(item.ID, provider.ImportPackage(package, new Valvabex.Metadata.IdentifiableList()));
+			StoredItem back;
+			provider.Retrieve(item.ID, out back);
+			Assert.Equal("whole package product", back.As<Product>().Name);
 		}
 
 		[Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Valvabex.ClientCore;
 using Valvabex.UI.ViewModels;
 using Xunit;
@@ -7,6 +9,8 @@ namespace UIViewModels.Tests
 	public class ProtocolEditorTests
 	{
 		public class GroupOperation : ProtocolOperationStep<ContainerStep> { }
+		public class BoxOperation : ProtocolOperationStep<ContainerStep> { public BoxOperation() { IsContainer = true; } }
+		public class OtherStep : ContainerStep { }
 
 		[Fact]
 		public void EditedOperationsKeepTheStepTreeInOrder()
@@ -21,6 +25,35 @@ namespace UIViewModels.Tests
 
 			protocol.Operations.Remove(first);
 			Assert.Equal(new Step[] { second.Step }, protocol.RootStep.Steps);
+		}
+
+		[Fact]
+		public void AStartingStepStartsTheProgressOfItsContainer()
+		{
+			var box = new BoxOperation() { EstimatedDuration = TimeSpan.FromSeconds(90) };
+			var step = new GroupOperation();
+			box.Operations.Add(step);
+			step.IsExecuting = true;
+			Assert.Equal(TimeSpan.FromSeconds(90), box.TimeRemaining);
+			step.IsExecuting = false;
+			Assert.Equal(100, box.Progress);
+
+			step.IsExecuting = true;
+			Assert.Equal(0, box.Progress);
+			Assert.Equal(TimeSpan.FromSeconds(90), box.TimeRemaining);
+		}
+
+		[Fact]
+		public void AStepOfAnUnknownTypeInAContainerIsLeftOut()
+		{
+			var box = new ContainerStep();
+			box.AddStep(new OtherStep());
+			box.AddStep(new ContainerStep());
+			var root = new ContainerStep();
+			root.AddStep(box);
+			var protocol = new ProtocolViewModel() { RootStep = root, OperationViewModelDictionary = new Dictionary<object, Type>() { { typeof(ContainerStep), typeof(BoxOperation) } } };
+			protocol.LoadOperations();
+			Assert.Equal(2, protocol.GetOperationsCount());
 		}
 	}
 }
