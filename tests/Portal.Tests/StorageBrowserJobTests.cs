@@ -45,8 +45,8 @@ namespace Portal.Tests
             public bool Read(Func<bool> condition) { lock (this) return condition(); }
         }
 
-        [Fact]
-        public void StorageBrowser_ExportsDuplicatesAndImportsThroughTheStorageManager()
+        /// <summary>Runs a job with a Storage Manager up and its handlers in order, as the browser's.</summary>
+        void WithStorageManager(Action<Client> job)
         {
             var host = new StorageManagerService(false);
             host.Start();
@@ -56,6 +56,20 @@ namespace Portal.Tests
             {
                 var client = new Client();
                 client.Connect();
+                job(client);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void StorageBrowser_ExportsDuplicatesAndImportsThroughTheStorageManager()
+        {
+            WithStorageManager(client =>
+            {
                 var name = "browser job " + Guid.NewGuid();
                 var item = new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name };
                 client.Store(item);
@@ -90,25 +104,14 @@ namespace Portal.Tests
                 client.Enumerate(new EnumerationCriteria(Guid.Empty, item.TypeID), out var stored);
                 foreach (var id in stored.Values.Where(i => i.Name?.StartsWith(name) == true).Select(i => i.ID).ToList())
                     client.Remove(id);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-                host.Stop();
-            }
+            });
         }
 
         [Fact]
         public void StorageBrowser_ListsTheTypeChosenWhileAnExportRuns()
         {
-            var host = new StorageManagerService(false);
-            host.Start();
-            var context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(m_inOrder);
-            try
+            WithStorageManager(client =>
             {
-                var client = new Client();
-                client.Connect();
                 var name = "browser type " + Guid.NewGuid();
                 var patch = new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name };
                 var other = new StoredItem((object)new StorageVolumeParameters(name)) { ID = Guid.NewGuid(), Name = name };
@@ -134,12 +137,7 @@ namespace Portal.Tests
 
                 client.Remove(patch.ID);
                 client.Remove(other.ID);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-                host.Stop();
-            }
+            });
         }
     }
 }
