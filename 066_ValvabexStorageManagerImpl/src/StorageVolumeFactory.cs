@@ -102,20 +102,11 @@ namespace Valvabex.StorageManager.Impl {
 
 			try {
 				#region Include 'Storage' registry volumes
-				var platformKey = LocalRegistry.Service;
-				if (platformKey != null) {
-					var stores = platformKey.OpenSubKey("Storage");
-					if (stores != null) {
-						// The value is read as a multi-string; a value of any other kind yields
-						// null and adds nothing.
-						string[] volumes = stores.GetValue(ProviderName) as string[];
-						stores.Close();
-
-						if (volumes != null && volumes.Length > 0) {
-							Print("Found {0} volumes in 'Storage' registry key", volumes.Length);
-							vols.AddRange(volumes);
-						}
-					}
+				// The value is read as a multi-string; a value of any other kind adds nothing.
+				string[] volumes = GetStorageVolumes(ProviderName);
+				if (volumes.Length > 0) {
+					Print("Found {0} volumes in 'Storage' registry key", volumes.Length);
+					vols.AddRange(volumes);
 				}
 				#endregion
 			} catch (Exception ex) {
