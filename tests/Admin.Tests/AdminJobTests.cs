@@ -47,7 +47,7 @@ namespace Admin.Tests
 
 	public class IAdminJobs
 	{
-		const string IAdmin = "046_ValvabexUtilitiesIAdmin/bin/Debug/IAdmin.exe";
+		const string IAdmin = "IAdmin/bin/Debug/IAdmin.exe";
 
 		static string Run(params string[] Args) { return Exe.Run(IAdmin, Exe.NewFolder(), Args); }
 
@@ -140,7 +140,7 @@ namespace Admin.Tests
 
 	public class FAdminJobs
 	{
-		const string FAdmin = "044_ValvabexUtilitiesFAdmin/bin/Debug/FAdmin.exe";
+		const string FAdmin = "FAdmin/bin/Debug/FAdmin.exe";
 
 		[Fact]
 		public void RolesListsTheCurrentAccount()

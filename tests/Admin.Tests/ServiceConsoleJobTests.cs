@@ -65,7 +65,7 @@ namespace Admin.Tests
 
 	public class AresAdminJobs : IClassFixture<ServicesFixture>
 	{
-		const string AresAdmin = "001_ValvabexInstrumentsAres/bin/Debug/Ares.Admin.exe";
+		const string AresAdmin = "Ares.Admin/bin/Debug/Ares.Admin.exe";
 
 		[Fact]
 		public void InstallAllStoresTheProductsAndServiceAddsItsProtocols()
@@ -85,7 +85,7 @@ namespace Admin.Tests
 
 	public class PAdminJobs : IClassFixture<ServicesFixture>
 	{
-		const string PAdmin = "050_ValvabexUtilitiesPAdmin/bin/Debug/PAdmin.exe";
+		const string PAdmin = "PAdmin/bin/Debug/PAdmin.exe";
 
 		[Fact]
 		public void ExecSyncReturnsWhenTheTaskEndsAndAtOnceWhenRefused()

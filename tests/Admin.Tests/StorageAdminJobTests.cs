@@ -27,8 +27,8 @@ namespace Admin.Tests
 			return Path.Combine(folder, Program);
 		}
 
-		static readonly string SAdmin = Copy("072_SAdmin/bin/Debug", "SAdmin.exe");
-		static readonly string SAudit = Copy("023_SAudit/bin/Debug", "SAudit.exe");
+		static readonly string SAdmin = Copy("SAdmin/bin/Debug", "SAdmin.exe");
+		static readonly string SAudit = Copy("SAudit/bin/Debug", "SAudit.exe");
 
 		static StorageAdminJobs()
 		{

@@ -19,7 +19,7 @@ namespace Ares.Tests
         [Fact]
         public void Pack_WritesThePresetsPackage()
         {
-            var bins = Path.Combine(RepoRoot(), "001_ValvabexInstrumentsAres", "bin", "Debug");
+            var bins = Path.Combine(RepoRoot(), "Ares.Admin", "bin", "Debug");
             var work = Path.Combine(Path.GetTempPath(), "AresPack" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(work, "pkgs"));
             // Ares.Admin takes values starting with '/' for switches: the paths are given relative.

@@ -1,7 +1,7 @@
 // Makes the files the SAdmin jobs import (README "Storage Manager"): run from this folder with
 //   csharp -r:<dir>/Valvabex.Generics.dll -r:<dir>/Valvabex.Security.dll -r:<dir>/Valvabex.Products.dll
 //          -r:<dir>/Valvabex.Generics.Business.dll -r:<dir>/Valvabex.StorageManager.Contracts.dll make-import-files.csx
-// where <dir> is 072_SAdmin/bin/Debug.
+// where <dir> is SAdmin/bin/Debug.
 using System.IO;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
