@@ -1,95 +1,86 @@
 using System;
-using Valvabex.Generics.Business.Peripherals;
-using Valvabex.Generics.Business.Inventory;
-using System.Runtime.Serialization;
 using Valvabex.Generics.Attributes;
+using System.Runtime.Serialization;
+using Valvabex.Generics.Business.Inventory;
 
 namespace Valvabex.Generics.Business.DataAcquisition
 {
-  /// <summary>
-  /// Defines a Data Parameter List
-  /// </summary>
-  [KnownType(typeof(SampleDevice))]
-  [KnownType(typeof(EntityList))]
-  [KnownType(typeof(FilterSet))]
-  [Contains(Key = "SampleDevice", Type = typeof(SampleDevice), Optional = true)]
-  [Contains(Key = "Entities", Type = typeof(EntityList), Optional = true)]
   [CollectionDataContract(Namespace = "")]
-  public class DataParameterList : ParameterList
+  [Contains(Key = "DataEventType", Type = typeof(DataEventType))]
+  [Contains(Key = "DataReadingResult", Type = typeof(DataReadingResult), Optional = true)]
+  [Contains(Key = "DataParameter", Type = typeof(Parameter), Optional = true)]
+  [KnownType(typeof(DataEventType))]
+  [KnownType(typeof(DataReadingResult))]
+  [KnownType(typeof(Parameter))]
+  [ExportedContainer(InternalOnly = true)]
+  public sealed class DataEventArgs : ParameterList, ITimeStamped
   {
     /// <summary>
     /// Constructor
     /// </summary>
-    public DataParameterList()
+    public DataEventArgs()
       : base()
     { }
 
-
     /// <summary>
-    /// Constructor
+    /// Each constructor sets DataEventType to match the one payload it adds, so readers can switch
+    /// on it first.
     /// </summary>
-    /// <param name="sampleDevice">Sample device</param>
-    /// <param name="entities">Data Reading Entities</param>
-    public DataParameterList(SampleDevice sampleDevice = null, EntityList entities = null)
+    public DataEventArgs(DataReadingResult dataReadingResult)
       : base()
     {
-      // Null arguments leave their key absent, which is allowed because both keys are marked
-      // optional.
-      if (sampleDevice != null)
-      {
-        this.AddAsParameter("SampleDevice", sampleDevice);
-      }
+      Validations.NotNull(dataReadingResult, "dataReadingResult");
 
-      if (entities != null)
-      {
-        this.AddAsParameter("Entities", entities);
-      }
+      this.AddAsParameter("DataEventType", DataEventType.DataReadingResult);
+      this.AddAsParameter("DataReadingResult", dataReadingResult);
+    }
+
+    public DataEventArgs(Parameter dataParameter)
+      : base()
+    {
+      Validations.NotNull(dataParameter, "dataParameter");
+
+      this.AddAsParameter("DataEventType", DataEventType.DataParameter);
+      this.AddAsParameter("DataParameter", dataParameter);
     }
 
     /// <summary>
-    /// Gets the sample device used
+    /// The time stamp is taken when the object is constructed, not when it is published.
     /// </summary>
-    public SampleDevice SampleDevice
+    private DateTime m_timeStamp = DateTime.Now;
+
+    [DataMember]
+    public DateTime TimeStamp
     {
-      // Reads the "SampleDevice" parameter as a SampleDevice, so the key must match the one used
-      // in the constructor.
-      get { return this.ParameterValueAsTypeOf<SampleDevice>("SampleDevice"); }
+      get { return m_timeStamp; }
+      set { m_timeStamp = value; }
     }
 
     /// <summary>
-    /// Gets the entities being read
+    /// Gets the DataEventType for this data event
     /// </summary>
-    public EntityList Entities
+    public DataEventType DataEventType
     {
-      get { return this.ParameterValueAsTypeOf<EntityList>("Entities"); }
-    }
-  }
-
-  /// <summary>
-  /// Maps channel numbers 1 to 5 to their channel type. Any other number gives Unknown.
-  /// </summary>
-  public static class DataChannelMapping
-  {
-    private static System.Collections.Generic.Dictionary<int, DataChannelType> dataAcquisitionChannel;
-
-    static DataChannelMapping()
-    {
-      dataAcquisitionChannel = new System.Collections.Generic.Dictionary<int, DataChannelType>();
-      dataAcquisitionChannel.Add(1, DataChannelType.DC);
-      dataAcquisitionChannel.Add(2, DataChannelType.DC);
-      dataAcquisitionChannel.Add(3, DataChannelType.ADC);
-      dataAcquisitionChannel.Add(4, DataChannelType.ADCorCounter);
-      dataAcquisitionChannel.Add(5, DataChannelType.ADCorCounter);
+      // Set only by the typed constructors; the parameterless constructor adds no entries.
+      get { return ContainsKey("DataEventType") ? this["DataEventType"].AsValueTypeOf<DataEventType>() : default(DataEventType); }
     }
 
-    public static DataChannelType GetChannelType(int channelNo)
+    /// <summary>
+    /// Gets the DataEvent Content
+    /// </summary>
+    public DataReadingResult DataReadingResult
     {
-      if (dataAcquisitionChannel.ContainsKey(channelNo))
-      {
-        return dataAcquisitionChannel[channelNo];
-      }
+      // Meaningful only when DataEventType is DataReadingResult; DataParameter applies to the
+      // other kind.
+      get { return this.ParameterValueAsTypeOf<DataReadingResult>("DataReadingResult"); }
+    }
 
-      return DataChannelType.Unknown;
+    /// <summary>
+    /// Gets the DataEvent Content
+    /// </summary>
+    public Parameter DataParameter
+    {
+      get { return this.ParameterValueAsTypeOf<Parameter>("DataParameter"); }
     }
   }
 }
