@@ -30,7 +30,7 @@ namespace SAdmin
     class Program
     {
         private static ErrorCodes errorCode = ErrorCodes.None;
-        // Same password as the service opens the volume files with (066 StorageProviderLiteDB.ConnectionPassword)
+        // Same password as the service opens the volume files with (Valvabex.StorageManager.Impl StorageProviderLiteDB.ConnectionPassword)
         private static string ConnectionPassword = "STORAGE_PASSWORD_PLACEHOLDER";
 
         private static void DoAdmin(Args args)
@@ -379,7 +379,7 @@ namespace SAdmin
                 {
                     // Each type ID becomes a collection name, with hyphens replaced because LiteDB
                     // collection names may not contain them.
-                    // LiteDB 5 collection names must not start with a digit: "_" + type ID, as the service (066) names them.
+                    // LiteDB 5 collection names must not start with a digit: "_" + type ID, as the service (Valvabex.StorageManager.Impl) names them.
                     string logicalDB = "_" + ToStore.TypeID.ToString().Replace("-", "_");
                     if (!tns.Contains(logicalDB))
                         tns.Add(logicalDB);

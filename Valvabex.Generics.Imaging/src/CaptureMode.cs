@@ -23,7 +23,7 @@ namespace Valvabex.Generics.Imaging
         [EnumMember]
         Aborting = 4,
 
-        // Names the camera classes (011/049) use for the states above.
+        // Names the camera classes (Valtara.OrcaFlash4LT) use for the states above.
         Offline = Uninitialized,
         Available = Idle,
         Ready = Idle,

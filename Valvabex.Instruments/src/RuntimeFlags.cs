@@ -18,11 +18,11 @@ namespace Valvabex.Instruments
         /// </summary>
         ProtocolExecutionInProgress = 1,
         /// <summary>
-        /// The name 005 gives the same status.
+        /// The name AresCSC48.InstrumentProxy gives the same status.
         /// </summary>
         Executing = ProtocolExecutionInProgress,
         /// <summary>
-        /// The instrument runs degraded and needs customer support (061 VerifyInstrument reports it).
+        /// The instrument runs degraded and needs customer support (Valvabex.ProtocolManager.Impl VerifyInstrument reports it).
         /// </summary>
         DeviceDegradedCustomerSupport = 2,
     }

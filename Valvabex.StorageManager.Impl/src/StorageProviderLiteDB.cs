@@ -171,7 +171,7 @@ namespace Valvabex.StorageManager.Impl
 
             // One file per volume, for example volume "Lab1" gives "Valvabex.Lab1.db"; an empty
             // name gives "Valvabex.db".
-            // "Default" (the unvolumed instance) is the plain file too, as SAdmin (072) opens it.
+            // "Default" (the unvolumed instance) is the plain file too, as SAdmin opens it.
             dbdir = Path.Combine(dbdir, string.IsNullOrEmpty(VolumeName) || VolumeName == "Default" ? "Valvabex.db" : "Valvabex." + VolumeName + ".db");
 
             var connexion = new ConnectionString(dbdir) { Password = ConnectionPassword };

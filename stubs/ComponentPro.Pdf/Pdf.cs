@@ -1,5 +1,5 @@
 // Stand-in for ComponentPro.Pdf (the PDF library the Ares PDF exporter calls; no registry serves it).
-// Only the members 003 AresPdfExporter calls; the drawing is handed on to PdfSharpCore.
+// Only the members AresCSC48.Common AresPdfExporter calls; the drawing is handed on to PdfSharpCore.
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for ComponentPro.Pdf.Tables (simple data-bound tables of the PDF library the Ares PDF exporter calls).
-// Only the members 003 AresPdfExporter calls; cells are laid out in rows and drawn through PdfSharpCore.
+// Only the members AresCSC48.Common AresPdfExporter calls; cells are laid out in rows and drawn through PdfSharpCore.
 using System;
 using System.Collections.Generic;
 using System.Data;

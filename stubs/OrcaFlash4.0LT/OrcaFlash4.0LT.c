@@ -1,4 +1,4 @@
-/* Stands in for the camera's native driver DLL (OrcaFlash4.0LT.dll, imported by 049 Interop.cs): the
+/* Stands in for the camera's native driver DLL (OrcaFlash4.0LT.dll, imported by Valtara.OrcaFlash4LT Interop.cs): the
    entry points Interop declares, for a 2048x2048 16-bit sensor. Capture writes each exposure as the
    driver does, a raw file <capture path>/Frame.<n> (n from 0; rows of little-endian 16-bit pixels,
    binned size), created when its exposure starts and written when the exposure time is over. The
@@ -25,7 +25,7 @@ int GetStatus(void) { return opened ? 2 : 1; }
 
 void GetModelInfo(int id, char *buffer, int size)
 {
-	/* by the low bits of 049's ModelInfoIDs: API version, bus, camera ID, vendor, model, versions */
+	/* by the low bits of Valtara.OrcaFlash4LT's ModelInfoIDs: API version, bus, camera ID, vendor, model, versions */
 	static const char *info[] = { "4.0", "Stand-in", "S/N: 000000", "Valtara", "OrcaFlash4.0LT", "1.0", "1.0", "1.0" };
 	snprintf(buffer, size, "%s", info[(unsigned)id % 8]);
 }

@@ -1,5 +1,5 @@
-// Stands in for SpreadsheetGear's WPF WorkbookView control (009's run report view): a plain stand-in
-// with the members 009 calls. It holds the workbook shown and prints itself through the WPF print dialog.
+// Stands in for SpreadsheetGear's WPF WorkbookView control (Valvabex.Instruments.Ares's run report view): a plain stand-in
+// with the members Valvabex.Instruments.Ares calls. It holds the workbook shown and prints itself through the WPF print dialog.
 using System.Threading;
 using System.Windows.Controls;
 using SpreadsheetGear.Printing;

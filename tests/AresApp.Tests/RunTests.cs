@@ -33,7 +33,7 @@ namespace AresApp.Tests
         public void VisionInspectionOnTheSimulatorSeesBothTraysAndTheirCartridges()
         {
             // The presets' simulator product and MachineVisionInspection protocol, run as the Protocol Manager runs
-            // them: the script passes on what 005 AllOfDeckTray reads from PortSim's camera as its run message.
+            // them: the script passes on what AresCSC48.InstrumentProxy AllOfDeckTray reads from PortSim's camera as its run message.
             var presets = new AresPresetsPackage();
             presets.Create();
             var sim = presets.Items.Values.Single(i => i.Name == "AresCSC48Sim").As<Product>();

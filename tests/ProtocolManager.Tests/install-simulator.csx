@@ -1,6 +1,6 @@
-// Stores the simulator product (017 ProductFactory.GetPlatformProduct("PortSim"), product "PlatformProduct") and two
+// Stores the simulator product (Valvabex.Instruments.Platform ProductFactory.GetPlatformProduct("PortSim"), product "PlatformProduct") and two
 // IronPython protocols ("Hello": messages and returns 'hello <name>'; "Loop": a minute of steps, abortable) into the
-// Storage Manager, for PAdmin runs until the Ares product install exists. Run from 012's bin/Debug with mono's C# shell
+// Storage Manager, for PAdmin runs until the Ares product install exists. Run from Valvabex.ProtocolManager.Service's bin/Debug with mono's C# shell
 // given the service's client endpoints (see README):
 //   cp /usr/lib/mono/4.5/csharp.exe /tmp/ && cp Valvabex.ProtocolManager.Service.exe.config /tmp/csharp.exe.config
 //   mono /tmp/csharp.exe ../../../tests/ProtocolManager.Tests/install-simulator.csx

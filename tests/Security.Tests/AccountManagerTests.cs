@@ -9,7 +9,7 @@ namespace Security.Tests
     // Runs as root: creates the Valvabex groups and accounts on this machine (fAdmin -install).
     public class AccountManagerTests
     {
-        // The test host has no entry assembly, which 035's default log setup reads.
+        // The test host has no entry assembly, which Valvabex.Generics's default log setup reads.
         public AccountManagerTests() { Valvabex.Generics.Log.ConfigFilename = "Tests"; }
 
         [Fact]
@@ -54,7 +54,7 @@ namespace Security.Tests
         [Fact]
         public void SessionOwnerMatchesByName()
         {
-            // 061 compares a session's copied owner with the caller; 051 with a new Identity().
+            // Valvabex.ProtocolManager.Impl compares a session's copied owner with the caller; Valvabex.ClientCore with a new Identity().
             Assert.True(new Identity(new Identity()) == new Identity());
             Assert.True(new Identity("nobody", true, null) != new Identity());
         }

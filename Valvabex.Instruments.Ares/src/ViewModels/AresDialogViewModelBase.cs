@@ -7,7 +7,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
     /// <summary>
     /// Dialog screen: the action/cancel commands and button contents a dialog shows
-    /// (as 068's InstrumentDialogViewModelBase, over the application's managers).
+    /// (as Valvabex.UI.ViewModels.Common's InstrumentDialogViewModelBase, over the application's managers).
     /// </summary>
     public class AresDialogViewModelBase : AresViewModelBase, IDialogCommands
     {

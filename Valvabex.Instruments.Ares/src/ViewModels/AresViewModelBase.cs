@@ -22,7 +22,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
     /// <summary>
     /// Base of the application's screens: a navigation item that carries the application's
-    /// managers (session, storage, settings) in place of 068's instrument view model
+    /// managers (session, storage, settings) in place of Valvabex.UI.ViewModels.Common's instrument view model
     /// (InstrumentNavigationItemViewModel), with the instrument actions the screens share.
     /// </summary>
     public class AresViewModelBase : NavigationItemViewModel
@@ -311,7 +311,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
 
         #endregion
 
-        #region Instrument actions (system protocols of the product, see 004 AresProtocols)
+        #region Instrument actions (system protocols of the product, see AresCSC48.Installables AresProtocols)
 
         /// <summary>Sets the indicator LED (IndicatorLEDControl) and remembers the mode.</summary>
         public void TurnLedIndicator(IndicatorLightMode mode, bool silent = true, bool resetFinishDurations = true)
