@@ -624,22 +624,22 @@ namespace Valvabex.Generics.Extensions
         public static void ColumnRollingAverage(this Double[,] ToExtend, int ColumnIndex, int WindowLength)
         {
             Validations.IsTrue(WindowLength > 1, "WindowLength");
-            int ah1 = ToExtend.GetLength(0);
-            Validations.IsTrue(ah1 > WindowLength, "Dimension mismatch, WindowLength too small", true);
+            int rowCount = ToExtend.GetLength(0);
+            Validations.IsTrue(rowCount > WindowLength, "Dimension mismatch, WindowLength too small", true);
 
             List<double> vsRA = new List<double>();
             double sum = 0;
             int tdx = 0;
             // The first WindowLength outputs average over a growing prefix rather than a full
             // window. For WindowLength 3 on 3,6,9,12 the output is 3, 4.5, 6, 9.
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < rowCount; idx++)
             {
                 sum += ToExtend[idx, ColumnIndex];
                 if (tdx < WindowLength) tdx++;
                 else sum -= ToExtend[(idx - tdx), ColumnIndex];
                 vsRA.Add(sum / tdx);
             }
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < rowCount; idx++)
                 ToExtend[idx, ColumnIndex] = vsRA[idx];
 
         }
@@ -650,20 +650,20 @@ namespace Valvabex.Generics.Extensions
         public static void ColumnRollingAverage(this ushort[][] ToExtend, int ColumnIndex, int WindowLength)
         {
             Validations.IsTrue(WindowLength > 1, "WindowLength");
-            int ah1 = ToExtend.Length;
-            Validations.IsTrue(ah1 > WindowLength, "Dimension mismatch, WindowLength too small", true);
+            int rowCount = ToExtend.Length;
+            Validations.IsTrue(rowCount > WindowLength, "Dimension mismatch, WindowLength too small", true);
 
             List<double> vsRA = new List<double>();
             double sum = 0;
             int tdx = 0;
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < rowCount; idx++)
             {
                 sum += ToExtend[idx][ColumnIndex];
                 if (tdx < WindowLength) tdx++;
                 else sum -= ToExtend[(idx - tdx)][ColumnIndex];
                 vsRA.Add(sum / tdx);
             }
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < rowCount; idx++)
                 ToExtend[idx][ColumnIndex] = Convert.ToUInt16(System.Math.Round(vsRA[idx], 0));
         }
         /// <summary>
@@ -672,20 +672,20 @@ namespace Valvabex.Generics.Extensions
         public static void RollingAverage(this ushort[] ToExtend, int WindowLength)
         {
             Validations.IsTrue(WindowLength > 1, "WindowLength");
-            int ah1 = ToExtend.Length;
-            Validations.IsTrue(ah1 > WindowLength, "Dimension mismatch, WindowLength too small", true);
+            int length = ToExtend.Length;
+            Validations.IsTrue(length > WindowLength, "Dimension mismatch, WindowLength too small", true);
 
             List<double> vsRA = new List<double>();
             double sum = 0;
             int tdx = 0;
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < length; idx++)
             {
                 sum += ToExtend[idx];
                 if (tdx < WindowLength) tdx++;
                 else sum -= ToExtend[(idx - tdx)];
                 vsRA.Add(sum / tdx);
             }
-            for (int idx = 0; idx < ah1; idx++)
+            for (int idx = 0; idx < length; idx++)
                 ToExtend[idx] = Convert.ToUInt16(System.Math.Round(vsRA[idx], 0));
         }
 
