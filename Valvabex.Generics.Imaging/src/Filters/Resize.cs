@@ -51,8 +51,7 @@ namespace Valvabex.Generics.Imaging.Filters
 
             BaseResizeFilter filter = null;
 
-            var crm = (Algorithm)alg;
-            switch (crm)
+            switch ((Algorithm)alg)
             {
                 case Algorithm.Bicubic:
                     // Each case picks the AForge resize class for that algorithm and passes the
