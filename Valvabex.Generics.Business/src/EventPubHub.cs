@@ -67,7 +67,7 @@ namespace Valvabex.Generics.Business
                 List<Task> concurrentSubscribers = new List<Task>();
                 foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
-                    EventType sst = (EventType)eType;
+                    EventType sst = eType;
                     // Matches every enum value contained in Type. A zero-valued member matches
                     // every payload, and a handler subscribed to several matching flags runs once
                     // per flag.
@@ -121,7 +121,7 @@ namespace Valvabex.Generics.Business
             {
                 foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
-                    EventType subscribeFlagTarget = (EventType)eType;
+                    EventType subscribeFlagTarget = eType;
                     if ((subscribeFlagTarget & SubscribeTo) == subscribeFlagTarget)
                     {
                         if (m_Subscriptions[Subscriber.HandlerExecution].ContainsKey(subscribeFlagTarget))
@@ -149,7 +149,7 @@ namespace Valvabex.Generics.Business
             {
                 foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
-                    EventType unsubscribeFlagTarget = (EventType)eType;
+                    EventType unsubscribeFlagTarget = eType;
                     if ((unsubscribeFlagTarget & UnsubscribeFrom) == unsubscribeFlagTarget &&
                         m_Subscriptions[Subscriber.HandlerExecution].ContainsKey(unsubscribeFlagTarget))
                     {
