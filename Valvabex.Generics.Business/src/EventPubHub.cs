@@ -67,21 +67,21 @@ namespace Valvabex.Generics.Business
                 List<Task> concurrentSubscribers = new List<Task>();
                 foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
-                    EventType sst = eType;
+                    EventType publishFlagTarget = eType;
                     // Matches every enum value contained in Type. A zero-valued member matches
                     // every payload, and a handler subscribed to several matching flags runs once
                     // per flag.
-                    if ((sst & Payload.Type) == sst)
+                    if ((publishFlagTarget & Payload.Type) == publishFlagTarget)
                     {
-                        if (m_Subscriptions[ExecutionType.AsyncHandler].ContainsKey(sst))
+                        if (m_Subscriptions[ExecutionType.AsyncHandler].ContainsKey(publishFlagTarget))
                         {
                             try
                             {
-                                Delegate[] subscribers = m_Subscriptions[ExecutionType.AsyncHandler][sst].GetInvocationList();
+                                Delegate[] subscribers = m_Subscriptions[ExecutionType.AsyncHandler][publishFlagTarget].GetInvocationList();
 
                                 if (null != subscribers)
                                 {
-                                    Delegate[] subs = m_Subscriptions[ExecutionType.AsyncHandler][sst].GetInvocationList();
+                                    Delegate[] subs = m_Subscriptions[ExecutionType.AsyncHandler][publishFlagTarget].GetInvocationList();
                                     foreach (var s in subs)
                                     {
                                         EventHandler subscriber = (EventHandler)s;
@@ -98,7 +98,7 @@ namespace Valvabex.Generics.Business
                         }
 
                         EventHandler blockingSubscriber;
-                        if (m_Subscriptions[ExecutionType.SyncHandler].TryGetValue(sst, out blockingSubscriber)) 
+                        if (m_Subscriptions[ExecutionType.SyncHandler].TryGetValue(publishFlagTarget, out blockingSubscriber)) 
                         { 
                             PublishToHandler(blockingSubscriber, Sender, Payload);
                         }
