@@ -7,8 +7,7 @@ namespace Valvabex.Scripting.IronPython
         /// </summary>
         public static ScriptParameters GetScriptParameters()
         {
-            ScriptParameters ReturnParams = new ScriptParameters();
-            return ReturnParams;
+            return new ScriptParameters();
         }
     }
 }
