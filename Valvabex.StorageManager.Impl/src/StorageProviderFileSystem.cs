@@ -93,7 +93,7 @@ namespace Valvabex.StorageManager.Impl {
 			}
 
 			string destFolder = string.Format("{0}\\{1}", root, initFolderName);
-			string destFolderData = string.Format("{0}\\{1}\\{2}", root, initFolderName, "data");
+			string destFolderData = string.Format("{0}\\{1}\\{2}", root, initFolderName, StoredExtensions.DataFolder);
 
 			StorageFolder = Path.GetFullPath(destFolder);
 			StorageFolderData = Path.GetFullPath(destFolderData);
@@ -211,7 +211,7 @@ namespace Valvabex.StorageManager.Impl {
 
 		#region - Helpers - 
 		void EnumerateAll(EnumerationCriteria criteria, StoredIDList idList) {
-			string filter = string.Format("*{0}", ".gz");
+			string filter = string.Format("*{0}", StoredExtensions.FileExtension);
 			new FileProcessor(StorageFolderData, filter, true).Process((filePath, context) => {
 				var item = Serialization.FromFile<StoredItem>(filePath, null);
 				// Filter returning true means the item is excluded.
@@ -348,7 +348,7 @@ namespace Valvabex.StorageManager.Impl {
 						Validations.IsTrue(Directory.Exists(this.DataPath), string.Format("Invalid path '{0}'", this.DataPath));
 
 						#region - Find All Serializable Files from disk -
-						string filter = string.Format("*{0}", ".gz");
+						string filter = string.Format("*{0}", StoredExtensions.FileExtension);
 						m_ItemsByTypeName = new Dictionary<string, StoredIDList>();
 						new FileProcessor(DataPath, filter, true).Process((filePath, context) => {
 							var item = Serialization.FromFile<StoredItem>(filePath, null);
