@@ -805,7 +805,7 @@ namespace Valvabex.StorageManager.Contracts
 			{
 				foreach (KeyValuePair<Guid, IStoredID> Entry in Other)
 				{
-					Entry.Value.Tags.AddOrReplace(new Generics.Parameter() { Name = "LocalRef", Value = Entry.Key.GetLocalReference(Info.StorageProviderLocation) });
+					Entry.Value.Tags.AddOrReplace(new Generics.Parameter() { Name = StoredID.TagNameLocalRef, Value = Entry.Key.GetLocalReference(Info.StorageProviderLocation) });
 					base.Add(Entry.Key, Entry.Value);
 				}
 			}

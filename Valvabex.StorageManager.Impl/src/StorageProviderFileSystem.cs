@@ -133,7 +133,7 @@ namespace Valvabex.StorageManager.Impl {
 				if (toStore.Attributes.HasFlag(StoredItemAttributes.Reproducible)) {
 					// Reproducible items carry their own file path as the "LocalRef" tag, so it is
 					// added before serialization.
-					toStore.Tags.AddOrReplace(new Parameter() { Name = "LocalRef", Value = filePath });
+					toStore.Tags.AddOrReplace(new Parameter() { Name = StoredID.TagNameLocalRef, Value = filePath });
 				}
 
 				// Data is written before the manifest; if the manifest write fails, CheckOn
