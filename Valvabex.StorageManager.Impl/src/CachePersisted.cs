@@ -18,8 +18,7 @@ namespace Valvabex.StorageManager.Impl
             string dir = string.IsNullOrWhiteSpace (Provider.ProviderParameters.Location) ? Path.GetTempPath() : Provider.ProviderParameters.Location;
 
             // xml data
-            var io = dir + "\\" + ProviderID + "_" + PersistedType.Name + ".cache";
-            return io;
+            return dir + "\\" + ProviderID + "_" + PersistedType.Name + ".cache";
         }
 
         public static string GetFileName (this ICachePersisted Persisted)
