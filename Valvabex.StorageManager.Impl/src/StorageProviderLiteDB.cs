@@ -174,8 +174,7 @@ namespace Valvabex.StorageManager.Impl
             // "Default" (the unvolumed instance) is the plain file too, as SAdmin opens it.
             dbdir = Path.Combine(dbdir, string.IsNullOrEmpty(VolumeName) || VolumeName == "Default" ? "Valvabex.db" : "Valvabex." + VolumeName + ".db");
 
-            var connexion = new ConnectionString(dbdir) { Password = ConnectionPassword };
-            return connexion;
+            return new ConnectionString(dbdir) { Password = ConnectionPassword };
         }
 
         public override void StoreBatch(StoredItemList ToStoreList)
