@@ -132,8 +132,7 @@ namespace Valvabex.ClientCore
             {
                 return null;
             }
-            var dateTime = parameter.AsValueTypeOf<DateTime>();
-            return dateTime;
+            return parameter.AsValueTypeOf<DateTime>();
         }
         /// <summary>
         /// Returns the port name
