@@ -77,7 +77,7 @@ namespace Valvabex.StorageManager
         }
         
         #region CONSTRUCTORS
-        public StorageSetup(IParameters Parameters, StoredItemList Items = null, string Name = "Default")
+        public StorageSetup(IParameters Parameters, StoredItemList Items = null, string Name = DEFName)
         {
             SetupParameters = Parameters;
             this.Name = Name;
