@@ -7,7 +7,7 @@ namespace Valvabex.UI.Common
 {
 using ViewModels;
     /// <summary>
-    /// *** WARNING *** KD #349834
+    /// *** WARNING ***
     /// This editor is used by both left and right systems with very different virtual keyboards:
     /// the right system **must** detect change in input in the real-time, while the left system
     /// must wait until "Enter/OK" button clicked to update the text input.
