@@ -70,7 +70,7 @@ namespace Valvabex.UI.Controls
             byte G = (byte)(startColor.G - delG * distance);
             byte B = (byte)(startColor.B - delB * distance);
 
-            return Color.FromRgb((byte)R, (byte)G, (byte)B);
+            return Color.FromRgb(R, G, B);
         }
 
         #endregion // Public Methods
