@@ -434,30 +434,30 @@ namespace Valvabex.UI.Controls
 
 		private void InitGridRowsColumns()
 		{
-			double num;
-			double num2;
+			double columnWidth;
+			double rowHeight;
 			if (ConstantThumbnailSize)
 			{
 				// The divisions are floating point, so a zero count gives Infinity rather than
 				// throwing. The loops below then add no rows or columns.
-				num = 24.0 / (double)ColumnsCount * (double)WellWidth;
+				columnWidth = 24.0 / (double)ColumnsCount * (double)WellWidth;
 				// In constant-size mode all cells together span about 24 well widths by 16 well
 				// heights, whatever the format. Column widths stay fractional, but row heights are
 				// rounded. For example, a 96 format with WellWidth 1 and WellHeight 1 gives
 				// columns of 2.0 and rows of 2.
-				num2 = Math.Round(16.0 / (double)RowsCount * (double)WellHeight);
+				rowHeight = Math.Round(16.0 / (double)RowsCount * (double)WellHeight);
 			}
 			else
 			{
-				num = (double)WellWidth;
-				num2 = (double)WellHeight;
+				columnWidth = (double)WellWidth;
+				rowHeight = (double)WellHeight;
 			}
 			_thumbnailGrid.RowDefinitions.Clear();
 			for (int i = 0; i < RowsCount; i++)
 			{
 				_thumbnailGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition
 				{
-					Height = new GridLength((i == 0) ? (num2 + WellBorderThickness) : num2)
+					Height = new GridLength((i == 0) ? (rowHeight + WellBorderThickness) : rowHeight)
 				});
 			}
 			_thumbnailGrid.ColumnDefinitions.Clear();
@@ -465,7 +465,7 @@ namespace Valvabex.UI.Controls
 			{
 				_thumbnailGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition
 				{
-					Width = new GridLength((j == 0) ? (num + WellBorderThickness) : num)
+					Width = new GridLength((j == 0) ? (columnWidth + WellBorderThickness) : columnWidth)
 				});
 			}
 		}
