@@ -405,14 +405,14 @@ namespace Valvabex.UI.Controls
 				// Each well's Border is added row by row, so row r and column c sit at child index
 				// r * ColumnsCount + c. For example, on a 96 format (8 x 12), well (2, 5) is child
 				// 29. Selected wells are matched to cells only through this order.
-				int num = selectedWell.RowIndex * ColumnsCount + selectedWell.ColumnIndex;
+				int childIndex = selectedWell.RowIndex * ColumnsCount + selectedWell.ColumnIndex;
 				// The loop stops at the first coordinate past the last child instead of skipping
 				// it. Any coordinates after it are never painted, even ones that would fit.
-				if (num >= _thumbnailGrid.Children.Count)
+				if (childIndex >= _thumbnailGrid.Children.Count)
 				{
 					break;
 				}
-				(_thumbnailGrid.Children[num] as Border).Background = CheckedWellBrush;
+				(_thumbnailGrid.Children[childIndex] as Border).Background = CheckedWellBrush;
 			}
 		}
 
