@@ -219,17 +219,17 @@ namespace Valvabex.UI.Controls
 			{
 				return;
 			}
-			WellCoordinateCollection wellCoordinateCollection = e.NewValue as WellCoordinateCollection;
-			WellCoordinateCollection wellCoordinateCollection2 = e.OldValue as WellCoordinateCollection;
+			WellCoordinateCollection newWells = e.NewValue as WellCoordinateCollection;
+			WellCoordinateCollection oldWells = e.OldValue as WellCoordinateCollection;
 			// The handler moves from the old collection to the new one. Without this, the old
 			// collection would keep the control alive and keep calling Update.
-			if (wellCoordinateCollection2 != null)
+			if (oldWells != null)
 			{
-				((ObservableCollection<IPosition>)wellCoordinateCollection2).CollectionChanged -= new NotifyCollectionChangedEventHandler(plateMapThumbnail.SelectedWells_CollectionChanged);
+				((ObservableCollection<IPosition>)oldWells).CollectionChanged -= new NotifyCollectionChangedEventHandler(plateMapThumbnail.SelectedWells_CollectionChanged);
 			}
-			if (wellCoordinateCollection != null)
+			if (newWells != null)
 			{
-				((ObservableCollection<IPosition>)wellCoordinateCollection).CollectionChanged += new NotifyCollectionChangedEventHandler(plateMapThumbnail.SelectedWells_CollectionChanged);
+				((ObservableCollection<IPosition>)newWells).CollectionChanged += new NotifyCollectionChangedEventHandler(plateMapThumbnail.SelectedWells_CollectionChanged);
 				// Setting the collection to null leaves the last drawing in place.
 				// FillPlateMapThumbnail would skip it in any case.
 				plateMapThumbnail.Update();
