@@ -420,14 +420,14 @@ namespace Valvabex.UI.Controls
 		{
 			// The outer top and left edges are added only on the first row and column, which
 			// matches the extra size given to the first grid track.
-			Thickness result = new Thickness(0.0, 0.0, (double)WellBorderThickness, (double)WellBorderThickness);
+			Thickness result = new Thickness(0.0, 0.0, WellBorderThickness, WellBorderThickness);
 			if (row == 0)
 			{
-				result.Top = (double)WellBorderThickness;
+				result.Top = WellBorderThickness;
 			}
 			if (column == 0)
 			{
-				result.Left = (double)WellBorderThickness;
+				result.Left = WellBorderThickness;
 			}
 			return result;
 		}
@@ -440,17 +440,17 @@ namespace Valvabex.UI.Controls
 			{
 				// The divisions are floating point, so a zero count gives Infinity rather than
 				// throwing. The loops below then add no rows or columns.
-				columnWidth = 24.0 / (double)ColumnsCount * (double)WellWidth;
+				columnWidth = 24.0 / ColumnsCount * WellWidth;
 				// In constant-size mode all cells together span about 24 well widths by 16 well
 				// heights, whatever the format. Column widths stay fractional, but row heights are
 				// rounded. For example, a 96 format with WellWidth 1 and WellHeight 1 gives
 				// columns of 2.0 and rows of 2.
-				rowHeight = Math.Round(16.0 / (double)RowsCount * (double)WellHeight);
+				rowHeight = Math.Round(16.0 / RowsCount * WellHeight);
 			}
 			else
 			{
-				columnWidth = (double)WellWidth;
-				rowHeight = (double)WellHeight;
+				columnWidth = WellWidth;
+				rowHeight = WellHeight;
 			}
 			_thumbnailGrid.RowDefinitions.Clear();
 			for (int i = 0; i < RowsCount; i++)
