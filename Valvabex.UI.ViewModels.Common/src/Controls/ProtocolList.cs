@@ -533,10 +533,10 @@ namespace Valvabex.UI.Controls
             e.TargetOperation = e.SourceOperation;
             e.Handled = (this == e.OriginalSource);
             ProtocolItem protocolItem = null;
-            int num = -1;
-            int num2 = -1;
-            double num3 = double.NegativeInfinity;
-            double num4 = double.PositiveInfinity;
+            int afterIndex = -1;
+            int beforeIndex = -1;
+            double nearestAfterOffset = double.NegativeInfinity;
+            double nearestBeforeOffset = double.PositiveInfinity;
             int startIndex = this.SelectedIndex;
             bool flag;
             // The index list is rebuilt only when the item count changes.
@@ -561,30 +561,30 @@ namespace Valvabex.UI.Controls
                 int num5 = i;
                 // When the item already shows the after marker and is taller than the indicator,
                 // the midpoint moves up by half the indicator height.
-                double num6 = protocolItem.RenderSize.Height / 2.0;
+                double midpointY = protocolItem.RenderSize.Height / 2.0;
                 if (DragDropHelper.GetIsInsertAfterPosition(protocolItem))
                 {
-                    if (num6 > this.DropIndicatorSize.Height)
+                    if (midpointY > this.DropIndicatorSize.Height)
                     {
-                        num6 -= this.DropIndicatorSize.Height / 2.0;
+                        midpointY -= this.DropIndicatorSize.Height / 2.0;
                     }
                 }
                 // Negative when the pointer is below the midpoint (an after candidate), otherwise
                 // a before candidate. Example: height 40 and pointer at y=30 give 20-30 = -10.
-                double num7 = num6 - position.Y;
-                if (num7 < 0.0 && num7 > num3)
+                double offsetFromMidpoint = midpointY - position.Y;
+                if (offsetFromMidpoint < 0.0 && offsetFromMidpoint > nearestAfterOffset)
                 {
-                    num3 = num7;
-                    num = num5;
+                    nearestAfterOffset = offsetFromMidpoint;
+                    afterIndex = num5;
                 }
-                if (num7 >= 0.0 && num7 < num4)
+                if (offsetFromMidpoint >= 0.0 && offsetFromMidpoint < nearestBeforeOffset)
                 {
-                    num4 = num7;
-                    num2 = num5;
+                    nearestBeforeOffset = offsetFromMidpoint;
+                    beforeIndex = num5;
                 }
                 // The pointer is inside this item: select it and stop scanning. With -10 against a
                 // half-height of 20, the scan stops.
-                if (Math.Abs(num7) < num6)
+                if (Math.Abs(offsetFromMidpoint) < midpointY)
                 {
                     base.SelectedIndex = i;
                     protocolItem.BringIntoView();
@@ -610,31 +610,31 @@ namespace Valvabex.UI.Controls
             }
             else
             {
-                num = (num2 = -1);
+                afterIndex = (beforeIndex = -1);
                 e.TargetOperation = DragDropOperation.None;
             }
             // Markers that would leave the order unchanged are dropped. Dragging index 2 hides
             // before-2, after-2, before-3 and after-1.
             if (this._dragIndex > -1)
             {
-                if (num == this._dragIndex || num2 == this._dragIndex)
+                if (afterIndex == this._dragIndex || beforeIndex == this._dragIndex)
                 {
-                    num = (num2 = -1);
+                    afterIndex = (beforeIndex = -1);
                 }
-                if (num2 - 1 == this._dragIndex)
+                if (beforeIndex - 1 == this._dragIndex)
                 {
-                    num2 = -1;
+                    beforeIndex = -1;
                 }
-                if (num + 1 == this._dragIndex)
+                if (afterIndex + 1 == this._dragIndex)
                 {
-                    num = -1;
+                    afterIndex = -1;
                 }
             }
             // Insert-before wins; insert-after is used only when there is no before position.
-            this.InsertBeforeIndex = num2;
-            if (num2 < 0)
+            this.InsertBeforeIndex = beforeIndex;
+            if (beforeIndex < 0)
             {
-                this.InsertAfterIndex = num;
+                this.InsertAfterIndex = afterIndex;
             }
             else
             {
