@@ -558,7 +558,6 @@ namespace Valvabex.UI.Controls
             {
                 protocolItem = (this.ItemContainerGenerator.ContainerFromIndex(i) as ProtocolItem);
                 Point position = e.GetPosition(protocolItem);
-                int num5 = i;
                 // When the item already shows the after marker and is taller than the indicator,
                 // the midpoint moves up by half the indicator height.
                 double midpointY = protocolItem.RenderSize.Height / 2.0;
@@ -575,12 +574,12 @@ namespace Valvabex.UI.Controls
                 if (offsetFromMidpoint < 0.0 && offsetFromMidpoint > nearestAfterOffset)
                 {
                     nearestAfterOffset = offsetFromMidpoint;
-                    afterIndex = num5;
+                    afterIndex = i;
                 }
                 if (offsetFromMidpoint >= 0.0 && offsetFromMidpoint < nearestBeforeOffset)
                 {
                     nearestBeforeOffset = offsetFromMidpoint;
-                    beforeIndex = num5;
+                    beforeIndex = i;
                 }
                 // The pointer is inside this item: select it and stop scanning. With -10 against a
                 // half-height of 20, the scan stops.
