@@ -661,13 +661,13 @@ namespace Valvabex.UI.Controls
                         // insert-after or insert-before position shifts that position down by one. Example: moving
                         // item 1 after item 3 changes the after index to 2, and the step is
                         // inserted at 3.
-                        int num = itemsList.IndexOf(operationDataObject.ProtocolOperation);
+                        int draggedIndex = itemsList.IndexOf(operationDataObject.ProtocolOperation);
                         operationDataObject.SourceList.Remove(operationDataObject.ProtocolOperation);
-                        if (num >= 0 && num < this._insertAfterIndex)
+                        if (draggedIndex >= 0 && draggedIndex < this._insertAfterIndex)
                         {
                             this._insertAfterIndex--;
                         }
-                        if (num >= 0 && num < this._insertBeforeIndex)
+                        if (draggedIndex >= 0 && draggedIndex < this._insertBeforeIndex)
                         {
                             this._insertBeforeIndex--;
                         }
