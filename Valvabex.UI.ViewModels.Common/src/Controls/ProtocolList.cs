@@ -101,7 +101,7 @@ namespace Valvabex.UI.Controls
             if (args is ManipulationStartingEventArgs)
             {
                 ManipulationStartingEventArgs manipulationStartingEventArgs = args as ManipulationStartingEventArgs;
-                bool flag = false;
+                bool canStartDrag = false;
                 if (manipulationStartingEventArgs.Manipulators != null && manipulationStartingEventArgs.Manipulators.FirstOrDefault() != null)
                 {
                     // Gestures with more than one contact are left alone and never start a drag.
@@ -110,8 +110,8 @@ namespace Valvabex.UI.Controls
                         return;
                     }
                     Point position = manipulationStartingEventArgs.Manipulators.FirstOrDefault().GetPosition(this);
-                    flag = (this.DragHelper != null && !this.DragHelper.IsDragging && this.CanDragItem(position, false));
-                    if (!flag)
+                    canStartDrag = (this.DragHelper != null && !this.DragHelper.IsDragging && this.CanDragItem(position, false));
+                    if (!canStartDrag)
                     {
                         // A touch on a command control is marked handled, so tapping it does not
                         // pan.
@@ -121,7 +121,7 @@ namespace Valvabex.UI.Controls
                 }
                 // Cancelling the manipulation stops panning, and WPF then promotes the touch to
                 // mouse input, which the mouse handlers below turn into a drag.
-                if (flag)
+                if (canStartDrag)
                 {
                     this._canStartDrag = true;
                     manipulationStartingEventArgs.Cancel();
@@ -461,8 +461,8 @@ namespace Valvabex.UI.Controls
             }
             IProtocolOperation protocolOperation = topmostVisual.DataContext as IProtocolOperation;
             // The hit step must be in this list's Items; otherwise no drag starts here.
-            bool flag = this.Items.Contains(protocolOperation);
-            if (flag)
+            bool isOwnItem = this.Items.Contains(protocolOperation);
+            if (isOwnItem)
             {
                 position = CommonExtensions.GetPosition(topmostVisual, e);
                 OperationDataObject @object = new OperationDataObject(this.ItemsSource as IList, protocolOperation);
@@ -538,7 +538,7 @@ namespace Valvabex.UI.Controls
             double nearestAfterOffset = double.NegativeInfinity;
             double nearestBeforeOffset = double.PositiveInfinity;
             int startIndex = this.SelectedIndex;
-            bool flag;
+            bool canDrop;
             // The index list is rebuilt only when the item count changes.
             if (this._itemsIndexList.Count != this.Items.Count)
             {
@@ -590,7 +590,7 @@ namespace Valvabex.UI.Controls
                     break;
                 }
             }
-            flag = true;
+            canDrop = true;
             // Handled only when this list is the original source. A container step as DataContext
             // then decides by CanAccept; any other DataContext accepts.
             if (e.Handled)
@@ -599,10 +599,10 @@ namespace Valvabex.UI.Controls
                 OperationDataObject operationDataObject = e.Data.GetData(typeof(OperationDataObject)) as OperationDataObject;
                 if (protocolOperation != null && protocolOperation.IsContainer)
                 {
-                    flag = protocolOperation.CanAccept(operationDataObject.ProtocolOperation);
+                    canDrop = protocolOperation.CanAccept(operationDataObject.ProtocolOperation);
                 }
             }
-            if (flag)
+            if (canDrop)
             {
                 // The add indicator shows only for an empty list.
                 this.IsAddInidcatorOpen = (this.Items.Count == 0);
@@ -652,8 +652,8 @@ namespace Valvabex.UI.Controls
                 IProtocolOperation protocolOperation = this.DataContext as IProtocolOperation;
                 // A list whose DataContext is not a step accepts anything; otherwise that step
                 // decides.
-                bool flag = protocolOperation == null || (protocolOperation != null && protocolOperation.CanAccept(operationDataObject.ProtocolOperation));
-                if (flag)
+                bool canAccept = protocolOperation == null || (protocolOperation != null && protocolOperation.CanAccept(operationDataObject.ProtocolOperation));
+                if (canAccept)
                 {
                     if (operationDataObject.SourceList != null && e.SourceOperation == DragDropOperation.Move)
                     {
