@@ -448,8 +448,8 @@ namespace Valvabex.UI.Controls
             FrameworkElement visual = e.OriginalSource as FrameworkElement;
             if (visual != null)
             {
-                ComboBoxItem topmostVisual2 = CommonExtensions.GetTopmostVisual<ComboBoxItem>(visual, CommonExtensions.GetPosition(visual, e));
-                if (topmostVisual2 != null)
+                ComboBoxItem comboBoxItem = CommonExtensions.GetTopmostVisual<ComboBoxItem>(visual, CommonExtensions.GetPosition(visual, e));
+                if (comboBoxItem != null)
                 {
                     return false;
                 }
@@ -465,8 +465,8 @@ namespace Valvabex.UI.Controls
             if (isOwnItem)
             {
                 position = CommonExtensions.GetPosition(topmostVisual, e);
-                OperationDataObject @object = new OperationDataObject(this.ItemsSource as IList, protocolOperation);
-                DataObject data = new DataObject(typeof(OperationDataObject), @object);
+                OperationDataObject operationData = new OperationDataObject(this.ItemsSource as IList, protocolOperation);
+                DataObject data = new DataObject(typeof(OperationDataObject), operationData);
                 // Lets DragOver hide markers that would drop the step back into its own slot.
                 this._dragIndex = this.ItemContainerGenerator.IndexFromContainer(topmostVisual);
                 // The expanded state travels in Data, so OnOperationDropped can restore it.
