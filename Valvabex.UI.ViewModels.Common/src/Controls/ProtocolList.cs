@@ -177,13 +177,13 @@ namespace Valvabex.UI.Controls
             // Travel of more than 4 units on either axis counts as a gesture; a captured mouse is
             // already scrolling. Example: press at (100,100) and move to (103,106) gives |dx| 3
             // and |dy| 6, so it counts.
-            bool flag = (Math.Abs(vector.X) > 4.0 || Math.Abs(vector.Y) > 4.0) && !base.IsMouseCaptured;
-            if (flag && this._canStartDrag)
+            bool cancelsPendingDrag = (Math.Abs(vector.X) > 4.0 || Math.Abs(vector.Y) > 4.0) && !base.IsMouseCaptured;
+            if (cancelsPendingDrag && this._canStartDrag)
             {
                 // If no drag starts, the gesture cancels the pending drag just below.
-                flag = !this.TryStartDragDrop(e);
+                cancelsPendingDrag = !this.TryStartDragDrop(e);
             }
-            if (flag)
+            if (cancelsPendingDrag)
             {
                 this._canStartDrag = false;
             }
