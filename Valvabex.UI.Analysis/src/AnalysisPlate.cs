@@ -472,17 +472,17 @@ public class AnalysisPlate : Plate<UnifiedWellData>
                     }
 
                     var sameKeyValue = tmp[item.Key];
-                    var in2 = well[item.Key];
+                    var wellValue = well[item.Key];
 
                     //the two values are not same, remove it.
                     if (sameKeyValue != null)
                     {
-                        if (!sameKeyValue.Equals(in2))
+                        if (!sameKeyValue.Equals(wellValue))
                             differentKeys.Add(item.Key);
                     }
                     else
                     {
-                        if (in2 != null)
+                        if (wellValue != null)
                         {
                             differentKeys.Add(item.Key);
                         }
