@@ -457,13 +457,13 @@ public class AnalysisPlate : Plate<UnifiedWellData>
             return;
         if (UserSelection != null && UserSelection.Count > 0)
         {
-            var tmp = UserSelectionContent.First().Clone() as UnifiedWellData;
+            var commonData = UserSelectionContent.First().Clone() as UnifiedWellData;
             // Here we go through the selected wells to compare the content to be selected with the current UI.
             // The goal is to clear up all multi-selection content which is diffferent in the view.
             List<string> differentKeys = new List<string>();
             foreach (var well in UserSelectionContent)
             {
-                foreach (var item in tmp)
+                foreach (var item in commonData)
                 {
                     if (well.ContainsKey(item.Key) == false)
                     {
@@ -471,7 +471,7 @@ public class AnalysisPlate : Plate<UnifiedWellData>
                         continue;
                     }
 
-                    var sameKeyValue = tmp[item.Key];
+                    var sameKeyValue = commonData[item.Key];
                     var wellValue = well[item.Key];
 
                     //the two values are not same, remove it.
@@ -492,11 +492,11 @@ public class AnalysisPlate : Plate<UnifiedWellData>
             //Remove the items which are not consistent in wells selectioin.
             foreach (var item in differentKeys)
             {
-                // Removal is deferred until here because tmp is being enumerated in the loop
+                // Removal is deferred until here because commonData is being enumerated in the loop
                 // above.
-                tmp.Remove(item);
+                commonData.Remove(item);
             }
-            SelectedData = tmp;
+            SelectedData = commonData;
         }
     }
 
