@@ -23,8 +23,7 @@ namespace Valvabex.Portal.Template
                 try
                 {
                     Task<Func<string, string>> task = Task.Run(async () => await CSharpScript.EvaluateAsync<Func<string, string>>(transform.Code));
-                    Func<string, string> temp = task.Result;
-                    m_transfromTable.Add(transform.ID, temp);
+                    m_transfromTable.Add(transform.ID, task.Result);
                 }
                 catch (AggregateException ex)
                 {
