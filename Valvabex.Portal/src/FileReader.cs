@@ -17,8 +17,7 @@ namespace Valvabex.Portal
             var workbook = SpreadsheetGear.Factory.GetWorkbook(filePath, CultureInfo.CurrentCulture);
             var worksheet = workbook.Worksheets[0];
             var data = worksheet.UsedRange.GetDataSet(GetDataFlags.AllText | GetDataFlags.FormattedText);
-            var table = data.Tables[0];
-            return table;
+            return data.Tables[0];
         }
         /// <summary>
         /// Stacks all tables on the first sheet, each under an optional title row and directly
