@@ -66,8 +66,7 @@ namespace Valvabex.Portal.Repository
             }
             // Dapper buffers results by default, so the list is complete before the caller's
             // connection is disposed.
-            var sets = connection.Query<ConcentrationDataSet>(select.RawSql, select.Parameters);
-            return sets;
+            return connection.Query<ConcentrationDataSet>(select.RawSql, select.Parameters);
         }
 
         public DataTable GetConcentrationDataSetsTable(Guid assayID)
