@@ -770,8 +770,8 @@ namespace Valvabex.UI.ViewModels.Common
         {
             if (parameter is DateInterval)
             {
-                var selectedter = (DateInterval)parameter;
-                CurrentDateIntervalFilter = selectedter;
+                var selectedInterval = (DateInterval)parameter;
+                CurrentDateIntervalFilter = selectedInterval;
                 SetDateFilter();
                 // The list is cleared before reading, since the read adds to whatever is already
                 // shown.
