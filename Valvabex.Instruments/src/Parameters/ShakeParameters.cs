@@ -51,7 +51,7 @@ namespace Valvabex.Instruments.Parameters
 
             // Both values are read back with their stored types; a wrong type fails here.
             Shake ShakeDefinition = this["Shake"].AsTypeOf<Shake>();
-            var deathAxes = this["ShakedAxes"].AsTypeOf<List<ShakedAxis>>();
+            var shakedAxes = this["ShakedAxes"].AsTypeOf<List<ShakedAxis>>();
             
             switch( ShakeDefinition.Type )
             {
@@ -59,7 +59,7 @@ namespace Valvabex.Instruments.Parameters
                 {
                     // Each axis's bit goes into one trigger mask; the speed comes only from the
                     // Start move, and the End move reuses it.
-                    foreach( ShakedAxis sa in deathAxes )
+                    foreach( ShakedAxis sa in shakedAxes )
                     {
                         // Convert.ToInt16 throws for axis IDs of 15 and above; duplicate IDs
                         // corrupt the mask.
@@ -87,7 +87,7 @@ namespace Valvabex.Instruments.Parameters
                     // Cycles are truncated: 3 Hz for 1.5 s gives 4.5, so 4 cycles.
                     var c = (Int32) ( ShakeDefinition[ "Frequency" ].AsDouble * t );
 
-                    foreach( ShakedAxis sa in deathAxes )
+                    foreach( ShakedAxis sa in shakedAxes )
                     {
                         // Without StepCoefficient no speed can be estimated, so the axis is
                         // rejected before any text is built for it.
