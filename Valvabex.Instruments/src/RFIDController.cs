@@ -38,7 +38,7 @@ namespace Valvabex.Instruments
                 queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.RFID_DATA_PARSABLE);
 
                 ResultBufferRFIDDataParser parsedParameter;
-                var favoriteResultToBeAdded = new List<string>();
+                var resultsToAddBack = new List<string>();
                 string parsedResult = string.Empty;
                 // Dequeues until the reply for this index is found or the queue is empty; replies
                 // for other indexes are set aside rather than dropped.
@@ -51,12 +51,12 @@ namespace Valvabex.Instruments
                     }
                     else
                     {
-                        favoriteResultToBeAdded.Add(parsedParameter.ToParse);
+                        resultsToAddBack.Add(parsedParameter.ToParse);
                     }
                 }
                 // Puts the set-aside replies back so other callers waiting on other indexes still
                 // find them, in their original order.
-                queueLocked.Add(favoriteResultToBeAdded);
+                queueLocked.Add(resultsToAddBack);
                 rfidData = parsedResult;
             }
             catch (Exception ex)
@@ -94,7 +94,7 @@ namespace Valvabex.Instruments
                 queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.RFID_DATA_PARSABLE);
 
                 ResultBufferRFIDDataParser parsedParameter;
-                var favoriteResultToBeAdded = new List<string>();
+                var resultsToAddBack = new List<string>();
                 string parsedResult = string.Empty;
                 while ((parsedParameter = queueLocked.Dequeue() as ResultBufferRFIDDataParser) != null)
                 {
@@ -105,10 +105,10 @@ namespace Valvabex.Instruments
                     }
                     else
                     {
-                        favoriteResultToBeAdded.Add(parsedParameter.ToParse);
+                        resultsToAddBack.Add(parsedParameter.ToParse);
                     }
                 }
-                queueLocked.Add(favoriteResultToBeAdded);
+                queueLocked.Add(resultsToAddBack);
                 data = parsedResult;
             }
             catch (Exception ex)
@@ -142,7 +142,7 @@ namespace Valvabex.Instruments
                 queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.RFID_DATA_PARSABLE);
 
                 ResultBufferRFIDDataParser parsedParameter;
-                var favoriteResultToBeAdded = new List<string>();
+                var resultsToAddBack = new List<string>();
                 string parsedResult = string.Empty;
                 while ((parsedParameter = queueLocked.Dequeue() as ResultBufferRFIDDataParser) != null)
                 {
@@ -153,10 +153,10 @@ namespace Valvabex.Instruments
                     }
                     else
                     {
-                        favoriteResultToBeAdded.Add(parsedParameter.ToParse);
+                        resultsToAddBack.Add(parsedParameter.ToParse);
                     }
                 }
-                queueLocked.Add(favoriteResultToBeAdded);
+                queueLocked.Add(resultsToAddBack);
                 rfidReply = parsedResult;
             }
             catch (Exception ex)
@@ -191,7 +191,7 @@ namespace Valvabex.Instruments
                 queueLocked = Proxy.Context.CommunicationChannel.ResultQueue.GetAndLockQueueByType(ResultBufferParserType.RFID_DATA_PARSABLE);
 
                 ResultBufferRFIDDataParser parsedParameter;
-                var favoriteResultToBeAdded = new List<string>();
+                var resultsToAddBack = new List<string>();
                 string parsedResult = string.Empty;
                 while ((parsedParameter = queueLocked.Dequeue() as ResultBufferRFIDDataParser) != null)
                 {
@@ -204,10 +204,10 @@ namespace Valvabex.Instruments
                     }
                     else
                     {
-                        favoriteResultToBeAdded.Add(parsedParameter.ToParse);
+                        resultsToAddBack.Add(parsedParameter.ToParse);
                     }
                 }
-                queueLocked.Add(favoriteResultToBeAdded);
+                queueLocked.Add(resultsToAddBack);
                 rfidReply = parsedResult;
             }
             catch (Exception ex)

@@ -222,7 +222,7 @@ namespace Valvabex.Instruments
                 Proxy.Logger.DebugFormat("GetSIDData(): chipIndex {0}, SIDSection {1})", chipIndex, (int)ToGet);
                 Proxy.Context.Events.Debug(this, string.Format("GetSIDData(): chipIndex {0}, SIDSection {1})", chipIndex, (int)ToGet));
                 
-                var favoriteResultToBeAdded = new List<string>();
+                var resultsToAddBack = new List<string>();
                 string parsedResult = string.Empty;
 
                 Proxy.Context.CommunicationChannel.SendAndWaitForCompletion<GetSIDStorageOperation>(
@@ -252,10 +252,10 @@ namespace Valvabex.Instruments
                     }
                     else
                     {
-                        favoriteResultToBeAdded.Add(parsedParameter.ToParse);
+                        resultsToAddBack.Add(parsedParameter.ToParse);
                     }
                 }
-                queueLocked.Add(favoriteResultToBeAdded);
+                queueLocked.Add(resultsToAddBack);
                 // An empty result is logged but still returned; callers decide whether it is an
                 // error.
                 if (string.IsNullOrEmpty(parsedResult))
