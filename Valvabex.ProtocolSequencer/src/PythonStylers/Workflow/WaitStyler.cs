@@ -37,9 +37,9 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
 
             IParameter _waitOn;
             Validations.IsTrue(ToStyle.Parameters.TryGetValue("WaitOn", out _waitOn), "WaitOn");
-            IParameter _wr;
+            IParameter _waitReply;
             // WaitReply is required, even though the summary calls it optional.
-            Validations.IsTrue(ToStyle.Parameters.TryGetValue("WaitReply", out _wr), "WaitReply");
+            Validations.IsTrue(ToStyle.Parameters.TryGetValue("WaitReply", out _waitReply), "WaitReply");
 
             StringBuilder _styled = new StringBuilder();
 
@@ -53,7 +53,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
             }
 
             // Start wait
-            string varName = _wr.AsString;
+            string varName = _waitReply.AsString;
             // The reply name is written directly into the code as an assignment target, so it must
             // pass the identifier check first.
             Validations.IsTrue(IsReplyName(varName), "WaitReply");
