@@ -490,7 +490,7 @@ namespace Valvabex.Instruments
                 Proxy.Context.Events.Debug(TraceContext.Status.Busy, "Shake()");
 
                 Shake S = ShakeParams["Shake"].AsTypeOf<Shake>();
-                List<ShakedAxis> Shkdaxes = ShakeParams["ShakedAxes"].AsTypeOf<List<ShakedAxis>>();
+                List<ShakedAxis> ShakedAxes = ShakeParams["ShakedAxes"].AsTypeOf<List<ShakedAxis>>();
 
                 // Only the axis entries are updated, to their start positions. No oscillation is
                 // simulated, and shake types other than these two do nothing.
@@ -498,7 +498,7 @@ namespace Valvabex.Instruments
                 {
                     case Valvabex.Instruments.Parameters.Shake.ShakeType.ByCyclesAndSpeed:
 
-                        foreach (var a in Shkdaxes)
+                        foreach (var a in ShakedAxes)
                         {
                             //setup a dict entry for any axes that didn't ever move
                             if (AxisInfoDictionary.ContainsKey(a["ID"].AsInt))
@@ -523,7 +523,7 @@ namespace Valvabex.Instruments
                         //how many steps to take at the configured frequency?
                         int NoOfSteps = (int)(S["Frequency"].AsDouble * TotalMixingTimeSec);
 
-                        foreach (var a in Shkdaxes)
+                        foreach (var a in ShakedAxes)
                         {
                             //ensure that the axis has a step coefficient
                             if (!a.ContainsKey("StepCoefficient"))
