@@ -519,7 +519,7 @@ namespace Valvabex.Instruments
                     case Valvabex.Instruments.Parameters.Shake.ShakeType.ByFrequencyAndTime:
 
                         //compute our total mixing time in seconds
-                        double TotalMixingTimeSec = ((TimeSpan)S["Time"].AsValueTypeOf<TimeSpan>()).TotalMilliseconds / 1000;
+                        double TotalMixingTimeSec = S["Time"].AsValueTypeOf<TimeSpan>().TotalMilliseconds / 1000;
                         //how many steps to take at the configured frequency?
                         int NoOfSteps = (int)(S["Frequency"].AsDouble * TotalMixingTimeSec);
 
