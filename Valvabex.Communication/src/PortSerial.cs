@@ -227,7 +227,7 @@ namespace Valvabex.Communication
 
                     // Waits the configured cool-off after releasing the port before it can be
                     // reopened.
-                    Thread.Sleep((TimeSpan)Parameters["CooloffTimeout"].AsValueTypeOf<TimeSpan>());
+                    Thread.Sleep(Parameters["CooloffTimeout"].AsValueTypeOf<TimeSpan>());
                 }
 
                 // Clearing every flag means the next use must run Initialize again, because Open
@@ -268,7 +268,7 @@ namespace Valvabex.Communication
 
                         // Uses the same ReadTimeout parameter as the port; no reply within it
                         // fails the write with an IOException and marks the port faulted.
-                        if (!m_WaitOnDataReceived.WaitOne((TimeSpan)Parameters["ReadTimeout"].AsValueTypeOf<TimeSpan>()))
+                        if (!m_WaitOnDataReceived.WaitOne(Parameters["ReadTimeout"].AsValueTypeOf<TimeSpan>()))
                         {
                             throw new IOException("Device IO failure");
                         }
