@@ -30,7 +30,7 @@ namespace Valvabex.Instruments.Parameters
         {
             // A negative Cycles value wraps when cast to UInt32.
             this.Add( new Parameter() {Name = "Cycles", Value = (UInt32) Cycles });
-            this.Add( new Parameter() {Name = "Speed", Value = (Int32) Speed });
+            this.Add( new Parameter() {Name = "Speed", Value = Speed });
         }
 
         /// <summary>
