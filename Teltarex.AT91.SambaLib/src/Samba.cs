@@ -187,7 +187,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
 
             // Rounds up to the next word boundary; addr 0x1002 gives targetAddr 0x1004 and two
             // head bytes.
-            uint targetAddr = (uint)((uint)Math.Ceiling(addr / 4.0) * 4);
+            uint targetAddr = (uint)Math.Ceiling(addr / 4.0) * 4;
             // Capped by data length so a block smaller than the gap is written entirely as bytes.
             uint initialUnalignedSize = (uint)Math.Min(targetAddr - addr, data.Length);
             uint i = 0;
@@ -342,7 +342,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
 
             System.Collections.Generic.List<byte> data = new System.Collections.Generic.List<byte>();
             // Byte offset of addr inside its word; addr 0x1006 gives 2 and reads start at 0x1004.
-            uint initialByteOffset = (addr - 4 * ((uint)(addr / 4)));
+            uint initialByteOffset = (addr - 4 * (addr / 4));
 
             addr -= initialByteOffset;
 
