@@ -378,7 +378,7 @@ namespace Valvabex.Protocols
                 // Owner instance.
                 _Protocol.MetaData.Security.Owner = Owner;
 
-                _Result.Add(_Protocol as IProtocol);
+                _Result.Add(_Protocol);
             }
 
             return (_Result);
