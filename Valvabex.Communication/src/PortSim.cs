@@ -34,8 +34,7 @@ namespace Valvabex.Communication
             if (operation == "HSESS")
                 responseCommand += "_s_f";
             m_wasPreviousOperationResAndReady = false;
-            string response = string.Format("{0}{1}{2}", transactionID, commandType, responseCommand);
-            return response;
+            return string.Format("{0}{1}{2}", transactionID, commandType, responseCommand);
         }
 
         internal override void Write(Packet toWrite)
