@@ -151,8 +151,7 @@ namespace Valvabex.Instruments
 
             int checksumbyte = (sum & 0xFF);
             // Lowercase "x" is needed because CheckForError compares checksums as plain strings.
-            var checkstring = checksumbyte.ToString("x").PadLeft(2, '0');
-            return checkstring;
+            return checksumbyte.ToString("x").PadLeft(2, '0');
         }
 
         /// <summary>
