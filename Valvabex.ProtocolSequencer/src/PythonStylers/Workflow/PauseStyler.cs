@@ -16,7 +16,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
         public PauseStyler()
             : base()
         {
-            Name = "Workflow.Pause";
+            Name = ProtocolStylerDefaults.Workflow.Pause.Name;
             // The ID is derived from Name, so it stays the same across runs.
             ID = Valvabex.Generics.GuidFactory.FromString(typeof(ProtocolElementStyler), Name);
         }
@@ -33,7 +33,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
             Validations.NotNull(ToStyle, "ToStyle").Validate();
 
             IParameter _duration;
-            Validations.IsTrue(ToStyle.Parameters.TryGetValue("Duration", out _duration), "Duration");
+            Validations.IsTrue(ToStyle.Parameters.TryGetValue(ProtocolStylerDefaults.Workflow.Pause.Value, out _duration), ProtocolStylerDefaults.Workflow.Pause.Value);
             // TimeSpan.MaxValue stands for a pause with no set length and is styled as a call with
             // no argument.
             TimeSpan _ts = _duration.AsValueTypeOf<TimeSpan>();
