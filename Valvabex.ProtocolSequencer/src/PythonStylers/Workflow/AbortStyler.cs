@@ -18,7 +18,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
         public AbortStyler()
             : base()
         {
-            Name = "Workflow.Abort";
+            Name = ProtocolStylerDefaults.Workflow.Abort.Name;
             ID = Valvabex.Generics.GuidFactory.FromString(typeof(ProtocolElementStyler), Name);
         }
 
