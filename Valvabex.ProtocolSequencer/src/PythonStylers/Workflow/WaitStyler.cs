@@ -21,7 +21,7 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
     {
         public WaitStyler() : base() 
         {
-            Name = "Workflow.WaitForMessages";
+            Name = ProtocolStylerDefaults.Workflow.Wait.Name;
             ID = Valvabex.Generics.GuidFactory.FromString(typeof(ProtocolElementStyler), Name);
         }
 
@@ -36,16 +36,16 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
             Validations.NotNull(ToStyle, "ToStyle").Validate();
 
             IParameter _waitOn;
-            Validations.IsTrue(ToStyle.Parameters.TryGetValue("WaitOn", out _waitOn), "WaitOn");
+            Validations.IsTrue(ToStyle.Parameters.TryGetValue(ProtocolStylerDefaults.Workflow.Wait.Value, out _waitOn), ProtocolStylerDefaults.Workflow.Wait.Value);
             IParameter _waitReply;
             // WaitReply is required, even though the summary calls it optional.
-            Validations.IsTrue(ToStyle.Parameters.TryGetValue("WaitReply", out _waitReply), "WaitReply");
+            Validations.IsTrue(ToStyle.Parameters.TryGetValue(ProtocolStylerDefaults.Workflow.Wait.Reply, out _waitReply), ProtocolStylerDefaults.Workflow.Wait.Reply);
 
             StringBuilder _styled = new StringBuilder();
 
             // Put up an optional wait message message
             IParameter _msg;
-            if (ToStyle.Parameters.TryGetValue("WaitPrompt", out _msg) && !string.IsNullOrWhiteSpace(_msg.AsString))
+            if (ToStyle.Parameters.TryGetValue(ProtocolStylerDefaults.Workflow.Wait.Prompt, out _msg) && !string.IsNullOrWhiteSpace(_msg.AsString))
             {
                 // The prompt message is styled through the registry and placed before the wait
                 // call.
@@ -56,13 +56,13 @@ namespace Valvabex.Protocols.Sequencer.PythonStylers.Workflow
             string varName = _waitReply.AsString;
             // The reply name is written directly into the code as an assignment target, so it must
             // pass the identifier check first.
-            Validations.IsTrue(IsReplyName(varName), "WaitReply");
+            Validations.IsTrue(IsReplyName(varName), ProtocolStylerDefaults.Workflow.Wait.Reply);
             _styled.Append(varName + " = Runtime.Control.WaitForMessages([");
 
             string[] _waitOns = _waitOn.AsTypeOf<string[]>();
             // There must be at least one message; this also makes sure the trailing-comma removal
             // below finds a comma to remove.
-            Validations.IsTrue(_waitOns.Length > 0, "WaitOn", false);
+            Validations.IsTrue(_waitOns.Length > 0, ProtocolStylerDefaults.Workflow.Wait.Value, false);
 
             foreach (string _w in _waitOns)
             {
