@@ -41,9 +41,9 @@ namespace Teltarex.AT91.SambaDeviceLibrary
             this.samba = samba;
             // Each controller's registers sit 16 bytes after the previous one's, e.g. controller 1
             // has its mode register at 0xFFFFFF70.
-            flashModeRegisterAddr = 0xffffff60 + 16 * EfcNum;
-            flashControlRegisterAddr = 0xffffff64 + 16 * EfcNum;
-            flashStatusRegisterAddr = 0xffffff68 + 16 * EfcNum;
+            flashModeRegisterAddr = (uint)SAM7Syntax.RegisterAddress.MC_FMR_EFC0 + SAM7Syntax.EFCRegisterAddrIncrement * EfcNum;
+            flashControlRegisterAddr = (uint)SAM7Syntax.RegisterAddress.MC_FCR_EFC0 + SAM7Syntax.EFCRegisterAddrIncrement * EfcNum;
+            flashStatusRegisterAddr = (uint)SAM7Syntax.RegisterAddress.MC_FSR_EFC0 + SAM7Syntax.EFCRegisterAddrIncrement * EfcNum;
         }
 
         internal void StartPageWrite(uint pageNum)
@@ -151,7 +151,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
         private void WriteConfigRegister(uint address, uint value)
         {
             // Commands without the 0x5A key in the top byte are ignored by the controller.
-            const uint flashKeyWriteCommand = 0x5A << 24;
+            const uint flashKeyWriteCommand = SAM7Syntax.EFCWriteProtKey << 24;
             // Waiting before and after keeps one command from being issued while another is still
             // running, and surfaces its errors here.
             WaitFSR();
