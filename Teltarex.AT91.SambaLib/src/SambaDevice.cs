@@ -206,7 +206,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
             // The 0xA5 key in the top byte must accompany the command or the write is ignored;
             // bits 0 and 2 request the processor and peripheral reset, and the link drops
             // afterwards.
-            samba.WriteWord(0xFFFFFD00, 0xA5000000 | 1u << 2 | 1u << 0);
+            samba.WriteWord((uint)SAM7Syntax.RegisterAddress.MC_RSTC_CR, 0xA5000000 | 1u << 2 | 1u << 0);
             SendStatusMessage("CPU Reset Complete");
         }
 
@@ -302,14 +302,14 @@ namespace Teltarex.AT91.SambaDeviceLibrary
 
         private UInt32 ReadChipID()
         {
-            uint cidr = samba.ReadWord(0xFFFFF240);
+            uint cidr = samba.ReadWord((uint)SAM7Syntax.RegisterAddress.ChipID);
             SendStatusMessage("Chip ID: " + cidr.ToString("X"));
             return cidr;
         }
 
         private ConnectionTechnology GetConnectionType()
         {
-            uint UDPState = samba.ReadWord(0xFFFB0004);
+            uint UDPState = samba.ReadWord((uint)SAM7Syntax.RegisterAddress.UdpGlobalState);
             DebugWriteLine("UDP State Register: " + UDPState.ToString("X8"));
 
             // The register holds only low bits, so a larger value means the read came back
