@@ -92,8 +92,7 @@ namespace Teltarex.AT91.SambaDeviceLibrary
                     var samba = new Samba( portName );
                     if( samba.TryConnect() )
                     {
-                        // This is the same address as SAM7Syntax.RegisterAddress.ChipID.
-                        var chipID = samba.ReadWord( 0xFFFFF240 );
+                        var chipID = samba.ReadWord( (uint)SAM7Syntax.RegisterAddress.ChipID );
                         messageBroadcaster.BroadcastStatus( string.Format( "Chip ID: {0}", chipID.ToString( "X8" ) ) );
 
                         var chipDef = ChipDefinitionFactory.Create( chipID );
