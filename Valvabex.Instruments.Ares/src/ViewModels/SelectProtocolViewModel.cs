@@ -441,9 +441,9 @@ namespace Valvabex.Instruments.Ares.ViewModels
             // Running on battery only warns; the run still goes ahead.
             if (SystemParameters.PowerLineStatus == PowerLineStatus.Offline)
             {
-                var zvalue = Resources.PowerWarningText;
-                var zokButtonText = Resources.PowerWarningOKbuttonText;
-                Tools.ShowMessage(this.DialogService, zvalue, Resources.Warning, MessageBoxImage.Warning, zokButtonText);
+                var messageText = Resources.PowerWarningText;
+                var okButtonText = Resources.PowerWarningOKbuttonText;
+                Tools.ShowMessage(this.DialogService, messageText, Resources.Warning, MessageBoxImage.Warning, okButtonText);
             }
 
             return true;
