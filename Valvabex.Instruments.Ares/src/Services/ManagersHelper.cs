@@ -493,8 +493,7 @@ namespace Valvabex.Instruments.Ares.Services
 		{
 			Validations.NotNull(protocol, "protocol");
 			// The runner takes the current SessionID, which is Guid.Empty when no session is open.
-			ProtocolRunner runner = new ProtocolRunner(SessionID, protocol);
-			return runner;
+			return new ProtocolRunner(SessionID, protocol);
 		}
 		
 		private void WorkerConnect(object sender, DoWorkEventArgs e)
