@@ -50,7 +50,7 @@ namespace Valvabex.Instruments.Ares
       // The home position is a configured step count, not zero, so homing is an ordinary absolute
       // move and goes through the same magnet bar check.
       int homeLocationInSteps = m_InternalProxy.Properties["PlungerBarHomeLocationInSteps"].AsInt;
-      MoveToStep(homeLocationInSteps, (double)speed);
+      MoveToStep(homeLocationInSteps, speed);
     }
     //----------------------------------------------------
     /// <summary>
@@ -69,7 +69,7 @@ namespace Valvabex.Instruments.Ares
     public void MoveToPickUpLocation(int speed)
     {
       int pickUpLocationInSteps = m_InternalProxy.Properties["PlungerPickUpLocation"].AsInt;
-      MoveToStep(pickUpLocationInSteps, (double)speed);
+      MoveToStep(pickUpLocationInSteps, speed);
     }
     //----------------------------------------------------
     /// <summary>
@@ -411,7 +411,7 @@ namespace Valvabex.Instruments.Ares
     }
     public override void MoveTo(double Location)
     {
-      MoveTo(Location, (double)m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
+      MoveTo(Location, m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
     }
     //----------------------------------------------------
     /// <summary>
@@ -422,7 +422,7 @@ namespace Valvabex.Instruments.Ares
     public void MoveToStep(int steps)
     {
       // The integer default speed is widened to double to match the main overload.
-      MoveToStep(steps, (double)m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
+      MoveToStep(steps, m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
     }
     //----------------------------------------------------
     /// <summary>
@@ -517,7 +517,7 @@ namespace Valvabex.Instruments.Ares
     public override void MoveBy(double Delta)
     {
       // The integer default speed is widened to double to match the main overload.
-      MoveBy(Delta, (double)m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
+      MoveBy(Delta, m_InternalProxy.Properties["DefaultPlungerBarSpeed"].AsInt);
     }
     /// <summary>
     /// Verifies that the magnet bar is  not in the way of the plunger bar.
