@@ -111,11 +111,11 @@ namespace Valvabex.Instruments.Ares
             {
                 Axis = AxisID,
                 ReferencePosition = DefaultReferencePosition,
-                Speed = (int)this.DefaultSpeed,
+                Speed = this.DefaultSpeed,
                 Acceleration = DefaultAcceleration,
                 SyncDivider = (Byte)CommandSyncDivider.MultiMotion_WithDivider,
                 Control = this.ControlFlag,
-                Backlash = (Int32)this.Backlash
+                Backlash = this.Backlash
             };
             m_proxy.Context.CommunicationChannel.SendCommand(motionSetupCommand);
             // Encoder setup uses threshold 10, and both stall and drift react by moving home.
