@@ -169,7 +169,7 @@ namespace Valvabex.Instruments.Ares
             {
                 // Drawing onto the page, not onto its graphics, lets the table run onto new pages;
                 // the result tells which page and where it ended.
-                var randLayout = this.DrawExtractionData(extractionData, page, maxRows);
+                var extractionLayout = this.DrawExtractionData(extractionData, page, maxRows);
 
                 // User Notes
                 if (!String.IsNullOrEmpty(report.UserNotes))
@@ -179,7 +179,7 @@ namespace Valvabex.Instruments.Ares
                     // Notes go on a fresh page when they would pass the page bottom below the
                     // table. The check uses the first page's height even when the table ended on a
                     // later page.
-                    if ((randLayout.Bounds.Bottom + headerHeight + noteLayoutSize.Height) > pageSize.Height)
+                    if ((extractionLayout.Bounds.Bottom + headerHeight + noteLayoutSize.Height) > pageSize.Height)
                     {
                         page = document.Pages.Add();
                         notesTop = headerHeight;
@@ -188,8 +188,8 @@ namespace Valvabex.Instruments.Ares
                     {
                         // The table may have spilled onto later pages, so the notes follow it on
                         // whichever page it ended.
-                        page = randLayout.Page;
-                        notesTop = randLayout.Bounds.Bottom + headerHeight;
+                        page = extractionLayout.Page;
+                        notesTop = extractionLayout.Bounds.Bottom + headerHeight;
                     }
                     page.Graphics.DrawString(report.UserNotes, font, PdfBrushes.Black, new RectangleF(0, notesTop, page.GetClientSize().Width, noteLayoutSize.Height));
                 }
@@ -371,7 +371,7 @@ namespace Valvabex.Instruments.Ares
             systemStateLayout.BeforeCellLayout += new BeforeCellLayoutEventHandler(this.table_BeforeCellLayout);
             // System state sits in the second row band, below the instrument table, and is clipped
             // to that band.
-            var randLayout = systemStateLayout.Draw(page.Graphics, new RectangleF(0, headerHeight + spaceHeight + paragraphHeight, paragraphWidth, paragraphHeight));
+            var systemStateLayoutResult = systemStateLayout.Draw(page.Graphics, new RectangleF(0, headerHeight + spaceHeight + paragraphHeight, paragraphWidth, paragraphHeight));
 
 
             //Create signature line with signature and date labels.
