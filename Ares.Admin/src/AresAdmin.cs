@@ -150,7 +150,7 @@ Package:
             List<Package>    methods = new List<Package>();
 
             foreach (var file in files)
-                methods.Add(Package.FromFile(file, "Ares.48"));
+                methods.Add(Package.FromFile(file, AresConstants.MethodPackagePassphrase));
 
             return methods;
         }
