@@ -228,7 +228,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 // The package is read under each product type in turn and the first that
                 // deserializes wins; if none does, package stays null and the next line throws
                 // into the outer catch, which reports an invalid package.
-                var supportedProductTypes = new string[] { "Ares.48", "AresCSC.48" };
+                var supportedProductTypes = new string[] { AresConstants.MethodPackagePassphrase, AresConstants.AresCSC48MethodPackagePassphrase };
                 foreach (var productType in supportedProductTypes)
                 {
                     try
