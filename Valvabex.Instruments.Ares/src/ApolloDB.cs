@@ -295,7 +295,7 @@ namespace Valvabex.Instruments.Ares
                 if (!success)
                 {
                     Logger.Error("Failed to get data from Portal", e.Error);
-                    Tools.ShowMessage(DialogService, Resources.FailedToRetrieveDataFromPortalError + e.Error.Message, "Maxwell CSC 48", MessageBoxImage.Error);
+                    Tools.ShowMessage(DialogService, Resources.FailedToRetrieveDataFromPortalError + e.Error.Message, AresConstants.ApplicationName, MessageBoxImage.Error);
                 }
             };
             worker.DoWork += (s, e) =>
