@@ -81,7 +81,7 @@ namespace Valvabex.Instruments.Ares
 			{
 				ManagersHelper.IsQuantusSimulator = true;
 			}
-			var volumeName = "AresCSC48";
+			var volumeName = AresConstants.VolumeName;
 			if (args.IsSetWithValue(CommandLineArgVolume))
 				volumeName = args[CommandLineArgVolume];
 			if (e.Args.Length != 0)
