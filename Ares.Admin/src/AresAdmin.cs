@@ -248,7 +248,7 @@ Package:
 
             try
             {
-                Client              client = new Client("AresCSC48");
+                Client              client = new Client(AresConstants.VolumeName);
 
                 client.Connect();
 
