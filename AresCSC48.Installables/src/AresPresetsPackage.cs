@@ -24,7 +24,7 @@ namespace Valvabex.Instruments.Ares.Installables
         /// The default product is the AresCSC48 reached over USB.
         /// </summary>
         public AresPresetsPackage() 
-            : base(AresProducts.GetAres("AresCSC48", "USB"))
+            : base(AresProducts.GetAres(AresProducts.TemplateName48, "USB"))
         {
             Name = "Maxwell48";
         }
