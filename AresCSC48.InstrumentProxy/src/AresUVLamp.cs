@@ -18,13 +18,13 @@ namespace Valvabex.Instruments.Ares
         {
             // Only bit 1 changes; the rest of the shared word, LED bits included, is written to
             // the UV port unchanged.
-            AresInstrumentProxyGlobal.Gpp1BitControl &= ~(0x02);
+            AresInstrumentProxyGlobal.Gpp1BitControl &= ~AresInstrumentProxyConstants.UVLampBitMask;
             m_InternalProxy.IO.SetPortData(m_InternalProxy.Properties["PortNumberUV"].AsInt , AresInstrumentProxyGlobal.Gpp1BitControl);
         }
 
         public void TurnOn()
         {
-            AresInstrumentProxyGlobal.Gpp1BitControl |= 0x02;
+            AresInstrumentProxyGlobal.Gpp1BitControl |= AresInstrumentProxyConstants.UVLampBitMask;
             m_InternalProxy.IO.SetPortData(m_InternalProxy.Properties["PortNumberUV"].AsInt , AresInstrumentProxyGlobal.Gpp1BitControl);
         }
 
