@@ -25,7 +25,7 @@ namespace Valvabex.Instruments.Ares
         {
             // Only bit 0x10 of the shared port byte is cleared. Other bits are kept and the whole
             // byte is written.
-            AresInstrumentProxyGlobal.Gpp1BitControl &= ~(byte)0x10;
+            AresInstrumentProxyGlobal.Gpp1BitControl &= ~AresInstrumentProxyConstants.VisionLightBitMask;
             this.m_InternalProxy.IO.SetPortData(m_InternalProxy.Properties["PortNumberVisionLight"].AsInt, AresInstrumentProxyGlobal.Gpp1BitControl);
 
         }
@@ -34,7 +34,7 @@ namespace Valvabex.Instruments.Ares
         {
             // Sets bit 0x10 and writes the full shared byte, so other outputs on this port keep
             // their state.
-            AresInstrumentProxyGlobal.Gpp1BitControl |= (byte)0x10;
+            AresInstrumentProxyGlobal.Gpp1BitControl |= AresInstrumentProxyConstants.VisionLightBitMask;
             this.m_InternalProxy.IO.SetPortData(m_InternalProxy.Properties["PortNumberVisionLight"].AsInt, AresInstrumentProxyGlobal.Gpp1BitControl);
 
         }
@@ -66,7 +66,7 @@ namespace Valvabex.Instruments.Ares
         public bool IsTurnedOn
         {
             // This reads the cached control byte, not the hardware port.
-            get { return Convert.ToBoolean(AresInstrumentProxyGlobal.Gpp1BitControl & (byte)0x10); }
+            get { return Convert.ToBoolean(AresInstrumentProxyGlobal.Gpp1BitControl & AresInstrumentProxyConstants.VisionLightBitMask); }
         }
     }
 }
