@@ -31,11 +31,11 @@ namespace Valvabex.Instruments.Ares
         {
             if (ctrl)
             {
-                AresInstrumentProxyGlobal.Gpp12BitControl &= ~(0x0001);
+                AresInstrumentProxyGlobal.Gpp12BitControl &= ~AresInstrumentProxyConstants.VisionDevCtrlBitMask;
             }
             else
             {
-                AresInstrumentProxyGlobal.Gpp12BitControl |= 0x0001;
+                AresInstrumentProxyGlobal.Gpp12BitControl |= AresInstrumentProxyConstants.VisionDevCtrlBitMask;
             }
             m_InternalProxy.IO.SetPortData(m_InternalProxy.Properties["PortNumberMVOnOff"].AsInt, AresInstrumentProxyGlobal.Gpp12BitControl);
         }
