@@ -127,10 +127,10 @@ namespace Valvabex.Instruments.Ares
             // Here the shake is set by frequency and duration rather than by cycle count and
             // speed.
             Parameters.Shake shake = new Parameters.Shake(Frequency, Time);
-            ShakedAxis axis1 = new Parameters.ShakedAxis(2, rangeTopInSteps, rangeBottomInSteps, m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
-            ShakedAxis axis2 = new Parameters.ShakedAxis(1, rangeTopInSteps, rangeBottomInSteps, m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
+            ShakedAxis magnetBarAxis = new Parameters.ShakedAxis(2, rangeTopInSteps, rangeBottomInSteps, m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
+            ShakedAxis plungerBarAxis = new Parameters.ShakedAxis(1, rangeTopInSteps, rangeBottomInSteps, m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
             
-            List<ShakedAxis> axes = new List<ShakedAxis> { axis1, axis2 };
+            List<ShakedAxis> axes = new List<ShakedAxis> { magnetBarAxis, plungerBarAxis };
             m_InternalProxy.Motion.Shake(shake, axes);
         }
 
