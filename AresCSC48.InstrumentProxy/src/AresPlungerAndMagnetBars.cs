@@ -60,15 +60,15 @@ namespace Valvabex.Instruments.Ares
             // Each axis adds the same delta to its own reported position, so any existing offset
             // between the bars is kept rather than corrected.
             int locationInSteps = (int)(Delta / m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
-            int currentPositionInMotorSteps = m_InternalProxy.Motion.GetAxisInfo(1)["CurrentPosition"].AsInt;
-            int currentPositionInMotorSteps1 = m_InternalProxy.Motion.GetAxisInfo(2)["CurrentPosition"].AsInt;
-            int totalLocationInMotorSteps = currentPositionInMotorSteps + locationInSteps;
-            int totalLocationInMotorSteps1 = currentPositionInMotorSteps1 + locationInSteps;     
+            int plungerBarPositionInSteps = m_InternalProxy.Motion.GetAxisInfo(1)["CurrentPosition"].AsInt;
+            int magnetBarPositionInSteps = m_InternalProxy.Motion.GetAxisInfo(2)["CurrentPosition"].AsInt;
+            int plungerBarTargetInSteps = plungerBarPositionInSteps + locationInSteps;
+            int magnetBarTargetInSteps = magnetBarPositionInSteps + locationInSteps;     
 
             MotionSegmentParametersList parameters = new MotionSegmentParametersList();
              parameters.IsSequential = false;
-             MotionSegmentParameters SegmentParametersList1 = new MotionSegmentParameters(1, totalLocationInMotorSteps, (uint)(MaxSpeed / m_InternalProxy.Properties["VerticalMotionSpeedGain"].AsDouble));
-            MotionSegmentParameters SegmentParametersList2 = new MotionSegmentParameters(2, totalLocationInMotorSteps1, (uint)(MaxSpeed / m_InternalProxy.Properties["VerticalMotionSpeedGain"].AsDouble));
+             MotionSegmentParameters SegmentParametersList1 = new MotionSegmentParameters(1, plungerBarTargetInSteps, (uint)(MaxSpeed / m_InternalProxy.Properties["VerticalMotionSpeedGain"].AsDouble));
+            MotionSegmentParameters SegmentParametersList2 = new MotionSegmentParameters(2, magnetBarTargetInSteps, (uint)(MaxSpeed / m_InternalProxy.Properties["VerticalMotionSpeedGain"].AsDouble));
              parameters.Add(SegmentParametersList1);
             parameters.Add(SegmentParametersList2);
             m_InternalProxy.Motion.MoveMulti(parameters);
@@ -98,10 +98,10 @@ namespace Valvabex.Instruments.Ares
         {         
             // Only axis 2's position sets the shake range; axis 1's position is read but unused,
             // so both bars shake around the magnet bar's position.
-            int currentPositionInMotorSteps1 = m_InternalProxy.Motion.GetAxisInfo(2)["CurrentPosition"].AsInt;
-            int currentPositionInMotorSteps = m_InternalProxy.Motion.GetAxisInfo(1)["CurrentPosition"].AsInt;
-            int rangeTopInSteps = currentPositionInMotorSteps1 - (int)(Delta / m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
-            int rangeBottomInSteps = currentPositionInMotorSteps1 + (int)(Delta / m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
+            int magnetBarPositionInSteps = m_InternalProxy.Motion.GetAxisInfo(2)["CurrentPosition"].AsInt;
+            int plungerBarPositionInSteps = m_InternalProxy.Motion.GetAxisInfo(1)["CurrentPosition"].AsInt;
+            int rangeTopInSteps = magnetBarPositionInSteps - (int)(Delta / m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
+            int rangeBottomInSteps = magnetBarPositionInSteps + (int)(Delta / m_InternalProxy.Properties["StepSizeVerticalInMm"].AsDouble);
 
             // A range top below zero would pass the home position; this is allowed only while the
             // profiler holds exclusive access.
