@@ -102,8 +102,7 @@ namespace Valvabex.Instruments.Ares
                         NavigateTo(vm3);
                         return;
                     case AresView.ReportsPage:
-                        var vm4 = new ProtocolRunReportsViewModel(this, DialogService, Managers);
-                        NavigateTo(vm4);
+                        NavigateTo(new ProtocolRunReportsViewModel(this, DialogService, Managers));
                         return;
                     case AresView.ReportPage:
                         NavigateTo(aresNavigationParameter.ViewModel);
@@ -123,12 +122,10 @@ namespace Valvabex.Instruments.Ares
                         NavigateTo(extractionReport);
                         return;
                     case AresView.SettingsPage:
-                        var vm5 = new ToolsViewModel(this, DialogService, Managers);
-                        NavigateTo(vm5);
+                        NavigateTo(new ToolsViewModel(this, DialogService, Managers));
                         return;
                     case AresView.AdminsitratorPage:
-                        var vm6 = new AdminToolsViewModel(this, DialogService, Managers);
-                        NavigateTo(vm6);
+                        NavigateTo(new AdminToolsViewModel(this, DialogService, Managers));
                         return;
                     case AresView.MethodsPage:
                         var vm8 = new MethodImportViewModel(this, DialogService, Managers);
