@@ -94,12 +94,12 @@ namespace Valvabex.Instruments.Ares
                         NavigateTo(aresNavigationParameter.ViewModel);
                         return;
                     case AresView.QuantusMeasurementPage:
-                        var vm3 = new SampleEntryViewModel(this, DialogService, Managers)
+                        var measurementViewModel = new SampleEntryViewModel(this, DialogService, Managers)
                         {
                             Report = aresNavigationParameter.ExtractionRunReport,
                             State = SampleEntryViewState.MeasuringReport
                         };
-                        NavigateTo(vm3);
+                        NavigateTo(measurementViewModel);
                         return;
                     case AresView.ReportsPage:
                         NavigateTo(new ProtocolRunReportsViewModel(this, DialogService, Managers));
@@ -128,14 +128,14 @@ namespace Valvabex.Instruments.Ares
                         NavigateTo(new AdminToolsViewModel(this, DialogService, Managers));
                         return;
                     case AresView.MethodsPage:
-                        var vm8 = new MethodImportViewModel(this, DialogService, Managers);
-                        vm8.Passphrase = "PASSPHRASE_PLACEHOLDER";
-                        NavigateTo(vm8);
+                        var methodImportViewModel = new MethodImportViewModel(this, DialogService, Managers);
+                        methodImportViewModel.Passphrase = "PASSPHRASE_PLACEHOLDER";
+                        NavigateTo(methodImportViewModel);
                         return;
                     case AresView.ServicePage:
-                        var vm9 = new ServiceScriptsViewModel(this, DialogService, Managers);
-                        vm9.Passphrase = null;
-                        NavigateTo(vm9);
+                        var serviceScriptsViewModel = new ServiceScriptsViewModel(this, DialogService, Managers);
+                        serviceScriptsViewModel.Passphrase = null;
+                        NavigateTo(serviceScriptsViewModel);
                         return;
                     case AresView.ProtocolListPage:
                         NavigateTo(aresNavigationParameter.ViewModel);
