@@ -221,12 +221,12 @@ namespace Valvabex.Instruments.Ares
         {
             get
             {
-                var mod1 = m_InternalProxy.IO.GetPortData( m_InternalProxy.Properties["PortNumberHeater"].AsInt );
-                var mod2 = m_InternalProxy.IO.GetPortData( m_InternalProxy.Properties["PortNumberSecondHeater"].AsInt );
+                var heaterPortData = m_InternalProxy.IO.GetPortData( m_InternalProxy.Properties["PortNumberHeater"].AsInt );
+                var secondHeaterPortData = m_InternalProxy.IO.GetPortData( m_InternalProxy.Properties["PortNumberSecondHeater"].AsInt );
 
                 // Integer average of both heater ports; an odd sum drops the half, e.g. 301 and
                 // 302 give 301.
-                var avg = (mod1 + mod2) / 2;
+                var avg = (heaterPortData + secondHeaterPortData) / 2;
 
                 // Raw value divided by the coefficient gives Fahrenheit, then converted to
                 // Celsius. Example with coefficient 10: 1220 / 10 = 122 °F, (122 - 32) / 9 * 5 =
