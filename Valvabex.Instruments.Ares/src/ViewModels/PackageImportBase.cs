@@ -323,7 +323,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
       // opens and closes many connections.
       var client = new Valvabex.StorageManager.Client(Managers.VolumeName);
       client.Connect();
-      var itemToStore = new StoredItem((object)protocol);
+      var itemToStore = new StoredItem(protocol);
       itemToStore.Name = protocol.Name;
       // Stored protocols are parented under the install ID, which ties them to this instrument
       // installation.
