@@ -206,7 +206,7 @@ Package:
                         Deployment      deployment = new Deployment(args.Values, package);
                         Package         installables = deployment.Installables;
                         // When -pack has no value, an empty path is handed to Serialize.
-                        string          path = args.IsSetWithValue(switchPACK) ? (string)args[switchPACK] : string.Empty;
+                        string          path = args.IsSetWithValue(switchPACK) ? args[switchPACK] : string.Empty;
                         string          name = string.Empty;
 
                         // The version goes into the output unless -noversion is given.
