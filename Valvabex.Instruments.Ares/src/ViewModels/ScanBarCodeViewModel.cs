@@ -89,9 +89,7 @@ namespace Valvabex.Instruments.Ares.ViewModels
                 return true;
 
             KitBox _;
-            bool retValue = KitBox.TryParseBarcode(BarCodeText, out _);
-
-            return retValue;
+            return KitBox.TryParseBarcode(BarCodeText, out _);
         }
 
         public virtual void ExecuteScanBarCode(object parameter)
