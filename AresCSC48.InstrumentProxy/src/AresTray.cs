@@ -283,7 +283,7 @@ namespace Valvabex.Instruments.Ares
             get
             {
                 // Check if tray already in position before calibrating motor
-                // Bug - 41971 Get the correct position for checking opto interrupter
+                // Get the correct position for checking opto interrupter
                 int optoPosition = m_InternalProxy.Properties["TrayStepperOptoInterrupterBit"].AsInt;
                 return m_PublicProxy.Diagnostics.OptoInterrupter[optoPosition];
             }
