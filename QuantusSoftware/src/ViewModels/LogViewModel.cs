@@ -98,8 +98,8 @@ namespace Valvabex.Instruments.DataLogger.ViewModels
             // The delimiter follows the current culture. If the decimal separator is ".", fields
             // are split by ","; otherwise by ";", so decimal commas inside numbers are not taken
             // as field breaks. With de-DE, a value 1.5 is written "1,5;".
-            bool isDecPointComma = (NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == ".");
-            delimiter = (isDecPointComma ? "," : ";");
+            bool isDecimalSeparatorPoint = (NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == ".");
+            delimiter = (isDecimalSeparatorPoint ? "," : ";");
 
 
             int idx;
