@@ -91,17 +91,17 @@ namespace Valvabex.Instruments.Ares
                     {
                         case AresAxes.PlungerBar:
                             ReferenceStep = m_InternalProxy.Properties["PlungerCalibrationLocation"].AsInt;
-                            StepLossThreshold = ((IReferenceLoss)m_PublicProxy.PlungerBar).StepLossThreshold;
+                            StepLossThreshold = m_PublicProxy.PlungerBar.StepLossThreshold;
                             break;
 
                         case AresAxes.MagnetBar:
                             ReferenceStep = m_InternalProxy.Properties["MagnetCalibrationLocation"].AsInt;
-                            StepLossThreshold = ((IReferenceLoss)m_PublicProxy.MagnetBar).StepLossThreshold;
+                            StepLossThreshold = m_PublicProxy.MagnetBar.StepLossThreshold;
                             break;
 
                         case AresAxes.Tray:
                             ReferenceStep = m_InternalProxy.Properties["TrayCalibrationLocation"].AsInt;
-                            StepLossThreshold = ((IReferenceLoss)m_PublicProxy.Tray).StepLossThreshold;
+                            StepLossThreshold = m_PublicProxy.Tray.StepLossThreshold;
                             break;
                     }
 
