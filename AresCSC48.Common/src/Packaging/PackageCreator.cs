@@ -125,7 +125,7 @@ namespace Valvabex.Instruments.Ares.Packaging
             // FormatException ends package creation.
             if (method.Duration != null)
                 {
-                ((Execution)protocol.MetaData.Execution).EstimatedTime = TimeSpan.Parse(method.Duration);
+                protocol.MetaData.Execution.EstimatedTime = TimeSpan.Parse(method.Duration);
                 }
 
             // set protocol ID for the kit
@@ -241,7 +241,7 @@ namespace Valvabex.Instruments.Ares.Packaging
                 result.AppendLine(ResourcesAresCommon.PlatformVersionLabelText + platform_version.ToLongString());
 
                 // data
-                result.AppendLine("Duration: " + ((Execution)protocol.MetaData.Execution).EstimatedTime);
+                result.AppendLine("Duration: " + protocol.MetaData.Execution.EstimatedTime);
 
                 //script
                 result.AppendLine(ResourcesAresCommon.ProtocolCodeLabelText);
