@@ -220,7 +220,13 @@ namespace Admin.Tests
 	public sealed class HostFixture : IDisposable
 	{
 		private readonly StorageManagerService m_Host = new StorageManagerService(false);
-		public HostFixture() { m_Host.Start(); }
+		public HostFixture() { ReadSerializerSection(); m_Host.Start(); }
+
+		/// <summary>
+		/// Mono's configuration reader is not thread-safe on the first read of a section group: two host threads reading
+		/// the serializer's section at once make one fail, and with it EnumerationCriteria's type initializer for good
+		/// </summary>
+		internal static void ReadSerializerSection() { System.Configuration.ConfigurationManager.GetSection("system.runtime.serialization/dataContractSerializer"); }
 		public void Dispose() { m_Host.Stop(); }
 	}
 

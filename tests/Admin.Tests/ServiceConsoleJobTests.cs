@@ -55,7 +55,7 @@ namespace Admin.Tests
 	{
 		private readonly StorageManagerService m_Storage = new StorageManagerService(false);
 		private readonly ProtocolManagerService m_Protocols = new ProtocolManagerService(false);
-		public ServicesFixture() { m_Storage.Start(); m_Protocols.Start(); }
+		public ServicesFixture() { HostFixture.ReadSerializerSection(); m_Storage.Start(); m_Protocols.Start(); }
 		public void Dispose()
 		{
 			Task.Run(() => m_Protocols.Stop()).Wait(TimeSpan.FromSeconds(20));
