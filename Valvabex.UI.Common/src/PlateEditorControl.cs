@@ -444,9 +444,9 @@ namespace Valvabex.UI.Controls
         {
             if (this.PlateControl.UserSelection.Count == 1)
             {
-                // pos is the object held by the current selection, so the assignments below change
-                // it in place.
-                var pos = this.PlateControl.UserSelection[0] as Common.WellCoordinate;
+                // pos is a copy of the selected well, so the assignments below leave the current
+                // selection as it is.
+                var pos = this.PlateControl.UserSelection[0].Clone() as Common.WellCoordinate;
 
                 // Move horizontally to the left edge of next row
                 if (pos.ColumnIndex == this.PlateControl.Columns - 1)
