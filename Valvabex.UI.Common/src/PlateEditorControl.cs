@@ -514,7 +514,7 @@ namespace Valvabex.UI.Controls
         {
             if (this.PlateControl.UserSelection.Count == 1)
             {
-                var pos = this.PlateControl.UserSelection[0] as Common.WellCoordinate;
+                var pos = this.PlateControl.UserSelection[0].Clone() as Common.WellCoordinate;
 
                 // Move horizontally to the right edge of previous row
                 if (pos.ColumnIndex == 0)
