@@ -55,5 +55,23 @@ namespace UIViewModels.Tests
 			protocol.LoadOperations();
 			Assert.Equal(2, protocol.GetOperationsCount());
 		}
+
+		[Fact]
+		public void RunOnlyIsLastNotifiedWithEditingAndSaveAsDisabled()
+		{
+			var editor = new ProtocolEditorViewModel(null);
+			var notified = new Dictionary<string, bool>();
+			editor.PropertyChanged += (s, e) =>
+			{
+				if (e.PropertyName == "IsEditingEnabled") notified[e.PropertyName] = editor.IsEditingEnabled;
+				if (e.PropertyName == "IsSaveAsEnabled") notified[e.PropertyName] = editor.IsSaveAsEnabled;
+			};
+			editor.IsRunOnly = true;
+			Assert.False(notified["IsEditingEnabled"]);
+			Assert.False(notified["IsSaveAsEnabled"]);
+
+			editor.IsReadOnly = false;
+			Assert.True(notified["IsEditingEnabled"]);
+		}
 	}
 }

@@ -135,6 +135,7 @@ namespace Valvabex.UI.ViewModels
                 {
                     _isReadOnly = value;
                     OnPropertyChanged("IsReadOnly");
+                    OnPropertyChanged("IsEditingEnabled");
                 }
             }
         }
@@ -156,9 +157,11 @@ namespace Valvabex.UI.ViewModels
                 {
                     _runOnly = value;
                     OnPropertyChanged("IsRunOnly");
-                    // IsEditingEnabled has no field of its own, so it is notified here; the
-                    // IsReadOnly setter below does not raise it.
+                    // IsEditingEnabled and IsSaveAsEnabled have no field of their own, so they are
+                    // notified here; the IsReadOnly setter below raises IsEditingEnabled again once
+                    // read-only is set.
                     OnPropertyChanged("IsEditingEnabled");
+                    OnPropertyChanged("IsSaveAsEnabled");
                     // Entering run-only also forces read-only, but leaving run-only does not clear
                     // read-only, so the editor stays read-only until IsReadOnly is reset
                     // separately.
