@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using Valvabex.UI.Common;
 using Valvabex.UI.ViewModels;
 using Xunit;
@@ -56,6 +58,23 @@ namespace UI.Tests
             Assert.Equal(ValidationErrorType.OutOfRange, rule.Validate(10.5));
             Assert.Equal(ValidationErrorType.InvalidPrecision, rule.Validate(2.25));
             Assert.Equal(ValidationErrorType.None, rule.Validate(2.5));
+        }
+
+        [Fact]
+        public void PrecisionCountsDigitsAfterTheGivenCulturesSeparator()
+        {
+            var current = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+                Assert.Equal(2, 2.25.GetLengthAfterDecimalPoint(new CultureInfo("de-DE")));
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(2, 2.25.GetLengthAfterDecimalPoint(CultureInfo.InvariantCulture));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = current;
+            }
         }
 
         [Fact]

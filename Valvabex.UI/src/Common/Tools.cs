@@ -7,14 +7,13 @@ namespace Valvabex.UI.Common
     public static class Tools
     {
         /// <summary>
-        /// Counts the digits after the separator in the current-thread ToString output, while the
-        /// separator comes from the given culture; with no separator present (e.g. 5 or 1E-05) the
-        /// result is 0.
+        /// Counts the digits after the given culture's separator in the value printed in that
+        /// culture; with no separator present (e.g. 5 or 1E-05) the result is 0.
         /// </summary>
         public static int GetLengthAfterDecimalPoint(this double value, CultureInfo cultureInfo)
         {
             string decimalSeparator = cultureInfo.NumberFormat.NumberDecimalSeparator;
-            string strValue = value.ToString();
+            string strValue = value.ToString(cultureInfo);
             if (strValue.Contains(decimalSeparator))
                 return strValue.Split(new string[] { decimalSeparator }, StringSplitOptions.None)[1].Length;
 
