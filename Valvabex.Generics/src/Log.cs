@@ -101,7 +101,7 @@ namespace Valvabex.Generics
         public static ILog Initialize(string LogName)
         {
             if (!m_AlreadyLogged.Contains("root"))
-                return Log.Initialize();
+                Log.Initialize();
             
             var Logger = log4net.LogManager.GetLogger(LogName);
             if (!m_AlreadyLogged.Contains(LogName))
