@@ -422,13 +422,17 @@ namespace Valvabex.Instruments
                 {
                     return ProductDeviation.Nothing;
                 }
-                // A copy of the caller's signatures is kept because Get replaces Payload through
-                // the ref parameter.
+                // A copy of the caller's signatures is kept because Payload is replaced by the
+                // NVS payload below.
                 var deviations = new ProductSignatures();
                 deviations.Copy(Payload.Signatures);
 
-                // Retrieve NVS payload
-                Get<TPayload>(out Payload);
+                // Retrieve NVS payload; when NVS is empty or its payload fails to unpack, the
+                // caller's payload is kept and the result is Invalid, as in Import.
+                TPayload stored;
+                if (!Get<TPayload>(out stored))
+                    return ProductDeviation.Invalid;
+                Payload = stored;
 
                 // Compare payloads by signatures
                 return deviations.CompareTo(Payload.Signatures);

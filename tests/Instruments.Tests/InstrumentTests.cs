@@ -67,6 +67,23 @@ namespace Instruments.Tests
         }
 
         [Fact]
+        public void RefreshWithNoPayloadInNVSKeepsTheCallersProduct()
+        {
+            var profiler = Run.Profiler();
+            var script = Run.Script("pass", profiler);
+            try
+            {
+                InstrumentProxy proxy = PlatformProxy(script, profiler);
+                IProduct product = ProductFactory.GetPlatformProduct("PortSim"), refreshed = product;
+
+                // The simulator starts with no payload stored (page count 0).
+                Assert.Equal(ProductDeviation.Invalid, proxy.NVS.Payload.Refresh(ref refreshed));
+                Assert.Same(product, refreshed);
+            }
+            finally { Run.Close(script); }
+        }
+
+        [Fact]
         public void ProfilerDryRunCountsOperationsWithoutAnInstrument()
         {
             // The null product names no proxy assembly, so the engine installs the profiler proxy.
