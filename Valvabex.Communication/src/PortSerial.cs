@@ -342,10 +342,9 @@ namespace Valvabex.Communication
             {
                 Logger.Error(ex);
 
+                // Not rethrown: nothing on the serial event thread would catch it and the process
+                // would end. The waiting Write times out and fails with its IOException.
                 Status |= PortStatus.Faulted;
-
-                // Rethrowing here happens on the serial event thread, not on the caller of Write.
-                throw;
             }
         }
 

@@ -75,5 +75,19 @@ namespace Communication.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void SerialReadFailureInTheDataReceivedHandlerFaultsThePortWithoutThrowing()
+        {
+            // The handler runs on the serial event thread (Mono's SerialPort never raises it, so it
+            // is called here). On a port that is not open its read fails, as a partial line does
+            // at the read timeout.
+            var serial = new PortSerial(new PortSerialParameters("ttyS99"));
+            var handler = typeof(PortSerial).GetMethod("OnDataReceived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+            handler.Invoke(serial, new object[] { null, null });
+
+            Assert.True(serial.Status.HasFlag(PortStatus.Faulted));
+        }
     }
 }
