@@ -522,9 +522,10 @@ namespace Valvabex.StorageManager.Contracts
 			}
 
 			public StoredItem(IStoredID ToStoreID, Type ReferencingType, StoredItemAttributes DataAttributes = StoredItemAttributes.Default)
-				: this((object)DataAttributes)
+				: this()
 			{
 				Generics.Validations.NotNull(ToStoreID, "ToStoreID").Validate();
+				this.Attributes	= DataAttributes;
 				this.Data		= null;
 				this.TypeID		= Generics.GuidFactory.FromString(this.GetType(), ReferencingType.FullName);
 				this.TypeName	= ReferencingType.FullName;
