@@ -273,7 +273,7 @@ namespace Valvabex.StorageManager.Contracts
 				if (IncludeVersion)
 				{
 					NameBuilder.Append("_v");
-					NameBuilder.Append(this.Version).Replace(".", "-");
+					NameBuilder.Append(this.Version.Replace(".", "-"));
 				}
 				NameBuilder.Append(string.IsNullOrEmpty(TargetExtension) ? ".package" : TargetExtension);
 				Filename = NameBuilder.ToString();

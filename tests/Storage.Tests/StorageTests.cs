@@ -228,6 +228,19 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void PackageSerializesIntoADottedFolderUnderItsDottedName()
+		{
+			var folder = Directory.CreateDirectory(NewFolder() + ".d").FullName;
+			var package = new Package() { Name = "Round.trip", Version = "1.2" };
+
+			string filename;
+			package.Serialize(out filename, folder, "", true, null);
+
+			Assert.True(File.Exists(Path.Combine(folder, "Round.trip_v1-2.package")));
+			Assert.Equal("Round.trip", Package.FromFile(filename).Name);
+		}
+
+		[Fact]
 		public void ManifestCacheIsRebuiltFromStoredFilesPerVolume()
 		{
 			var root = NewFolder();
