@@ -799,7 +799,7 @@ namespace Valvabex.StorageManager.Contracts
 			public StoredIDList(IEnumerable<Guid> IDs)
 			{
 				foreach (Guid ID in Generics.Validations.NotNull(IDs, "IDs"))
-					this.Add(ID, new StoredID(ID.ToString()));
+					this.Add(ID, new StoredID(ID.ToString()) { ID = ID });
 			}
 
 			public StoredIDList (StoredIDList Other, StorageInfo Info)
