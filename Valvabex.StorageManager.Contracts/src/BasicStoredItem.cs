@@ -105,7 +105,7 @@ namespace Valvabex.StorageManager.Contracts
 				{
 					if (string.IsNullOrEmpty(Manifest.Name))
 						return false;
-					if (0 != string.Compare(Manifest.Name, 0, this.NamePrefix, 0, Math.Min(this.NamePrefix.Length, Manifest.Name.Length)))
+					if (0 != string.Compare(Manifest.Name, 0, this.NamePrefix, 0, this.NamePrefix.Length))
 						return false;
 				}
 				if (Manifest.TimeModified > DateTime.MinValue)

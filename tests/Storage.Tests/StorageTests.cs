@@ -201,6 +201,15 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void PrefixLongerThanTheNameDoesNotMatch()
+		{
+			var item = new StoredItem((object)new Patch() { Name = "p" }) { Name = "Al" };
+			var criteria = new EnumerationCriteria(typeof(Patch).FullName) { NamePrefix = "Alpha" };
+
+			Assert.False(criteria.Matches(new StoredItemManifest(item)));
+		}
+
+		[Fact]
 		public void CriteriaWithoutAnyFilterAreRefused()
 		{
 			Assert.Throws<ArgumentException>(() => new EnumerationCriteria().Validate());
