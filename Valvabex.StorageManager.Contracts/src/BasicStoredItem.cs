@@ -136,8 +136,12 @@ namespace Valvabex.StorageManager.Contracts
 				if (null != this.Owner && Item.Owner != this.Owner)
 					return false;
 				if (!string.IsNullOrEmpty(this.NamePrefix))
-					if (0 != string.Compare(Item.Name, 0, this.NamePrefix, 0, Math.Min(this.NamePrefix.Length, Item.Name.Length)))
+				{
+					if (string.IsNullOrEmpty(Item.Name))
 						return false;
+					if (0 != string.Compare(Item.Name, 0, this.NamePrefix, 0, this.NamePrefix.Length))
+						return false;
+				}
 				if (this.ModifiedAfter.HasValue)
 					if (Item.TimeModified < this.ModifiedAfter.Value)
 						return false;

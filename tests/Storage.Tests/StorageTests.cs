@@ -201,12 +201,15 @@ namespace Storage.Tests
 		}
 
 		[Fact]
-		public void PrefixLongerThanTheNameDoesNotMatch()
+		public void PrefixLongerThanTheNameOrWithoutANameDoesNotMatch()
 		{
 			var item = new StoredItem((object)new Patch() { Name = "p" }) { Name = "Al" };
 			var criteria = new EnumerationCriteria(typeof(Patch).FullName) { NamePrefix = "Alpha" };
 
 			Assert.False(criteria.Matches(new StoredItemManifest(item)));
+			Assert.False(criteria.Matches(item));
+			item.Name = null;
+			Assert.False(criteria.Matches(item));
 		}
 
 		[Fact]
