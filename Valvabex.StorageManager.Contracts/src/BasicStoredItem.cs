@@ -357,7 +357,7 @@ namespace Valvabex.StorageManager.Contracts
 					if (Format == PackageFormats.Serialized || (Format == PackageFormats.Unknown && Filename.ToLower().EndsWith(".package")))
 					{
 						Package P = Package.FromFile(Filename, PassPhrase);
-						Output.Add(P.Name, P);
+						Output.Add(Output.ContainsKey(P.Name) ? P.Name + "." + Guid.NewGuid() : P.Name, P);
 					}
 					else if (Format == PackageFormats.Assembly || (Format == PackageFormats.Unknown && Filename.ToLower().EndsWith(".dll")))
 					{

@@ -253,6 +253,18 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void PackageFactoryLoadsTwoFilesOfTheSameName()
+		{
+			string first, second;
+			new Package().Serialize(out first, NewFolder());
+			new Package().Serialize(out second, NewFolder());
+
+			var packages = PackageFactory.Create<Package>(new[] { first, second });
+			Assert.Equal(2, packages.Count);
+			Assert.All(packages.Values, p => Assert.Equal("Default", p.Name));
+		}
+
+		[Fact]
 		public void ManifestCacheIsRebuiltFromStoredFilesPerVolume()
 		{
 			var root = NewFolder();
