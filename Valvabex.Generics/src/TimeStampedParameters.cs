@@ -96,12 +96,13 @@ namespace Valvabex.Generics
 		{ }
 
 		/// <summary>
-		/// The type is stored as a Type object and not as a name.
+		/// The type is stored as its short name, as TimeStampedException does, so the parameters
+		/// stay serializable over the transport.
 		/// </summary>
 		public TimeStampedParameters(Exception Err)
 		{
 			this.Parameters.Add(new Parameter() { Name = "Message", Value = Err.Message });
-			this.Parameters.Add(new Parameter() { Name = "Type", Value = Err.GetType() });
+			this.Parameters.Add(new Parameter() { Name = "Type", Value = Err.GetType().Name });
 		}
 
 		#region OVERRIDES

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using Valvabex.Generics;
 using Valvabex.Generics.Exceptions;
 using Valvabex.Generics.Extensions;
 using Xunit;
@@ -30,6 +31,19 @@ namespace Generics.Tests
             var metaData = new ExceptionMetaData(rebuilt);
             Assert.Equal("E42", metaData.ExceptionCode);
             Assert.Equal(ExceptionMetaDataOrigin.App, metaData.Origin);
+        }
+
+        [Fact]
+        public void ParametersFromExceptionCrossTheWire()
+        {
+            var serializer = new DataContractSerializer(typeof(TimeStampedParameters));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new TimeStampedParameters(new ArgumentException("bad port")));
+            stream.Position = 0;
+            var received = (TimeStampedParameters)serializer.ReadObject(stream);
+
+            Assert.Equal("bad port", received.Parameters["Message"].AsString);
+            Assert.Equal("ArgumentException", received.Parameters["Type"].AsString);
         }
     }
 }
