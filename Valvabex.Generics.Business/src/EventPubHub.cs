@@ -57,14 +57,13 @@ namespace Valvabex.Generics.Business
 
         protected internal virtual void PublishToSubscribers(object Sender, Event Payload)
         {
-            // The whole dispatch, including waiting on async handlers, runs under the lock, so a
-            // handler that subscribes on this hub from another thread blocks until publication
-            // ends.
+            // Handlers are started under the lock and waited on outside it, so an async handler
+            // may subscribe, unsubscribe or publish on this hub.
+            List<Task> concurrentSubscribers = new List<Task>();
             lock (m_Subscriptions)
             {
                 if (!(m_Subscriptions.Keys.Count > 0)) { return; }
 
-                List<Task> concurrentSubscribers = new List<Task>();
                 foreach (var eType in Enum.GetValues(typeof(EventType)).Cast<EventType>().Distinct())
                 {
                     EventType publishFlagTarget = eType;
@@ -104,11 +103,11 @@ namespace Valvabex.Generics.Business
                         }
                     }
                 }
-
-                // Waits up to 120 seconds for async handlers and fails validation on timeout;
-                // synchronous handlers have already run inline.
-                Validations.IsTrue(Task.WaitAll(concurrentSubscribers.ToArray(), TimeSpan.FromSeconds(120)), "Event publication timeout");
             }
+
+            // Waits up to 120 seconds for async handlers and fails validation on timeout;
+            // synchronous handlers have already run inline.
+            Validations.IsTrue(Task.WaitAll(concurrentSubscribers.ToArray(), TimeSpan.FromSeconds(120)), "Event publication timeout");
         }
 
         /// <summary>

@@ -89,6 +89,26 @@ namespace Business.Tests
 			Assert.Single(sub.Received);
 		}
 
+		class Resubscriber : EventSub
+		{
+			public EventPubHub Hub;
+			public readonly System.Threading.ManualResetEventSlim Done = new System.Threading.ManualResetEventSlim();
+			public Resubscriber() { HandlerExecution = ExecutionType.AsyncHandler; }
+			protected override void EventHandler(object Sender, EventType Type, Event Payload) { Hub.Subscribe(EventType.Message, new Recorder()); Done.Set(); }
+		}
+
+		[Fact]
+		public void AsyncHandlerMaySubscribeOnThePublishingHub()
+		{
+			var hub = new EventPubHub();
+			var sub = new Resubscriber { Hub = hub };
+			hub.Subscribe(EventType.Status, sub);
+
+			System.Threading.Tasks.Task.Run(() => hub.Publish(this, new Event(EventType.Status, WorkflowStatus.Running, new TimeStampedMessage("go"))));
+
+			Assert.True(sub.Done.Wait(TimeSpan.FromSeconds(10)));
+		}
+
 		[Fact]
 		public void EventLoggedAgainReplacesOnlyItsOwnEntry()
 		{
