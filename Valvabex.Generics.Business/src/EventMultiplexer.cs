@@ -78,9 +78,9 @@ namespace Valvabex.Generics.Business
                 m.Publish(Sender, Payload);
             }
 
-            // Indexed by the exact Type and Status values; a combined flag value that is not an
-            // enum member throws a KeyNotFoundException.
-            m_EventTypeNotifications[Payload.Type].Set();
+            // As in delivery, every enum value contained in Type is signalled, so a combined flag
+            // value wakes the waiters on each of its flags; Status is indexed by its exact value.
+            foreach (var t in m_EventTypeNotifications.Keys.Where(k => (k & Payload.Type) == k)) { m_EventTypeNotifications[t].Set(); }
             m_WorkflowNotifications[Payload.Status].Set();
         }
 

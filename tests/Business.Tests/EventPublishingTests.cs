@@ -110,6 +110,20 @@ namespace Business.Tests
 		}
 
 		[Fact]
+		public void CombinedTypeIsDeliveredAndSignalsEachFlag()
+		{
+			var hub = new EventMultiplexer();
+			var sub = new Recorder();
+			hub.Subscribe(EventType.Message, sub);
+
+			hub.Publish(this, new Event(EventType.Status | EventType.Message, WorkflowStatus.Running, new TimeStampedMessage("both")));
+
+			Assert.Single(sub.Received);
+			Assert.True(hub.EventTypeNotifications.WaitOne(EventType.Message, TimeSpan.Zero));
+			Assert.True(hub.WorkflowNotifications.WaitOne(WorkflowStatus.Running, TimeSpan.Zero));
+		}
+
+		[Fact]
 		public void EventLoggedAgainReplacesOnlyItsOwnEntry()
 		{
 			var log = new EventLog();
