@@ -140,19 +140,12 @@ namespace Valvabex.StorageManager.Impl
         /// <param name="ToStoreList">List of items to store</param>
         public void StoreBatch(StoredItemList ToStoreList)
         {
-            try
+            m_CachedProvider.StoreBatch(ToStoreList);
+            // As in Store, the manifests are added only after the wrapped batch store returns, so a
+            // batch that fails part way adds none for items never stored.
+            foreach (var sitem in ToStoreList.Values)
             {
-                m_CachedProvider.StoreBatch(ToStoreList);
-            }
-            finally
-            {
-                // Runs in finally, so every item in the batch gets a manifest even if the wrapped
-                // batch store failed part way.
-                foreach (var sitem in ToStoreList.Values)
-                {
-                    Cache.Add(new StoredItemManifest(sitem));
-                }
-
+                Cache.Add(new StoredItemManifest(sitem));
             }
         }
 

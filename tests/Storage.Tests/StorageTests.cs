@@ -168,6 +168,25 @@ namespace Storage.Tests
 			Assert.Equal("whole package product", back.As<Product>().Name);
 		}
 
+		private static StoredItem NewPatch(string Name)
+		{
+			return new StoredItem((object)new Patch() { Name = Name }) { ID = Guid.NewGuid(), Name = Name };
+		}
+
+		[Fact]
+		public void ManifestCacheReportsNoItemOfABatchThatFailedBeforeIt()
+		{
+			var cache = new StorageProviderManifestCache<IStorageProvider>(StorageProviderFactory.GetStorageProvider("Memory"), false);
+			var never = NewPatch("never stored");
+			var batch = new StoredItemList();
+			batch[Guid.NewGuid()] = new StoredItem((object)new Patch() { Name = "without an ID" }) { ID = Guid.Empty };
+			batch.Add(never);
+
+			Assert.ThrowsAny<Exception>(() => cache.StoreBatch(batch));
+			StoredItemManifest manifest;
+			Assert.False(cache.CheckOn(never.ID, out manifest));
+		}
+
 		[Fact]
 		public void HybridProviderResolvesToFileIOWithoutMigrationLog()
 		{
