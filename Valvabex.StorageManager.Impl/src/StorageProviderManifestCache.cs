@@ -26,8 +26,8 @@ namespace Valvabex.StorageManager.Impl
         /// </summary>
         private IStorageProvider m_CachedProvider;
         /// <summary>
-        /// Static, so every wrapper instance shares one set of manifests keyed by volume name, and
-        /// the last instance to run RecoverState replaces it for all of them.
+        /// Static, so every wrapper instance shares one set of manifests keyed by volume name; the
+        /// first instance to run RecoverState sets it for all of them.
         /// </summary>
         private static ManifestCacheByName /*key volume*/ m_ManifestCacheAllVolumes;
         protected ManifestCache Cache
@@ -274,9 +274,11 @@ namespace Valvabex.StorageManager.Impl
             {
                 m_Logger.Warn("Failed to recover cache");
             }
-            // Assigned even when recovery fails, so the shared cache then holds whatever
-            // TryRecover put in its out value; the method always returns true.
-            m_ManifestCacheAllVolumes = recovered;
+            // Assigned only when no wrapper has set the shared cache yet, so a later wrapper keeps
+            // the manifests the others hold; it is assigned even when recovery fails, so the shared
+            // cache then holds whatever TryRecover put in its out value; the method always returns true.
+            if (null == m_ManifestCacheAllVolumes)
+                m_ManifestCacheAllVolumes = recovered;
             return true;
         }
         #endregion

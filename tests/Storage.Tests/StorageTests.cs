@@ -174,6 +174,19 @@ namespace Storage.Tests
 		}
 
 		[Fact]
+		public void ManifestCacheKeepsItsManifestsWhenAnotherWrapperIsMade()
+		{
+			IStorageProvider memory = StorageProviderFactory.GetStorageProvider("Memory");
+			var first = new StorageProviderManifestCache<IStorageProvider>(memory, false);
+			var item = NewPatch("pending");
+			first.Store(item);
+			new StorageProviderManifestCache<IStorageProvider>(memory, false);
+
+			StoredItemManifest manifest;
+			Assert.True(first.CheckOn(item.ID, out manifest));
+		}
+
+		[Fact]
 		public void ManifestCacheReportsNoItemOfABatchThatFailedBeforeIt()
 		{
 			var cache = new StorageProviderManifestCache<IStorageProvider>(StorageProviderFactory.GetStorageProvider("Memory"), false);
