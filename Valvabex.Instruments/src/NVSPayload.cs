@@ -238,13 +238,13 @@ namespace Valvabex.Instruments
                     return;
                 }
 
-                // The signature and page count are written before the pages. A failure partway
-                // leaves a header that does not match the page contents.
+                // The signature is unset before the pages and stored only after the last one, so a
+                // failure partway leaves no signature and the next Set writes everything again.
                 m_Logger.DebugFormat("Storing payload signature ({0}) and page count ({1})", payloadCRC32, payloadPages);
 
-                // Store payload signature
+                // Unset payload signature
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
-                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, payloadCRC32));
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, 0));
 
                 // Store payload pages
                 Proxy.NVS.SetData(new SetNonVolatileStorageData(
@@ -269,6 +269,9 @@ namespace Valvabex.Instruments
                     // equals payloadPages for any non-empty payload.
                     payloadBase64 = payloadBase64.Remove(0, page.Length);   // Release what we've processed
                 }
+                // Store payload signature
+                Proxy.NVS.SetData(new SetNonVolatileStorageData(
+                    new NonVolatileStorageID() { Section = Section.InstrumentVariables, Index = (Int32)NVSSectionConnectionIndex.PayloadSignature }, payloadCRC32));
                 m_Logger.InfoFormat("Payload set, {0} bytes", byteCount);
             }
             catch (Exception e)

@@ -1,4 +1,5 @@
 using System;
+using Valvabex.Communication;
 using Valvabex.Communication.Structures;
 using Valvabex.Generics;
 using Valvabex.Generics.Business;
@@ -81,6 +82,47 @@ namespace Instruments.Tests
                 Assert.Same(product, refreshed);
             }
             finally { Run.Close(script); }
+        }
+
+        class PageFaultSim : PortSim
+        {
+            public override string Name { get { return "PageFaultSim"; } }
+        }
+
+        /// <summary>Makes the simulator fail the third NVS write, Set's first page after signature and page count.</summary>
+        class FailFirstPageWrite : EventSub
+        {
+            readonly PortSim m_Sim;
+            int m_Writes;
+            public FailFirstPageWrite(PortSim Sim) { m_Sim = Sim; HandlerExecution = Valvabex.Metadata.ExecutionType.SyncHandler; }
+            protected override void EventHandler(object Sender, EventType Type, Event Payload)
+            {
+                if (((TimeStampedMessage)Payload.Content).Message.StartsWith("SetNonVolatileStorageData():") && ++m_Writes == 3)
+                    m_Sim.SetNextException(new Valvabex.Communication.Structures.IOException { code = 103, s = "page" });
+            }
+        }
+
+        [Fact]
+        public void SetAfterAFailedPageWriteWritesThePayloadAgain()
+        {
+            var sim = new PageFaultSim();
+            PortFactory.Register(sim);
+            var profiler = Run.Profiler();
+            var script = Run.Script("pass", profiler, Channel: ChannelFactory.Connect(sim.Name));
+            try
+            {
+                InstrumentProxy proxy = PlatformProxy(script, profiler);
+                proxy.Protocol = Run.Protocol("Service", "pass");
+                ((Protocol)proxy.Protocol).Attributes = ProtocolAttributes.Service;
+                IProduct product = ProductFactory.GetPlatformProduct("PortSim");
+                script.Context.Events.Subscribe(EventType.Debug, new FailFirstPageWrite(sim));
+                Assert.ThrowsAny<Exception>(() => proxy.NVS.Payload.Set(product));
+
+                // The same product again is written in full, not skipped as already stored.
+                proxy.NVS.Payload.Set(product);
+                Assert.Equal(product.ID, proxy.NVS.Payload.Get<Product>().ID);
+            }
+            finally { Run.Close(script); PortFactory.Unregister(sim); }
         }
 
         [Fact]

@@ -15,11 +15,11 @@ namespace Instruments.Tests
             return new Profiler { Mode = Exclusive ? ProfilerMode.Exclusive : ProfilerMode.Runtime };
         }
 
-        /// <summary>An IronPython script whose context talks to a fresh "PortSim" channel.</summary>
-        public static IronPythonScript Script(string Code, IProfiler Profiler, ScriptParameters Params = null)
+        /// <summary>An IronPython script whose context talks to the given channel, by default a fresh "PortSim" one.</summary>
+        public static IronPythonScript Script(string Code, IProfiler Profiler, ScriptParameters Params = null, Channel Channel = null)
         {
             Params = Params ?? new ScriptParameters();
-            Params.Add(new Parameter { Name = "CommunicationChannel", Value = TestFixture.DummyChannel.Create() });
+            Params.Add(new Parameter { Name = "CommunicationChannel", Value = Channel ?? TestFixture.DummyChannel.Create() });
             return new IronPythonScript(Params, Profiler) { Code = Code };
         }
 
