@@ -384,8 +384,8 @@ namespace Valvabex.Instruments
         {
             Proxy.Logger.DebugFormat("Attempting to read SID '{0}'", chipID);
 
-            // Reading is refused for layouts that are not write capable.
-            Validations.IsTrue(chipID.GetLayout().WriteCapable, string.Format("SID '{0}' does not supported write capabilities", chipID));
+            // Reading needs a supported layout, write capable or not.
+            Validations.IsTrue(chipID.Supported(), string.Format("SID '{0}' is not supported", chipID));
 
             StringBuilder builder = new StringBuilder();
             int chipIndex = m_IndexByID[chipID];
