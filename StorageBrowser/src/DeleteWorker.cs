@@ -44,6 +44,7 @@ namespace StorageBrowser
 			var index = 0;
 			foreach (IStoredID id in items)
 			{
+				if (CancellationPending) return;
 				m_storageMgr.Remove(id.ID);
 
 				// Progress is computed before the index moves on, so 4 items report 0, 25, 50 and

@@ -49,6 +49,7 @@ namespace StorageBrowser
 
             for (var i = 1; i <= count; ++i)
             {
+                if (CancellationPending) return;
                 result.ID = Guid.NewGuid();
                 result.Name = $"{itemToDuplicate.Name} - copy {i}";
 

@@ -33,6 +33,7 @@ namespace StorageBrowser
 			var index = 0;
 			foreach (IStoredID id in args.Item2)
 			{
+				if (CancellationPending) return;
 				// Name and ID together form the file name. For example, name Probe and ID 42 give
 				// Probe-42 before ToSafeFilename and the .xml extension are applied.
 				var nm = string.Format("{0}-{1}", id.Name, id.ID);

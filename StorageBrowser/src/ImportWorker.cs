@@ -34,6 +34,7 @@ namespace StorageBrowser
             var index = 0;
             foreach (var file in paths)
             {
+                if (CancellationPending) return;
                 StoredItem item;
                 var extension = Path.GetExtension(file);
                 // The extension is matched without regard to case. Files with any other extension

@@ -58,6 +58,7 @@ namespace StorageBrowser
 
             foreach (var item in items)
             {
+                if (CancellationPending) return;
                 m_storageMgr.Retrieve(item.ID, out var storedItem);
 
                 package.Add(storedItem);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -103,6 +104,42 @@ namespace Portal.Tests
                 Assert.Equal(name, imported.Name);
                 client.Enumerate(new EnumerationCriteria(Guid.Empty, item.TypeID), out var stored);
                 foreach (var id in stored.Values.Where(i => i.Name?.StartsWith(name) == true).Select(i => i.ID).ToList())
+                    client.Remove(id);
+            });
+        }
+
+        [Fact]
+        public void StorageBrowser_AbortStopsADuplicateAndADeleteRun()
+        {
+            WithStorageManager(client =>
+            {
+                var name = "browser abort " + Guid.NewGuid();
+                var item = new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name };
+                client.Store(item);
+                for (var n = 1; n < 4; n++)
+                    client.Store(new StoredItem((object)new Patch() { Name = name }) { ID = Guid.NewGuid(), Name = name });
+                Func<List<Guid>> stored = () =>
+                {
+                    client.Enumerate(new EnumerationCriteria(Guid.Empty, item.TypeID), out var list);
+                    return list.Values.Where(i => i.Name?.StartsWith(name) == true).Select(i => i.ID).ToList();
+                };
+
+                var browser = new MainViewModel(client);
+                browser.Initialize();
+                browser.SelectedType = browser.Types.Single(t => t.ID == item.TypeID);
+                WaitFor(() => !browser.IsBusy && browser.Items.Count(i => i.Name == name) == 4);
+                browser.SelectedItems = browser.Items.Where(i => i.Name == name).ToList();
+
+                // The abort comes before the first progress report is handled, so at most one
+                // copy is stored and at most one item removed.
+                lock (m_inOrder) { browser.Duplicate(4); browser.Abort(); }
+                WaitFor(() => !browser.IsBusy);
+                Assert.InRange(stored().Count, 4, 5);
+                lock (m_inOrder) { browser.Delete(); browser.Abort(); }
+                WaitFor(() => !browser.IsBusy);
+                Assert.InRange(stored().Count, 3, 5);
+
+                foreach (var id in stored())
                     client.Remove(id);
             });
         }
