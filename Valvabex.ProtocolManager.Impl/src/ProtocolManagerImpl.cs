@@ -160,10 +160,15 @@ namespace Valvabex.ProtocolManager.Impl
       }
 
       // Idle protocols do not wait: with a zero timeout the readiness check effectively runs once.
-      // Other protocols wait up to 30 s for the session's active tasks to finish.
-      global::System.TimeSpan waitTimeout = TimeSpan.FromSeconds(
+      // Other protocols wait up to 30 s for the session's active tasks to finish, giving up the
+      // caller's lock on the task list meanwhile (Monitor.Wait releases it at every level held), so
+      // other clients' calls go on.
+      DateTime waitUntil = DateTime.UtcNow + TimeSpan.FromSeconds(
         ToExecute.Attributes.HasFlag(ProtocolAttributes.IDLE) ? 0 : 30);
-      if (!ProcUtils.WaitUntil(ref waitTimeout, IsSessionReady, null))
+      bool isReady;
+      while (!(isReady = IsSessionReady(null)) && DateTime.UtcNow < waitUntil)
+        System.Threading.Monitor.Wait(ProtocolTasks.ActiveTasks, 50);
+      if (!isReady)
         if (ToExecute.Attributes.HasFlag(ProtocolAttributes.IDLE))
           throw new OperationCanceledException(string.Format("Session is busy with another protocol, idle protocol '{0}' execution cancelled", ToExecute.Name));
         else
@@ -618,7 +623,9 @@ namespace Valvabex.ProtocolManager.Impl
       // The lock is on the task collection shared by all instances. This makes the concurrency
       // limit check and the task start atomic across clients. Monitor locks are re-entrant, so the
       // nested Execute calls made through TryExecuteSyncProtocol on the same thread do not
-      // deadlock.
+      // deadlock. The waits for a busy session and for a synchronous run give up the lock, so
+      // while a product is reinitialised between the limit check and the task start, other
+      // clients may start tasks.
       lock (ProtocolTasks.ActiveTasks)
       {
         try
@@ -630,13 +637,14 @@ namespace Valvabex.ProtocolManager.Impl
           {
             Logger.WarnFormat("Host '{0}' is battery powered", Environment.MachineName);
           }
-          // Counts are compared with >=. For example, with MaximumConcurrentTasks set to 4, a
-          // fifth task is refused while four are active.
-          AssertMaximumConcurrentTasks();
           AssertActiveSession(SessionID, false);
           AssertSessionAccess(id, false);
           AssertHostIsReadyForExecution(ToExecute);
           AssertSessionIsReadyForExecution(ToExecute);
+          // Counts are compared with >=. For example, with MaximumConcurrentTasks set to 4, a
+          // fifth task is refused while four are active. Checked after the wait for the session,
+          // which gives up the lock, so that the check and the task start stay atomic.
+          AssertMaximumConcurrentTasks();
 
           if (Config.ContainsKey("RuntimeTracing") && Config["RuntimeTracing"].AsBoolean)
           {

@@ -151,9 +151,13 @@ namespace Valvabex.ProtocolManager.Impl
                 // With no timeout, returns as soon as the task is started.
                 if (!WaitTimeout.HasValue) return true;
 
-                // A synchronous wait holds the lock, so every other task operation blocks until
-                // completion or the timeout.
-                bool isSignaled = task.OnComplete.WaitOne(WaitTimeout.Value);
+                // A synchronous wait gives up the lock until completion or the timeout (Monitor.Wait
+                // releases it at every level this thread holds, a caller's too), so other clients'
+                // task operations go on meanwhile.
+                DateTime waitUntil = DateTime.UtcNow + WaitTimeout.Value;
+                while (!task.OnComplete.WaitOne(0) && DateTime.UtcNow < waitUntil)
+                    System.Threading.Monitor.Wait(ActiveTasks, 50);
+                bool isSignaled = task.OnComplete.WaitOne(0);
 
                 // A task error is rethrown even when the wait timed out; with no error, the result
                 // is whether completion was signalled.

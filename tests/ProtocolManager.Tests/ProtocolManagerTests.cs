@@ -203,6 +203,40 @@ namespace ProtocolManager.Tests
 		}
 
 		[Fact]
+		public void OtherClientIsNotHeldUpByASynchronousRunOrABusySession()
+		{
+			var first = Initiate(StoreSimulator("PM sync product"));
+			var other = Initiate(StoreSimulator("PM other product"));
+			var sync = Napping(); sync.Attributes |= ProtocolAttributes.SYNCHRONOUS;
+			Guid busy = Guid.Empty;
+			// a synchronous run, then a run that waits for its session to end another task
+			foreach (var waiting in new[] { sync, Echoing("busy") })
+			{
+				if (waiting != sync)
+					first.Execute(Napping(), out busy);
+				Guid task = Guid.Empty;
+				var run = System.Threading.Tasks.Task.Run(() => first.Execute(waiting, out task));
+				Thread.Sleep(1000);
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				TaskList tasks;
+				other.EnumerateTasks(out tasks);
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3), watch.Elapsed.ToString());
+				run.Wait();
+				first.Remove(task);
+			}
+			first.Remove(busy);
+			Close(first);
+			Close(other);
+		}
+
+		static Protocol Napping()
+		{
+			var nap = (Protocol)ProtocolFactory.GetFromCode("Nap", "sleeps 6 s", "import time\ntime.sleep(6)\n", ProtocolType.IronPython);
+			nap.Attributes |= ProtocolAttributes.ProductOffline;
+			return nap;
+		}
+
+		[Fact]
 		public void ProductInASessionCannotBeClaimedByAnother()
 		{
 			var product = StoreSimulator("PM claimed product");
