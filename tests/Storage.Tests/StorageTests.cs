@@ -24,7 +24,7 @@ namespace Storage.Tests
 
 	public class ClientJobs : IClassFixture<HostFixture>
 	{
-		private static StoredItem NewItem(string Name, StoredItemAttributes Attributes = StoredItemAttributes.Default)
+		internal static StoredItem NewItem(string Name, StoredItemAttributes Attributes = StoredItemAttributes.Default)
 		{
 			return new StoredItem((object)new Patch() { Name = Name, Description = Name + " description" }, Attributes) { ID = Guid.NewGuid(), Name = Name };
 		}
@@ -168,17 +168,12 @@ namespace Storage.Tests
 			Assert.Equal("whole package product", back.As<Product>().Name);
 		}
 
-		private static StoredItem NewPatch(string Name)
-		{
-			return new StoredItem((object)new Patch() { Name = Name }) { ID = Guid.NewGuid(), Name = Name };
-		}
-
 		[Fact]
 		public void ManifestCacheKeepsItsManifestsWhenAnotherWrapperIsMade()
 		{
 			IStorageProvider memory = StorageProviderFactory.GetStorageProvider("Memory");
 			var first = new StorageProviderManifestCache<IStorageProvider>(memory, false);
-			var item = NewPatch("pending");
+			var item = ClientJobs.NewItem("pending");
 			first.Store(item);
 			new StorageProviderManifestCache<IStorageProvider>(memory, false);
 
@@ -190,7 +185,7 @@ namespace Storage.Tests
 		public void ManifestCacheReportsNoItemOfABatchThatFailedBeforeIt()
 		{
 			var cache = new StorageProviderManifestCache<IStorageProvider>(StorageProviderFactory.GetStorageProvider("Memory"), false);
-			var never = NewPatch("never stored");
+			var never = ClientJobs.NewItem("never stored");
 			var batch = new StoredItemList();
 			batch[Guid.NewGuid()] = new StoredItem((object)new Patch() { Name = "without an ID" }) { ID = Guid.Empty };
 			batch.Add(never);
